@@ -1,0 +1,67 @@
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.Events;
+using UnityEngine.Serialization;
+using UnityEngine.UI;
+
+namespace Brivono.Launcher
+{
+    /// <summary>
+    /// This is pretty much 1:1 with Button, but without the need of a movable component.
+    /// </summary>
+    public class ClickableItem : MonoBehaviour, IPointerClickHandler, ISubmitHandler
+    {
+        [SerializeField] private ButtonClickedEvent _onClick = new ButtonClickedEvent();
+        
+        private void Awake()
+        {
+            // Every instance hears every click, so WasClicked filters on its own object.
+            Navigation.WasClicked += WasClicked;
+        }
+
+        private void WasClicked(GameObject obj)
+        {
+            if (obj != gameObject)
+                return;
+
+            // A selectable item that is not yet selected is selected by its first click and
+            // pressed only by a later one.
+            if (obj.TryGetComponent(out SelectableItem _) && Navigation.Selection != obj)
+            {
+                Navigation.TrySelect(obj);
+                return;
+            }
+            
+            Press();
+        }
+
+        /// <summary>
+        /// UnityEvent that is triggered when this input is used.
+        /// </summary>
+        public ButtonClickedEvent OnClick => _onClick;
+        
+        private void Press()
+        {
+            UISystemProfilerApi.AddMarker("Button.onClick", this);
+            _onClick.Invoke();
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData)
+        {
+            if (eventData.button != PointerEventData.InputButton.Left)
+                return;
+            
+            // Pointer clicks go through Navigation and come back via WasClicked; submit presses at
+            // once, skipping the select-first step.
+            Navigation.TryClick(gameObject);
+        }
+
+        public virtual void OnSubmit(BaseEventData eventData)
+        {
+            Press();
+        }
+        
+        [System.Serializable]
+        public class ButtonClickedEvent : UnityEvent {}
+    }
+}

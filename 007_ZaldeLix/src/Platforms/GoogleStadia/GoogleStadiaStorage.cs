@@ -1,0 +1,7 @@
+using UnityEngine;
+namespace ZaldeLix.Platforms.GoogleStadia
+{
+    internal partial class GoogleStadiaStorage : Persistence.Storage
+    {
+    }
+}

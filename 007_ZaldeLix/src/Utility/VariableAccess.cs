@@ -1,0 +1,36 @@
+using System;
+
+namespace ZaldeLix.Utility
+{
+	[Flags]
+	public enum VariableAccess
+	{
+		/// <summary>
+		/// Flags, so ReadWrite holds both bits and passes both CanRead and CanWrite.
+		/// </summary>
+		Read = 1 << 0,
+		Write = 1 << 1,
+		ReadWrite = Read | Write
+	}
+
+	public static class VariableAccessExtensions
+	{
+		public static bool CanRead(this VariableAccess propertyAccess)
+		{
+			return Contains(propertyAccess, VariableAccess.Read);
+		}
+
+		public static bool CanWrite(this VariableAccess propertyAccess)
+		{
+			return Contains(propertyAccess, VariableAccess.Write);
+		}
+
+		/// <summary>
+		/// True if any bit of the second value is set in the mask.
+		/// </summary>
+		private static bool Contains(VariableAccess mask, VariableAccess propertyAccess)
+		{
+			return ((mask & propertyAccess) != 0);
+		}
+	}
+}

@@ -1,0 +1,33 @@
+using InControl;
+using UnityEngine;
+
+using IListExtensions = ListExtensions;
+
+/// <summary>
+/// Disables when using one or multiple control types
+/// </summary>
+public class DisableForControls : MonoBehaviour
+{
+    public bool invert;
+    public BindingSourceType[] types;
+
+    void Awake()
+    {
+        // The handler is never removed.
+        InputManager.BindingSourceTypeChanged += OnBindingSourceTypeChanged;
+        OnBindingSourceTypeChanged(InputManager.LastBindingSourceType);
+    }
+
+    void OnBindingSourceTypeChanged(BindingSourceType type)
+    {
+        bool state = true;
+
+        // With several types the state stays true only when all equal the current one, so it holds
+        // for at most one distinct type.
+        foreach (var currType in types)
+            state &= currType == type;
+
+        // Not inverted, the object hides on a match; inverted, it shows only on a match.
+        gameObject.SetActive(state ^ !invert);
+    }
+}

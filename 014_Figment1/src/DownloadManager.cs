@@ -1,0 +1,26 @@
+using System.Threading.Tasks;
+using ZaldeLix.Assets;
+using UnityEngine;
+
+public static class DownloadManager
+{ 
+    private const int MAX_ATTEMPTS = 5;
+    public static int attempts = 0;
+
+    /// <summary>
+    /// The counter is shared by all downloads and never reset, so five failures in total make every
+    /// later failure fail at once.
+    /// </summary>
+    public static async ValueTask<DownloadAssetHandler.ErrorAction> OnDownloadFailed(DownloadAssetHandler.ErrorData arg)
+    {
+        attempts++;
+
+        if (attempts > MAX_ATTEMPTS)
+        {
+            return DownloadAssetHandler.ErrorAction.Fail;
+        }
+
+        ZaldeLix.BedLog.LogError(string.Format("Retrying download for {0}. Total attempts: {1}", arg.bundleMapping, attempts));
+        return DownloadAssetHandler.ErrorAction.TryAgain;
+    }
+}

@@ -1,0 +1,23 @@
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+public static class GameObjectExtensions
+{
+    public static bool IsOwnedByCurrentScene(this GameObject gameObject)
+    {
+        return gameObject.IsOwnedByScene(SceneManager.GetActiveScene());
+    }
+
+    /// <summary>
+    /// A null or destroyed object is reported as not owned instead of throwing.
+    /// </summary>
+    public static bool IsOwnedByScene(this GameObject gameObject, Scene scene)
+    {
+        if (gameObject == null)
+        {
+            return false;
+        }
+
+        return gameObject.scene == scene;
+    }
+}

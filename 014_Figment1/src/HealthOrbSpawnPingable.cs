@@ -1,0 +1,8 @@
+using UnityEngine;
+
+public sealed class HealthOrbSpawnPingable : MonoBehaviour
+{
+    void Awake()
+    {
+    }
+}

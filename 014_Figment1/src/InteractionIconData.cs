@@ -1,0 +1,33 @@
+using UnityEngine;
+
+[CreateAssetMenu(fileName = "New IteractionIconData", menuName = "Figment/InteracationIconData")]
+public class InteractionIconData : ScriptableObject
+{
+    public Sprite GenericInteractionSprite;
+    public Sprite KnockOnDoorSprite;
+    public Sprite PickUpSprite;
+    public Sprite ExamineSprite;
+    public Sprite TalkSprite;
+    public Sprite PushPullSprite;
+    public Sprite KickSprite;
+    public Sprite ExitAreaSprite;
+
+    /// <summary>
+    /// Maps an action's localization ID to its icon; any ID not listed, including EMPTY, gets the
+    /// generic sprite.
+    /// </summary>
+    public Sprite GetInteractionSprite(Localization interactionType)
+    {
+        switch (interactionType)
+        {
+            case LocalizationID.ACTION_KNOCK: return KnockOnDoorSprite;
+            case LocalizationID.ACTION_PICK_UP: return PickUpSprite;
+            case LocalizationID.ACTION_EXAMINE: return ExamineSprite;
+            case LocalizationID.ACTION_TALK: return TalkSprite;
+            case LocalizationID.ACTION_PUSHPULL: return PushPullSprite;
+            case LocalizationID.ACTION_KICK: return KickSprite;
+            case LocalizationID.ACTION_EXITLEVEL: return ExitAreaSprite;
+            default: return GenericInteractionSprite;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Play is 0, so an unassigned field means Play.
+/// </summary>
+public enum PlayControls
+{
+    Play = 0,
+    Stop = 1,
+    Pause = 2,
+}

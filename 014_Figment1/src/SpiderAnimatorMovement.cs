@@ -1,0 +1,43 @@
+using ZaldeLix;
+using ZaldeLix.Identifiable;
+
+using UnityEngine;
+using UnityEngine.AI;
+
+public sealed class SpiderAnimatorMovement : MonoBehaviour
+{
+    private const float ANIMATOR_MAX_SPEED = 2.1f;
+
+    public ControlledAnimator animator;
+    public NavMeshAgent agent;
+    public float velocityToAnimationFactor = 1f;
+
+    private AnimatorParameterWrapper<SpiderAnimatorParameter> animationParameter;
+
+    private void Start() {
+        animator.OnAnimatorMove += HandleAnimatorMove;
+        animationParameter = new AnimatorParameterWrapper<SpiderAnimatorParameter>(animator);
+    }
+
+    private void HandleAnimatorMove(GameObject obj) {
+        // Agent velocity is taken into local space so X is strafe and Y (from world Z) is forward
+        // for the blend tree.
+        Vector2 velocity = transform.InverseTransformDirection(agent.velocity).xz() * velocityToAnimationFactor;
+        float speed = velocity.magnitude;
+        // Above this speed the walk cycle is sped up instead of the blend values growing, so
+        // VelocityX/VelocityY stay within a radius of ANIMATOR_MAX_SPEED.
+        if (speed > ANIMATOR_MAX_SPEED) {
+            float animationSpeed = speed / ANIMATOR_MAX_SPEED;
+            // Example: speed 4.2 gives animationSpeed 2, so Speed is 2 and velocity (4.2, 0) is
+            // scaled to (2.1, 0).
+            float normalizedAnimationSpeed = 1f / animationSpeed;
+            animationParameter.SetFloat(SpiderAnimatorParameter.Speed, speed / ANIMATOR_MAX_SPEED);
+            animationParameter.SetFloat(SpiderAnimatorParameter.VelocityX, velocity.x * normalizedAnimationSpeed);
+            animationParameter.SetFloat(SpiderAnimatorParameter.VelocityY, velocity.y * normalizedAnimationSpeed);
+        } else {
+            animationParameter.SetFloat(SpiderAnimatorParameter.Speed, 1f);
+            animationParameter.SetFloat(SpiderAnimatorParameter.VelocityX, velocity.x);
+            animationParameter.SetFloat(SpiderAnimatorParameter.VelocityY, velocity.y);
+        }
+    }
+}

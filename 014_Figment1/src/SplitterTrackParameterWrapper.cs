@@ -1,0 +1,7 @@
+/// <summary>
+/// DirectionState (0) is the only member.
+/// </summary>
+public enum SplitterTrackParameterWrapper
+{
+    DirectionState = 0,
+}

@@ -1,0 +1,18 @@
+/// <summary>
+/// None is 4, so an unassigned field reads as TurnHandle (0), not None.
+/// </summary>
+public enum UseType
+{
+    TurnHandle = 0,
+    Grab = 1,
+    Kick = 2,
+    FastKick = 3,
+    None = 4,
+    Push = 5,
+    Place = 6,
+    Interact = 7,
+    InteractHigh = 8,
+    SwordPickup = 9,
+    Knock = 10,
+    TurnHandleSlow = 11,
+}
