@@ -16,8 +16,6 @@ namespace Unsafe
         /// <returns>Casted struct.</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         public static unsafe TResult CastUnsafe<TSource, TResult>(TSource target)
-            where TSource : unmanaged
-            where TResult : unmanaged
         {
             // The bytes of the local copy of target are read back as TResult with no value
             // conversion, and taking its address needs no pinning because unmanaged parameters

@@ -125,7 +125,7 @@ namespace Brivono.Launcher {
         return Task.CompletedTask;
       }
 
-      State = IsTargetForward ? InterpolatorState.ForwardStarted : InterpolatorState.BackwardsStarted;
+      State = IsTargetForward ? InterpolatorState.MovingForward : InterpolatorState.MovingBackwards;
       return tcs.Task;
     }
 

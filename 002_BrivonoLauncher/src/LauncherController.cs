@@ -47,14 +47,14 @@ namespace Brivono.Launcher
 
         private async Task Initialize()
         {
-            if (Bridge.IsLauncherEnabled == false) return;
-
             try
             {
                 Model = new LauncherModel(Controller, gameObject);
+                Bridge = await Model.GetBridge();
+                if (Bridge.IsLauncherEnabled == false) return;
                 // The bridge's ActivateNews and Navigate events are hooked before the view is
                 // initialised.
-                OnBridgeFound(await Model.GetBridge());
+                OnBridgeFound(Bridge);
                 View.Initialize(this, Model);
             }
             catch (System.Exception e)

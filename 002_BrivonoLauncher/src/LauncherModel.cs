@@ -59,6 +59,7 @@ namespace Brivono.Launcher
             {
                 Bridge = await FindBridge();
                 OnBridgeFound?.Invoke(Bridge);
+                if (Bridge.IsLauncherEnabled == false) return;
                 WebHelper = new WebHelper(gameObject, Bridge);
                 FindRootData(Bridge.Language);
             }

@@ -55,9 +55,7 @@ namespace Brivono.Launcher
 			if (_isDisposing) return null;
 			uri = CreateUri(uri);
 			var contentData = uri + "/content.yml";
-			// The lookup uses the content.yml path as key while the store below uses the bare uri,
-			// so the two keys differ.
-			if (_urlToRawData.TryGetValue(contentData, out var task))
+			if (_urlToRawData.TryGetValue(uri, out var task))
 			{
 				return await task;
 			}
@@ -65,8 +63,8 @@ namespace Brivono.Launcher
 			var tcs = new TaskCompletionSource<RawData?>();
 			_urlToRawData[uri] = tcs.Task;
 			var data = await GetText(contentData ?? "");
-			// A failed text download returns null without completing tcs.
-			if (data == null) return null;
+			// A failed text download completes tcs with null, so later callers of the same uri get null too.
+			if (data == null) { tcs.TrySetResult(null); return null; }
 			
 			var deserialize = Utils.Deserialize<List<RawData>>(data);
 			if (!deserialize.Any())
@@ -172,10 +170,8 @@ namespace Brivono.Launcher
 
 		public Task<Visual> GetTexture(string uri)
 		{
-			// The cache is checked with the raw uri before CreateUri runs, while the result is
-			// stored under the resolved uri.
-			if (_urlToVisual.TryGetValue(uri, out var task)) return task;
 			uri = CreateUri(uri);
+			if (_urlToVisual.TryGetValue(uri, out var task)) return task;
 
 			var tcs = new TaskCompletionSource<Visual>();
 
@@ -314,7 +310,7 @@ namespace Brivono.Launcher
 			return task;
 		}
 
-		public (LinkType, string, Action) ParseLink(string uri) => _linkParser.Parse(uri);
+		public (LinkType type, string uri, Action action) ParseLink(string uri) => _linkParser.Parse(uri);
 
 		/// <summary>
 		/// After this call every getter returns null immediately; pending downloads are only logged

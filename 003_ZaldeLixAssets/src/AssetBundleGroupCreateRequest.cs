@@ -34,9 +34,8 @@ namespace ZaldeLix.Assets
                     foreach (var b in result)
                         if (!b.IsLoaded)
                             incomplete++;
-                    // This counts the mappings not yet loaded, so with 1 of 4 loaded it returns 3
-                    // / 4 = 0.75.
-                    return (float)incomplete / result.Length;
+                    // The fraction loaded, so with 1 of 4 loaded it returns 0.25.
+                    return 1f - (float)incomplete / result.Length;
                 }
                 return 1;
             }

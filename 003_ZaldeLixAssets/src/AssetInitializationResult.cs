@@ -16,6 +16,14 @@ namespace ZaldeLix.Assets
             /// Initializer was a success
             /// </summary>
             Success,
+            /// <summary>
+            /// Initializer had nothing to do.
+            /// </summary>
+            Neutral,
+            /// <summary>
+            /// Initializer ran into an error.
+            /// </summary>
+            Error,
         }
 
         public IAssetInitializer initializer;

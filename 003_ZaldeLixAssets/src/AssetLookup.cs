@@ -45,9 +45,8 @@ namespace ZaldeLix.Assets
                 return;
 
             var json = Decompress(textAsset.text);
-            // This replaces the case-insensitive dictionary with the deserialized one, which uses
-            // the default case-sensitive comparer.
-            _internalLookup = Deserialize(json);
+            // Copied into a case-insensitive dictionary, as the deserialized one compares case.
+            _internalLookup = new Dictionary<string, Reference>(Deserialize(json), StringComparer.OrdinalIgnoreCase);
 
             var t = _internalLookup.Values;
 

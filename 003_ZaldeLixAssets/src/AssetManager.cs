@@ -140,7 +140,7 @@ namespace ZaldeLix.Assets
             }
             else
             {
-                BedLog.LogError("AssetManager", "Unloading bundlemapping with a null AssetBundle: " + bundleMapping.Name, LogLevel.Error, bundleMapping);
+                BedLog.LogError("AssetManager", "Unloading bundlemapping with a null AssetBundle: " + bundleMapping.Name, LogLevel.Release, bundleMapping);
             }
             if (DebugLogging)
                 BedLog.Log("AssetManager", "Unloaded bundle: " + bundleMapping.Name, LogLevel.Verbose, bundleMapping);

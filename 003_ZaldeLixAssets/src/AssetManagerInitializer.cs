@@ -101,7 +101,7 @@ namespace ZaldeLix.Assets
             if (target != null)
             {
                 // A null target means no scene is loaded.
-                target.LoadSceneAsync().AllowSceneActivation = true;
+                target.LoadSceneAsync(LoadSceneMode.Single).AllowSceneActivation = true;
                 BedLog.Log("Loading initial scene " + target.name + "...");
             }
         }

@@ -3,6 +3,8 @@ using UnityEngine.SceneManagement;
 using ZaldeLix.Async;
 namespace ZaldeLix.Assets
 {
+    // Binds to Unity's SceneManager rather than the game's own global SceneManager in the same assembly.
+    using SceneManager = UnityEngine.SceneManagement.SceneManager;
     /// <summary>
     /// Loads a scene's owning bundle first and only then the scene; progress is driven by polling
     /// IsCompleted.
@@ -67,7 +69,7 @@ namespace ZaldeLix.Assets
         {
             get
             {
-                if (loadMode == LoadMode.Sync)
+                if (loadMode == LoadMode.Blocking)
                 {
                     return true;
                 }

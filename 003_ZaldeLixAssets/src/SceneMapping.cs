@@ -5,6 +5,8 @@ using UnityEngine.SceneManagement;
 
 namespace ZaldeLix.Assets
 {
+    // Binds to Unity's SceneManager rather than the game's own global SceneManager in the same assembly.
+    using SceneManager = UnityEngine.SceneManagement.SceneManager;
     [CreateAssetMenu(fileName = "New Scene Mapping", menuName = "ZaldeLix/Create Scene Mapping")]
     public class SceneMapping : ScriptableObject, IEquatable<SceneMapping>
     {

@@ -27,7 +27,7 @@ namespace ZaldeLix
             string commandLineLogLevel = default;
             // Both the option lookup and a case-insensitive enum parse must succeed; a missing
             // value or an unknown name leaves the override null and the stored setting is used.
-            if (CommandLineArgumentUtility.TryGetValueAfterArgument("-LogLevel", ref commandLineLogLevel) && 
+            if (CommandLineArgumentUtility.TryGetValueAfterArgument("-LogLevel", out commandLineLogLevel) && 
                 Enum.TryParse(commandLineLogLevel, true, out LogLevel parsedCommandLineLogLevel))
             {
                 commandLineOverrideLogLevel = parsedCommandLineLogLevel;

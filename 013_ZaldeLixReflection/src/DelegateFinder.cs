@@ -66,6 +66,13 @@ namespace ZaldeLix.Reflection
             typeof(Type)
         };
 
+        public DelegateLinkerAttribute(string methodName, Type declaringType, Type rawDelegateType)
+        {
+            MethodName = methodName;
+            DeclaringType = declaringType;
+            RawDelegateType = rawDelegateType;
+        }
+
         public string MethodName { get; }
         public Type RawDelegateType { get; }
         public Type DeclaringType { get; }

@@ -20,7 +20,7 @@ public sealed class AchievementPingable : PingableStateBehaviour
 
 	public override void Ping(ErrorLessStateBehaviour sender, PingParameter parameter, float animationDelay, int index)
 	{
-		if(parameter.parameterType == PingType.Activate)
+		if(parameter.parameterType == PingParameterType.None)
 		{
 			// Activate pings go through the base, and progress is applied in AppearPinged.
 			base.Ping(sender, parameter, animationDelay, index);
@@ -33,7 +33,7 @@ public sealed class AchievementPingable : PingableStateBehaviour
 
 	public override void AppearPinged(ErrorLessStateBehaviour sender, PingParameter parameter)
 	{
-		if(parameter.parameterType == PingType.Activate)
+		if(parameter.parameterType == PingParameterType.None)
 		{
 			SetProgress();
 		}

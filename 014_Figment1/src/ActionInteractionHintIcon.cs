@@ -1,5 +1,4 @@
 using ZaldeLix.Utility;
-using ZaldeLix.Utility.Interpolators;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ZaldeLix.Extensions;
 using ZaldeLix.Identifiable;
 using ZaldeLix.Utility;
 using UnityEngine;

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.Serialization;
+using ZaldeLix.State;
 
 /// <summary>
 /// Activates or deactivates the target gameobject or behaviours based on a config value.

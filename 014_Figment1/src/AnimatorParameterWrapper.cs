@@ -104,6 +104,14 @@ public sealed class AnimatorParameterWrapper<T> where T : struct, IComparable, I
         return controlledAnimator.GetFloat(ToHash(name));
     }
 
+    public void SetBool(T name, bool value) => SetBool(name.ToInt32(NumberFormatInfo.InvariantInfo), value);
+
+    public void SetInt(T name, int value) => SetInt(name.ToInt32(NumberFormatInfo.InvariantInfo), value);
+
+    public void SetTrigger(T name) => SetTrigger(name.ToInt32(NumberFormatInfo.InvariantInfo));
+
+    public void SetFloat(T name, float value) => SetFloat(name.ToInt32(NumberFormatInfo.InvariantInfo), value);
+
     /// <summary>
     /// Converts the passed enum value to the underlying hash of the parameter.
     /// </summary>

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using Figment;
 
 public sealed class AspectRatioMenuComponent : ConfigMenuComponent
 {

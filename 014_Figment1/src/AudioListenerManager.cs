@@ -1,4 +1,3 @@
-using ZaldeLix.Extensions;
 using ZaldeLix.Utility;
 using UnityEngine;
 using Utility = ZaldeLix.Utility;

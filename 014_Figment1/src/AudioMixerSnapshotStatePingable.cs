@@ -1,5 +1,6 @@
 using ZaldeLix.Identifiable;
 using UnityEngine;
+using ZaldeLix.Audio;
 
 // A pingable component used to enable or disable the snapshot
 [RequireComponent(typeof(AudioMixerSnapshotState))]

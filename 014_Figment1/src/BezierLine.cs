@@ -1,5 +1,4 @@
 using System;
-using ScriptUtils.Attribute;
 using UnityEngine;
 
 /// <summary>

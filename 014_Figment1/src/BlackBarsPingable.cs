@@ -2,7 +2,6 @@ using System;
 using ZaldeLix.Identifiable;
 using ZaldeLix.State;
 using ZaldeLix.Utility;
-using ScriptUtils.Attribute;
 using UnityEngine;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using ZaldeLix.Identifiable;
 using ZaldeLix.State;
 using ZaldeLix.Utility;
-using ScriptUtils.Attribute;
 using UnityEngine;
 using UnityEngine.Serialization;
 

@@ -1,4 +1,3 @@
-using ScriptUtils.Attribute;
 using UnityEngine;
 
 /// <summary>

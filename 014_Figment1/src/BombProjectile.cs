@@ -1,6 +1,5 @@
 using UnityEngine;
 using ZaldeLix.Utility;
-using ZaldeLix.Utility.Extensions;
 
 [RequireComponent(typeof(Rigidbody))]
 public sealed class BombProjectile : GenericBombProjectile, IHarmable, IPoolable

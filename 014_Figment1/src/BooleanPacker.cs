@@ -5,7 +5,7 @@ public static class BooleanPacker
 {
     public const int BITS_IN_BYTE = 8;
     
-    public static byte Set(byte pack, int position, bool value)
+    public static byte Set(this byte pack, int position, bool value)
     {
         // The check allows position 8, which is out of range for a byte. On an error the result is
         // 0, not the pack passed in.
@@ -20,7 +20,7 @@ public static class BooleanPacker
         return (byte)((pack & ~(1 << position)) | ((value ? 1 : 0) << position));
     }
 
-    public static bool Get(byte pack, int position)
+    public static bool Get(this byte pack, int position)
     {
         if (position < 0 || position > BITS_IN_BYTE)
         {

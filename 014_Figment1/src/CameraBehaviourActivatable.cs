@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using ZaldeLix.Identifiable;
 using ZaldeLix.State;
-using ScriptUtils.Attribute;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,5 @@
-using ScriptUtils.Attribute;
 using UnityEngine;
+using ZaldeLix.Identifiable;
 
 /// <summary>
 /// The Camera Behaviour allows for making this an additional pan target for the camera.

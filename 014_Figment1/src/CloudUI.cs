@@ -13,7 +13,7 @@ public sealed class CloudUI : MonoBehaviour
 
     private void Start()
     {
-        AssetHandler assetHandler = AssetManager.Data.AssetHandler;
+        IAssetHandler assetHandler = AssetManager.Data.AssetHandler;
 
         // Any other handler leaves nothing to show, so the whole object is turned off.
         if (!(assetHandler is DownloadAssetHandler downloadAssetHandler))

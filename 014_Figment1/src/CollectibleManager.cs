@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using ZaldeLix.State;
 using ZaldeLix.Utility;
 using UnityEngine;
+using Figment;
 
 [Serializable]
 public sealed class Collectible

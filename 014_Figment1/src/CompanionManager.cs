@@ -1,5 +1,4 @@
 using ZaldeLix;
-using ZaldeLix.Extensions;
 using UnityEngine;
 using UnityEngine.AI;
 using Utility = ZaldeLix.Utility;

@@ -1,5 +1,4 @@
 using System;
-using ZaldeLix.Extensions;
 using ZaldeLix.Identifiable;
 using ZaldeLix.State;
 

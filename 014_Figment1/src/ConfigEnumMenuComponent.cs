@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using Figment;
 
 public sealed class ConfigEnumMenuComponent : ConfigMenuComponent, IManualLocalizationMigrator
 {

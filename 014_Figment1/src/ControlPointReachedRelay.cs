@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using ZaldeLix.Audio;
 using ZaldeLix.Identifiable;
 using ZaldeLix.State;
-using ZaldeLix.Time;
-using BrivonoLogging;
 using UnityEngine;
 using UnityEngine.Serialization;
 

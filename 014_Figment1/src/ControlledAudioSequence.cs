@@ -1,5 +1,6 @@
 using ZaldeLix.Utility;
 using UnityEngine;
+using ZaldeLix.Audio;
 
 /// <summary>
 /// Plays clips one after another with no gap by alternating two audio sources and scheduling each

@@ -5,6 +5,7 @@ using ZaldeLix;
 using ZaldeLix.Identifiable;
 using ZaldeLix.State;
 using ZaldeLix.Utility;
+using ZaldeLix.Audio;
 
 /// <summary>
 /// Wraps an AudioSource with a prioritised clip list, sequencing and save/restore of playback

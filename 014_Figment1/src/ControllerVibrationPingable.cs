@@ -1,4 +1,3 @@
-using ZaldeLix.Extensions;
 using ZaldeLix.Identifiable;
 using ZaldeLix.State;
 using UnityEngine;

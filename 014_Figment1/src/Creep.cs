@@ -5,9 +5,9 @@ using System.Linq;
 using ZaldeLix.Identifiable;
 using ZaldeLix.State;
 using ZaldeLix.Utility;
-using ZaldeLix.Utility.Attributes;
 using UnityEngine;
 using UnityEngine.AI;
+using ZaldeLix.Audio;
 
 public sealed class Creep : ErrorLessStateBehaviour, IHarmable, IActivationNode, IEnableable
 {

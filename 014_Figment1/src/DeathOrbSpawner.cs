@@ -4,7 +4,6 @@ using UnityEngine;
 
 using ZaldeLix.State;
 using ZaldeLix.Utility;
-using ZaldeLix.Utility.Extensions;
 using LinqExtensions;
 
 public sealed class DeathOrbSpawner : MonoBehaviour

@@ -1,5 +1,6 @@
 using ZaldeLix.Utility;
 using UnityEngine;
+using ZaldeLix.Audio;
 
 public sealed class DialogueEventShaderCurve : MonoBehaviour
 {

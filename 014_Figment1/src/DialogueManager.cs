@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using static DialogueManager.ActiveEntry;
 
 using IListExtensions = ListExtensions;
+using ZaldeLix.Audio;
 
 /// <summary>
 /// Handles reading, timing, and displaying subtitles.

@@ -1,5 +1,6 @@
 using ZaldeLix.State;
 using UnityEngine;
+using ZaldeLix.Identifiable;
 
 /// <summary>
 /// Enables or disables an object

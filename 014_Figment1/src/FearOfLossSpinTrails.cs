@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using XftWeapon;
+using ZaldeLix.Identifiable;
 public sealed class FearOfLossSpinTrails : MonoBehaviour
 {
 	/// <summary>

@@ -7,6 +7,7 @@ using ZaldeLix.Versioning;
 using Brivono.Launcher;
 using UnityEngine;
 using Version = ZaldeLix.Versioning.Version;
+using Figment.IAP;
 
 /// <summary>
 /// Lets the launcher take over when the splash ends and feeds it language, volumes and menu

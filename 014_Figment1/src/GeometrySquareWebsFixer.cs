@@ -1,7 +1,5 @@
 using ZaldeLix;
 using ZaldeLix.Identifiable;
-using ZaldeLix.Input;
-using ZaldeLix.Level;
 using ZaldeLix.State;
 using UnityEngine;
 

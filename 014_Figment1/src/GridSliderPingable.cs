@@ -1,4 +1,3 @@
-using ZaldeLix.FlagLogic;
 using ZaldeLix.Identifiable;
 using ZaldeLix.State;
 using ZaldeLix.Utility;

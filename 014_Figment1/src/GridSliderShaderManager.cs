@@ -4,7 +4,6 @@ using System;
 using Object = UnityEngine.Object;
 using ZaldeLix.Identifiable;
 using ZaldeLix.Utility;
-using ZaldeLix.Utility.Editor;
 using System.Collections.Generic;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using ZaldeLix.Identifiable;
-using ZaldeLix.Utility.Editor;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

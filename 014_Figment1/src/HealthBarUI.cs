@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using ZaldeLix;
 using ZaldeLix.Identifiable;
 using ZaldeLix.Utility;
-using ZaldeLix.Utility.Extensions;
 
 /// <summary>
 /// The health bar tints its liquid by fill level, blinks its filament when health is low in combat,

@@ -1,5 +1,6 @@
 using JetBrains.Annotations;
 using UnityEngine;
+using ZaldeLix.Utility;
 
 /// <summary>
 /// A circular area on the horizontal plane used to pick random points around the transform.

@@ -2,7 +2,6 @@ using ZaldeLix;
 using ZaldeLix.Identifiable;
 using ZaldeLix.Persistence;
 using ZaldeLix.State;
-using PopupMenu;
 using UnityEngine;
 
 /// <summary>

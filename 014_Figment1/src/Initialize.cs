@@ -1,5 +1,4 @@
 using ZaldeLix.Versioning;
-using ZaldeLix.Extensions;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using ZaldeLix.Extensions;
 using ZaldeLix.Utility;
 
 /// <summary>

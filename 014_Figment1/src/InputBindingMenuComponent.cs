@@ -6,6 +6,7 @@ using System.Collections.ObjectModel;
 using ZaldeLix;
 using ZaldeLix.Persistence;
 using ZaldeLix.Utility;
+using Figment;
 
 /// <summary>
 /// Menu entry that rebinds one named game action, saves every binding of the set through its config

@@ -1,9 +1,9 @@
-using ZaldeLix.Extensions;
 using ZaldeLix.Identifiable;
 using ZaldeLix.State;
 using ZaldeLix.Utility;
 using UnityEngine;
 using UnityEngine.Serialization;
+using Figment;
 
 /// <summary>
 /// One selectable hint state; the owning component picks an entry by elementIndex.

@@ -4,6 +4,8 @@ using System.Linq;
 using ZaldeLix.State;
 using ZaldeLix.Utility;
 using UnityEngine;
+using ZaldeLix.Identifiable;
+using Figment;
 
 /// <summary>
 /// Scene object the player can use or hand items to. Hints come from inspector fields or, in

@@ -1,6 +1,7 @@
 using ZaldeLix.Utility;
 using TMPro;
 using UnityEngine;
+using Figment;
 
 /// <summary>
 /// Shows the nearest interactable's localized title and fades the hint in or out through the

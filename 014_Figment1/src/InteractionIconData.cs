@@ -1,4 +1,5 @@
 using UnityEngine;
+using Figment;
 
 [CreateAssetMenu(fileName = "New IteractionIconData", menuName = "Figment/InteracationIconData")]
 public class InteractionIconData : ScriptableObject

@@ -1,4 +1,5 @@
 using UnityEngine;
+using ZaldeLix.Audio;
 
 /// <summary>
 /// Plays the load-screen music for the destination world and applies a mixer snapshot while loading

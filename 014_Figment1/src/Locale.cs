@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Text;
 using System;
+using Figment;
 
 /// <summary>
 /// Flat table of entries indexed by language * idCount + id, one slot per ID per language.

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Figment;
 
 /// <summary>
 /// Wraps a term key as a string, so serialized fields survive enum reordering; null is treated as

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Figment;
 
 public static class LocalizationIdUtility
 {

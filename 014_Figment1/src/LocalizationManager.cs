@@ -6,6 +6,7 @@ using I2.Loc;
 using ZaldeLix.Async;
 using ZaldeLix.Utility;
 using System;
+using Figment;
 
 /// <summary>
 /// Front end over I2 Localization for string terms, and over Locale for ID-based bools, textures

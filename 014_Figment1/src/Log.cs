@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using ZaldeLix.Identifiable;
-using ZaldeLix.Math;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

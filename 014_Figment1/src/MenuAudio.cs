@@ -1,4 +1,5 @@
 using UnityEngine;
+using ZaldeLix.Audio;
 
 public sealed class MenuAudio : MonoBehaviour {
     public enum SnapshotState {

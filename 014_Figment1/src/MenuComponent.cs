@@ -4,13 +4,13 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
-using TInterpolators;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using TMPro;
 using ZaldeLix.Identifiable;
+using Figment;
 
 /// <summary>
 /// The basic component for every button on the screen.

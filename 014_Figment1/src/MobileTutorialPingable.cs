@@ -46,7 +46,7 @@ public class MobileTutorialPingable : ErrorLessStateBehaviour
 
     void OnInventoryStateChanged(InventoryUpdateState state)
     {
-        if (state == InventoryUpdateState.Open)
+        if (state == InventoryUpdateState.Opened)
         {
             OnInventoryOpened.Invoke(this, true, default);
         }

@@ -2,6 +2,7 @@ using System;
 using ZaldeLix.State;
 using ZaldeLix.Utility;
 using UnityEngine;
+using Figment;
 
 /// <summary>
 /// Holds the current objective text and progress, which only ever advance, and saves and restores

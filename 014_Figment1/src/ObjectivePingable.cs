@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.Serialization;
 using ZaldeLix.Identifiable;
 using ZaldeLix.State;
+using Figment;
 
 /// <summary>
 ///     A <see cref="PingableStateBehaviour" /> that sets an objective when pinged.

@@ -5,6 +5,7 @@ using System.Collections;
 using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
+using ZaldeLix.Audio;
 
 /// <summary>
 /// The class used in a singleton to handle a photo booth interface, where the user can send screencaps. Use with NativeShare in ZaldeLix.

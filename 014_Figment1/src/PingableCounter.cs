@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using ZaldeLix.Identifiable;
-using ZaldeLix.Internal;
 using ZaldeLix.State;
 using UnityEngine;
 using UnityEngine.Serialization;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ZaldeLix.Identifiable;
-using ZaldeLix.Internal;
 using ZaldeLix.State;
 using LinqExtensions;
 using UnityEngine;

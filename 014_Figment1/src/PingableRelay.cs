@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using ZaldeLix.State;
 using UnityEngine;
+using ZaldeLix.Identifiable;
 
 /// <summary>
 /// Forwards a ping to its targets when pinged with None, unless transmit has been turned off by a

@@ -154,14 +154,14 @@ public sealed class PlanetaryGears : ErrorLessStateBehaviour
         }
     }
 
-    private Axis VectorToAxis
+    private ZaldeLix.Axis VectorToAxis
     {
         get
         {
             float magnitude = 0;
             // Picks the component with the largest absolute value; on a tie the first one wins,
             // and a zero vector gives X.
-            Axis axis = Axis.X;
+            ZaldeLix.Axis axis = ZaldeLix.Axis.LocalXAxis;
             for (int c = 0; c < 3; c++)
             {
                 float curMagnitude = Mathf.Abs(localRotationAxis[c]);
@@ -171,13 +171,13 @@ public sealed class PlanetaryGears : ErrorLessStateBehaviour
                     switch (c)
                     {
                         case 0:
-                            axis = Axis.X;
+                            axis = ZaldeLix.Axis.LocalXAxis;
                             break;
                         case 1:
-                            axis = Axis.Y;
+                            axis = ZaldeLix.Axis.LocalYAxis;
                             break;
                         case 2:
-                            axis = Axis.Z;
+                            axis = ZaldeLix.Axis.LocalZAxis;
                             break;
                     }
                 }

@@ -7,6 +7,7 @@ using LinqExtensions;
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using ZaldeLix.Audio;
 
 /// <summary>
 /// Holds health, maximum health and XP, handles hits, regeneration, death and reload, and saves XP,

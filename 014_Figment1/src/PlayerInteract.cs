@@ -4,6 +4,7 @@ using ZaldeLix.Identifiable;
 using ZaldeLix.Utility;
 using InControl;
 using UnityEngine;
+using Figment;
 
 /// <summary>
 /// Drives the interaction flow Idle, WalkingToObject, RotatingToObject, PreInteract, PostUse,

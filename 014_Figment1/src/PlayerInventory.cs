@@ -6,6 +6,7 @@ using ZaldeLix.State;
 using ZaldeLix.Utility;
 using InControl;
 using UnityEngine;
+using ZaldeLix.Audio;
 
 /// <summary>
 /// Pausing inventory: opening pauses the game and pushes an audio snapshot, closing undoes both.

@@ -1,4 +1,5 @@
 using UnityEngine;
+using ZaldeLix.Identifiable;
 
 public sealed class PlayerInventoryActionSnapshotOverridePingable : PingableStateBehaviour
 {

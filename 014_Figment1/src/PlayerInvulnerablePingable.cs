@@ -1,3 +1,5 @@
+using ZaldeLix.Identifiable;
+
 public sealed class PlayerInvulnerablePingable : PingableStateBehaviour
 {
     public override ZaldeLix.Identifiable.IIdentifiableStateType StateBehaviourType { get { return ZaldeLix.State.StateIds.EntityType.Basic; } }

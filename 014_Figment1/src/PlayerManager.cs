@@ -1,4 +1,3 @@
-using ZaldeLix.Animator;
 using ZaldeLix.Identifiable;
 using ZaldeLix.Utility;
 using ZaldeLix.State;

@@ -2,6 +2,7 @@ using System;
 using ZaldeLix.Utility;
 using UnityEngine;
 using UnityEngine.AI;
+using ZaldeLix.Audio;
 
 [SelectionBase, RequireComponent(typeof(CharacterController))]
 public sealed class PlayerMovement : MonoBehaviour

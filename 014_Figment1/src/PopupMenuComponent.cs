@@ -6,6 +6,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Events;
 using UnityEngine.UI;
+using Figment;
 
 /// <summary>
 /// Modal yes/no popup; only one request can be open at a time, and later requests are refused until

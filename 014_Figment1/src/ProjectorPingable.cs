@@ -1,6 +1,7 @@
 using ZaldeLix.State;
 using ZaldeLix.Utility;
 using UnityEngine;
+using ZaldeLix.Identifiable;
 
 /// <summary>
 /// Grows the projector's orthographic size from startSize to its authored size when shown, and

@@ -2,6 +2,7 @@ using System.Threading.Tasks;
 using ZaldeLix.Assets;
 using ZaldeLix.Utility;
 using UnityEngine;
+using Figment.IAP;
 
 public class PurchaseFullGameScreen : MonoBehaviour
 {

@@ -1,4 +1,3 @@
-using PopupMenu;
 using UnityEngine;
 
 public class PurchaseScreenExitButton : MonoBehaviour

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Figment.IAP;
 
 public class PurchasingButtons : MonoBehaviour
 {

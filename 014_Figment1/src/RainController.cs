@@ -37,10 +37,10 @@ public class RainController : MonoBehaviour
     }
     private void Update()
     {
-        if (VariableManager.Get(cs.Variable.W03_RainState) != currentState)
+        if (VariableManager.Get(Variable.W03_RainState) != currentState)
         {
-            SetRainState(rainStates[GetStateIndex(VariableManager.Get(cs.Variable.W03_RainState))]);
-            currentState = VariableManager.Get(cs.Variable.W03_RainState);
+            SetRainState(rainStates[GetStateIndex(VariableManager.Get(Variable.W03_RainState))]);
+            currentState = VariableManager.Get(Variable.W03_RainState);
         }
     }
 

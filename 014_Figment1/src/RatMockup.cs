@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.AI;
 using ZaldeLix;
 using ZaldeLix.Utility;
-using ZaldeLix.UI;
 
 /// <summary>
 /// Enemy state machine driven from FixedUpdate: check for state changes, refresh the navmesh

@@ -1,5 +1,4 @@
 using UnityEngine;
-using ZaldeLix.UI;
 
 public sealed class RatSmudge : MonoBehaviour
 {

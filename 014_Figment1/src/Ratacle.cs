@@ -5,6 +5,7 @@ using ZaldeLix.Utility;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using ZaldeLix.Audio;
 
 #pragma warning disable CS0618 // disable warning about deprecated audio controller
 

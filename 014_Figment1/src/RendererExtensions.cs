@@ -1,4 +1,3 @@
-using ZaldeLix.Extensions;
 using UnityEngine;
 
 public static class RendererExtensions

@@ -1,5 +1,6 @@
 using ZaldeLix.State;
 using UnityEngine;
+using ZaldeLix.Identifiable;
 
 /// <summary>
 /// Shows or hides this object's renderers, and optionally blob shadows and projectors, in one step.

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using ZaldeLix.State;
 using UnityEngine;
+using ZaldeLix.Identifiable;
 
 /// <summary>
 /// Same as RendererPingable, but acts on the listed renderers; an empty list uses this object's own

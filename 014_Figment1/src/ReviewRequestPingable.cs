@@ -3,7 +3,6 @@ using ZaldeLix.Assets;
 using ZaldeLix.Identifiable;
 using ZaldeLix.Persistence;
 using ZaldeLix.State;
-using SafeAction;
 using UnityEngine;
 
 public class ReviewRequestPingable : PingableStateBehaviour

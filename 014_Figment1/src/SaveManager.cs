@@ -11,6 +11,7 @@ using ZaldeLix.Persistence;
 using ZaldeLix.State;
 using ZaldeLix.Utility;
 using UnityEngine;
+using ZaldeLix.Audio;
 
 /// <summary>
 /// Saves ChunkData (SaveChunks).

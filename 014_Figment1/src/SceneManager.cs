@@ -7,11 +7,11 @@ using UnityEngine.SceneManagement;
 using ZaldeLix.State;
 using ZaldeLix.Assets;
 using System.Collections;
-using ManagerManagement;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using ZaldeLix.Async;
 using LinqExtensions;
+using Figment;
 
 /// <summary>
 /// Provides methods for starting scene transitions. This is the only object in

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.Serialization;
 using UnityEngine.UI;
+using ZaldeLix.Audio;
 
 /// <summary>
 /// Drives a full-screen image's alpha from t, where 0 is visible and 1 is black. It also applies

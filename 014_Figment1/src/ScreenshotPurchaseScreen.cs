@@ -3,6 +3,7 @@ using ZaldeLix.Utility;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
+using Figment.IAP;
 
 public sealed class ScreenshotPurchaseScreen : PurchaseScreen
 {

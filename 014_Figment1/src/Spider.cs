@@ -3,11 +3,10 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.AI;
 using UnityEngine.Serialization;
-using ZaldeLix.Extension;
 using ZaldeLix.Identifiable;
 using ZaldeLix.Utility;
-using ZaldeLix.Utility.AssetTypes;
 using ZaldeLix.State;
+using ZaldeLix.Audio;
 
 [SelectionBase]
 [RequireComponent(typeof(NavMeshAgent))]

@@ -1,7 +1,6 @@
 using System;
 
 using ZaldeLix;
-using ZaldeLix.SceneManagement;
 using ZaldeLix.State;
 using ZaldeLix.Utility;
 

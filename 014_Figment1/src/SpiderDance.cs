@@ -2,6 +2,7 @@ using ZaldeLix;
 using ZaldeLix.Identifiable;
 
 using UnityEngine;
+using ZaldeLix.Audio;
 
 public sealed class SpiderDance : MonoBehaviour
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using ZaldeLix.Utility;
-using ZaldeLix.Attribute;
 using ZaldeLix.State;
 
 [DisallowMultipleComponent]

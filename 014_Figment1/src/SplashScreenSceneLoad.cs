@@ -1,7 +1,5 @@
 using System;
-using Versioning.API;
 using ZaldeLix.Async;
-using ZaldeLix.Storage;
 using ZaldeLix.Utility;
 using UnityEngine.SceneManagement;
 using SceneManager = SceneManager;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using ZaldeLix.Identifiable;
 using ZaldeLix.State;
-using BrivonoLogging;
 
 /// <summary>
 /// Track split that routes the train onto the left or right path when it arrives forward at either

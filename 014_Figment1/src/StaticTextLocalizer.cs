@@ -2,6 +2,7 @@ using TMPro;
 using UnityEngine;
 using ZaldeLix;
 using UnityEngine.Serialization;
+using Figment;
 
 public sealed class StaticTextLocalizer : MonoBehaviour {
 	

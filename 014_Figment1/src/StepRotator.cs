@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using ZaldeLix.Identifiable;
 using ZaldeLix.State;
 using ZaldeLix.Utility;
-using ZaldeLix.Utility.Interpolators;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Clock = ZaldeLix.Utility.Clock;

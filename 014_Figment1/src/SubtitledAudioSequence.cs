@@ -1,4 +1,5 @@
 using UnityEngine;
+using ZaldeLix.Audio;
 
 /// <summary>
 /// Plays the clips of clipSequence back to back with no gaps, by alternating between two

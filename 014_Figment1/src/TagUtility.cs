@@ -1,5 +1,4 @@
 using System;
-using ZaldeLix.Extensions;
 using UnityEngine;
 
 public static class TagUtility

@@ -5,6 +5,7 @@ using ZaldeLix.Utility;
 using LinqExtensions;
 using UnityEngine;
 using UnityEngine.Serialization;
+using ZaldeLix.Identifiable;
 
 /// <summary>
 /// Object that throws bombs that fall to the ground and explode immediately on impact

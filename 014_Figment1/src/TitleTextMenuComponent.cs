@@ -1,5 +1,6 @@
 using TMPro;
 using UnityEngine;
+using Figment;
 
 public sealed class TitleTextMenuComponent : MonoBehaviour
 {

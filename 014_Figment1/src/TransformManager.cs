@@ -1,4 +1,3 @@
-using Hierarchy;
 using System;
 using UnityEngine;
 

@@ -5,6 +5,7 @@ using ZaldeLix;
 using ZaldeLix.Identifiable;
 using ZaldeLix.Utility;
 using ZaldeLix.State;
+using System.Linq;
 
 public sealed class TransformPingable : PingableStateBehaviour
 {

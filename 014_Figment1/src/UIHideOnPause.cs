@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using ZaldeLix.Utility;
 using ZaldeLix.Identifiable;
-using ZaldeLix.Utility.Extensions;
 
 public sealed class UIHideOnPause : MonoBehaviour
 {

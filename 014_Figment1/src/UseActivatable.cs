@@ -1,5 +1,4 @@
 using UnityEngine;
-using InputSystemExtension.State;
 using ZaldeLix;
 using ZaldeLix.Identifiable;
 using ZaldeLix.State;

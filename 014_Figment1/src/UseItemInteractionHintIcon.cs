@@ -1,6 +1,5 @@
 using ZaldeLix;
 using ZaldeLix.Utility;
-using PuzzleSystem;
 using UnityEngine;
 
 /// <summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using ZaldeLix;
 using ZaldeLix.Utility;
+using System.Linq;
 
 
 /// <summary>

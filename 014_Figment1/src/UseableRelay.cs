@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Serialization;
 using ZaldeLix;
+using System.Linq;
 
 
 /// <summary>

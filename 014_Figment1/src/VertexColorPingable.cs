@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using ZaldeLix.State;
 using ZaldeLix.Utility;
-using ZaldeLix.Pingable;
+using ZaldeLix.Identifiable;
 
 /// <summary>
 /// Fades a mesh's vertex colours between their origin colours and the masked target colour when

@@ -1,5 +1,4 @@
 using ZaldeLix.Identifiable;
-using ZaldeLix.Pingable;
 using ZaldeLix.State;
 using ZaldeLix.Utility;
 using UnityEngine;

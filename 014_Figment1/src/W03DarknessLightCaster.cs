@@ -1,4 +1,3 @@
-using ZaldeLix.Extensions;
 using ZaldeLix.Rendering;
 using UnityEngine;
 

@@ -3,6 +3,7 @@ namespace ZaldeLix.Process
     using System.Diagnostics;
     using System.Text;
     using UnityEngine;
+    using Debug = UnityEngine.Debug;
 
     /// <summary>
     /// Utility class for running command-line applications.

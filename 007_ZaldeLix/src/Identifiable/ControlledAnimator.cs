@@ -1,4 +1,3 @@
-using ZaldeLix.Logging;
 using ZaldeLix.State;
 using ZaldeLix.Utility;
 using ZaldeLix.Utility.EnumeratorExtensions;

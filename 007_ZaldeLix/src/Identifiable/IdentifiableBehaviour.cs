@@ -1,5 +1,3 @@
-using ZaldeLix.Id;
-using ZaldeLix.Observable;
 using System.Text;
 using UnityEngine;
 

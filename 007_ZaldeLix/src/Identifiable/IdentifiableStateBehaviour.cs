@@ -1,6 +1,5 @@
 using ZaldeLix.State;
 using UnityEngine;
-using ZaldeLix.Id;
 using ZaldeLix.LegacyManagers;
 
 namespace ZaldeLix.Identifiable

@@ -107,7 +107,7 @@ namespace ZaldeLix.LegacyManagers
 		/// </summary>
 		public static void EnsureExistence()
 		{
-			if(instance != null)
+			if(AudioManager.instance != null)
 				return;
 
 			// This local shadows the static field; the static is assigned explicitly below.

@@ -50,7 +50,7 @@ namespace ZaldeLix.LegacyManagers
 
         private static void EnsureExistence()
         {
-            if(instance != null)
+            if(IdentifiableManager.instance != null)
                 return;
 
             var instance = FindObjectOfType<IdentifiableManager>();

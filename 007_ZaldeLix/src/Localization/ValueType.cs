@@ -2,10 +2,11 @@ using System;
 namespace ZaldeLix.Localization
 {
     /// <summary>
-    /// Kinds of localized values; only text exists.
+    /// Kinds of localized values.
     /// </summary>
     public enum ValueType
     {
         Text,
+        Bool,
     }
 }

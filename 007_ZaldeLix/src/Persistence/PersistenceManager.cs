@@ -1,6 +1,5 @@
 using ZaldeLix.Async;
 using ZaldeLix.LegacyManagers;
-using ZaldeLix.Pooling;
 using ZaldeLix.ProjectSettings;
 using ZaldeLix.Versioning;
 using System;

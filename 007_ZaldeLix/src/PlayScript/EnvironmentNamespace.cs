@@ -149,9 +149,17 @@ namespace ZaldeLix.PlayScript
         private static IEnumerable<NamespacedMember> GetMembers()
         {
             var assemblies = System.AppDomain.CurrentDomain.GetAssemblies();
+            var ownAssembly = typeof(EnvironmentMemberAttribute).Assembly;
 
             foreach (var assembly in assemblies)
             {
+                // Only this assembly and those referencing it can tag members, so no other
+                // assembly's attributes have to load.
+                if (assembly != ownAssembly && !System.Array.Exists(assembly.GetReferencedAssemblies(), name => name.FullName == ownAssembly.FullName))
+                {
+                    continue;
+                }
+
                 // GetTypes throws ReflectionTypeLoadException if any type in an assembly fails to
                 // load.
                 foreach (var type in assembly.GetTypes())

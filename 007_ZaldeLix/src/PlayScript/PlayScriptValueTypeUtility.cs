@@ -31,7 +31,7 @@ namespace ZaldeLix.PlayScript
         /// Exact vector matches are tested first. Later checks use assignability in Bool, Int,
         /// Float order.
         /// </summary>
-        public static PlayScriptValueType GetAssigneeType(Type assigner)
+        public static PlayScriptValueType GetAssigneeType(this Type assigner)
         {
             if (typeof(Vector2) == assigner)
                 return PlayScriptValueType.Vector2;
@@ -60,7 +60,7 @@ namespace ZaldeLix.PlayScript
         /// Chooses the value kind to produce for a target type. Float is tested before Int, so a
         /// target accepting both gets Float.
         /// </summary>
-        public static PlayScriptValueType GetAssignerType(Type assignee)
+        public static PlayScriptValueType GetAssignerType(this Type assignee)
         {
             if (assignee == typeof(Vector4))
                 return PlayScriptValueType.Vector4;
@@ -141,7 +141,7 @@ namespace ZaldeLix.PlayScript
         /// Equal types pass through unchanged. Int mixed with Float widens to Float, and any other
         /// mix gives None, which every operator rejects.
         /// </summary>
-        public static PlayScriptValueType Combine(PlayScriptValueType a, PlayScriptValueType b)
+        public static PlayScriptValueType Combine(this PlayScriptValueType a, PlayScriptValueType b)
         {
             if (a == b)
                 return a;

@@ -12,6 +12,7 @@ namespace ZaldeLix.Reference
         Material,
         GameObject,
         Object,
+        UnknownObject,
     }
 
     public interface IReference

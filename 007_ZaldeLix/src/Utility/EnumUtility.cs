@@ -18,7 +18,7 @@ namespace ZaldeLix.Utility
 			return Enum.IsDefined(typeof(T), value);
 		}
 
-		public static T GetNearestValid<T>(T value) where T : struct, IConvertible
+		public static T GetNearestValid<T>(this T value) where T : struct, IConvertible
 		{
 			if (!typeof(T).IsEnum)
 			{
@@ -66,7 +66,7 @@ namespace ZaldeLix.Utility
 			return mask;
 		}
 
-		public static bool TryParse<T>(String value, out T enumValue) where T : struct, IConvertible
+		public static bool TryParse<T>(this String value, out T enumValue) where T : struct, IConvertible
 		{
 			enumValue = default;
 

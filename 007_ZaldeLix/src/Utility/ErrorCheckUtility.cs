@@ -66,7 +66,7 @@ namespace ZaldeLix.Utility
 		/// <summary>
 		/// Starts from a null builder, so the result is null when every selected value is unique.
 		/// </summary>
-		public static StringBuilder AddToBuilderUnique<T, U>(IEnumerable<T> elements, Func<T, U> selector)
+		public static StringBuilder AddToBuilderUnique<T, U>(this IEnumerable<T> elements, Func<T, U> selector)
 		{
 			return AddToBuilderUnique(null, elements, selector);
 		}
@@ -118,7 +118,7 @@ namespace ZaldeLix.Utility
 		#endregion
 
 		#region Not Null
-		public static StringBuilder AddToBuilderNotNull<T>(StringBuilder builder, T value, string name = null)
+		public static StringBuilder AddToBuilderNotNull<T>(this StringBuilder builder, T value, string name = null)
 		{
 			if (IsNull(value))
 			{
@@ -134,7 +134,7 @@ namespace ZaldeLix.Utility
 		}
 		#endregion
 
-		public static StringBuilder AddToBuilder(StringBuilder builder, StringBuilder value)
+		public static StringBuilder AddToBuilder(this StringBuilder builder, StringBuilder value)
 		{
 			if (value != null && value.Length > 0)
 			{
@@ -147,7 +147,7 @@ namespace ZaldeLix.Utility
 			}
 			return builder;
 		}
-		public static StringBuilder AddToBuilderNotNullOrEmpty(StringBuilder builder, string value, string name)
+		public static StringBuilder AddToBuilderNotNullOrEmpty(this StringBuilder builder, string value, string name)
 		{
 			// IsNullOrWhiteSpace is called as an extension, so a null value reaches it without a
 			// dereference and fails the check.
@@ -155,7 +155,7 @@ namespace ZaldeLix.Utility
 				builder = AddToBuilderFormat(builder, NOT_EMPTY, name);
 			return builder;
 		}
-		public static StringBuilder AddToBuilder<T>(StringBuilder builder, T errorCheck) where T : IErrorCheck
+		public static StringBuilder AddToBuilder<T>(this StringBuilder builder, T errorCheck) where T : IErrorCheck
 		{
 			builder = AddToBuilderNotNull(builder, errorCheck);
 			// A missing check object is reported once by the not-null step and is not asked to
@@ -178,7 +178,7 @@ namespace ZaldeLix.Utility
 			builder = AddToBuilder(builder, subBuilder);
 			return builder;
 		}
-		public static StringBuilder AddToBuilderEnum<T>(StringBuilder builder, T value) where T : struct, IConvertible
+		public static StringBuilder AddToBuilderEnum<T>(this StringBuilder builder, T value) where T : struct, IConvertible
 		{
 			if (typeof(T).IsEnum && !EnumUtility.IsValid(value))
 				builder = AddToBuilderFormat(builder, INVALID_TYPE_FORMAT, ToDisplayName(typeof(T)));
@@ -227,13 +227,13 @@ namespace ZaldeLix.Utility
 				builder = AddToBuilderFormat(builder, MUST_BE_POSITIVE_FORMAT, name);
 			return builder;
 		}
-		public static StringBuilder AddToBuilderPositive(StringBuilder builder, float value, string name)
+		public static StringBuilder AddToBuilderPositive(this StringBuilder builder, float value, string name)
 		{
 			if (!MathUtility.IsPositive(value))
 				builder = AddToBuilderFormat(builder, MUST_BE_POSITIVE_FORMAT, name);
 			return builder;
 		}
-		public static StringBuilder AddToBuilderFormat(StringBuilder builder, string format, params object[] args)
+		public static StringBuilder AddToBuilderFormat(this StringBuilder builder, string format, params object[] args)
 		{
 			if (builder == null)
 				builder = new StringBuilder();

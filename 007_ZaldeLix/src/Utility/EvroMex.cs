@@ -13,7 +13,7 @@ namespace ZaldeLix.Utility
 		[Serializable]
 		private struct KeyValueContainer<T, U>
 		{
-			public KeyValue<T, U>[ ] Content { get; }
+			public KeyValue<T, U>[ ] Content;
 			public KeyValueContainer( KeyValue<T, U>[ ] content )
 			{
 				Content = content;

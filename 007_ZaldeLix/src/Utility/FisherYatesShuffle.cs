@@ -41,7 +41,7 @@ namespace ZaldeLix.Utility
 		{
 			if (randomInstance == null) 
 				return UnityEngine.Random.Range(min, max + 1);
-			return randomInstance.Range(min, max);
+			return randomInstance.Range(min, max + 1);
 		}
 	}
 }

@@ -60,7 +60,7 @@ namespace ZaldeLix.Utility
         }
 
         public static FrameValue operator -(int a, FrameValue b) {
-            return b - a;
+            return new FrameValue(a - b.Value);
         }
     }
 }

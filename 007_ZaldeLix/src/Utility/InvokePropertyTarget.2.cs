@@ -81,4 +81,9 @@ namespace ZaldeLix.Utility
     public class InvokeVector3PropertyTarget : InvokePropertyTarget<UnityEngine.Vector3>
     {
     }
+
+    [Serializable]
+    public class InvokeVector4PropertyTarget : InvokePropertyTarget<UnityEngine.Vector4>
+    {
+    }
 }

@@ -15,7 +15,7 @@ namespace ZaldeLix.Utility
 			return Mathf.Abs(b - a) <= (double) tolerance;
 		}
 
-		public static float InverseLerp(double a, double b, double value)
+		public static float InverseLerp(this double a, double b, double value)
 		{
 			// Equal endpoints return 0 rather than dividing by zero; the result is clamped to [0,
 			// 1].
@@ -32,7 +32,7 @@ namespace ZaldeLix.Utility
 			return d > 180.0f ? ANGLE_360 - d : d;
 		}
 
-		public static float SignedDeltaAngle(float a, float b)
+		public static float SignedDeltaAngle(this float a, float b)
 		{
 			// Signed shortest turn from a to b in [-180, 180). Example: a = 350, b = 10 gives
 			// Repeat(200, 360) - 180 = 20.
@@ -204,7 +204,7 @@ namespace ZaldeLix.Utility
 			return Mathf.Clamp(Safe(value), Safe(minimum), Safe(maximum));
 		}
 
-		public static float ClampPositiveOrZero(float value)
+		public static float ClampPositiveOrZero(this float value)
 		{
 			return Mathf.Clamp(Safe(value), 0f, Mathf.Infinity);
 		}
@@ -213,7 +213,7 @@ namespace ZaldeLix.Utility
 			return Mathf.Max(value, 0);
 		}
 
-		public static float Clamp01(float value)
+		public static float Clamp01(this float value)
 		{
 			return Mathf.Clamp01(Safe(value));
 		}

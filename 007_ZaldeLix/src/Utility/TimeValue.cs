@@ -116,7 +116,7 @@ namespace ZaldeLix.Utility
 
         public static TimeValue operator -(float a, TimeValue b)
         {
-            return b - a;
+            return new TimeValue(a - b.Value, b.Clock);
         }
     }
 }

@@ -38,12 +38,12 @@ namespace ZaldeLix.Utility
 
         public static Quaternion LocalToWorld(this Transform transform, Quaternion rotation)
         {
-            return Quaternion.Inverse(transform.rotation) * rotation;
+            return transform.rotation * rotation;
         }
 
         public static Quaternion WorldToLocal(this Transform transform, Quaternion rotation)
         {
-            return transform.rotation * rotation;
+            return Quaternion.Inverse(transform.rotation) * rotation;
         }
 
         #endregion

@@ -13,7 +13,7 @@ namespace ZaldeLix.Utility
             return new Quaternion(value.x, value.y, value.z, value.w);
         }
 
-        public static Vector4 ToVector4(Quaternion value)
+        public static Vector4 ToVector4(this Quaternion value)
         {
             return new Vector4(value.x, value.y, value.z, value.w);
         }
@@ -24,7 +24,7 @@ namespace ZaldeLix.Utility
             return new Rect(value.x, value.y, value.z, value.w);
         }
 
-        public static Vector4 ToVector4(Rect rect)
+        public static Vector4 ToVector4(this Rect rect)
         {
             return new Vector4(rect.xMin, rect.yMin, rect.width, rect.height);
         }

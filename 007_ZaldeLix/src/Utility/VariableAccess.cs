@@ -5,6 +5,7 @@ namespace ZaldeLix.Utility
 	[Flags]
 	public enum VariableAccess
 	{
+		None = 0,
 		/// <summary>
 		/// Flags, so ReadWrite holds both bits and passes both CanRead and CanWrite.
 		/// </summary>

@@ -1,6 +1,7 @@
 using System;
 using ZaldeLix.Utility;
 using UnityEngine;
+using ZaldeLix.Audio;
 
 namespace GameSense
 {

@@ -47,6 +47,13 @@ namespace ZaldeLix.Utility.PlayScript
 						target = target,
 					});
 
+				case PlayScriptValueType.Vector4:
+					return new EnvironmentMemberInvokeVector4 (new InvokeVector4PropertyTarget ()
+					{
+						invokable = invokable,
+						target = target,
+					});
+
 				default:
 					throw new NotSupportedException (string.Format("EnvironmentMember does not support type {0}", returnType));
 			}

@@ -20,7 +20,7 @@ namespace Figment1._0
 
         protected Sprites.Animation idleAnimation;
 
-        public Microsoft.Xna.Framework.Graphics.Color Color;
+        public Microsoft.Xna.Framework.Color Color;
 
         /// <summary>
         /// Defines the number of the checkpoint

@@ -699,7 +699,7 @@ namespace Figment1._0
             //full version takes away the buy entry
             if (!Guide.IsTrialMode)
             {
-                if (selected.type == 4)
+                if (selected.type == 3)
                     selected = menuEntries.ElementAt(menuEntries.IndexOf(selected) - 1);
                 menuEntries.Remove(menubuy);
             }

@@ -18,6 +18,29 @@ namespace ZaldeLix.Platforms
 		
 		public Action Disconnected { get; set; }
 
+        // No Origin client runs beside the game: the calls below send nothing and no response
+        // callback comes.
+        public void Shutdown()
+        {
+            IsConnected = false;
+        }
+
+        public void GetAllGameInfo(int Timeout, ResponseCallbackT<GetAllGameInfoResponseT> Callback)
+        {
+        }
+
+        public void SetPresence(ulong UserId, PresenceT Presence, string RichPresence, string GamePresence, string SessionString, int Timeout, ResponseCallbackT<ErrorSuccessT> Callback)
+        {
+        }
+
+        public void QueryAchievements(ulong UserId, ulong PersonaId, bool All, string GameId, int Timeout, ResponseCallbackT<AchievementSetsT> Callback)
+        {
+        }
+
+        public void GrantAchievement(ulong UserId, ulong PersonaId, string AchievementId, string AchievementCode, int Progress, int Timeout, ResponseCallbackT<AchievementT> Callback)
+        {
+        }
+
         public class StartupInputT
         {
             public string ContentId { get; set; }

@@ -2,9 +2,8 @@ using ZaldeLix.PlayScript.Tokenizing;
 
 namespace ZaldeLix.PlayScript.Parsing.Grammar {
     /// <summary>
-    /// Addition and subtraction level. The chain nests to the right, so "a - b - c" is built as a -
-    /// (b - c) and evaluated that way, which gives a different result from left-to-right
-    /// subtraction.
+    /// Addition and subtraction level. The chain nests to the left, so "a - b - c" is built as
+    /// (a - b) - c.
     /// </summary>
     public class ArithmeticExpression : ASTNode {
         public ASTNode ArithmeticTerm { get; private set; }
@@ -152,28 +151,31 @@ namespace ZaldeLix.PlayScript.Parsing.Grammar {
             {
                 return false;
             }
-            ArithmeticExpression secondaryArithmeticExpression = null;
+            ASTNode left = arithmeticTerm;
+            ASTNode secondaryArithmeticExpression = null;
             Token @operator = default(Token);
-            // The right side is parsed recursively and must be present; "a +" throws instead of
-            // returning false.
-            if (tokens.IsCurrent(TokenType.Plus) || tokens.IsCurrent(TokenType.Minus))
+            // The right side must be present; "a +" throws instead of returning false. Each
+            // further operator takes the node built so far as its left operand.
+            while (tokens.IsCurrent(TokenType.Plus) || tokens.IsCurrent(TokenType.Minus))
             {
+                if (secondaryArithmeticExpression != null) { left = new ArithmeticExpression(left, secondaryArithmeticExpression, @operator); }
                 @operator = tokens.Accept();
-                secondaryArithmeticExpression = Parse(tokens);
+                secondaryArithmeticExpression = ZaldeLix.PlayScript.Parsing.Grammar.ArithmeticTerm.Parse(tokens);
             }
-            arithmeticExpression = new ArithmeticExpression(arithmeticTerm, secondaryArithmeticExpression, @operator);
+            arithmeticExpression = new ArithmeticExpression(left, secondaryArithmeticExpression, @operator);
             return true;
         }
 
         public static ArithmeticExpression Parse(TokenStream tokens)
         {
-            var term = ZaldeLix.PlayScript.Parsing.Grammar.ArithmeticTerm.Parse(tokens);
-            ArithmeticExpression secondaryArithmeticExpression = null;
+            ASTNode term = ZaldeLix.PlayScript.Parsing.Grammar.ArithmeticTerm.Parse(tokens);
+            ASTNode secondaryArithmeticExpression = null;
             Token @operator = default(Token);
-            if (tokens.IsCurrent(TokenType.Plus) || tokens.IsCurrent(TokenType.Minus))
+            while (tokens.IsCurrent(TokenType.Plus) || tokens.IsCurrent(TokenType.Minus))
             {
+                if (secondaryArithmeticExpression != null) { term = new ArithmeticExpression(term, secondaryArithmeticExpression, @operator); }
                 @operator = tokens.Accept();
-                secondaryArithmeticExpression = ArithmeticExpression.Parse(tokens);
+                secondaryArithmeticExpression = ZaldeLix.PlayScript.Parsing.Grammar.ArithmeticTerm.Parse(tokens);
             }
             return new ArithmeticExpression(term, secondaryArithmeticExpression, @operator);
         }

@@ -4,9 +4,8 @@ using ZaldeLix.PlayScript.Tokenizing;
 namespace ZaldeLix.PlayScript.Parsing.Grammar
 {
     /// <summary>
-    /// One precedence level for *, /, % and integer division. The right side is another
-    /// ArithmeticTerm, so "a / b / c" nests as a / (b / c): operators at this level group to the
-    /// right.
+    /// One precedence level for *, /, % and integer division. Operators at this level group to
+    /// the left, so "a / b / c" nests as (a / b) / c.
     /// </summary>
     public class ArithmeticTerm : ASTNode
     {
@@ -223,38 +222,41 @@ namespace ZaldeLix.PlayScript.Parsing.Grammar
                 return false;
             }
 
-            ArithmeticTerm secondaryArithmeticTerm = null;
+            ASTNode left = signedFactor;
+            ASTNode secondaryArithmeticTerm = null;
             Token @operator = default(Token);
             // Without an operator the node stays a bare wrapper with a null right side, which
             // Reduce later collapses to the factor.
-            if (
+            while (
                 tokens.IsCurrent(TokenType.Multiplication)
                 || tokens.IsCurrent(TokenType.Division)
                 || tokens.IsCurrent(TokenType.Modulo)
                 || tokens.IsCurrent(TokenType.IntegerDivision))
             {
+                if (secondaryArithmeticTerm != null) { left = new ArithmeticTerm(left, secondaryArithmeticTerm, @operator); }
                 @operator = tokens.Accept();
-                secondaryArithmeticTerm = Parse(tokens);
+                secondaryArithmeticTerm = ZaldeLix.PlayScript.Parsing.Grammar.SignedFactor.Parse(tokens);
             }
 
-            arithmeticTerm = new ArithmeticTerm(signedFactor, secondaryArithmeticTerm, @operator);
+            arithmeticTerm = new ArithmeticTerm(left, secondaryArithmeticTerm, @operator);
             return true;
 
         }
 
         public static ArithmeticTerm Parse(TokenStream tokens)
         {
-            SignedFactor signedFactor = ZaldeLix.PlayScript.Parsing.Grammar.SignedFactor.Parse(tokens);
-            ArithmeticTerm secondaryArithmeticTerm = null;
+            ASTNode signedFactor = ZaldeLix.PlayScript.Parsing.Grammar.SignedFactor.Parse(tokens);
+            ASTNode secondaryArithmeticTerm = null;
             Token @operator = default(Token);
-            if (
+            while (
                 tokens.IsCurrent(TokenType.Multiplication)
                 || tokens.IsCurrent(TokenType.Division)
                 || tokens.IsCurrent(TokenType.Modulo)
                 || tokens.IsCurrent(TokenType.IntegerDivision))
             {
+                if (secondaryArithmeticTerm != null) { signedFactor = new ArithmeticTerm(signedFactor, secondaryArithmeticTerm, @operator); }
                 @operator = tokens.Accept();
-                secondaryArithmeticTerm = Parse(tokens);
+                secondaryArithmeticTerm = ZaldeLix.PlayScript.Parsing.Grammar.SignedFactor.Parse(tokens);
             }
             return new ArithmeticTerm(signedFactor, secondaryArithmeticTerm, @operator);
         }

@@ -91,7 +91,7 @@ namespace ZaldeLix.PlayScript.Parsing.Grammar
             PlayScriptValueType secondaryEqualityExpressionType = SecondaryEqualityExpression.GetType(environment);
             // Operands only need a common type under Combine, not identical types. The error names
             // the left type as the expected one.
-            if (relationalExpressionType.Combine(secondaryEqualityExpressionType) == PlayScriptValueType.Unknown)
+            if (relationalExpressionType.Combine(secondaryEqualityExpressionType) == PlayScriptValueType.None)
             {
                 throw new UnexpectedTypeException("right operand", this, secondaryEqualityExpressionType, relationalExpressionType);
             }

@@ -132,10 +132,10 @@ namespace ZaldeLix.PlayScript.Parsing.Grammar
 
 			PlayScriptValueType thenType = this.ThenOrExpression.GetType(environment);
 			PlayScriptValueType elseType = this.ElseOrExpression.GetType(environment);
-			// Combine yields Unknown when the branch types do not fit together; the error names
+			// Combine yields None when the branch types do not fit together; the error names
 			// the then-type as the expected one.
 			PlayScriptValueType resultType = PlayScriptValueTypeUtility.Combine(thenType, elseType);
-			if (resultType == PlayScriptValueType.Unknown)
+			if (resultType == PlayScriptValueType.None)
 			{
 				throw new UnexpectedTypeException("else-expression", this, elseType, thenType);
 			}

@@ -1,5 +1,4 @@
 using ZaldeLix.PlayScript.Tokenizing;
-using ZaldeLix.Storage;
 
 namespace ZaldeLix.PlayScript.Parsing.Grammar
 {
@@ -136,16 +135,16 @@ namespace ZaldeLix.PlayScript.Parsing.Grammar
 		public static bool TryParse (TokenStream tokens, out RelationalExpression relationalExpression)
 		{
 			relationalExpression = null;
-			ArithmeticExpression primaryArithmeticExpression;
+			ShiftExpression primaryArithmeticExpression;
 
-			if (!ArithmeticExpression.TryParse (tokens, out primaryArithmeticExpression))
+			if (!ShiftExpression.TryParse (tokens, out primaryArithmeticExpression))
 			{
 				return false;
 			}
 
 			// Only one operator is taken, so "a < b < c" stops after "b" and leaves the second
 			// operator in the stream for the caller.
-			var secondaryArithmeticExpression = default(ArithmeticExpression);
+			var secondaryArithmeticExpression = default(ShiftExpression);
 			var @operator = default(Token);
 
 			if (tokens.IsCurrent (TokenType.LessThan)
@@ -156,7 +155,7 @@ namespace ZaldeLix.PlayScript.Parsing.Grammar
 				@operator = tokens.Accept ();
 				// Once an operator is consumed the right side is required, so a missing operand
 				// throws instead of returning false.
-				secondaryArithmeticExpression = ArithmeticExpression.Parse (tokens);
+				secondaryArithmeticExpression = ShiftExpression.Parse (tokens);
 			}
 
 			relationalExpression = new RelationalExpression (
@@ -169,8 +168,8 @@ namespace ZaldeLix.PlayScript.Parsing.Grammar
 
 		public static RelationalExpression Parse (TokenStream tokens)
 		{
-			var primaryArithmeticExpression = ArithmeticExpression.Parse (tokens);
-			var secondaryArithmeticExpression = default(ArithmeticExpression);
+			var primaryArithmeticExpression = ShiftExpression.Parse (tokens);
+			var secondaryArithmeticExpression = default(ShiftExpression);
 			var @operator = default(Token);
 
 			if (tokens.IsCurrent (TokenType.LessThan)
@@ -179,7 +178,7 @@ namespace ZaldeLix.PlayScript.Parsing.Grammar
 			    || tokens.IsCurrent (TokenType.GreatherThanOrEquals))
 			{
 				@operator = tokens.Accept ();
-				secondaryArithmeticExpression = ArithmeticExpression.Parse (tokens);
+				secondaryArithmeticExpression = ShiftExpression.Parse (tokens);
 			}
 
 			return new RelationalExpression (

@@ -87,9 +87,7 @@ namespace ZaldeLix.PlayScript.Parsing.Grammar
 				literal = new SimpleLiteral (tokens.Accept (), new PlayScriptValue (int.Parse (current.Value)));
 				return true;
 			case TokenType.FloatLiteral:
-				// float.Parse follows the current culture, so the decimal separator it expects
-				// depends on the machine's locale.
-				literal = new SimpleLiteral (tokens.Accept (), new PlayScriptValue (float.Parse (current.Value)));
+				literal = new SimpleLiteral (tokens.Accept (), new PlayScriptValue (float.Parse (current.Value, System.Globalization.CultureInfo.InvariantCulture)));
 				return true;
 			case TokenType.BooleanLiteral:
 				literal = new SimpleLiteral (tokens.Accept (), new PlayScriptValue (ParseBoolean (current.Value)));
@@ -113,7 +111,7 @@ namespace ZaldeLix.PlayScript.Parsing.Grammar
 			case TokenType.IntLiteral:
 				return new SimpleLiteral (tokens.Accept (), new PlayScriptValue (int.Parse (current.Value)));
 			case TokenType.FloatLiteral:
-				return new SimpleLiteral (tokens.Accept (), new PlayScriptValue (float.Parse (current.Value)));
+				return new SimpleLiteral (tokens.Accept (), new PlayScriptValue (float.Parse (current.Value, System.Globalization.CultureInfo.InvariantCulture)));
 			case TokenType.BooleanLiteral:
 				return new SimpleLiteral (tokens.Accept (), new PlayScriptValue (ParseBoolean (current.Value)));
 			default:

@@ -1,6 +1,5 @@
 using System;
 using ZaldeLix.PlayScript.Tokenizing;
-using ZaldeLix.Storage;
 
 namespace ZaldeLix.PlayScript.Parsing.Grammar
 {

@@ -1,5 +1,4 @@
 using ZaldeLix.PlayScript.Tokenizing;
-using ZaldeLix.Storage;
 using UnityEngine;
 
 namespace ZaldeLix.PlayScript.Parsing.Grammar

@@ -1,0 +1,6 @@
+public enum Axis
+{
+    XAxis,
+    YAxis,
+    ZAxis,
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// How a BehaviourTrigger reaches its target.
+/// </summary>
+public enum BehaviourTargetType
+{
+    Ping,
+    Activate,
+    Activatable,
+}

@@ -1,0 +1,7 @@
+public enum ColorCodes
+{
+    Red,
+    Green,
+    Blue,
+    Orange,
+}

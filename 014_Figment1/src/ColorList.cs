@@ -1,0 +1,7 @@
+public enum ColorList
+{
+    red,
+    green,
+    orange,
+    blue,
+}

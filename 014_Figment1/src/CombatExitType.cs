@@ -1,0 +1,8 @@
+/// <summary>
+/// How a combatant left combat.
+/// </summary>
+public enum CombatExitType
+{
+    Escape,
+    Victory,
+}

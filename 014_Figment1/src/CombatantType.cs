@@ -1,0 +1,6 @@
+public enum CombatantType
+{
+    Spider,
+    Rat,
+    Tentacle,
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// Creep animator parameters, found by name (see AnimatorParameterWrapper).
+/// </summary>
+public enum CreepAnimatorParameter
+{
+    IsVisible,
+    IsHurt,
+    LandedState,
+    GroundState,
+}

@@ -1,0 +1,7 @@
+namespace Figment
+{
+    public enum GameState
+    {
+        Playing,
+    }
+}

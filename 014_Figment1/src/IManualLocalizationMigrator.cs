@@ -1,0 +1,7 @@
+/// <summary>
+/// Copies older localization ids into Localization fields on request.
+/// </summary>
+public interface IManualLocalizationMigrator
+{
+    void MigrateLocalization();
+}

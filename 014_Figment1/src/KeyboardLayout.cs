@@ -1,0 +1,6 @@
+public enum KeyboardLayout
+{
+    Qwerty,
+    Azerty,
+    Dvorak,
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Player animator parameters used by grid movers.
+/// </summary>
+public enum PlayerParameter
+{
+    UsingGridMover,
+    PrimaryUseHeld,
+}

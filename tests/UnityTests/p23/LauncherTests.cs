@@ -1,0 +1,151 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Threading.Tasks;
+using Brivono.Launcher;
+using UnityEngine;
+using Xunit;
+
+namespace UnityTests.P23
+{
+    // The host's side of the launcher, found by LauncherModel.FindBridge, until the game's own bridge is in the build.
+    public class TestLauncherBridge : ILauncherBridge
+    {
+        public static string Server;
+        public static int Returns, Hooks;
+        public static bool Enabled = true;
+        public void ReturnToGame() => Returns++;
+        public HashSet<string> Tags { get; } = new HashSet<string> { "figment" };
+        public CultureInfo Language => CultureInfo.GetCultureInfo("de");
+        public string ServerPath => Server;
+        public AudioVolumes AudioVolumes => default;
+        public ILinkParser LinkParser => null;
+        public bool IsLauncherEnabled => Enabled;
+        public event Action ActivateNews { add => Hooks++; remove { } }
+        public event Action<InputNavigation> Navigate { add { } remove { } }
+        public Task<ILauncherBridge> Initialize() => Task.FromResult<ILauncherBridge>(this);
+    }
+
+    [Collection("p23 player loop")]
+    public class LauncherTests
+    {
+        static FileServer Serve()
+        {
+            var s = new FileServer();
+            s.Write("v2/content.yml", "games: [other, figment]\nassets:\n  localizations-path: text/loc.csv\n  icons:\n    video: icons/video.png\n");
+            s.Write("v2/text/loc.csv", "key,en,de\r\nfig-header,Figment,Figment DE\r\nfig-body,\"A game, with \"\"news\"\"\",\r\nnews-1,Trailer,Vorschau\r\n");
+            s.Write("v2/icons/video.png", FileServer.Png(4, 4));
+            s.Write("v2/figment/content.yml", "- tag: demo\n  thumbnail: demo.png\n- tag: figment\n  color: '#FF8800'\n  thumbnail: thumb.png\n  logo: logo.png\n  background: bg.png\n  text: [fig-header, fig-body]\n  children: [news/b, news/a]\n");
+            s.Write("v2/other/content.yml", "- thumbnail: thumb.png\n  text: []\n  children: []\n");
+            s.Write("v2/news/a/content.yml", "- thumbnail: t.png\n  text: [news-1]\n  link: clip.mp4\n");
+            s.Write("v2/news/b/content.yml", "- thumbnail: t.png\n  text: [news-1]\n");
+            foreach (var p in new[] { "figment/thumb.png", "figment/logo.png", "figment/bg.png", "news/a/t.png", "news/b/t.png" })
+                s.Write("v2/" + p, FileServer.Png(16, 9));
+            TestLauncherBridge.Server = s.Url + "/v2";
+            return s;
+        }
+
+        static LauncherController Start()
+        {
+            var go = new GameObject("Launcher");
+            var controller = go.AddComponent<LauncherController>();
+            var view = new GameObject("View");
+            view.transform.SetParent(go.transform);
+            view.AddComponent(typeof(ILauncherBridge).Assembly.GetType("Brivono.Launcher.LauncherView"));
+            return controller;
+        }
+
+        [Fact]
+        public void LauncherBuildsHomeGameGamesAndNewsFromServer()
+        {
+            using var server = Serve();
+            var controller = Start();
+            object model = null;
+            Assert.True(Loop.RunUntil(() => (model ??= Loop.Get(controller, "Model")) != null
+                && ((IDictionary)Loop.Get(model, "Games")).Count == 2 && (bool)Loop.Get(Loop.Get(model, "HomeGame"), "IsReady")));
+
+            var home = Loop.Get(model, "HomeGame");
+            Assert.Equal("figment", home.ToString());
+            Assert.Equal(0, Loop.Get(home, "Index"));
+            // The entry tagged like the bridge is taken over the first one; texts come localized, an empty cell in English.
+            var text = Loop.Get(home, "Text");
+            Assert.Equal("Figment DE", Loop.Get(text, "Header"));
+            Assert.Equal("A game, with \"news\"", Loop.Get(text, "Body"));
+            Assert.Equal(new Color(1f, 0x88 / 255f, 0f), Loop.Get(home, "Color"));
+            var thumbnail = (Texture)Loop.Get(Loop.Get(Loop.Get(home, "Thumbnail"), "Value"), "Texture");
+            Assert.Equal(16, thumbnail.width);
+
+            Assert.True(Loop.RunUntil(() => ((IList)((IDictionary)Loop.Get(model, "News"))[home]).Count == 2));
+            var news = ((IEnumerable)((IDictionary)Loop.Get(model, "News"))[home]).Cast<object>().ToList();
+            Assert.Equal(new[] { "news/b", "news/a" }, news.Select(n => n.ToString()));
+            Assert.Equal("Vorschau", Loop.Get(Loop.Get(news[1], "Text"), "Header"));
+            Assert.True(Loop.RunUntil(() => news.All(n => (bool)Loop.Get(n, "IsReady"))));
+
+            var asked = server.Requests.ToHashSet();
+            Assert.Contains("/v2/text/loc.csv", asked);
+            Assert.Contains("/v2/icons/video.png", asked);
+            Assert.Contains("/v2/news/a/t.png", asked);
+            // Only the home game's art is fetched up front.
+            Assert.DoesNotContain("/v2/other/thumb.png", asked);
+            UnityEngine.Object.DestroyImmediate(controller.gameObject);
+        }
+
+        [Fact]
+        public void ExitReturnsToGameThroughBridge()
+        {
+            using var server = Serve();
+            var controller = Start();
+            Assert.True(Loop.RunUntil(() => Loop.Get(controller, "Bridge") != null));
+            int before = TestLauncherBridge.Returns;
+            // The view has no landing screen here, so hiding it fails; the bridge still gets control back.
+            var exit = controller.Exit();
+            Assert.True(Loop.RunUntil(() => exit.IsCompleted));
+            Assert.Equal(before + 1, TestLauncherBridge.Returns);
+            UnityEngine.Object.DestroyImmediate(controller.gameObject);
+        }
+
+        [Fact]
+        public void DisabledLauncherFetchesNothingAndStaysUnhooked()
+        {
+            using var server = Serve();
+            int hooks = TestLauncherBridge.Hooks;
+            TestLauncherBridge.Enabled = false;
+            try
+            {
+                var controller = Start();
+                Assert.True(Loop.RunUntil(() => Loop.Get(controller, "Bridge") != null));
+                Loop.RunUntil(() => false, 300);
+                Assert.Empty(server.Requests);
+                Assert.Equal(hooks, TestLauncherBridge.Hooks);
+                UnityEngine.Object.DestroyImmediate(controller.gameObject);
+            }
+            finally { TestLauncherBridge.Enabled = true; }
+        }
+
+        class RecordingParser : DefaultLinkParser
+        {
+            public string Opened;
+            protected override void Open(string uri) => Opened = uri;
+        }
+
+        [Theory]
+        [InlineData("news/clip.MP4", LinkType.EmbeddedVideo, "video")]
+        [InlineData("itms-apps://apps.apple.com/app/1", LinkType.Browser, "app-store")]
+        [InlineData("market://details?id=x", LinkType.Browser, "play-store")]
+        [InlineData("https://play.google.com/store/apps", LinkType.Browser, "link")]
+        [InlineData("https://store.steampowered.com/app/1", LinkType.Browser, "steam")]
+        [InlineData("https://www.epicgames.com/store/p/x", LinkType.Browser, "epic")]
+        [InlineData("mailto:team@example.org", LinkType.Browser, "link")]
+        public void LinkParserPicksTypeAndIcon(string link, LinkType type, string icon)
+        {
+            var parser = new RecordingParser();
+            var parsed = ((ILinkParser)parser).Parse(link);
+            Assert.Equal((type, icon), (parsed.type, parsed.uri));
+            Assert.Null(parser.Opened);
+            parsed.action();
+            Assert.Equal(link, parser.Opened);
+        }
+    }
+}

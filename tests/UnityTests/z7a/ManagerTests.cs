@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Assets.Scripts.Configuration;
+using UnityEngine;
+using Xunit;
+using ZaldeLix.Managers;
+using ZaldeLix.Managers.ObjectPool;
+
+namespace UnityTests.Z7a
+{
+    public static class CheatTarget
+    {
+        public static int Calls;
+        public static void AddOne() => Calls++;
+        public static void Fail() => throw new InvalidOperationException();
+    }
+
+    /// <summary>
+    /// One MainManager (a process-wide singleton) carries the pool and configuration managers, as
+    /// its asset would in the game.
+    /// </summary>
+    public class ManagerTests
+    {
+        private static readonly object gate = new object();
+        private static ConfigurationBackendInt volume;
+
+        private static void SetField(object target, string name, object value) =>
+            target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+
+        private static void EnsureMainManager()
+        {
+            lock (gate)
+            {
+                if (MainManager.Instance != null) return;
+
+                var backend = ScriptableObject.CreateInstance<ConfigurationBackend>();
+                JsonUtility.FromJsonOverwrite("{\"configurations\":[{\"uid\":1,\"name\":\"Default\"},{\"uid\":2,\"name\":\"Test\"}],\"lastUid\":2,\"activeConfigurationUid\":2,\"defaultConfigurationUid\":1}", backend);
+                var configuration = ScriptableObject.CreateInstance<ConfigurationManager>();
+                SetField(configuration, "configurationStorage", backend);
+
+                var pool = ScriptableObject.CreateInstance<ObjectPoolManager>();
+                SetField(pool, "preloaders", new List<ObjectPoolPreloader>());
+
+                var main = ScriptableObject.CreateInstance<MainManager>();
+                SetField(main, "managerList", new List<ZaldeLix.Managers.Manager> { pool, configuration });
+                main.Initialize();
+
+                volume = ScriptableObject.CreateInstance<ConfigurationBackendInt>();
+                JsonUtility.FromJsonOverwrite("{\"keys\":[1],\"Values\":[5]}", volume);
+                volume.OnAfterDeserialize();
+            }
+        }
+
+        [Fact]
+        public void PooledObjectIsReusedAfterRelease()
+        {
+            EnsureMainManager();
+            var prefab = new GameObject("Prefab");
+
+            GameObject first = ObjectPoolManager.Fetch(prefab);
+            Assert.NotSame(prefab, first);
+            Assert.True(first.activeSelf);
+            Assert.True(ObjectPoolManager.Release(first));
+
+            // Releases wait for the end of the frame.
+            Assert.NotSame(first, ObjectPoolManager.Fetch(prefab));
+            Assert.True(ObjectPoolManager.Release(first));
+            PlayerLoopRunner.RunFrame();
+            Assert.False(first.activeSelf);
+            Assert.Same(first, ObjectPoolManager.Fetch(prefab));
+
+            Assert.False(ObjectPoolManager.Release(new GameObject("Stranger")));
+        }
+
+        [Fact]
+        public void ConfigurationValuesFollowTheActiveConfiguration()
+        {
+            EnsureMainManager();
+            Assert.Equal("Test", ConfigurationManager.Instance.GetActiveConfiguration().Name);
+            Assert.Equal(5, volume.GetValue(1));
+            Assert.Equal(0, volume.GetActiveValue());
+
+            volume.AddConfigurationValue(2);
+            Assert.Equal(5, volume.GetActiveValue());
+            volume.SetActiveValue(9);
+            Assert.Equal(9, volume.GetValue(2));
+            Assert.Equal(5, volume.GetValue(1));
+
+            volume.OnBeforeSerialize();
+            var copy = ScriptableObject.CreateInstance<ConfigurationBackendInt>();
+            JsonUtility.FromJsonOverwrite(JsonUtility.ToJson(volume), copy);
+            copy.OnAfterDeserialize();
+            Assert.Equal(9, copy.GetValue(2));
+        }
+
+        [Fact]
+        public void CheatsAreInvokedByName()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "z7a-cheats-" + Guid.NewGuid().ToString("N"));
+            string dataDir = Path.Combine(root, "Resources", "Cheats");
+            Directory.CreateDirectory(dataDir);
+            string type = typeof(CheatTarget).AssemblyQualifiedName;
+            File.WriteAllText(Path.Combine(dataDir, "Data.json"),
+                "{\"serializedMethods\":[{\"typeName\":\"" + type + "\",\"methodName\":\"AddOne\",\"category\":\"Test\",\"cheatName\":\"Plus\"}," +
+                "{\"typeName\":\"" + type + "\",\"methodName\":\"Fail\",\"category\":\"Test\",\"cheatName\":\"\"}]}");
+
+            // Other tests keep finding the repository's own Resources folders.
+            string oldRoot = Environment.GetEnvironmentVariable("UNITY_STANDIN_ROOT");
+            string repo = AppContext.BaseDirectory;
+            while (repo != null && !File.Exists(Path.Combine(repo, "Game.sln"))) repo = Path.GetDirectoryName(repo.TrimEnd('/', '\\'));
+            Environment.SetEnvironmentVariable("UNITY_STANDIN_ROOT", root + Path.PathSeparator + (oldRoot ?? repo));
+            try
+            {
+                Assert.True(ZaldeLix.Cheats.Cheats.InvokeCheat("PLUS"));
+                Assert.Equal(1, CheatTarget.Calls);
+                Assert.False(ZaldeLix.Cheats.Cheats.InvokeCheat("Fail"));
+                Assert.False(ZaldeLix.Cheats.Cheats.InvokeCheat("Missing"));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("UNITY_STANDIN_ROOT", oldRoot);
+                Directory.Delete(root, true);
+            }
+        }
+    }
+}

@@ -1,0 +1,96 @@
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using UnityEngine.Rendering;
+using Xunit;
+using ZaldeLix;
+using ZaldeLix.Rendering;
+using ZaldeLix.Utility;
+using ZaldeLix.Utility.Screenshot;
+
+namespace UnityTests.Z7b
+{
+    /// <summary>
+    /// Camera image effects, message forwarders, screenshots and dictionary JSON.
+    /// </summary>
+    public class ComponentTests
+    {
+        [Fact]
+        public void ImageEffectJoinsTheCameraOnlyWhileEnabledAndSupported()
+        {
+            var camera = new GameObject("camera").AddComponent<Camera>();
+            var effect = camera.gameObject.AddComponent<ShaderImageEffectCommandBuffer>();
+            effect.enabled = false;
+            effect.camera = camera;
+            effect.material = new ShaderOrMaterial((Shader)null);
+            effect.enabled = true;
+            Assert.Empty(camera.GetCommandBuffers(CameraEvent.BeforeImageEffects));
+
+            effect.enabled = false;
+            effect.material = new ShaderOrMaterial(Shader.Find("Blur"));
+            effect.enabled = true;
+            var buffers = camera.GetCommandBuffers(CameraEvent.BeforeImageEffects);
+            Assert.Single(buffers);
+            Assert.Equal("Shader Image Effect", buffers[0].name);
+
+            effect.enabled = false;
+            Assert.Equal(0, camera.commandBufferCount);
+        }
+
+        [Fact]
+        public void DestroyIsForwardedToSubscribers()
+        {
+            var go = new GameObject("doomed");
+            var seen = new List<GameObject>();
+            go.SubscribeOnDestroy(seen.Add);
+            Object.DestroyImmediate(go);
+            Assert.Single(seen);
+        }
+
+        [Fact]
+        public void ScreenshotResultWaitsForAWrittenPng()
+        {
+            var result = Screenshot.CaptureScreenshotPngFile(1);
+            try
+            {
+                Assert.False(result.keepWaiting);
+                byte[] png = File.ReadAllBytes(result.FileName);
+                Assert.Equal(new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G' }, png[..4]);
+            }
+            finally
+            {
+                File.Delete(result.FileName);
+            }
+        }
+
+        [Fact]
+        public void DictionariesRoundTripThroughJson()
+        {
+            var source = new Dictionary<string, int> { { "a", 1 }, { "b", 2 } };
+            Assert.Equal(source, EvroMex.FromJson<string, int>(EvroMex.ToJson(source)));
+        }
+        [Fact]
+        public void SceneSearchPrefersTheShallowestMatch()
+        {
+            var deep = new GameObject("z7b-target").transform;
+            deep.SetParent(new GameObject("z7b-mid").transform);
+            deep.parent.SetParent(new GameObject("z7b-root1").transform);
+            var shallow = new GameObject("z7b-target").transform;
+            shallow.SetParent(new GameObject("z7b-root2").transform);
+
+            Assert.Same(shallow.gameObject, GameObjectUtility.FindInCurrentScene("z7b-target"));
+            Assert.Null(GameObjectUtility.FindInCurrentSceneRoot("z7b-target"));
+            Assert.Equal("z7b-root2", GameObjectUtility.FindInCurrentSceneRoot("z7b-root2").name);
+        }
+
+        [Fact]
+        public void CircularBufferIndexesNewestFirstAndOverwritesOldest()
+        {
+            var buffer = new CircularBuffer<int>(3);
+            foreach (int i in new[] { 1, 2, 3, 4 })
+                buffer.Push(i);
+            Assert.Equal(3, buffer.Length);
+            Assert.Equal(new[] { 4, 3, 2 }, new[] { buffer[0], buffer[1], buffer[2] });
+        }
+    }
+}
