@@ -343,10 +343,17 @@ namespace UnityEngine
 		public static CameraCallback onPreCull;
 
 		/// <summary>The first enabled camera tagged "MainCamera".</summary>
-		public static Camera main => all.Find(c => c != null && c.isActiveAndEnabled && c.CompareTag("MainCamera"));
+		public static Camera main => Live().Find(c => c.isActiveAndEnabled && c.CompareTag("MainCamera"));
 		/// <summary>The camera rendering right now; none renders here.</summary>
 		public static Camera current => null;
-		public static Camera[] allCameras => all.FindAll(c => c != null && c.isActiveAndEnabled).ToArray();
+		public static Camera[] allCameras => Live().FindAll(c => c.isActiveAndEnabled).ToArray();
+
+		// Cameras not yet destroyed (destroyed ones are dropped from the list).
+		static List<Camera> Live()
+		{
+			all.RemoveAll(c => c == null);
+			return all;
+		}
 
 		public float fieldOfView { get; set; } = 60f;
 		public float nearClipPlane { get; set; } = 0.3f;

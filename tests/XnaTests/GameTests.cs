@@ -31,7 +31,7 @@ namespace XnaTests
                 Assert.Equal(new Vector2(1, 1), level.ReadExit(30, 9).nextLevel);
 
                 game.IsFixedTimeStep = true; // walking is timed in seconds
-                Frames(game, 480); // to the wall beside the exit
+                Frames(game, 600); // to the wall beside the exit
                 Press(Keys.Up);
                 for (int i = 0; i < 400 && Get<Level>(game, "level") == level; i++)
                     game.RunOneFrame();

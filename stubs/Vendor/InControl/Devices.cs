@@ -6,30 +6,21 @@ using UnityEngine;
 
 namespace InControl
 {
-	/// <summary>One control of a device; with nothing behind it, it stays at rest.</summary>
+	/// <summary>One control of a device, named by its handle.</summary>
 	public class InputControl
 	{
-		public InputControl(string handle, InputControlType target)
+		public InputControl(string handle)
 		{
 			Handle = handle;
-			Target = target;
 		}
 
 		public string Handle { get; }
-		public InputControlType Target { get; }
-		public float Value { get; set; }
-		public bool IsPressed => Value != 0f;
-		public bool WasPressed => false;
-		public bool HasChanged => false;
 	}
 
 	/// <summary>A stick or pad pair of axes, at rest.</summary>
 	public class TwoAxisInputControl
 	{
-		public Vector2 Value { get; set; }
-		public float X => Value.x;
-		public float Y => Value.y;
-		public bool IsPressed => Value.x != 0f || Value.y != 0f;
+		public Vector2 Value => Vector2.zero;
 		public bool HasChanged => false;
 	}
 
@@ -47,17 +38,11 @@ namespace InControl
 
 		public string Name { get; }
 		public InputDeviceStyle DeviceStyle { get; set; }
-		public InputDeviceClass DeviceClass { get; set; }
 		public bool IsKnown { get; set; }
 		public bool IsAttached { get; set; }
 
 		public TwoAxisInputControl Direction { get; } = new TwoAxisInputControl();
 		public TwoAxisInputControl DPad { get; } = new TwoAxisInputControl();
-
-		public InputControl Action1 => GetControl(InputControlType.Action1);
-		public InputControl Action2 => GetControl(InputControlType.Action2);
-		public InputControl Action3 => GetControl(InputControlType.Action3);
-		public InputControl Action4 => GetControl(InputControlType.Action4);
 
 		public bool CommandWasPressed => false;
 		public bool AnyButtonWasPressed => false;
@@ -65,7 +50,7 @@ namespace InControl
 		public InputControl GetControl(InputControlType type)
 		{
 			if (!controls.TryGetValue(type, out InputControl control))
-				controls[type] = control = new InputControl(type.ToString(), type);
+				controls[type] = control = new InputControl(type.ToString());
 			return control;
 		}
 

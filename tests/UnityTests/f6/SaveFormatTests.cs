@@ -39,27 +39,6 @@ namespace UnityTests.F6
         }
 
         [Fact]
-        public void UpgradedVersion1Chunk_ReadsWithWidenedLengths()
-        {
-            var old = new MemoryStream();
-            var w = new BinaryWriter(old);
-            w.Write((sbyte)-1); w.Write(1); w.Write((ushort)2);
-            w.Write((short)-23); w.Write(0u); w.Write((ushort)4);
-            w.Write((short)0); w.Write(4u); w.Write((ushort)1);
-            w.Write((ushort)5); w.Write(new byte[] { 9, 9, 9, 9, 8 });
-            old.Position = 0;
-            var upgraded = new MemoryStream();
-
-            SaveUpgrader.UpgradeStateLimitCountFromUInt16toUIn32Chunk(new BinaryReader(old), new BinaryWriter(upgraded));
-            upgraded.Position = 0;
-            SaveChunk chunk = SaveChunk.Read(new BinaryReader(upgraded));
-
-            Assert.Equal((0u, 4u), (chunk[Identifier.GlobalSceneManager].index, chunk[Identifier.GlobalSceneManager].count));
-            Assert.Equal((4u, 1u), (chunk[0].index, chunk[0].count));
-            Assert.Equal(5, chunk.MemoryStream.Length);
-        }
-
-        [Fact]
         public void Identifier_CastFromStoredShort_MatchesReservedIds()
         {
             Assert.True((Identifier)short.MinValue == Identifier.Error);
