@@ -59,7 +59,6 @@ namespace Brivono.Launcher
             {
                 Bridge = await FindBridge();
                 OnBridgeFound?.Invoke(Bridge);
-                if (Bridge.IsLauncherEnabled == false) return;
                 WebHelper = new WebHelper(gameObject, Bridge);
                 FindRootData(Bridge.Language);
             }

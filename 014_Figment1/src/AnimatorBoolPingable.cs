@@ -39,7 +39,7 @@ public sealed class AnimatorBoolPingable : PingableStateBehaviour
     /// </summary>
     public override IIdentifiableStateType StateBehaviourType
     {
-        get { return IIdentifiableStateType.Stateless; }
+        get { return IIdentifiableStateType.NoSaveState; }
     }
 
     public override void Ping(ErrorLessStateBehaviour sender, PingParameter parameter, float animationDelay = 0,int index = -1)

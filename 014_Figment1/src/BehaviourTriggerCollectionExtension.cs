@@ -51,13 +51,13 @@ public static class BehaviourTriggerCollectionExtension {
 		return false;
 	}
 	
-	public static IIdentifiableStateType GetStateType(this BehaviourTriggerCollection collection, IIdentifiableStateType defaultStateType = IIdentifiableStateType.CrossSession) {
+	public static IIdentifiableStateType GetStateType(this BehaviourTriggerCollection collection, IIdentifiableStateType defaultStateType = IIdentifiableStateType.Normal) {
 		// Collections that drive activatables carry no state of their own; all others use the
 		// default state type.
 		if (!HasActivatableTargets(collection)) {
 			return defaultStateType;
 		} else {
-			return IIdentifiableStateType.None;
+			return IIdentifiableStateType.NoSaveState;
 		}
 	}
 }

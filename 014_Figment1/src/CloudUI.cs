@@ -31,7 +31,7 @@ public sealed class CloudUI : MonoBehaviour
 
     private void OnStatusChange(DownloadAssetHandler.DownloadStatus status)
     {
-        if (status == DownloadAssetHandler.DownloadStatus.Downloading)
+        if (status == DownloadAssetHandler.DownloadStatus.Active)
         {
             activeIcon.FadeIn();
         }
@@ -44,6 +44,6 @@ public sealed class CloudUI : MonoBehaviour
     private async ValueTask<DownloadAssetHandler.ErrorAction> OnFailure(DownloadAssetHandler.ErrorData data)
     {
         // Every download failure is skipped without prompting.
-        return DownloadAssetHandler.ErrorAction.Skip;
+        return DownloadAssetHandler.ErrorAction.Abort;
     }
 }

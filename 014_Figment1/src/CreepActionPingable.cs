@@ -19,7 +19,7 @@ public sealed class CreepActionPingable : PingableStateBehaviour
 	[Tooltip("If true, triggers the action when pinged. If false, does nothing.")]
 	public bool transmit = true;
 
-	public override IIdentifiableStateType StateBehaviourType => IIdentifiableStateType.Pingable;
+	public override IIdentifiableStateType StateBehaviourType => IIdentifiableStateType.Normal;
 
 	/// <summary>
 	/// Bool and plain pings go through the base class, which later calls AppearPinged; any other

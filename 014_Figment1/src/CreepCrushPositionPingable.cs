@@ -28,7 +28,7 @@ public sealed class CreepCrushPositionPingable : PingableStateBehaviour
 	/// </summary>
 	public Vector3 CrushPosition => transform.position + crushOffset;
 
-	public override IIdentifiableStateType StateBehaviourType => IIdentifiableStateType.Pingable;
+	public override IIdentifiableStateType StateBehaviourType => IIdentifiableStateType.Normal;
 
 	void OnDrawGizmosSelected()
 	{

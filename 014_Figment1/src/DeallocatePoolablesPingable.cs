@@ -45,7 +45,7 @@ public sealed class DeallocatePoolablesPingable : PingableStateBehaviour
     /// <summary>
     /// Registered as global, and it keeps no state, so both state methods are empty.
     /// </summary>
-    public override IIdentifiableStateType StateBehaviourType => IIdentifiableStateType.Global;
+    public override IIdentifiableStateType StateBehaviourType => IIdentifiableStateType.Normal;
     public override void SetState(IReader reader) { }
     public override void GetState(IWriter writer) { }
 }

@@ -99,7 +99,7 @@ public sealed partial class DialogueManager : MonoBehaviour
         // gives Song | Dialogue.
         return 0
             | (config.SubtitlesSongs ? LocalizationType.Song : 0)
-            | (config.SubtitlesDialogue ? LocalizationType.Dialogue : 0)
+            | (config.SubtitlesDialogue ? LocalizationType.Text : 0)
             | (config.SubtitlesClosedCaptions ? LocalizationType.ClosedCaption : 0)
             ;
     }

@@ -39,7 +39,7 @@ public sealed class DisableComponentPingable : PingableStateBehaviour
             LogWrongTypeError(parameter);
     }
 
-    public override IIdentifiableStateType StateBehaviourType { get { return IIdentifiableStateType.Instance; } }
+    public override IIdentifiableStateType StateBehaviourType { get { return IIdentifiableStateType.Normal; } }
 
     /// <summary>
     /// No state is saved; restored enabled flags depend on replayed pings.

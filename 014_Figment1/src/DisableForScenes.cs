@@ -21,7 +21,7 @@ public sealed class DisableForScenes : ErrorLessStateBehaviour, IActivationNode
     /// Stateless, so GetState and SetState have nothing to save.
     /// </summary>
     public override IIdentifiableStateType StateBehaviourType {
-        get { return IIdentifiableStateType.Stateless; }
+        get { return IIdentifiableStateType.NoSaveState; }
     }
 
     public IEnumerable<IActivationNode> Receivers {

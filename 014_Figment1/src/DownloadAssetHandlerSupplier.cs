@@ -62,7 +62,7 @@ public class DownloadAssetHandlerSupplier : IAssetInitializer
             }
             else
             {
-                tcs.SetResult(new AssetInitializationResult(this, AssetInitializationResult.AssetResultCode.AttemptFailed));
+                tcs.SetResult(new AssetInitializationResult(this, AssetInitializationResult.AssetResultCode.Failure));
             }
         }
     }

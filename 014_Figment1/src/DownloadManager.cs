@@ -17,10 +17,10 @@ public static class DownloadManager
 
         if (attempts > MAX_ATTEMPTS)
         {
-            return DownloadAssetHandler.ErrorAction.Fail;
+            return DownloadAssetHandler.ErrorAction.Abort;
         }
 
         ZaldeLix.BedLog.LogError(string.Format("Retrying download for {0}. Total attempts: {1}", arg.bundleMapping, attempts));
-        return DownloadAssetHandler.ErrorAction.TryAgain;
+        return DownloadAssetHandler.ErrorAction.Retry;
     }
 }

@@ -97,7 +97,7 @@ public sealed class GenericProjectile : ErrorLessStateBehaviour, IPoolable
   {
     get
     {
-      return IIdentifiableStateType.Dynamic;
+      return IIdentifiableStateType.NoSaveState;
     }
   }
 

@@ -277,6 +277,6 @@ public sealed class HealthSpawner : PingableStateBehaviour
     public override IIdentifiableStateType StateBehaviourType
     {
         // The smaller of the two triggers' state types is used for the combined size.
-        get { return (IIdentifiableStateType)Mathf.Min((int)onOrbRemove.GetStateType(IIdentifiableStateType.Data2Bit), (int)onOrbsDepleted.GetStateType(IIdentifiableStateType.Data2Bit)); }
+        get { return (IIdentifiableStateType)Mathf.Min((int)onOrbRemove.GetStateType(IIdentifiableStateType.Normal), (int)onOrbsDepleted.GetStateType(IIdentifiableStateType.Normal)); }
     }
 }

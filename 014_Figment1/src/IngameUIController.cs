@@ -91,7 +91,7 @@ public sealed class CollectibleUI : ErrorLessStateBehaviour, IActivationNode
     private void SetButtonHint()
     {
         // No hint is shown while no UI type is active.
-        if (IngameUIManager.CurrentUIType == UIType.None)
+        if (IngameUIManager.CurrentUIType == IngameUIManager.UIType.None)
         {
             return;
         }

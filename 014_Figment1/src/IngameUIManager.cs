@@ -11,7 +11,9 @@ public sealed class IngameUIManager : MonoBehaviour
     private static IngameUIManager instance = null;
 
     public enum UIType {
-        Touch, Controller
+        Touch, Controller,
+        // Screen states some callers compare with; CurrentUIType only ever holds Touch or Controller.
+        None, Player, Paused, StartGame
     }
     private static readonly SafeAction<UIType> onUITypeChanged = new SafeAction<UIType>();
     public static event Action<UIType> OnUITypeChanged {

@@ -154,9 +154,9 @@ public sealed class InventoryManager : MonoBehaviour, IStateClearable
 	{
 		World currentWorld = SceneManager.World;
 		World originWorld = wrapper.originWorld;
-		// UNSPECIFIED origin makes an item usable everywhere, as does any type listed in
+		// A None origin makes an item usable everywhere, as does any type listed in
 		// globalItems.
-		return originWorld == World.UNSPECIFIED || originWorld == currentWorld || ListExtensions.AOTContains(globalItems, wrapper.type);
+		return originWorld == World.None || originWorld == currentWorld || ListExtensions.AOTContains(globalItems, wrapper.type);
 	}
 
 	// List public for faster iteration

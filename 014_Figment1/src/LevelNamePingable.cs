@@ -11,13 +11,13 @@ public sealed class LevelNamePingable : PingableStateBehaviour
     {
         get
         {
-            return IIdentifiableStateType.LevelName;
+            return IIdentifiableStateType.Normal;
         }
     }
 
     public override void Ping(ErrorLessStateBehaviour sender, PingParameter parameter, float animationDelay, int index)
     {
-        if(parameter.parameterType == PingParameterType.Func)
+        if(parameter.parameterType == PingParameterType.None)
             base.Ping(sender, parameter, animationDelay, index);
         else
             LogWrongTypeError(parameter);
@@ -25,7 +25,7 @@ public sealed class LevelNamePingable : PingableStateBehaviour
 
     public override void AppearPinged(ErrorLessStateBehaviour sender, PingParameter parameter)
     {
-        if (parameter.parameterType == PingParameterType.Func)
+        if (parameter.parameterType == PingParameterType.None)
             ShowName();
         else
             LogWrongTypeError(parameter);

@@ -11,5 +11,6 @@ public enum LocalizationType
     Texture = 8,
     Audio = 16,
     Song = 32,
+    Cutscene = 64,
     Any = -1,
 }

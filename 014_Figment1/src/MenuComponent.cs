@@ -510,9 +510,9 @@ public class MenuComponent : PingableStateBehaviour, ISelectHandler, IDeselectHa
 			// The most restrictive state type of the three collections wins, because the numeric
 			// minimum is taken.
 			return (IIdentifiableStateType)Mathf.Min(
-				(int)onButtonClickBehaviours.GetStateType(IIdentifiableStateType.Variable),
-			(int)onButtonHoverBehaviours.GetStateType(IIdentifiableStateType.Variable),
-			(int)onButtonLeaveBehaviours.GetStateType(IIdentifiableStateType.Variable));
+				(int)onButtonClickBehaviours.GetStateType(IIdentifiableStateType.Normal),
+			(int)onButtonHoverBehaviours.GetStateType(IIdentifiableStateType.Normal),
+			(int)onButtonLeaveBehaviours.GetStateType(IIdentifiableStateType.Normal));
 		}
 	}
 
@@ -556,8 +556,8 @@ public class MenuComponent : PingableStateBehaviour, ISelectHandler, IDeselectHa
 		switch (parameter.parameterType)
 		{
 			case PingParameterType.Bool:
-			case PingParameterType.BoolInteger:
-			case PingParameterType.Integer:
+			case PingParameterType.BoolExtra1:
+			case PingParameterType.BoolExtra2:
 				base.Ping(sender, parameter, animationDelay, index);
 				break;
 			default:

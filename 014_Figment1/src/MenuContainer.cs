@@ -337,8 +337,8 @@ public sealed class MenuContainer : PingableStateBehaviour
 		get
 		{
 			return (IIdentifiableStateType)Mathf.Min(
-				(int)onActivated.GetStateType(IIdentifiableStateType.Variable),
-				(int)onDeactivated.GetStateType(IIdentifiableStateType.Variable));
+				(int)onActivated.GetStateType(IIdentifiableStateType.Normal),
+				(int)onDeactivated.GetStateType(IIdentifiableStateType.Normal));
 		}
     }
 

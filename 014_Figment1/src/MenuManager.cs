@@ -685,10 +685,10 @@ public sealed class MenuManager : PingableStateBehaviour, IManualLocalizationMig
         if (menuAudio != null && ingameMenu)
         {
             menuAudio.UpdateAudioSnapshot(active
-                ? MenuAudio.SnapshotState.Menu
+                ? MenuAudio.SnapshotState.Open
                 : silent
-                    ? MenuAudio.SnapshotState.MenuSilent
-                    : MenuAudio.SnapshotState.Game);
+                    ? MenuAudio.SnapshotState.CloseSilent
+                    : MenuAudio.SnapshotState.Close);
         }
 
         // Prevent the screen from turning off while the menu is off

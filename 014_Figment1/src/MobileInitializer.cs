@@ -12,7 +12,7 @@ public class MobileInitializer : IAssetInitializer
     {
         TaskCompletionSource<AssetInitializationResult> tcs = new();
 
-        AssetInitializationResult.AssetResultCode resultCode = AssetInitializationResult.AssetResultCode.None;
+        AssetInitializationResult.AssetResultCode resultCode = AssetInitializationResult.AssetResultCode.Neutral;
         tcs.SetResult(new AssetInitializationResult(this, resultCode));
 
         return await tcs.Task;

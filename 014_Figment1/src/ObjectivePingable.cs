@@ -28,7 +28,7 @@ public sealed class ObjectivePingable : PingableStateBehaviour
     /// <summary>
     /// The declared state size is 16 bits although nothing is read or written here.
     /// </summary>
-    public override IIdentifiableStateType StateBehaviourType { get { return IIdentifiableStateType.Data16Bit; } }
+    public override IIdentifiableStateType StateBehaviourType { get { return IIdentifiableStateType.Normal; } }
 
     /// <summary>
     /// Only None and Bool parameters are forwarded to the base ping; any other type is logged and

@@ -14,7 +14,7 @@ public sealed class OneShotParticleSystemPingable : PingableStateBehaviour
     [Header("Optional")]
     public Transform positionTransform;
 
-    public override IIdentifiableStateType StateBehaviourType => IIdentifiableStateType.Effect;
+    public override IIdentifiableStateType StateBehaviourType => IIdentifiableStateType.Normal;
 
     protected override void Start()
     {
@@ -26,7 +26,7 @@ public sealed class OneShotParticleSystemPingable : PingableStateBehaviour
 
     public override void Ping(ErrorLessStateBehaviour sender, PingParameter parameter, float animationDelay, int index)
     {
-        if (parameter.parameterType == PingParameterType.Event)
+        if (parameter.parameterType == PingParameterType.None)
             base.Ping(sender, parameter, animationDelay, index);
         else
             LogWrongTypeError(parameter);
@@ -42,7 +42,7 @@ public sealed class OneShotParticleSystemPingable : PingableStateBehaviour
 
     public override void AppearPinged(ErrorLessStateBehaviour sender, PingParameter parameter)
     {
-        if (parameter.parameterType == PingParameterType.Event)
+        if (parameter.parameterType == PingParameterType.None)
             SpawnParticles();
         else
             LogWrongTypeError(parameter);

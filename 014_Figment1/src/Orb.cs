@@ -61,7 +61,7 @@ public abstract class Orb : ErrorLessStateBehaviour, IPoolable, IActivationNode
         remove { onReachedDestination.Unsubscribe(value); }
     }
     
-    public override IIdentifiableStateType StateBehaviourType { get { return IIdentifiableStateType.Data2Bit; } }
+    public override IIdentifiableStateType StateBehaviourType { get { return IIdentifiableStateType.Normal; } }
     
     protected virtual ExtendedCurve MoveInterpolation { get { return pathInterpolation; } }
 

@@ -161,7 +161,7 @@ public class ParallaxObjectController : PingableStateBehaviour
         }
     }
 
-    public override ZaldeLix.Identifiable.IIdentifiableStateType StateBehaviourType => IIdentifiableStateType.PARALLAX_CONTROLLER;
+    public override ZaldeLix.Identifiable.IIdentifiableStateType StateBehaviourType => IIdentifiableStateType.Normal;
 
     public override void Ping(ZaldeLix.Identifiable.ErrorLessStateBehaviour sender, PingParameter parameter, float animationDelay, int index)
     {

@@ -520,7 +520,7 @@ public sealed class PatternStepTile : ErrorLessStateBehaviour, IPoolable, IActiv
   {
     get
     {
-      return IIdentifiableStateType.StepTile;
+      return IIdentifiableStateType.Managed;
     }
   }
   #endregion

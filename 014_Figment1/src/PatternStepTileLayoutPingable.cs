@@ -12,7 +12,7 @@ public sealed class PatternStepTileLayoutPingable : PingableStateBehaviour {
     {
         get
         {
-            return IIdentifiableStateType.Dependent;
+            return IIdentifiableStateType.Normal;
         }
     }
     public override void Ping(ErrorLessStateBehaviour sender, PingParameter parameter, float animationDelay, int index) {

@@ -8,7 +8,7 @@ public sealed class PauseGamePingable : PingableStateBehaviour
     {
         get
         {
-            return IIdentifiableStateType.Dependent;
+            return IIdentifiableStateType.Normal;
         }
     }
     #region PingableStuff

@@ -357,7 +357,7 @@ public sealed class PlayerHealth : ErrorLessStateBehaviour, IStateClearable, IAc
     {
         get
         {
-            return IIdentifiableStateType.All;
+            return IIdentifiableStateType.Managed;
         }
     }
 

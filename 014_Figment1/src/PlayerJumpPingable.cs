@@ -41,14 +41,14 @@ public sealed class PlayerJumpPingable : PingableStateBehaviour
     }
     public override void Ping(ErrorLessStateBehaviour sender, PingParameter parameter, float animationDelay, int index)
     {
-        if (parameter.parameterType == PingParameterType.Func)
+        if (parameter.parameterType == PingParameterType.None)
             base.Ping(sender, parameter, animationDelay, index);
         else
             LogWrongTypeError(parameter);
     }
     public override void AppearPinged(ErrorLessStateBehaviour sender, PingParameter parameter)
     {
-        if (parameter.parameterType == PingParameterType.Func)
+        if (parameter.parameterType == PingParameterType.None)
             PerformJump();
         else
             LogWrongTypeError(parameter);

@@ -17,7 +17,7 @@ public sealed class PlayerWarpPingable : PingableStateBehaviour
 
     public override void Ping(ErrorLessStateBehaviour sender, PingParameter parameter, float animationDelay, int index)
     {
-        if (parameter.parameterType == PingParameter.Type.CheckPoint)
+        if (parameter.parameterType == PingParameterType.None)
         {
             base.Ping(sender, parameter, animationDelay, index);
         }
@@ -29,7 +29,7 @@ public sealed class PlayerWarpPingable : PingableStateBehaviour
 
     public override void AppearPinged(ErrorLessStateBehaviour sender, PingParameter parameter)
     {
-        if (parameter.parameterType == PingParameter.Type.CheckPoint)
+        if (parameter.parameterType == PingParameterType.None)
         {
             // Lifted by the player's skin width so the player starts just above the checkpoint
             // rather than inside its surface.

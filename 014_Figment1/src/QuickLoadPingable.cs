@@ -45,7 +45,7 @@ public sealed class QuickLoadPingable : PingableStateBehaviour
         public override void Ping(ErrorLessStateBehaviour sender, PingParameter parameter, float animationDelay,
                 int index)
         {
-                if (parameter.parameterType == PingParameter.PingType.Pass)
+                if (parameter.parameterType == PingParameterType.None)
                 {
                         base.Ping(sender, parameter, animationDelay, index);
                 }
@@ -57,7 +57,7 @@ public sealed class QuickLoadPingable : PingableStateBehaviour
 
         public override void AppearPinged(ErrorLessStateBehaviour sender, PingParameter parameter)
         {
-                if (parameter.parameterType == PingParameter.PingType.Pass)
+                if (parameter.parameterType == PingParameterType.None)
                 {
                         QuickLoad();
                 }

@@ -89,7 +89,7 @@ public sealed class RaisePopupMenuPingable : PingableStateBehaviour, IManualLoca
         public override void Ping(ErrorLessStateBehaviour sender, PingParameter parameter, float animationDelay,
                 int index)
         {
-                if (parameter.parameterType == PingParameter.PingType.Pass)
+                if (parameter.parameterType == PingParameterType.None)
                 {
                         base.Ping(sender, parameter, animationDelay, index);
                 }
@@ -101,7 +101,7 @@ public sealed class RaisePopupMenuPingable : PingableStateBehaviour, IManualLoca
 
         public override void AppearPinged(ErrorLessStateBehaviour sender, PingParameter parameter)
         {
-                if (parameter.parameterType == PingParameter.PingType.Pass)
+                if (parameter.parameterType == PingParameterType.None)
                 {
                         DoPopup();
                 }

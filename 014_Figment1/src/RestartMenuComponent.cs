@@ -11,7 +11,7 @@ public sealed class RestartMenuComponent : MenuComponent
                 // Checked on each activation, since restart availability can change between menu
                 // openings.
                 IsInteractable = SaveManager.CanRestart;
-                SetTextHighlighted(SaveManager.CanRestart ? TextHighlight.Hover : TextHighlight.Selectable);
+                SetTextHighlighted(SaveManager.CanRestart ? TextHighlight.Highlighted : TextHighlight.Deselected);
         }
 
         public override bool IsInteractable

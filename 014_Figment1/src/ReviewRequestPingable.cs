@@ -29,7 +29,7 @@ public class ReviewRequestPingable : PingableStateBehaviour
     public override void Ping(ErrorLessStateBehaviour sender, PingParameter parameter, float animationDelay, int index)
     {
         // Only Int parameters pass through; others are logged and dropped.
-        if (parameter.parameterType != PingParameter.PingParameterType.Int)
+        if (parameter.parameterType != PingParameterType.Int)
         {
             LogWrongTypeError(parameter);
             return;
@@ -45,7 +45,7 @@ public class ReviewRequestPingable : PingableStateBehaviour
     /// <param name="parameter"></param>
     public override void AppearPinged(ErrorLessStateBehaviour sender, PingParameter parameter)
     {
-        if (parameter.parameterType != PingParameter.PingParameterType.Int)
+        if (parameter.parameterType != PingParameterType.Int)
         {
             LogWrongTypeError(parameter);
             return;

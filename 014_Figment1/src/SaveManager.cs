@@ -776,10 +776,10 @@ public sealed class SaveManager : MonoBehaviour
 		ReadChunksToMaps(stream, idToChunk, idToBinaryChunk);
 		LogInternal((ZaldeLix.LogLevel)(int)LogLevel.Warning, "Running chunk upgrading..");
 		var chunkUpgradeResult = SaveUpgrader.Upgrade(idToChunk);
-		if (chunkUpgradeResult == SaveUpgrader.SaveUpgradeResult.Upgraded || chunkUpgradeResult == SaveUpgrader.SaveUpgradeResult.Discarded || chunkUpgradeResult == SaveUpgrader.SaveUpgradeResult.PartlyDiscarded || chunkUpgradeResult == SaveUpgrader.SaveUpgradeResult.Failed)
+		if (chunkUpgradeResult == SaveUpgrader.SaveUpgradeResult.Upgraded || chunkUpgradeResult == SaveUpgrader.SaveUpgradeResult.Discarded || chunkUpgradeResult == SaveUpgrader.SaveUpgradeResult.UpgradedAll || chunkUpgradeResult == SaveUpgrader.SaveUpgradeResult.Failed)
 			LogInternal((ZaldeLix.LogLevel)(int)LogLevel.Warning, "LogLevel.Release, Chunk upgrade result: {0}", chunkUpgradeResult);
 		// Upgraded chunks must be re-serialised into their binary chunks, or the next disk write
-		// would store the old bytes. PartlyDiscarded and unchanged results fall through with no
+		// would store the old bytes. UpgradedAll and unchanged results fall through with no
 		// rewrite.
 		switch(chunkUpgradeResult)
 		{
@@ -1297,7 +1297,7 @@ public sealed class SaveManager : MonoBehaviour
 		for (int i = 0; i < statefuls.Count; i++)
 		{
 			StateBehaviour behaviour = statefuls[i];
-			if (behaviour != null && !behaviour.IgnoreIdentifier() && behaviour.StateBehaviourType == IIdentifiableStateType.SceneState)
+			if (behaviour != null && !behaviour.IgnoreIdentifier() && behaviour.StateBehaviourType == IIdentifiableStateType.Normal)
 			{
 				// Each state is wrapped in its own try, so one failing behaviour skips only its
 				// limit; the rest are still saved.
@@ -1602,7 +1602,7 @@ public sealed class SaveManager : MonoBehaviour
 			for (int i = 0; i < behaviours.Count; i++)
 			{
 				StateBehaviour behaviour = behaviours[i];
-				if (behaviour != null && !behaviour.IgnoreIdentifier() && behaviour.StateBehaviourType == IIdentifiableStateType.SceneState)
+				if (behaviour != null && !behaviour.IgnoreIdentifier() && behaviour.StateBehaviourType == IIdentifiableStateType.Normal)
 				{
 					if (chunk.TryGetValue(behaviour.Identifier, out limit))
 					{

@@ -1,6 +1,5 @@
 using UnityEngine;
 using ZaldeLix.Utility;
-using AnimationUtility = ZaldeLix.Utility.AnimationUtility;
 using MathUtility = ZaldeLix.Utility.MathUtility;
 
 ///Scales object over time using a curve, and starts off at a certain offset.

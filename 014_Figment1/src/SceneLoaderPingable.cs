@@ -143,7 +143,7 @@ public sealed class SceneLoaderPingable : PingableStateBehaviour
         public override void Ping(ErrorLessStateBehaviour sender, PingParameter parameter, float animationDelay,
                 int index)
         {
-                if (parameter.parameterType == PingParameter.PingType.Pass)
+                if (parameter.parameterType == PingParameterType.None)
                 {
                         base.Ping(sender, parameter, animationDelay, index);
                 }
@@ -155,7 +155,7 @@ public sealed class SceneLoaderPingable : PingableStateBehaviour
 
         public override void AppearPinged(ErrorLessStateBehaviour sender, PingParameter parameter)
         {
-                if (parameter.parameterType == PingParameter.PingType.Pass)
+                if (parameter.parameterType == PingParameterType.None)
                 {
                         LoadScene();
                 }

@@ -2,7 +2,6 @@ using System;
 using ZaldeLix.Async;
 using ZaldeLix.Utility;
 using UnityEngine.SceneManagement;
-using SceneManager = SceneManager;
 
 [Serializable]
 public sealed class SplashScreenSceneLoad
@@ -31,7 +30,7 @@ public sealed class SplashScreenSceneLoad
 		hasLoaded = true;
 		switch (mode) {
 			case SplashScreenSceneLoadMode.EntryPoint:
-				SceneManager.LoadScene(entryPoint, useLoadScreen ? SceneManager.LoadMode.LoadScreen : SceneManager.LoadMode.Direct, true);
+				SceneManager.LoadScene(entryPoint, useLoadScreen ? SceneManager.LoadMode.UseLoadscreen : SceneManager.LoadMode.DirectTransition, true);
 				break;
 			case SplashScreenSceneLoadMode.ExitGame:
 				ExitGame();
@@ -42,7 +41,7 @@ public sealed class SplashScreenSceneLoad
 				PrepareRestart();
 				break;
 			default:
-				SceneManager.LoadScene(scene, useLoadScreen ? SceneManager.LoadMode.LoadScreen : SceneManager.LoadMode.Direct, true);
+				SceneManager.LoadScene(scene, useLoadScreen ? SceneManager.LoadMode.UseLoadscreen : SceneManager.LoadMode.DirectTransition, true);
 				break;
 		}
 	}

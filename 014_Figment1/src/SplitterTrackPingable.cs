@@ -93,7 +93,7 @@ public sealed class SplitterTrackPingable : PingableStateBehaviour
 
     public override void AppearPinged(ErrorLessStateBehaviour sender, PingParameter parameter)
     {
-        if (parameter.parameterType == PingParameterType.Trigger)
+        if (parameter.parameterType == PingParameterType.None)
         {
             // A trigger ping always toggles, so two pings return to the starting side.
             FlipDirection();

@@ -64,7 +64,7 @@ public sealed class TriggerManager : ErrorLessStateBehaviour
         }
     }
 
-    public override IIdentifiableStateType StateBehaviourType => IIdentifiableStateType.Manager;
+    public override IIdentifiableStateType StateBehaviourType => IIdentifiableStateType.Managed;
 
     /// <summary>
     /// Fixed manager identifier used by the save system; it must stay stable for saves to load.

@@ -57,7 +57,7 @@ public sealed class VideoPlayerPingable : PingableStateBehaviour {
 	}
 
 	public override void AppearPinged(ErrorLessStateBehaviour sender, PingParameter parameter) {
-		if (parameter.parameterType == PingParameterType.Trigger) {
+		if (parameter.parameterType == PingParameterType.None) {
 			PlayWhenReady();
 		} else {
 			LogWrongTypeError(parameter);

@@ -29,7 +29,7 @@ namespace SteelSeries
             // Failure
             if (gSManagerObject == null)
             {
-                taskSource.SetResult(new AssetInitializationResult(this, "Failed to find GS Manager", AssetInitializationResult.AssetResultCode.FailedToInitialize));
+                taskSource.SetResult(new AssetInitializationResult(this, "Failed to find GS Manager", AssetInitializationResult.AssetResultCode.Failure));
             }
 
             // Success
@@ -44,7 +44,7 @@ namespace SteelSeries
             }
             catch (System.Exception)
             {
-                taskSource.SetResult(new AssetInitializationResult(this, AssetInitializationResult.AssetResultCode.Failed));
+                taskSource.SetResult(new AssetInitializationResult(this, AssetInitializationResult.AssetResultCode.Failure));
             }
 
             return await taskSource.Task;

@@ -51,7 +51,7 @@ namespace ZaldeLix.Platforms
             {
                 if (err != OriginErrorT.CORE_NO_ERROR)
                 {
-                    tcs.SetResult(new AssetInitializationResult(this, $"Origin profile [{err}]!", AssetInitializationResult.AssetResultCode.Fail));
+                    tcs.SetResult(new AssetInitializationResult(this, $"Origin profile [{err}]!", AssetInitializationResult.AssetResultCode.Failure));
                     return;
                 }
 
@@ -69,13 +69,13 @@ namespace ZaldeLix.Platforms
             {
                 if (err != OriginErrorT.CORE_NO_ERROR)
                 {
-                    tcs.SetResult(new AssetInitializationResult(this, $"GameInfo: {err}", AssetInitializationResult.AssetResultCode.Fail));
+                    tcs.SetResult(new AssetInitializationResult(this, $"GameInfo: {err}", AssetInitializationResult.AssetResultCode.Failure));
                     return;
                 }
 
                 // The task completes before the language and scene hook are applied, so anything
                 // awaiting it can run before they take effect.
-                tcs.SetResult(new AssetInitializationResult(this, AssetInitializationResult.AssetResultCode.ReadyWithChanges));
+                tcs.SetResult(new AssetInitializationResult(this, AssetInitializationResult.AssetResultCode.Success));
                 ApplyLanguage(response.InstalledLanguage);
                 UnityEngine.SceneManagement.SceneManager.sceneLoaded += HandleSceneLoaded;
                 

@@ -1,0 +1,132 @@
+// The Unity player's part for the game's scripts (the Unity engine itself can't be had): it runs the
+// [RuntimeInitializeOnLoadMethod] methods of Assembly-CSharp in Unity's order, creates the boot scene's objects
+// and runs the stand-in's player loop for a number of frames or until Application.Quit.
+// usage: UnityPlayer [frames] [the game's own switches: -load <entry point> -newgameloadscreen cheats -noachievements ...]
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Brivono.Launcher;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.Video;
+using ZaldeLix.Assets;
+using Object = UnityEngine.Object;
+
+public static class UnityPlayer
+{
+	public const int DefaultFrames = 600;
+
+	// The switches after the frame count reach the game through Environment.GetCommandLineArgs, as in a player build.
+	public static int Main(string[] args)
+	{
+		int frames = args.Length > 0 && int.TryParse(args[0], out int n) ? n : DefaultFrames;
+		Console.WriteLine($"UnityPlayer: {Application.productName}, data in {Application.persistentDataPath}");
+		int ran = Run(frames);
+		Console.WriteLine($"UnityPlayer: ran {ran} frames{(ran < frames ? " (Application.Quit)" : "")}, exit code {Application.ExitCode}");
+		return Application.ExitCode;
+	}
+
+	// Boots the game as the player does and runs up to `frames` frames; then quits as the player does when it closes
+	// (OnApplicationQuit, Application.quitting). Returns the number of frames run.
+	public static int Run(int frames)
+	{
+		PlayerLoopRunner.Install();
+		foreach (var when in new[] { RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded,
+			RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad })
+			RunInitializers(when);
+		CreateBootScene();
+		RunInitializers(RuntimeInitializeLoadType.AfterSceneLoad);
+		int ran = PlayerLoopRunner.RunFrames(frames);
+		Application.Quit();
+		return ran;
+	}
+
+	static void RunInitializers(RuntimeInitializeLoadType when)
+	{
+		var methods = typeof(Initialize).Assembly.GetTypes()
+			.SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			.Where(m => m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>() is { } a && a.loadType == when && m.GetParameters().Length == 0);
+		foreach (var m in methods)
+		{
+			try { m.Invoke(null, null); }
+			catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
+		}
+	}
+
+	// The boot scene: its objects with their inspector values. Its ScreenFadeManager and SceneManager are found by
+	// their EnsureExistence; the scene list comes from the Resources "Scenes" assets.
+	static void CreateBootScene()
+	{
+		var fader = Inactive("ScreenFadeManager", typeof(RawImage), typeof(ScreenFader), typeof(ScreenFadeManager));
+		var scenes = Inactive("SceneManager", typeof(SceneManager));
+		var sceneManager = scenes.GetComponent<SceneManager>();
+		sceneManager.sceneMappings = Resources.LoadAll<TextAsset>("Scenes").Select(SceneMappingFrom).ToArray();
+		SceneMapping Mapping(SceneIdentifier id) => sceneManager.sceneMappings.FirstOrDefault(m => m.Name == id.ToString());
+		sceneManager.splashScreen = Mapping(SceneIdentifier.BrivonoSplash);
+		sceneManager.loadScreen = Mapping(SceneIdentifier.LoadScreen);
+		sceneManager.mainMenu = Mapping(SceneIdentifier.MainMenu);
+
+		var splashObject = Inactive("SplashScreen", typeof(Camera), typeof(TInterpolator), typeof(CanvasGroup), typeof(CanvasGroupFader),
+			typeof(SceneLoaderPingable), typeof(CommandLineArgsToScene), typeof(SplashScreen));
+		var movie = Inactive("Movie", typeof(VideoPlayer));
+		movie.GetComponent<VideoPlayer>().url = "Splash.mp4";
+		movie.transform.SetParent(splashObject.transform, false);
+		var splash = splashObject.GetComponent<SplashScreen>();
+		var loader = splashObject.GetComponent<SceneLoaderPingable>();
+		splash.player = movie.GetComponent<VideoPlayer>();
+		splash.fadeAudio = splashObject.GetComponent<TInterpolator>();
+		splash.fadeFromLaunch = splashObject.GetComponent<CanvasGroupFader>();
+		splash.fadeFromLaunch.canvasGroup = splashObject.GetComponent<CanvasGroup>();
+		splash.sceneLoad = loader.sceneLoad;   // the load the command line sets is the one the splash starts
+		splashObject.GetComponent<CommandLineArgsToScene>().sceneLoader = loader;
+
+		var launcher = Inactive("BrivonoLauncher", typeof(LauncherController));
+		var boot = Inactive("Initialize", typeof(Initialize));
+
+		movie.SetActive(true);
+		foreach (var go in new[] { fader, scenes, splashObject, launcher, boot })
+		{
+			foreach (var c in go.GetComponentsInChildren<MonoBehaviour>(true)) FillSerialized(c, 0);
+			go.SetActive(true);
+		}
+	}
+
+	static GameObject Inactive(string name, params Type[] components)
+	{
+		var go = new GameObject(name);
+		go.SetActive(false);
+		foreach (var t in components) go.AddComponent(t);
+		return go;
+	}
+
+	// A scene's SceneMapping asset: its serialized fields (scene name, metadata) from the JSON text.
+	static SceneMapping SceneMappingFrom(TextAsset asset)
+	{
+		var mapping = new SceneMapping(asset.name, null);
+		JsonUtility.FromJsonOverwrite(asset.text, mapping);
+		return mapping;
+	}
+
+	// Unity's deserializer never leaves a serialized field of a [Serializable] class or an array null in a scene object:
+	// fill those the inspector would show as defaults.
+	static void FillSerialized(object target, int depth)
+	{
+		for (var t = target.GetType(); t != null && t != typeof(MonoBehaviour) && t != typeof(object); t = t.BaseType)
+			foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+			{
+				var ft = f.FieldType;
+				if (f.GetValue(target) != null || f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute)) || !(f.IsPublic || f.IsDefined(typeof(SerializeField)))) continue;
+				if (ft.IsArray && ft.GetArrayRank() == 1) f.SetValue(target, Array.CreateInstance(ft.GetElementType(), 0));
+				else if (depth < 4 && ft.IsClass && !ft.IsAbstract && ft.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(ft)
+					&& !typeof(Delegate).IsAssignableFrom(ft) && (ft.IsGenericType ? ft.GetGenericTypeDefinition() == typeof(List<>) : ft.Assembly != typeof(object).Assembly))
+				{
+					var value = ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, Type.EmptyTypes) is { } ctor
+						? ctor.Invoke(null) : RuntimeHelpers.GetUninitializedObject(ft);
+					FillSerialized(value, depth + 1);
+					f.SetValue(target, value);
+				}
+			}
+	}
+}
