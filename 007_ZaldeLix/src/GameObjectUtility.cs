@@ -4,6 +4,7 @@ using UnityEngine.SceneManagement;
 
 namespace ZaldeLix
 {
+    using SceneManager = UnityEngine.SceneManagement.SceneManager;
     /// <summary>
     /// Scene search helpers that look at root objects only or walk the whole hierarchy
     /// breadth-first, matching by name or by tag. All of them share static buffers, so they are not

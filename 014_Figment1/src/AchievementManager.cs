@@ -6,6 +6,7 @@ using ZaldeLix.State;
 using ZaldeLix.Utility;
 using ZaldeLix.Versioning;
 using UnityEngine;
+using ZaldeLix.LegacyManagers;
 
 public sealed class AchievementManager : MonoBehaviour, IStateClearable
 {

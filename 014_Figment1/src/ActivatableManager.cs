@@ -5,6 +5,7 @@ using ZaldeLix.Identifiable;
 using ZaldeLix.Utility;
 using UnityEngine;
 using Utility = ZaldeLix.Utility;
+using ZaldeLix.LegacyManagers;
 
 /// <summary>
 /// Registers activation senders and receivers and propagates signals between them.

@@ -1,6 +1,7 @@
 using ZaldeLix.Identifiable;
 using ZaldeLix.Utility;
 using UnityEngine;
+using ZaldeLix.State;
 
 /// <summary>
 /// Drives a float animator parameter toward one of two targets when pinged with a bool, moving at a

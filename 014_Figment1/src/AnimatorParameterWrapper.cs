@@ -110,6 +110,12 @@ public sealed class AnimatorParameterWrapper<T> where T : struct, IComparable, I
 
     public void SetTrigger(T name) => SetTrigger(name.ToInt32(NumberFormatInfo.InvariantInfo));
 
+    public void ResetTrigger(T name) => ResetTrigger(name.ToInt32(NumberFormatInfo.InvariantInfo));
+
+    public bool GetBool(T name) => GetBool(name.ToInt32(NumberFormatInfo.InvariantInfo));
+
+    public float GetFloat(T name) => GetFloat(name.ToInt32(NumberFormatInfo.InvariantInfo));
+
     public void SetFloat(T name, float value) => SetFloat(name.ToInt32(NumberFormatInfo.InvariantInfo), value);
 
     /// <summary>

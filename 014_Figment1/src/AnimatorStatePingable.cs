@@ -38,7 +38,7 @@ public sealed class AnimatorStatePingable : PingableStateBehaviour
         // Subscribed after the animator is resolved in LoadAnimator, since that may replace a null
         // reference.
         this.controlledAnimator.OnAnimatorStateChanged += this.HandleAnimatorStateChanged;
-        this.ActivatableManager.RegisterSender(this);
+        ActivatableManager.RegisterSender(this);
     }
 
     private void LoadAnimator()

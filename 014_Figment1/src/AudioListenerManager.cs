@@ -1,6 +1,7 @@
 using ZaldeLix.Utility;
 using UnityEngine;
 using Utility = ZaldeLix.Utility;
+using ZaldeLix.LegacyManagers;
 
 /// <summary>
 /// Keeps the audio listener at the position and rotation of its target.

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.Audio;
+using ZaldeLix.Utility;
 
 public sealed class AudioMixerParameterInterpolatee : MonoBehaviour, ITInterpolatee
 {

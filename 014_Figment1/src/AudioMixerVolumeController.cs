@@ -2,6 +2,7 @@ using ZaldeLix.Persistence;
 using UnityEngine;
 using UnityEngine.Audio;
 using ZaldeLix.Audio;
+using ZaldeLix.Utility;
 
 // Audio mixer controller wraps up the access to various audio parameters
 public sealed class AudioMixerVolumeController : MonoBehaviour

@@ -21,7 +21,7 @@ public sealed class BehaviourTriggerCollection : IEnumerable<BehaviourTrigger> {
 	/// <summary>
 	/// Index i is passed along, so null entries still keep the positions of the other triggers.
 	/// </summary>
-	public void Invoke(ErrorLessStateBehaviour sender, bool activated, float addedAnimationDelay = 0f) {
+	public void Invoke(ErrorLessStateBehaviour sender, bool activated = true, float addedAnimationDelay = 0f) {
 		if (collection != null) {
 			for (int i = 0; i < collection.Length; ++i) {
 				if (collection[i] != null) {

@@ -411,7 +411,7 @@ public sealed class CameraController : ErrorLessStateBehaviour
 			// The elapsed time is clamped to at least float.Epsilon so t is positive on the first
 			// frame. t reaches 1 after MoveDuration seconds, which marks the target as reached.
 			float t = Mathf.Max(Time - moveStartTime, float.Epsilon) / MoveDuration;
-			movePosition = Interpolate.Get(moveStartPosition, target, t, MoveInterpolation, Interpolate.Range.Both);
+			movePosition = Interpolate.Get(moveStartPosition, target, t, MoveInterpolation, Interpolate.Range.Clamped);
 
 			reached = t >= 1;
 		}
@@ -565,7 +565,7 @@ public sealed class CameraController : ErrorLessStateBehaviour
 		if (ZoomMode == TargetMode.Interpolate)
 		{
 			float t = Mathf.Max(Time - zoomStartTime, float.Epsilon) / ZoomDuration;
-			zoomSize = Interpolate.Get(zoomStartPosition, target, t, ZoomInterpolation, Interpolate.Range.Both);
+			zoomSize = Interpolate.Get(zoomStartPosition, target, t, ZoomInterpolation, Interpolate.Range.Clamped);
 			
 			CachedCamera.orthographicSize = zoomSize + GetDeathZoom() + GetSpinChargeZoom() + GetFinalAttackZoom();
 			CachedUICamera.orthographicSize = CachedCamera.orthographicSize;

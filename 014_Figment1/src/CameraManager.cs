@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.SceneManagement;
 using Utility = ZaldeLix.Utility;
+using ZaldeLix.LegacyManagers;
 
 /// <summary>
 /// Tracks current active camera. 
@@ -154,7 +155,7 @@ public sealed class CameraManager : MonoBehaviour
             // Cached on first read, so later changes of active scene are not reflected here.
             if(!currentScene.HasValue)
             {
-                currentScene = SceneManager.GetActiveScene();
+                currentScene = UnityEngine.SceneManagement.SceneManager.GetActiveScene();
             }
 
             return currentScene.Value;

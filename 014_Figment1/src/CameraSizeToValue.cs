@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using ZaldeLix.Utility;
 
 /// <summary>
 /// Maps the orthographic camera size into a 0..1 value pushed to every ITInterpolatee each frame.

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using ZaldeLix.Utility;
 
 /// <summary>
 /// Fades a CanvasGroup's alpha in unscaled time, so fades still run while the game is paused.

@@ -2,6 +2,7 @@ using UnityEngine;
 using ZaldeLix;
 using ZaldeLix.State;
 using ZaldeLix.Identifiable;
+using ZaldeLix.Utility;
 
 /// <summary>
 /// Checkpoint that saves progress when the player enters its trigger; it keeps no state of its own,

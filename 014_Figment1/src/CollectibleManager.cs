@@ -5,6 +5,7 @@ using ZaldeLix.State;
 using ZaldeLix.Utility;
 using UnityEngine;
 using Figment;
+using ZaldeLix.LegacyManagers;
 
 [Serializable]
 public sealed class Collectible

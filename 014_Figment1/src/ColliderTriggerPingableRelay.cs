@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using ZaldeLix.Identifiable;
 using ZaldeLix.State;
 using UnityEngine;
+using ZaldeLix.Utility;
 
 /// <summary>
 /// A Pingable which sends a trigger when any of its children triggers of the configured state is triggered by one of colliders listed.

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using ZaldeLix.Utility;
 using UnityEngine;
 using Utility = ZaldeLix.Utility;
+using ZaldeLix.LegacyManagers;
 
 /// <summary>
 /// Tracks the combatants engaged with the player and whether combat is active.

@@ -2,6 +2,7 @@ using ZaldeLix;
 using UnityEngine;
 using UnityEngine.AI;
 using Utility = ZaldeLix.Utility;
+using ZaldeLix.LegacyManagers;
 
 /// <summary>
 /// Gives access to the companion's navigation, talk and player avoidance components.

@@ -1,4 +1,5 @@
 using UnityEngine;
+using ZaldeLix.Utility;
 
 public sealed class CompanionPlayerAvoidance : MonoBehaviour
 {

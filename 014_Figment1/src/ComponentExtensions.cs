@@ -5,7 +5,7 @@ public static class ComponentExtensions
 {
 	public static bool IsOwnedByCurrentScene(this Component component)
 	{
-		return component.IsOwnedByScene(SceneManager.GetActiveScene());
+		return component.IsOwnedByScene(UnityEngine.SceneManagement.SceneManager.GetActiveScene());
 	}
 
 	/// <summary>

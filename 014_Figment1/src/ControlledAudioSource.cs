@@ -414,7 +414,7 @@ public class ControlledAudioSource: MonoBehaviour, IIdentifiable
             // position 0 or no clip (-1) counts as stopped.
             if( timeSamples > 0 && timeSamples < ClipSamples )
             {
-                return PlayState.Pause;
+                return PlayState.Paused;
             }
             return PlayState.Stopped;
         }

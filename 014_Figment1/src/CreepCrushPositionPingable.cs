@@ -2,6 +2,7 @@ using UnityEngine;
 
 using ZaldeLix.Identifiable;
 using ZaldeLix.State;
+using ZaldeLix.Utility;
 
 public sealed class CreepCrushPositionPingable : PingableStateBehaviour
 {

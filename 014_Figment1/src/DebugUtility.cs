@@ -32,7 +32,7 @@ public static class DebugUtility
         Debug.DrawLine(center - rotation * (Vector3Utility.right * radius), center + rotation * (Vector3Utility.right * radius), color, duration);
     }
 
-    public static void DrawSphere(Vector3 center, float radius, Quaternion orientation, Color color, float duration)
+    public static void DrawSphere(Vector3 center, float radius, Quaternion orientation, Color color, float duration = 0f)
     {
         DrawSphere(center, radius, orientation, GetPointCount(radius), color, duration);
     }
@@ -81,7 +81,7 @@ public static class DebugUtility
     #endregion Circle
 
     #region Capsule
-    public static void DrawCapsule(Vector3 center, float radius, float height, Quaternion orientation, Color color, float duration)
+    public static void DrawCapsule(Vector3 center, float radius, float height, Quaternion orientation, Color color, float duration = 0f)
     {
         DrawCapsule(center, radius, height, orientation, GetPointCount(radius), color, duration);
     }
@@ -163,7 +163,7 @@ public static class DebugUtility
     #endregion // Arc
 
     #region Box
-    public static void DrawBox(Vector3 center, Vector3 halfExtends, Quaternion orientation, Color color, float duration)
+    public static void DrawBox(Vector3 center, Vector3 halfExtends, Quaternion orientation, Color color, float duration = 0f)
     {
         // Top and bottom faces lie at plus and minus the Y half extent; their X and Z half extents
         // come from xz.

@@ -7,6 +7,7 @@ using ZaldeLix.Persistence;
 using ZaldeLix.Reflection;
 using ZaldeLix.Utility;
 using UnityEngine;
+using ZaldeLix.State;
 
 [ExecuteInEditMode]
 public sealed class DeveloperCheats : MonoBehaviour
@@ -378,7 +379,7 @@ public sealed class DeveloperCheats : MonoBehaviour
         // because it returns false if not found
         string key = "UIEnabled";
         bool value = true;
-        PersistenceManager.LocalStorage.TryGetBool(key, ref value);
+        if (PersistenceManager.LocalStorage.TryGetBool(key, out bool stored)) value = stored;
         value = !value;
         PersistenceManager.LocalStorage.SetBool(key, value);
         IngameUIManager.UIEnabled = value;

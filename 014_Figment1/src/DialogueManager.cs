@@ -5,6 +5,7 @@ using UnityEngine;
 
 using System;
 using System.Collections.Generic;
+using ZaldeLix.LegacyManagers;
 
 using static DialogueManager.ActiveEntry;
 

@@ -1,6 +1,7 @@
 using ZaldeLix.Identifiable;
 using System.Collections.Generic;
 using UnityEngine;
+using ZaldeLix.LegacyManagers;
 
 /// <summary>
 /// Collects enemy hits during one player attack and awards heavy-sword achievements when the attack

@@ -208,7 +208,7 @@ public sealed class ExtendedCurve
 
     public float Get(float t)
     {
-        return Get(t, Interpolate.Range.Clamp);
+        return Get(t, Interpolate.Range.Clamped);
     }
 
     public float Get(float t, Interpolate.Range range)
@@ -229,7 +229,7 @@ public sealed class ExtendedCurve
         var lastKey = KeyFrames[KeyFrames.Length - 1];
 
         // Unclamped ranges let t pass outside 0..1 and extrapolate.
-        if (range == Interpolate.Range.Clamp)
+        if (range == Interpolate.Range.Clamped)
             t = Mathf.Clamp01(t);
 
         // Maps 0..1 onto the curve's own time span, e.g. keys at 2 and 4 make t 0.5 evaluate at 3.

@@ -330,8 +330,8 @@ public sealed class FigmentConfiguration
 		Vsync = new ValueStore<bool>(GetName(() => Vsync), GetVsync(), localStorage);
 		HighQualityDarkness = new ValueStore<bool>(GetName(() => HighQualityDarkness), GetHighQualityDarkness(), localStorage);
 		LowViolence = new ValueStore<bool>(GetName(() => LowViolence), GetLowViolenceDefaults(), localStorage);
-		// Only this store passes checkDirectory false.
-		GraphicsQuality = new ValueStore<float>(GetName(() => GraphicsQuality), GetGraphicsQualityDefaults(), localStorage, checkDirectory: false);
+		// Only this store passes writeDefaults false.
+		GraphicsQuality = new ValueStore<float>(GetName(() => GraphicsQuality), GetGraphicsQualityDefaults(), localStorage, writeDefaults: false);
 		PowerSavingMode = new ValueStore<bool>(GetName(() => PowerSavingMode), GetPowerSaveModeDefault(), localStorage);
 		Bloom = new ValueStore<bool>(GetName(() => Bloom), GetBloomDefaults(), localStorage);
 		TargetFrameRate = new ValueStore<float>(GetName(() => TargetFrameRate), GetTargetFrameRate(), localStorage);

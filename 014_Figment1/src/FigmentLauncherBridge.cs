@@ -141,11 +141,11 @@ internal class FigmentLauncherBridge : MonoBehaviour, ILauncherBridge {
 		} 
 		
 		if (InputManager.MenuAction.Select.WasPressed) {
-			Navigate?.Invoke(InputNavigation.Submit);
+			Navigate?.Invoke(InputNavigation.Select);
 		}
 		
 		if (InputManager.MenuAction.Back.WasPressed) {
-			Navigate?.Invoke(InputNavigation.Cancel);
+			Navigate?.Invoke(InputNavigation.Back);
 		}
 	}
 

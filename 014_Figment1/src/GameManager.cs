@@ -17,7 +17,7 @@ public sealed class GameManager : MonoBehaviour
     /// The flag is set after LoadScene, so the coroutine waits until GoNextPhase clears it.
     /// </summary>
     IEnumerator playSceneAndBlock (string scene_name) {
-        SceneManager.LoadScene (scene_name);
+        UnityEngine.SceneManagement.SceneManager.LoadScene (scene_name);
         condition_wait_ = true;
         while (condition_wait_) yield return null;
     }

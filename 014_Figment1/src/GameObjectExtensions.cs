@@ -5,7 +5,7 @@ public static class GameObjectExtensions
 {
     public static bool IsOwnedByCurrentScene(this GameObject gameObject)
     {
-        return gameObject.IsOwnedByScene(SceneManager.GetActiveScene());
+        return gameObject.IsOwnedByScene(UnityEngine.SceneManagement.SceneManager.GetActiveScene());
     }
 
     /// <summary>

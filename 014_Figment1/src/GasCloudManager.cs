@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using ZaldeLix.Utility;
 using UnityEngine;
+using ZaldeLix.LegacyManagers;
 
 /// <summary>
 /// One shared audio source placed at the active gas cloud nearest the player.

@@ -1,4 +1,5 @@
 using UnityEngine;
+using ZaldeLix.Utility;
 
 /// <summary>
 /// A pooled gas shield that follows a target and starts its particles when the FadedIn state is

@@ -3,6 +3,7 @@ using UnityEngine.Assertions;
 
 using ZaldeLix.Identifiable;
 using ZaldeLix.State;
+using ZaldeLix.Utility;
 
 [RequireComponent(typeof(Rigidbody))]
 public sealed class GenericProjectile : ErrorLessStateBehaviour, IPoolable

@@ -64,10 +64,10 @@ public sealed class GridMoverUseable : UseableRelay
     private void HandleHolding()
     {
         // Releasing the use button drops the hold and clears the player's grid mover flag.
-        if (!PlayerManager.Parameters.GetBool(PlayerParameter.PrimaryUseHeld))
+        if (!PlayerManager.Parameters.GetBool(PlayerAnimatorParameter.PrimaryUseHeld))
         {
             state = GridMoveState.Idle;
-            PlayerManager.Parameters.SetBool(PlayerParameter.UsingGridMover, false);
+            PlayerManager.Parameters.SetBool(PlayerAnimatorParameter.UsingGridMover, false);
             return;
         }
 
@@ -137,12 +137,12 @@ public sealed class GridMoverUseable : UseableRelay
             // player's distance.
             currentDirection = (gridMover.Position - PlayerManager.Position).xz();
             state = GridMoveState.Holding;
-            PlayerManager.Parameters.SetBool(PlayerParameter.UsingGridMover, true);
+            PlayerManager.Parameters.SetBool(PlayerAnimatorParameter.UsingGridMover, true);
         }
         else
         {
             state = GridMoveState.Idle;
-            PlayerManager.Parameters.SetBool(PlayerParameter.UsingGridMover, false);
+            PlayerManager.Parameters.SetBool(PlayerAnimatorParameter.UsingGridMover, false);
         }
     }
 }

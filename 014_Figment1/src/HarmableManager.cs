@@ -2,6 +2,7 @@ using ZaldeLix.Identifiable;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using ZaldeLix.LegacyManagers;
 
 /// <summary>
 /// Bundles all <see cref="IHarmable">IHarmable's</see> together in one place.

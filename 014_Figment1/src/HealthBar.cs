@@ -255,7 +255,7 @@ public sealed class HealthBar : TargetMatcher
         chipBar.fillAmount = 1 - chipFill;
         chipBarMask.gameObject.SetActive(true);
         chipBarMask.fillAmount = maskFill;
-        chipTimer = TimeValue.Delay(chipDuration, Clock.GameLogic);
+        chipTimer = TimeValue.Delay(chipDuration, Clock.Normal);
     }
 
     void SetParticleSystem(float t)
@@ -319,7 +319,7 @@ public sealed class HealthBar : TargetMatcher
         }
     }
     
-    [InspectorButton(playTime: PlayTime.Always)]
+    [InspectorButton(bindings: PlayTime.Default)]
     public void SetChunks(float maxHealth)
     {
         if (!epicHealthBar) return;
@@ -441,14 +441,14 @@ public sealed class HealthBar : TargetMatcher
         SetTransformHealth(delayedHealthTransform, delayedHealth);
     }
 
-    [InspectorButton(playTime: PlayTime.Always)]
+    [InspectorButton(bindings: PlayTime.Default)]
     public void MakeVisible()
     {
         SetVisible(true);
         SetHealth(1);
     }
     
-    [InspectorButton(playTime: PlayTime.Always)]
+    [InspectorButton(bindings: PlayTime.Default)]
     public void TakeDamage()
     {
         // Takes off one chunk's share of the bar.

@@ -2,6 +2,7 @@ using System.Security.Permissions;
 using LinqExtensions;
 using UnityEngine;
 using System;
+using ZaldeLix.Utility;
 
 public sealed class HealthIndicator : MonoBehaviour {
 

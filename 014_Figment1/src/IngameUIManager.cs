@@ -2,6 +2,7 @@ using UnityEngine;
 using ZaldeLix.Utility;
 using System;
 using InControl;
+using ZaldeLix.LegacyManagers;
 
 // Middleman script to hold references to major UI scripts
 // Because it's also a Manager, it guarantees their placement in the scene and provides a global way to access them
@@ -209,7 +210,7 @@ public sealed class IngameUIManager : MonoBehaviour
             // target also counts.
             return (
                      !PlayerManager.CanWalk &&
-                     PlayerManager.Interact.interactionState == PlayerInteract.InteractionState.None &&
+                     PlayerManager.Interact.interactionState == PlayerInteract.InteractionState.Idle &&
                      !PlayerManager.State.IsAny(PlayerState.KnockedBack, PlayerState.Jumping) &&
                      !PlayerManager.Inventory.InventoryOpen
                    ) ||

@@ -11,6 +11,7 @@ using UnityEngine.Analytics;
 using UnityEngine.EventSystems;
 using Cursor = UnityEngine.Cursor;
 using Input = UnityEngine.Input;
+using ZaldeLix.LegacyManagers;
 
 public sealed class InputManager : MonoBehaviour
 {

@@ -21,13 +21,13 @@ public class InteractionIconData : ScriptableObject
     {
         switch (interactionType)
         {
-            case LocalizationID.ACTION_KNOCK: return KnockOnDoorSprite;
-            case LocalizationID.ACTION_PICK_UP: return PickUpSprite;
-            case LocalizationID.ACTION_EXAMINE: return ExamineSprite;
-            case LocalizationID.ACTION_TALK: return TalkSprite;
-            case LocalizationID.ACTION_PUSHPULL: return PushPullSprite;
-            case LocalizationID.ACTION_KICK: return KickSprite;
-            case LocalizationID.ACTION_EXITLEVEL: return ExitAreaSprite;
+            case nameof(LocalizationID.ACTION_KNOCK): return KnockOnDoorSprite;
+            case nameof(LocalizationID.ACTION_PICK_UP): return PickUpSprite;
+            case nameof(LocalizationID.ACTION_EXAMINE): return ExamineSprite;
+            case nameof(LocalizationID.ACTION_TALK): return TalkSprite;
+            case nameof(LocalizationID.ACTION_PUSHPULL): return PushPullSprite;
+            case nameof(LocalizationID.ACTION_KICK): return KickSprite;
+            case nameof(LocalizationID.ACTION_EXITLEVEL): return ExitAreaSprite;
             default: return GenericInteractionSprite;
         }
     }

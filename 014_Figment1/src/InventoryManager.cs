@@ -5,6 +5,7 @@ using ZaldeLix.State;
 using ZaldeLix.Utility;
 using System;
 using System.Threading.Tasks;
+using ZaldeLix.LegacyManagers;
 
 /// <summary>
 /// Keeps two views of one inventory: every held item tagged with the world it was picked up in, and

@@ -1,6 +1,7 @@
 using ZaldeLix.Identifiable;
 using System;
 using UnityEngine;
+using ZaldeLix.State;
 
 
 [RequireComponent(typeof(ItemReceiver))]

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using ZaldeLix.Utility;
 
 /// <summary>
 /// Describes one arc from origin to destination, together with the player facing and an optional

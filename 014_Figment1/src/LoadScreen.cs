@@ -4,6 +4,7 @@ using ZaldeLix.Assets;
 using InControl;
 using LinqExtensions;
 using UnityEngine;
+using ZaldeLix.Utility;
 
 /// <summary>
 /// Scene-wide singleton that drives the map through the scene manager's loading states.

@@ -1,4 +1,5 @@
 using UnityEngine;
+using ZaldeLix.Utility;
 
 [RequireComponent (typeof(CanvasGroup))]
 public sealed class LoadScreenPlayerIndicator : MonoBehaviour, ITInterpolatee

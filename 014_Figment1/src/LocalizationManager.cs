@@ -7,6 +7,7 @@ using ZaldeLix.Async;
 using ZaldeLix.Utility;
 using System;
 using Figment;
+using ZaldeLix.LegacyManagers;
 
 /// <summary>
 /// Front end over I2 Localization for string terms, and over Locale for ID-based bools, textures

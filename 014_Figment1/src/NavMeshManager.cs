@@ -4,6 +4,7 @@ using ZaldeLix;
 using ZaldeLix.Utility;
 using UnityEngine;
 using UnityEngine.AI;
+using ZaldeLix.LegacyManagers;
 
 /// <summary>
 /// Builds a graph of navmesh border vertices and a collider for ground raycasts against the

@@ -3,6 +3,7 @@ using ZaldeLix.State;
 using ZaldeLix.Utility;
 using UnityEngine;
 using Figment;
+using ZaldeLix.LegacyManagers;
 
 /// <summary>
 /// Holds the current objective text and progress, which only ever advance, and saves and restores

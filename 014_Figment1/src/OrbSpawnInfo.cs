@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using UnityEngine.AI;
+using ZaldeLix.Utility;
 
 /// <summary>
 ///     Info for spawning an <see cref="Orb" />.

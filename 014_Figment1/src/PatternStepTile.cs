@@ -11,6 +11,7 @@ using UnityEditor;
 
 using ZaldeLix.Identifiable;
 using ZaldeLix.State;
+using ZaldeLix.Utility;
 
 
 [SelectionBase]

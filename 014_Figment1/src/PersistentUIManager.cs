@@ -1,6 +1,7 @@
 using ZaldeLix;
 using ZaldeLix.Assets;
 using UnityEngine;
+using ZaldeLix.LegacyManagers;
 
 /// <summary>
 /// Owns persistent UI indicators and the Graphy performance monitor, and follows the saved cheat

@@ -1,5 +1,5 @@
 /// <summary>
-/// Values run without gaps from 0 to 25, so a value can index a 26-entry array.
+/// Values run without gaps from 0 to 27, so a value can index a 28-entry array.
 /// </summary>
 public enum PlayerAnimatorParameter
 {
@@ -29,4 +29,6 @@ public enum PlayerAnimatorParameter
     SwordSheathBreak = 23,
     SwordUnsheath = 24,
     GetHit = 25,
+    UsingGridMover = 26,
+    PrimaryUseHeld = 27,
 }

@@ -1,6 +1,7 @@
 using UnityEngine;
 using ZaldeLix.State;
 using ZaldeLix.Identifiable;
+using ZaldeLix.Utility;
 
 /// <summary>
 /// Crossfades between stage textures; stages only advance, never go back.

@@ -115,7 +115,7 @@ public sealed class PlayerInteract : MonoBehaviour, PlayerAutoMove.IPlayerAutoMo
     #region Monobehavior Messages
 
     private void Start() {
-        PlayerManager.AddStateEnterListener(nameof(PlayerState.Locomotion), InteractionDoneHandler);
+        PlayerManager.AddStateEnterListener("Locomotion", InteractionDoneHandler);
         PlayerManager.Health.WasHit += StopInteract;
 
         SaveManager.OnPreLoad += OnPreLoad;
@@ -587,7 +587,7 @@ public sealed class PlayerInteract : MonoBehaviour, PlayerAutoMove.IPlayerAutoMo
         Vector3 min = PlayerManager.Position.AddY(0.2f);
         destination = destination.AddY(0.2f);
         Vector3 deta = destination - min;
-        RaycastHit[] hits =
+        ReadOnlyArray<RaycastHit> hits =
             PhysicsUtility.RaycastVolatile(min, deta, deta.magnitude, PlayerManager.PlayerMask,
                 QueryTriggerInteraction.UseGlobal);
 

@@ -78,7 +78,7 @@ public sealed class PlayerJump : MonoBehaviour {
                 PlayerManager.Parameters.ResetTrigger(PlayerParameters.TriggerParam.Slam);
                 jump.InvokeCallback();
                 landAudioSource.Play();
-                landParticlesPrefab.Allocate(PlayerManager.Position).Play();
+                PoolManager.Allocate(landParticlesPrefab, PlayerManager.Position).Play();
             }
 
             // Position is applied after the landing block, so the last step still lands exactly at

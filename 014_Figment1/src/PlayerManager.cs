@@ -7,6 +7,7 @@ using UnityEngine.Events;
 using ZaldeLix;
 using System.Collections.Generic;
 using System;
+using ZaldeLix.LegacyManagers;
 
 /// <summary>
 /// Manages all externally accessible player variables.
@@ -20,6 +21,11 @@ public sealed class PlayerManager : MonoBehaviour
 
     #region Private Fields
     const string PLAYER_TAG = "Player";
+    // Animator parameters under the names the movement and slide code use.
+    public const int PARAM_SPEED_BLEND = (int)PlayerAnimatorParameter.LocomotionSpeed;
+    public const int PARAM_SPEED_SLOWDOWN_FACTOR = (int)PlayerAnimatorParameter.LocomotionSpeedMultiplier;
+    public const int PARAM_FREEZE = (int)PlayerAnimatorParameter.Slide;
+    public const int PARAM_NEW_MOVE_JUMP_TRIGGER = (int)PlayerAnimatorParameter.AutoWalk;
     PlayerState state;
 
     /// <summary>

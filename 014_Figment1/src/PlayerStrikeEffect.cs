@@ -306,7 +306,7 @@ public sealed class PlayerStrikeEffect : MonoBehaviour
     private void SpawnHitIndicator(Vector3 position)
     {
         // Prefabs are taken in the order the sequence gives, so repeated hits can differ in look.
-        var indicator = PoolManager.Allocate(hitIndicatorSequence.Get());
+        var indicator = PoolManager.Allocate(hitIndicatorSequence.Get(SequenceMode.Sequential));
         indicator.Position = position;
         indicator.Play();
     }

@@ -2,6 +2,7 @@ using UnityEngine;
 
 using ZaldeLix.State;
 using ZaldeLix.Identifiable;
+using ZaldeLix.Utility;
 
 /// <summary>
 /// Fades the sword glow toward fully on or fully off when pinged, with the curve shaping the fade.

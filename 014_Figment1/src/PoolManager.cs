@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using ZaldeLix.Utility;
 using UnityEngine;
+using ZaldeLix.LegacyManagers;
 
 /// <summary>
 /// Manages the pooling of mono behaviours.

@@ -63,7 +63,7 @@ public class PurchaseFullGameScreen : MonoBehaviour
         purchaseScreenInstance.EnableScreen();
     }
 
-    [InspectorButton(PlayTime.EditAndRuntime)]
+    [InspectorButton(bindings: PlayTime.Default)]
     private void testState()
     {
         HandleSceneStateChanged(SceneManager.SceneState.IntermediateSceneReady);

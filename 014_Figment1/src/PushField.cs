@@ -1,4 +1,5 @@
 using UnityEngine;
+using ZaldeLix.Utility;
 
 /// <summary>
 /// Pushes or pulls the player along the box's forward axis; strength falls off with distance from

@@ -287,7 +287,7 @@ public sealed class Rat : ErrorLessStateBehaviour, IHarmable, IActivationNode, I
         // Windup is triggered early by the windup clip's length, 36 / 30 = 1.2 s, so the clip ends
         // as targetingDuration expires.
         if (Time.time > stateStartTime + targetingDuration - WIND_UP_ANIMATION_FRAME_COUNT / ANIMATION_FPS) {
-            parameters.SetTrigger(RatAnimatorParameter.Windup);
+            parameters.SetTrigger(RatAnimatorParameter.WindUp);
             State = RatState.Windup;
         }
     }
@@ -314,12 +314,12 @@ public sealed class Rat : ErrorLessStateBehaviour, IHarmable, IActivationNode, I
             // After sneezeCount sneezes, the rat digs instead of jumping. BurrowedEnterHandler
             // resets the counter.
             if (sneezes >= sneezeCount) {
-                parameters.SetBool(RatAnimatorParameter.NoJump, true);
+                parameters.SetBool(RatAnimatorParameter.ForceBurrow, true);
                 State = RatState.Digging;
                 return;
             }
 
-            parameters.SetBool(RatAnimatorParameter.NoJump, false);
+            parameters.SetBool(RatAnimatorParameter.ForceBurrow, false);
         }
     }
 
@@ -632,7 +632,7 @@ public sealed class Rat : ErrorLessStateBehaviour, IHarmable, IActivationNode, I
         // Decelerates when the target speed is smaller in magnitude than the current force,
         // otherwise accelerates. The animator parameter stays within [-1, 1].
         rotationForce = Mathf.Clamp(Mathf.MoveTowards(rotationForce, angularSpeed, accelleration * Time.deltaTime), -1f, 1f);
-        parameters.SetFloat(RatAnimatorParameter.Rotation, rotationForce);
+        parameters.SetFloat(RatAnimatorParameter.TargetDirection, rotationForce);
     }
 
     static float CounterClockwiseAngle(Vector2 a, Vector2 b) => Mathf.PI * 2 - ClockwiseAngle(a, b);

@@ -1,5 +1,5 @@
 /// <summary>
-/// Values run without gaps from 0 to 7, so a value can index an 8-entry array.
+/// Values run without gaps from 0 to 10, so a value can index an 11-entry array.
 /// </summary>
 public enum RatAnimatorParameter
 {
@@ -11,4 +11,7 @@ public enum RatAnimatorParameter
     WindUp = 5,
     ForceBurrow = 6,
     CanBurrow = 7,
+    Surface = 8,
+    Sneeze = 9,
+    DigBack = 10,
 }

@@ -68,7 +68,7 @@ public sealed class RatacleGroundEffect : MonoBehaviour, IPoolable
         // which ones.
         for(i = 0; i < bonusCracks; i++)
         {
-            Transform crack = crackSequence.Get();
+            Transform crack = crackSequence.Get(SequenceMode.Sequential);
             int angle = UnityEngine.Random.Range(-360, 360);
             crack.Rotate(Vector3.up, angle, Space.World);
             crack.gameObject.SetActive(true);

@@ -1,4 +1,5 @@
 using UnityEngine;
+using ZaldeLix.State;
 
 public static class RendererExtensions
 {

@@ -1276,8 +1276,8 @@ public sealed class SaveManager : MonoBehaviour
 	{
 		SceneIdentifier scene = SceneManager.Scene;
 
-		var globalCopy = GetCreateSaveChunk(SaveChunkId.RestartGlobal).SetChunkData(GetSaveChunk(SaveChunkId.Global));
-		var sceneCopy = GetCreateSaveChunk(SaveChunkId.RestartScene).SetChunkData(GetSceneSaveChunk());
+		GetCreateSaveChunk(SaveChunkId.RestartGlobal).SetChunkData(GetSaveChunk(SaveChunkId.Global));
+		GetCreateSaveChunk(SaveChunkId.RestartScene).SetChunkData(GetSceneSaveChunk());
         
 		LogInternal((ZaldeLix.LogLevel)(int)LogLevel.Warning, "Copied restart data for {0}", scene);
 	}

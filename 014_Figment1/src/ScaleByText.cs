@@ -1,5 +1,6 @@
 using TMPro;
 using UnityEngine;
+using ZaldeLix.Utility;
 
 public sealed class ScaleByText : MonoBehaviour
 {

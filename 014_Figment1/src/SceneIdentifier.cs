@@ -25,4 +25,5 @@ public enum SceneIdentifier
     W03_L02 = 18,
     W03_L03 = 19,
     W01_L01_Demo = 20,
+    None = -1,
 }

@@ -10,13 +10,13 @@ public struct SceneInformation : IEquatable<SceneInformation>
     public World _world;
 
     /// <summary>
-    /// None, any value below it and Splash are all treated as no entry point.
+    /// 0 (unset), any value below it and Splash are all treated as no entry point.
     /// </summary>
     public SceneEntryPoint? entryPoint
     {
         get
         {
-            if (_entryPoint <= SceneEntryPoint.None || _entryPoint == SceneEntryPoint.Splash)
+            if (_entryPoint <= 0 || _entryPoint == SceneEntryPoint.Splash)
                 return null;
 
             return _entryPoint;

@@ -12,6 +12,7 @@ using System.Text.RegularExpressions;
 using ZaldeLix.Async;
 using LinqExtensions;
 using Figment;
+using ZaldeLix.LegacyManagers;
 
 /// <summary>
 /// Provides methods for starting scene transitions. This is the only object in
@@ -162,7 +163,7 @@ public sealed class SceneManager : MonoBehaviour, IStateClearable,
             var mapping = CurrentSceneMapping;
             // With no mapping found, the splash screen is the fallback. Scene and World below
             // follow the same rule.
-            return mapping?.ToEntrypoint() ?? SceneEntryPoint.BrivonoSplash_;
+            return mapping?.ToEntrypoint() ?? SceneEntryPoint.Splash;
         }
 
         private set { CurrentSceneMapping = GetSceneMapping(value); }

@@ -81,12 +81,12 @@ public static class SceneMappingExtensions
     }
 
     /// <summary>
-    /// Falls back to NotAnEntryPoint when the mapping is null, has no "entrypoint" key or holds an
+    /// Falls back to 0 (no entry point) when the mapping is null, has no "entrypoint" key or holds an
     /// unknown name.
     /// </summary>
     public static SceneEntryPoint ToEntrypoint(this SceneMapping sceneMapping)
     {
-        SceneEntryPoint entryPoint = SceneEntryPoint.NotAnEntryPoint;
+        SceneEntryPoint entryPoint = default(SceneEntryPoint);
         if (sceneMapping == null)
         {
             return entryPoint;
@@ -102,7 +102,7 @@ public static class SceneMappingExtensions
                 }
                 catch (System.Exception)
                 {
-                    entryPoint = SceneEntryPoint.NotAnEntryPoint;
+                    entryPoint = default(SceneEntryPoint);
                 }
             }
         }

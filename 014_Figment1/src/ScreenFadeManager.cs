@@ -2,6 +2,7 @@ using System;
 
 using ZaldeLix.Utility;
 using UnityEngine;
+using ZaldeLix.LegacyManagers;
 
 /// <summary>
 /// Manages screen fading.

@@ -103,7 +103,7 @@ public sealed class ScreenshotPurchaseScreen : PurchaseScreen
         return (currentScreenshotIndex + 1) % screenshots.Count;
     }
 
-    [InspectorButton(PlayTime.EditAndRuntime)]
+    [InspectorButton(bindings: PlayTime.Default)]
     private void SlideScreenshots()
     {
         isSliding = true;

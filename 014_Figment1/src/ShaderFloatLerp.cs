@@ -1,4 +1,5 @@
 using UnityEngine;
+using ZaldeLix.Utility;
 
 /// <summary>
 /// Animates one float on every material of a renderer between minValue and maxValue along a curve.

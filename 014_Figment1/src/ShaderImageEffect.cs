@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.Rendering;
+using ZaldeLix.LegacyManagers;
 
 /// <summary>
 /// Enables a custom graphics blit.

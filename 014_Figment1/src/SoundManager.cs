@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 
 using UnityEngine;
+using ZaldeLix.LegacyManagers;
 
 public sealed class SoundManager : MonoBehaviour
 {

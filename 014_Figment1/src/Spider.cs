@@ -1112,9 +1112,9 @@ public sealed class Spider : MonoBehaviour, ICombatant, IHarmable, IPoolable
         isShooting = false;
 
         animatorParameter.SetBool(SpiderAnimatorParameter.Escape, true);
-        animatorParameter.ResetTrigger(SpiderAnimatorParameter.Attack);
+        animatorParameter.ResetTrigger(SpiderAnimatorParameter.AttackJump);
         animatorParameter.ResetTrigger(SpiderAnimatorParameter.SmallJump);
-        animatorParameter.ResetTrigger(SpiderAnimatorParameter.WebShoot);
+        animatorParameter.ResetTrigger(SpiderAnimatorParameter.WebAttack);
 
         animatorParameter.SetBool(SpiderAnimatorParameter.Weak, false);
         animatorParameter.SetBool(SpiderAnimatorParameter.IsShooting, false);
@@ -1392,7 +1392,7 @@ public sealed class Spider : MonoBehaviour, ICombatant, IHarmable, IPoolable
                 Wait(vulnerableDuration);
                 break;
             case SpiderState.RecoveringVulnerable:
-                animatorParameter.SetTrigger(SpiderAnimatorParameter.VulnerableRecover);
+                animatorParameter.SetTrigger(SpiderAnimatorParameter.Recover);
                 Wait(RECOVER_START_NORMALIZED * RECOVER_ANIMATION_DURATION);
                 break;
             case SpiderState.Recovering:
@@ -1417,7 +1417,7 @@ public sealed class Spider : MonoBehaviour, ICombatant, IHarmable, IPoolable
                 break;
             case SpiderState.PreKnockback:
                 spiderMovement.State = SpiderMovement.MovementState.None;
-                animatorParameter.SetTrigger(SpiderAnimatorParameter.HideKnockback);
+                animatorParameter.SetTrigger(SpiderAnimatorParameter.Knockback);
                 break;
             case SpiderState.Knockback:
                 spiderJump.JumpByDuration(knockbackTarget, 0.2f, true, KNOCKBACK_DURATION);
@@ -1640,7 +1640,7 @@ public sealed class Spider : MonoBehaviour, ICombatant, IHarmable, IPoolable
 
     private void SetAttackJump()
     {
-        animatorParameter.SetTrigger(SpiderAnimatorParameter.Attack);
+        animatorParameter.SetTrigger(SpiderAnimatorParameter.AttackJump);
 
         // The Attack trigger has already been set. If the player can't be hit, the state goes to
         // Flanking, but the jump below is still set up.
@@ -1686,7 +1686,7 @@ public sealed class Spider : MonoBehaviour, ICombatant, IHarmable, IPoolable
             healthbar.SetVisible(false, false);
         }
 
-        animatorParameter.SetBool(SpiderAnimatorParameter.Dead, false);
+        animatorParameter.SetBool(SpiderAnimatorParameter.Alive, false);
 
         SpiderManager.Instance.DeactivateSpider(this, CombatExitType.Victory);
 
@@ -1895,7 +1895,7 @@ public sealed class Spider : MonoBehaviour, ICombatant, IHarmable, IPoolable
             multiplier = float.MaxValue;
         }
 
-        animatorParameter.SetFloat(SpiderAnimatorParameter.JumpSpeedMultiplier, multiplier);
+        animatorParameter.SetFloat(SpiderAnimatorParameter.SmallJumpSpeedMultiplier, multiplier);
     }
     #endregion [Movement]
 

@@ -25,19 +25,19 @@ public sealed class SpiderAnimatorMovement : MonoBehaviour
         Vector2 velocity = transform.InverseTransformDirection(agent.velocity).xz() * velocityToAnimationFactor;
         float speed = velocity.magnitude;
         // Above this speed the walk cycle is sped up instead of the blend values growing, so
-        // VelocityX/VelocityY stay within a radius of ANIMATOR_MAX_SPEED.
+        // MoveRight/MoveForward stay within a radius of ANIMATOR_MAX_SPEED.
         if (speed > ANIMATOR_MAX_SPEED) {
             float animationSpeed = speed / ANIMATOR_MAX_SPEED;
-            // Example: speed 4.2 gives animationSpeed 2, so Speed is 2 and velocity (4.2, 0) is
+            // Example: speed 4.2 gives animationSpeed 2, so MoveFactor is 2 and velocity (4.2, 0) is
             // scaled to (2.1, 0).
             float normalizedAnimationSpeed = 1f / animationSpeed;
-            animationParameter.SetFloat(SpiderAnimatorParameter.Speed, speed / ANIMATOR_MAX_SPEED);
-            animationParameter.SetFloat(SpiderAnimatorParameter.VelocityX, velocity.x * normalizedAnimationSpeed);
-            animationParameter.SetFloat(SpiderAnimatorParameter.VelocityY, velocity.y * normalizedAnimationSpeed);
+            animationParameter.SetFloat(SpiderAnimatorParameter.MoveFactor, speed / ANIMATOR_MAX_SPEED);
+            animationParameter.SetFloat(SpiderAnimatorParameter.MoveRight, velocity.x * normalizedAnimationSpeed);
+            animationParameter.SetFloat(SpiderAnimatorParameter.MoveForward, velocity.y * normalizedAnimationSpeed);
         } else {
-            animationParameter.SetFloat(SpiderAnimatorParameter.Speed, 1f);
-            animationParameter.SetFloat(SpiderAnimatorParameter.VelocityX, velocity.x);
-            animationParameter.SetFloat(SpiderAnimatorParameter.VelocityY, velocity.y);
+            animationParameter.SetFloat(SpiderAnimatorParameter.MoveFactor, 1f);
+            animationParameter.SetFloat(SpiderAnimatorParameter.MoveRight, velocity.x);
+            animationParameter.SetFloat(SpiderAnimatorParameter.MoveForward, velocity.y);
         }
     }
 }

@@ -1,5 +1,5 @@
 /// <summary>
-/// Values run without gaps from 0 to 16, so a value can index a 17-entry array.
+/// Values run without gaps from 0 to 17, so a value can index an 18-entry array.
 /// </summary>
 public enum SpiderAnimatorParameter
 {
@@ -20,4 +20,5 @@ public enum SpiderAnimatorParameter
     Weak = 14,
     Escape = 15,
     WebAttackDone = 16,
+    IsShooting = 17,
 }

@@ -13,13 +13,13 @@ public sealed class SpiderDance : MonoBehaviour
 
     private void Start() {
         animationParameter = new AnimatorParameterWrapper<SpiderAnimatorParameter>(controlledAnimator);
-        animationParameter.SetBool(SpiderAnimatorParameter.Rythm, UnityEngine.Random.value > 0.5f);
+        animationParameter.SetBool(SpiderAnimatorParameter.DanceMove, UnityEngine.Random.value > 0.5f);
     }
 
     private void Update() {
         // Toggles the Rythm bool on each music event so the sway follows the beat.
         if (DeprecatedAudioManager.DspTime >= nextTime) {
-            animationParameter.SetBool(SpiderAnimatorParameter.Rythm, !animationParameter.GetBool(SpiderAnimatorParameter.Rythm));
+            animationParameter.SetBool(SpiderAnimatorParameter.DanceMove, !animationParameter.GetBool(SpiderAnimatorParameter.DanceMove));
             nextTime = GetNextTime(0f);
         }
     }

@@ -4,6 +4,7 @@ using UnityEngine;
 
 using ZaldeLix.Utility;
 using ZaldeLix.State;
+using ZaldeLix.LegacyManagers;
 
 [DisallowMultipleComponent]
 public sealed class SpiderManager : MonoBehaviour

@@ -1,6 +1,7 @@
 using UnityEngine;
 using ZaldeLix.Identifiable;
 using ZaldeLix.State;
+using ZaldeLix.Utility;
 
 /// <summary>
 /// Track split that routes the train onto the left or right path when it arrives forward at either

@@ -6,6 +6,7 @@ using ZaldeLix.Utility;
 using UnityEngine;
 using UnityEngine.Serialization;
 using Clock = ZaldeLix.Utility.Clock;
+using ZaldeLix;
 
 /// <summary>
 /// Base for rotators that rest at sorted step angles, turn freely while appear-enabled and settle
@@ -304,7 +305,7 @@ public abstract class StepRotator : ActivatableStateBehaviour
     /// <returns></returns>
     private float GetMoveTowardsRotation(float rotationTarget)
     {
-        return rotation.SmoothDamp(rotationTarget, ref velocity, smoothTime, speed, updateMode.ToClock());
+        return rotation.SmoothDamp(rotationTarget, ref velocity, smoothTime, speed, CoreMigrationUtility.UpdateModeToClock(updateMode));
     }
 
     private bool IsFinite(float value)

@@ -4,6 +4,7 @@ using ZaldeLix.Identifiable;
 using ZaldeLix.Utility;
 using UnityEngine;
 using ZaldeLix.State;
+using ZaldeLix;
 
 /// <summary>
 /// Rotates a target through sorted step angles when pinged and invokes the triggers of the step it

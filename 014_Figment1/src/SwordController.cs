@@ -88,7 +88,7 @@ public sealed class SwordController : MonoBehaviour
             return;
         }
 
-        PlayerManager.Parameters.SetTrigger(sheathed ? (int) PlayerAnimatorParameter.SheathSword : (int) PlayerAnimatorParameter.UnsheathSword);
+        PlayerManager.Parameters.SetTrigger(sheathed ? (int) PlayerAnimatorParameter.SwordSheath : (int) PlayerAnimatorParameter.SwordUnsheath);
     }
 
     public bool Visible
@@ -303,15 +303,15 @@ public sealed class SwordController : MonoBehaviour
 
     private void HandleSwordUnsheathEnter()
     {
-        PlayerManager.Parameters.ResetTrigger((int) PlayerAnimatorParameter.SwordUnsheathedTrigger);
-        PlayerManager.Parameters.ResetTrigger((int) PlayerAnimatorParameter.UnsheathSword);
+        PlayerManager.Parameters.ResetTrigger((int) PlayerAnimatorParameter.SwordSheathBreak);
+        PlayerManager.Parameters.ResetTrigger((int) PlayerAnimatorParameter.SwordUnsheath);
         this.SetSheathFloat(0);
     }
     
     private void HandleSwordSheathEnter()
     {
-        PlayerManager.Parameters.ResetTrigger((int) PlayerAnimatorParameter.SwordUnsheathedTrigger);
-        PlayerManager.Parameters.ResetTrigger((int) PlayerAnimatorParameter.SheathSword);
+        PlayerManager.Parameters.ResetTrigger((int) PlayerAnimatorParameter.SwordSheathBreak);
+        PlayerManager.Parameters.ResetTrigger((int) PlayerAnimatorParameter.SwordSheath);
         this.SetSheathFloat(1);
     }
 
@@ -332,7 +332,7 @@ public sealed class SwordController : MonoBehaviour
         // Every unsheath re-arms the auto-sheath countdown.
         sheathWaitTimer = UnityEngine.Random.Range(sheathWaitMin, sheathWaitMax);
         sword.transform.SetParent(unsheathedPoint.transform, false);
-        PlayerManager.Parameters.SetTrigger((int) PlayerAnimatorParameter.SwordUnsheathedTrigger);
+        PlayerManager.Parameters.SetTrigger((int) PlayerAnimatorParameter.SwordSheathBreak);
         Sheathed = false;
         SetSheathFloat(0);
     }
@@ -369,7 +369,7 @@ public sealed class SwordController : MonoBehaviour
     {
         // Hides the sword only for talk, button push, and the WakeUp through Poke range of use
         // types. The range check depends on the enum order.
-        UseType useType = (UseType)PlayerManager.Parameters.GetInt((int)PlayerAnimatorParameter.InteractType);
+        UseType useType = (UseType)PlayerManager.Parameters.GetInt((int)PlayerAnimatorParameter.InteractState);
         bool hideWeapon = useType == UseType.Talk || useType == UseType.PushButton ||
                           (useType >= UseType.WakeUp && useType <= UseType.Poke);
 

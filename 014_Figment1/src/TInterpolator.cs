@@ -1,6 +1,7 @@
 using UnityEngine;
 using ZaldeLix.Utility;
 using System.Collections.Generic;
+using ZaldeLix.State;
 
 /// <summary>
 /// Drives a normalized t toward a target t at a speed set by the active duration, and pushes the
@@ -181,7 +182,7 @@ public sealed class TInterpolator : MonoBehaviour, ITInterpolatee
             return;
         }
 
-        State = IsTargetForward ? TInterpolatorState.Forward : TInterpolatorState.Backwards;
+        State = IsTargetForward ? TInterpolatorState.MovingForward : TInterpolatorState.MovingBackwards;
     }
 
     public void SetT(float t)

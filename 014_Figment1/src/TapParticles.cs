@@ -105,7 +105,7 @@ public sealed class TapParticles : MonoBehaviour {
 				return;
 			}
 
-			var particles = sequence.Get(sequenceMode).Allocate();
+			var particles = PoolManager.Allocate(sequence.Get(sequenceMode));
 			particles.Position = hit.point;
 			particles.Forward = hit.normal;
 			particles.Play();

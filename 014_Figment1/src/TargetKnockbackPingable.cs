@@ -1,6 +1,7 @@
 using ZaldeLix.Identifiable;
 using ZaldeLix.State;
 using UnityEngine;
+using ZaldeLix.Utility;
 
 /// <summary>
 /// Pushes the target away from the player along the ground by knockbackDistance, at knockbackSpeed

@@ -2,6 +2,7 @@ using ZaldeLix.Identifiable;
 using ZaldeLix.Utility;
 using System;
 using UnityEngine;
+using ZaldeLix.LegacyManagers;
 
 /// <summary>
 /// Controls slowing down and pausing time when in different states: paused, in a cutscene, etc.

@@ -87,7 +87,7 @@ public class TouchControlAnimator : MonoBehaviour
         // NaN.
         if (animationTimer.TimeSince >= currentAnimation.Duration)
         {
-            animationTimer = new TimeValue(Time.unscaledTime, Clock.GameTime);
+            animationTimer = new TimeValue(Time.unscaledTime, Clock.UnscaledTime);
         }
         float t = currentAnimation.sizeCurve.Evaluate(animationTimer.TimeSince / currentAnimation.Duration);
 
@@ -117,7 +117,7 @@ public class TouchControlAnimator : MonoBehaviour
     private void StartAnimatingInternal()
     {
         animating = true;
-        animationTimer = new TimeValue(Time.unscaledTime, Clock.GameTime);
+        animationTimer = new TimeValue(Time.unscaledTime, Clock.UnscaledTime);
     }
 
     public void StartAnimating(TouchControlAnimationType animationType, float animationDuration)

@@ -155,7 +155,7 @@ public class TouchControlEnabler : MonoBehaviour
         transitionStartAlpha = currentAlpha;
 
         stateTransitionTimer = new TimeValue();
-        stateTransitionTimer.Set(Clock.GameTime);
+        stateTransitionTimer.Set(Clock.UnscaledTime);
         isInStateTransition = true;
     }
 

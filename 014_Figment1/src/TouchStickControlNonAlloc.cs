@@ -50,14 +50,14 @@ public class TouchStickControlNonAlloc : TouchStickControl, ITouchControlNonAllo
         remove { onControlCreated.Unsubscribe(value); }
     }
 
-    [InspectorButton(null, null, PlayTime.EditTime)]
+    [InspectorButton(null, null, PlayTime.EditorTime)]
     private void setDirty()
     {
         ring.Dirty = true;
         knob.Dirty = true;
     }
 
-    [InspectorButton(null, null, PlayTime.EditTime)]
+    [InspectorButton(null, null, PlayTime.EditorTime)]
     private void SwapTablet()
     {
         var pos = Offset;

@@ -94,7 +94,7 @@ public sealed class TrainManStateController : ErrorLessStateBehaviour, IActivati
 			// long, so with lerpTime 2 it reaches 1 after half a second and goes beyond 1 after
 			// that. Mathf.Lerp clamps at the target.
 			locomotionTimer += UnityEngine.Time.deltaTime * lerpTime;
-			parameters.SetFloat(TrainManAnimatorParameter.LocomotionMultiplier, Mathf.Lerp(locomotionFrom, locomotionTo,locomotionTimer));
+			parameters.SetFloat(TrainManAnimatorParameter.LocomotionState, Mathf.Lerp(locomotionFrom, locomotionTo,locomotionTimer));
 		}
 		else
 		{
@@ -151,12 +151,12 @@ public sealed class TrainManStateController : ErrorLessStateBehaviour, IActivati
 			case TrainManState.PickingUp:
 				SetAnimatorMoveDirection(0);
 				SetAnimatorLocomotionState(0);
-				parameters.SetTrigger(TrainManAnimatorParameter.PickUp);
+				parameters.SetTrigger(TrainManAnimatorParameter.Carry);
 				break;
 			case TrainManState.PuttingDown:
 				SetAnimatorMoveDirection(0);
 				SetAnimatorLocomotionState(1);
-				parameters.SetTrigger(TrainManAnimatorParameter.PutDown);
+				parameters.SetTrigger(TrainManAnimatorParameter.Drop);
 				break;
 			case TrainManState.Forward:
 				SetAnimatorMoveDirection(1);
@@ -193,7 +193,7 @@ public sealed class TrainManStateController : ErrorLessStateBehaviour, IActivati
 	private void SetAnimatorNotPoweredOn()
 	{
 		parameters.SetInt(TrainManAnimatorParameter.MoveDirection, 0);
-		parameters.SetBool(TrainManAnimatorParameter.InPosition, false);
+		parameters.SetBool(TrainManAnimatorParameter.PoweredOn, false);
 	}
 
 	private void SetAnimatorMoveDirection(int moveDirection)
@@ -219,19 +219,19 @@ public sealed class TrainManStateController : ErrorLessStateBehaviour, IActivati
 		}
 		
 		parameters.SetInt(TrainManAnimatorParameter.MoveDirection, moveDirection);
-		parameters.SetBool(TrainManAnimatorParameter.InPosition, true);
+		parameters.SetBool(TrainManAnimatorParameter.PoweredOn, true);
 	}
 	
 	private void SetAnimatorLocomotionState(int locomotionState)
 	{
-		parameters.SetFloat(TrainManAnimatorParameter.LocomotionMultiplier, locomotionState);
+		parameters.SetFloat(TrainManAnimatorParameter.LocomotionState, locomotionState);
 	}
 
 	private void SetAnimatorLocomotionState(int locomotionState, float time)
 	{
 		initTime = UnityEngine.Time.time;
 		lerpTime = time;
-		locomotionFrom = parameters.GetFloat(TrainManAnimatorParameter.LocomotionMultiplier);
+		locomotionFrom = parameters.GetFloat(TrainManAnimatorParameter.LocomotionState);
 		locomotionTo = locomotionState;
 	}
 
@@ -300,7 +300,7 @@ public sealed class TrainManStateController : ErrorLessStateBehaviour, IActivati
 
 	private void SetSpeedMultiplierInternal(float multiplier)
 	{
-		parameters.SetFloat(TrainManAnimatorParameter.MovementSpeedMultiplier, multiplier);
+		parameters.SetFloat(TrainManAnimatorParameter.MovementSpeedFactor, multiplier);
 	}
 
 	public override void SetState(IReader reader)

@@ -104,7 +104,7 @@ public sealed class TransformLockFigment : MonoBehaviour
     {
         // In play mode with no update constraint, the lock only updates while the meshes are
         // visible.
-        if (Application.isPlaying && updateConstraint == UpdateConstraint.None)
+        if (Application.isPlaying && updateConstraint == UpdateConstraint.UpdateWhenVisible)
         {
             enabled = ControlledMeshRendererCollection.IsVisible;
             SubscribeVisible();

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using ZaldeLix.LegacyManagers;
 
 /// <summary>
 /// Parents transforms under named child paths of this manager.

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using ZaldeLix.Identifiable;
 using ZaldeLix.State;
 using UnityEngine;
+using ZaldeLix.LegacyManagers;
 
 /// <summary>
 /// Scene singleton that runs delayed activations and pings in time order and saves the queue,

@@ -203,11 +203,11 @@ public sealed class TurnTableTrack : ErrorLessStateBehaviour, IActivationNode
         {
             // Sends 0 at the stop point and rising to 1 at the radius; for radius 2 and distance 1
             // the value is 0.5.
-            parameters.SetFloat(TurnTableTrackAnimatorParameter.DistanceToCenterOnTurnTable, Vector3.Distance(TrainManMovement.Transform.Position, stopPoint.position) / radius);
+            parameters.SetFloat(TurnTableTrackAnimatorParameter.Clamp, Vector3.Distance(TrainManMovement.Transform.Position, stopPoint.position) / radius);
         }
         else
         {
-            parameters.SetFloat(TurnTableTrackAnimatorParameter.DistanceToCenterOnTurnTable, 1f);
+            parameters.SetFloat(TurnTableTrackAnimatorParameter.Clamp, 1f);
         }
     }
 

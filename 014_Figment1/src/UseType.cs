@@ -15,4 +15,10 @@ public enum UseType
     SwordPickup = 9,
     Knock = 10,
     TurnHandleSlow = 11,
+    Use = 12,
+    Pick = 13,
+    Talk = 14,
+    PushButton = 15,
+    WakeUp = 16,
+    Poke = 17,
 }

@@ -2,6 +2,7 @@ using ZaldeLix.Identifiable;
 using ZaldeLix.State;
 using System;
 using UnityEngine;
+using ZaldeLix.LegacyManagers;
 
 /// <summary>
 /// An enumeration of the different comparisons that can be made on variables.

@@ -47,14 +47,14 @@ public static class VectorUtility
         return Vector2.Distance(a.xz(), b.xz());
     }
 
-    public static float SquareDistanceXZ(Vector3 a, Vector3 b)
+    public static float SquareDistanceXZ(this Vector3 a, Vector3 b)
     {
         var dx = a.x - b.x;
         var dz = a.z - b.z;
         return dx * dx + dz * dz;
     }
 
-    public static float SquareDistance(Vector2 a, Vector2 b)
+    public static float SquareDistance(this Vector2 a, Vector2 b)
     {
         var dx = a.x - b.x;
         var dy = a.y - b.y;

@@ -1,6 +1,7 @@
 using System;
 using ZaldeLix;
 using ZaldeLix.Versioning;
+using Version = ZaldeLix.Versioning.Version;
 using TMPro;
 using UnityEngine;
 

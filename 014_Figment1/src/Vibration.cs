@@ -1,6 +1,7 @@
 using UnityEngine;
 using MoreMountains.NiceVibrations;
 using UnityEngine.Serialization;
+using ZaldeLix.Utility;
 
 [CreateAssetMenu]
 public sealed class Vibration: ScriptableObject, ISerializationCallbackReceiver {

@@ -5,6 +5,7 @@ using ZaldeLix.Identifiable;
 using ZaldeLix.Utility;
 using UnityEngine;
 using UnityEngine.Serialization;
+using ZaldeLix.State;
 
 /// <summary>
 /// Head turns between four fixed steps; the wings blow only on the target of the current step, and
@@ -534,7 +535,7 @@ public sealed class Windmill : ActivatableStateBehaviour
         {
             foreach (var behaviourTrigger in collection.collection)
             {
-                if (behaviourTrigger == null || behaviourTrigger.target == null || behaviourTrigger.targetType != BehaviourTrigger.TargetType.GameObject)
+                if (behaviourTrigger == null || behaviourTrigger.target == null || behaviourTrigger.targetType != BehaviourTargetType.Activate)
                 {
                     continue;
                 }

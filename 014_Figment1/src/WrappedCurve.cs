@@ -1,5 +1,7 @@
 using ZaldeLix;
 using UnityEngine;
+using ZaldeLix.Utility;
+using ZaldeLix.State;
 
 [System.Serializable]
 public sealed class WrappedCurve

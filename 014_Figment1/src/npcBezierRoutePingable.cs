@@ -2,6 +2,7 @@ using ZaldeLix.Identifiable;
 using ZaldeLix.Utility;
 using System.Collections.Generic;
 using UnityEngine;
+using ZaldeLix.State;
 
 /// <summary>
 /// Drives an NPC along a bezier line from its animator root motion: only the forward component of

@@ -18,7 +18,7 @@ public sealed class NpcTurnPingable : PingableStateBehaviour
     public ControlledTransform controlledTransform;
     [Tooltip("The properties of the controlled transform to affect by the animator")]
     public ControlledTransform.AnimatorTransformType animatorInfluence = 
-        ControlledTransform.AnimatorTransformType.DeltaPosition | ControlledTransform.AnimatorTransformType.DeltaRotation;
+        ControlledTransform.AnimatorTransformType.Position | ControlledTransform.AnimatorTransformType.Rotation;
 
 
     [Header("Animator")]
@@ -161,13 +161,13 @@ public sealed class NpcTurnPingable : PingableStateBehaviour
 
     private void Move()
     {
-        if ((animatorInfluence & ControlledTransform.AnimatorTransformType.DeltaPosition) != 0)
+        if ((animatorInfluence & ControlledTransform.AnimatorTransformType.Position) != 0)
             controlledTransform.Position += animator.DeltaPosition;
     }
 
     private void Rotate()
     {
-        if ((animatorInfluence & ControlledTransform.AnimatorTransformType.DeltaRotation) != 0)
+        if ((animatorInfluence & ControlledTransform.AnimatorTransformType.Rotation) != 0)
             controlledTransform.Rotation *= animator.DeltaRotation;
     }
 

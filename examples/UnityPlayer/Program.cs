@@ -4,14 +4,17 @@
 // usage: UnityPlayer [frames] [the game's own switches: -load <entry point> -newgameloadscreen cheats -noachievements ...]
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using Brivono.Launcher;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Video;
 using ZaldeLix.Assets;
+using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
 
 public static class UnityPlayer
@@ -33,12 +36,21 @@ public static class UnityPlayer
 	public static int Run(int frames)
 	{
 		PlayerLoopRunner.Install();
+		// The game keeps its settings and saves under the user's documents folder, which .NET on Linux reports only if it exists.
+		Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
 		foreach (var when in new[] { RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded,
 			RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad })
 			RunInitializers(when);
 		CreateBootScene();
 		RunInitializers(RuntimeInitializeLoadType.AfterSceneLoad);
-		int ran = PlayerLoopRunner.RunFrames(frames);
+		int ran = 0;
+		for (var clock = Stopwatch.StartNew(); ran < frames && !PlayerLoopRunner.QuitRequested; ran++)
+		{
+			PlayerLoopRunner.RunFrame();
+			// Frames are paced as a player with vsync paces them: Application.targetFrameRate a second, else 60.
+			var due = TimeSpan.FromSeconds((ran + 1) / (double)(Application.targetFrameRate > 0 ? Application.targetFrameRate : 60));
+			if (due > clock.Elapsed) Thread.Sleep(due - clock.Elapsed);
+		}
 		Application.Quit();
 		return ran;
 	}
@@ -79,6 +91,7 @@ public static class UnityPlayer
 		splash.fadeAudio = splashObject.GetComponent<TInterpolator>();
 		splash.fadeFromLaunch = splashObject.GetComponent<CanvasGroupFader>();
 		splash.fadeFromLaunch.canvasGroup = splashObject.GetComponent<CanvasGroup>();
+		loader.sceneLoad.scene = SceneIdentifier.MainMenu;   // the splash leads to the main menu unless -load names another
 		splash.sceneLoad = loader.sceneLoad;   // the load the command line sets is the one the splash starts
 		splashObject.GetComponent<CommandLineArgsToScene>().sceneLoader = loader;
 

@@ -3,6 +3,7 @@ using UnityEngine.SceneManagement;
 
 namespace ZaldeLix.CoreEnvironment
 {
+	using SceneManager = UnityEngine.SceneManagement.SceneManager;
 	public static class Scene
 	{
 		public static string GetSceneState ()

@@ -4,6 +4,7 @@ using UnityEngine.SceneManagement;
 
 namespace ZaldeLix.LegacyManagers
 {
+    using SceneManager = UnityEngine.SceneManagement.SceneManager;
     /// <summary>
     /// Base for singleton managers: subclasses store the instance through StaticInstance, and
     /// initialization runs at most once per component.

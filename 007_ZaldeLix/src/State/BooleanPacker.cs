@@ -10,7 +10,7 @@ namespace ZaldeLix.State {
 		/// Positions run from 0 to 7; on an out-of-range position this logs and returns 0, dropping
 		/// the whole pack.
 		/// </summary>
-		public static byte Set(byte pack, int position, bool value) {
+		public static byte Set(this byte pack, int position, bool value) {
 			if (position < 0 || position > BITS_IN_BYTE) {
 				Debug.LogErrorFormat("Attempted to set position {0}", position);
 				return 0;
@@ -20,7 +20,7 @@ namespace ZaldeLix.State {
 			return (byte)((pack &~(1 << position)) | ((value ? 1 : 0) << position));
 		}
 
-		public static bool Get(byte pack, int position) {
+		public static bool Get(this byte pack, int position) {
 			if (position < 0 || position > BITS_IN_BYTE) {
 				Debug.LogErrorFormat("Attempted to get position {0}", position);
 				return false;

@@ -3,6 +3,7 @@ using UnityEngine.SceneManagement;
 
 namespace ZaldeLix.Utility
 {
+	using SceneManager = UnityEngine.SceneManagement.SceneManager;
 	public static class ComponentExtensions
 	{
 		public static bool IsOwnedByCurrentScene(this Component component) => component.IsOwnedByScene(SceneManager.GetActiveScene());

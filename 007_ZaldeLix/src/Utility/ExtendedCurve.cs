@@ -130,17 +130,17 @@ namespace ZaldeLix.Utility
 			return Lerp(from, to, t);
 		}
 		/// <summary>
-		/// Returns Vector3 between from and to with t to determine distance (Uses normalized value of t)
+		/// Returns Vector4 between from and to with t to determine distance (Uses normalized value of t)
 		/// </summary>
-		public Vector3 Get(Vector4 from, Vector4 to, float t, Interpolate.Range range)
+		public Vector4 Get(Vector4 from, Vector4 to, float t, Interpolate.Range range)
 		{
 			t = Get(t, range);
 			return Lerp(from, to, t);
 		}
 		/// <summary>
-		/// Returns Vector3 between from and to with t to determine distance (Uses normalized value of t)
+		/// Returns Vector4 between from and to with t to determine distance (Uses normalized value of t)
 		/// </summary>
-		public Vector3 Get(Vector4 from, Vector4 to, float t)
+		public Vector4 Get(Vector4 from, Vector4 to, float t)
 		{
 			t = Get(t);
 			return Lerp(from, to, t);

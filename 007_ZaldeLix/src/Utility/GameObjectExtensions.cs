@@ -6,6 +6,7 @@ using UnityEngine.SceneManagement;
 
 namespace ZaldeLix.Utility
 {
+	using SceneManager = UnityEngine.SceneManagement.SceneManager;
 	public static class GameObjectExtensions
 	{
 		/// <summary>

@@ -10,7 +10,7 @@ namespace ZaldeLix.Utility
 		/// <summary>
 		/// The tolerance is inclusive: a difference equal to tolerance counts as equal.
 		/// </summary>
-		public static bool Approximately(float a, float b, float tolerance = 0.0001f)
+		public static bool Approximately(this float a, float b, float tolerance = 0.0001f)
 		{
 			return Mathf.Abs(b - a) <= (double) tolerance;
 		}
@@ -51,14 +51,14 @@ namespace ZaldeLix.Utility
 		}
 		
 		/// <returns>[0, 360]</returns>
-		public static float DeltaPositiveAngle(float current, float target)
+		public static float DeltaPositiveAngle(this float current, float target)
 		{
 			return ModAngle(target - current);
 		}
 
 
 		/// <returns>[-360, 0]</returns>
-		public static float DeltaNegativeAngle(float current, float target)
+		public static float DeltaNegativeAngle(this float current, float target)
 		{
             // Example: current 0, target 90 gives (90 - 360) % 360 = -270. When the positive delta
             // is 0 the result is 0.
@@ -142,7 +142,7 @@ namespace ZaldeLix.Utility
 		/// <param name="smoothTime">Smoothing factor (seconds).</param>
 		/// <param name="maxSpeed">Maximum velocity the value can move towards target. [0, inf)</param>
 		/// <param name="updateMode">The clock in which the function is called.</param>
-		public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, Clock updateMode)
+		public static float SmoothDamp(this float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, Clock updateMode)
 		{
 			return SmoothDamp(current, target, ref currentVelocity, smoothTime, maxSpeed, updateMode.GetDeltaTime());
 		}
@@ -155,7 +155,7 @@ namespace ZaldeLix.Utility
 		/// <param name="smoothTime">Smoothing factor (seconds).</param>
 		/// <param name="maxSpeed">Maximum velocity the value can move towards target. [0, inf)</param>
 		/// <param name="deltaTime">Time contribution to the dampening (seconds).</param>
-		public static float SmoothDamp(float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
+		public static float SmoothDamp(this float current, float target, ref float currentVelocity, float smoothTime, float maxSpeed, float deltaTime)
 		{
 			smoothTime = Safe(smoothTime);
 			// A non-positive smooth time switches to linear movement, where maxSpeed is used as a
@@ -175,7 +175,7 @@ namespace ZaldeLix.Utility
 
 		#region MoveTowards
 
-		public static float MoveTowards(float current, float target, float speed, Clock updateMode)
+		public static float MoveTowards(this float current, float target, float speed, Clock updateMode)
 		{
 			return MoveTowards(current, target, speed, updateMode.GetDeltaTime());
 		}
@@ -267,7 +267,7 @@ namespace ZaldeLix.Utility
 			return Mod(angle, 360f);
 		}
 
-		public static float Mod(float a, float n)
+		public static float Mod(this float a, float n)
 		{
 			float r = a % n;
 			// r * n < 0 means the remainder has the opposite sign to n, so adding n moves it into
@@ -278,7 +278,7 @@ namespace ZaldeLix.Utility
 		/// <summary> Checks whether angle a is approximately equal to b. </summary>
 		/// <param name="a">[-180, 180]</param>
 		/// <param name="b">[-180, 180]</param>
-		public static bool IsApproxDegrees(float a, float b)
+		public static bool IsApproxDegrees(this float a, float b)
 		{
 			return IsApproxDegrees(a, b, 0.5f);
 		}

@@ -16,7 +16,7 @@ namespace ZaldeLix.Utility
 		#endregion
 
 		#region Methods
-		public static bool Approximately(Quaternion a, Quaternion b, float minDot = MIN_DOT)
+		public static bool Approximately(this Quaternion a, Quaternion b, float minDot = MIN_DOT)
 		{
 			// Only the forward axes are compared, so a pure roll around forward counts as equal,
 			// and so do opposite facings because of the absolute value.

@@ -1,4 +1,5 @@
 using UnityEngine;
+using ZaldeLix.LegacyManagers;
 
 namespace Figment
 {

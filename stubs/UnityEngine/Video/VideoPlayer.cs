@@ -20,9 +20,10 @@ namespace UnityEngine.Video
 		public event ErrorEventHandler errorReceived;
 		public event FrameReadyEventHandler frameReady;
 
-		public VideoSource source { get; set; }
-		public string url { get; set; }
-		public VideoClip clip { get; set; }
+		// Serialized like Unity's own, so Instantiate copies the source.
+		[field: SerializeField] public VideoSource source { get; set; }
+		[field: SerializeField] public string url { get; set; }
+		[field: SerializeField] public VideoClip clip { get; set; }
 		public VideoRenderMode renderMode { get; set; }
 		public VideoAudioOutputMode audioOutputMode { get; set; } = VideoAudioOutputMode.Direct;
 		public bool playOnAwake { get; set; } = true;

@@ -7,7 +7,7 @@ using ZaldeLix.Localization;
 namespace UnityTests.Z7c
 {
     /// <summary>
-    /// Puts a temp folder in front of the Resources roots (UNITY_STANDIN_ROOT) for the test's
+    /// Makes a temp folder the only Resources root (UNITY_STANDIN_ROOT) for the test's
     /// duration; tests that change that variable share this collection so they never overlap.
     /// </summary>
     [Collection("UNITY_STANDIN_ROOT")]
@@ -19,20 +19,13 @@ namespace UnityTests.Z7c
         public LocaleTests()
         {
             Directory.CreateDirectory(Path.Combine(root, "Resources", "Localization", "values"));
-            System.Environment.SetEnvironmentVariable("UNITY_STANDIN_ROOT", root + Path.PathSeparator + (previous ?? SolutionRoot()));
+            System.Environment.SetEnvironmentVariable("UNITY_STANDIN_ROOT", root);
         }
 
         public void Dispose()
         {
             System.Environment.SetEnvironmentVariable("UNITY_STANDIN_ROOT", previous);
             Directory.Delete(root, true);
-        }
-
-        static string SolutionRoot()
-        {
-            var d = new DirectoryInfo(AppContext.BaseDirectory);
-            while (d != null && !File.Exists(Path.Combine(d.FullName, "Game.sln"))) d = d.Parent;
-            return d?.FullName ?? "";
         }
 
         void Write(string path, string json)

@@ -4,6 +4,7 @@ using ZaldeLix.Assets;
 using ZaldeLix.Persistence;
 using ZaldeLix.Utility;
 using UnityEngine;
+using ZaldeLix.LegacyManagers;
 
 namespace Figment.IAP
 {

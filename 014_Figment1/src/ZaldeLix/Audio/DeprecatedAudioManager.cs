@@ -3,6 +3,7 @@ using ZaldeLix.Identifiable;
 using ZaldeLix.LegacyManagers;
 using UnityEngine;
 using UnityEngine.Audio;
+using ZaldeLix.Utility;
 
 namespace ZaldeLix.Audio
 {
