@@ -26,4 +26,13 @@ public sealed partial class ControlledAudioSequenceOverrideOutput : ControlledAu
     {
         return GetGroup(GetClipIndex(clip));
     }
+
+    /// <summary>
+    /// The override at the clip's index; a clip outside the overrides (or not in the sequence, -1)
+    /// or a null override keeps the source's own group.
+    /// </summary>
+    private AudioMixerGroup GetGroup(int index)
+    {
+        return index >= 0 && index < groupOverrides.Length && groupOverrides[index] != null ? groupOverrides[index] : defaultGroup;
+    }
 }

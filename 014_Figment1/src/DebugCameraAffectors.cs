@@ -1,6 +1,7 @@
 using System.Linq;
 
 using UnityEngine;
+using ZaldeLix.Cheats;
 
 /// <summary>
 /// Debug overlay that lists the camera affectors by name. It starts disabled and is toggled by a

@@ -25,7 +25,7 @@ public sealed class DebugLevelChange : MonoBehaviour
             if (Input.GetKeyDown(MAPPINGS[i].Key))
             {
                 // Several keys pressed in the same frame each start a load.
-                SceneManager.LoadScene(MAPPINGS[i].Value, SceneManager.LoadMode.UseLoadscreen, fade: true);
+                SceneManager.LoadScene(MAPPINGS[i].Value, SceneManager.LoadMode.UseLoadscreen);
             }
         }
     }

@@ -8,6 +8,7 @@ using ZaldeLix.Reflection;
 using ZaldeLix.Utility;
 using UnityEngine;
 using ZaldeLix.State;
+using ZaldeLix.Cheats;
 
 [ExecuteInEditMode]
 public sealed class DeveloperCheats : MonoBehaviour
@@ -589,10 +590,3 @@ public sealed class DeveloperCheats : MonoBehaviour
         Debug.Log($"[{nameof(DeveloperCheats)}] {string.Format(format, parameters)}");
     }
 }
-
-/// <summary>
-/// Declare methods as cheats that are found with reflection, <br />
-/// only works for static void-methods without parameters
-/// </summary>
-[AttributeUsage(AttributeTargets.Method, AllowMultiple = false, Inherited = false)]
-public class CheatAttribute : Attribute { }

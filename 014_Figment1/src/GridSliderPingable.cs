@@ -159,7 +159,7 @@ public sealed class GridSliderPingable : GridMoverPingable
                 RefreshGridPosition();
                 // The int casts are exact because storedDirection only ever holds -1, 0 or 1 per
                 // axis.
-                MoveContinuously((int)storedDirection.x, (int)storedDirection.y);
+                MoveContinuously((int)storedDirection.x, (int)storedDirection.y, false);
                 break;
             case PingParameterType.Bool:
                 active = parameter.boolParameter;

@@ -81,7 +81,7 @@ public sealed class HealthOrb : Orb
         PlayerManager.PlayerAppearance.glow.Glow();
         // The flight to the bar starts waitUntilFlyToBar seconds after the orb reaches the player,
         // for example 0.12 s later.
-        waitUntilFlyTimer = new TimeValue(Time.time + waitUntilFlyToBar);
+        waitUntilFlyTimer = new TimeValue(Time.time + waitUntilFlyToBar, Clock.Normal);
     }
 
     protected override void Update()

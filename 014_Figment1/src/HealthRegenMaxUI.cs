@@ -96,7 +96,7 @@ public sealed class HealthRegenMaxUI : MonoBehaviour
             startPosition = transform.position;
             target = current.position;
 
-            timeValue = new TimeValue(Time.time + moveDuration);
+            timeValue = new TimeValue(Time.time + moveDuration, Clock.Normal);
 
             if (fadeInterpolator != null)
             {

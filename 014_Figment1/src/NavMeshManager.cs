@@ -197,7 +197,7 @@ public sealed class NavMeshManager : MonoBehaviour
 
 	public static int VertexCount => Instance.vertices.Length;
 
-	public static NavMeshVertex FindNearestVertex(Vector3 sourcePosition, float maxFlatDistance, float maxHeightDistance)
+	public static NavMeshVertex FindNearestVertex(Vector3 sourcePosition, float maxFlatDistance = float.PositiveInfinity, float maxHeightDistance = float.PositiveInfinity)
 	{
 		return Instance.FindNearestVertexInternal(sourcePosition, maxFlatDistance, maxHeightDistance);
 	}

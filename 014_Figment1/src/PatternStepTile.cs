@@ -311,7 +311,7 @@ public sealed class PatternStepTile : ErrorLessStateBehaviour, IPoolable, IActiv
 		colorQueue.Enqueue(col.Value);
 	}
 
-	public void SetGlow(Color? col, float initialWait, float holdTime)
+	public void SetGlow(Color? col, float initialWait, float holdTime = -1f)
 	{
 		StartCoroutine(GlowRoutine(col, initialWait, holdTime));
 	}

@@ -1,6 +1,7 @@
 using ZaldeLix;
 using ZaldeLix.Assets;
 using UnityEngine;
+using ZaldeLix.Cheats;
 using ZaldeLix.LegacyManagers;
 
 /// <summary>

@@ -29,7 +29,7 @@ public static class PhysicsReplacement
 	/// <summary>
 	/// Checks if broadly anything intersected with a capsule or box that is rotated.
 	/// </summary>
-	public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion rotation, LayerMask layerMask, QueryTriggerInteraction queryTriggerInteraction)
+	public static bool CheckBox(Vector3 center, Vector3 halfExtents, Quaternion rotation, LayerMask layerMask, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
 	{
 		return Physics.CheckBox (center, halfExtents, rotation, layerMask, queryTriggerInteraction);
 	}

@@ -144,8 +144,8 @@ public sealed class PingSelf : ErrorLessStateBehaviour, IActivationNode
 		{
 			if (!hashSet.Contains(pingableStateBehaviour))
 			{
-				PingParameter pingParameter = new PingParameter(pingableStateBehaviour, PingParameterType.None, setToEnd: false, PlayDirection.Forward, 0, PlayControls.Play, 0f, VariableModification.Increment, toggle: false, randomDirection: false);
-				BehaviourTrigger item = new BehaviourTrigger(BehaviourTargetType.Ping, 0f, pingParameter, (ActivatableStateBehaviour?)null, genericTarget: true);
+				PingParameter pingParameter = new PingParameter(pingableStateBehaviour, PingParameterType.None, boolParameter: false, PlayDirection.Forward, 0, PlayControls.Play, 0f, VariableModification.Increment, boolParameterExtra1: false, boolParameterExtra2: false);
+				BehaviourTrigger item = new BehaviourTrigger(BehaviourTargetType.Ping, 0f, pingParameter, (ActivatableStateBehaviour?)null, activate: true);
 				pingThis.Add(item);
 				result = true;
 			}

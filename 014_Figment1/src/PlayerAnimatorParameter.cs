@@ -1,5 +1,5 @@
 /// <summary>
-/// Values run without gaps from 0 to 27, so a value can index a 28-entry array.
+/// Values run without gaps from 0 to 28, so a value can index a 29-entry array.
 /// </summary>
 public enum PlayerAnimatorParameter
 {
@@ -31,4 +31,5 @@ public enum PlayerAnimatorParameter
     GetHit = 25,
     UsingGridMover = 26,
     PrimaryUseHeld = 27,
+    Slam = 28,
 }

@@ -307,7 +307,7 @@ public sealed class PlayerFight : MonoBehaviour
             }
 
             canSpecialAttack = value;
-            PlayerManager.Parameters.SetBool(FightAnimData.boolHasChargedSpecialAttack, canSpecialAttack);
+            PlayerManager.Parameters.SetBool(PlayerAnimatorParameter.CanSpecialAttack, canSpecialAttack);
         }
     }
     #endregion
@@ -410,7 +410,7 @@ public sealed class PlayerFight : MonoBehaviour
     /// </summary>
     private void HandleBeginChargeReady()
     {
-        PlayerManager.Parameters.ResetTrigger(FightAnimData.triggerFinalAttack);
+        PlayerManager.Parameters.ResetTrigger(PlayerAnimatorParameter.BreakChargeAttack);
         chargeUpPointEvent = Time.time;
     }
 
@@ -507,7 +507,7 @@ public sealed class PlayerFight : MonoBehaviour
                 }
             }
         }
-        else if(PlayerManager.Parameters.GetBool(FightAnimData.boolHoldingAttack))
+        else if(PlayerManager.Parameters.GetBool(PlayerAnimatorParameter.AttackPressed))
         {
             attackPressed = false;
             dodgePressed = false;
@@ -516,7 +516,7 @@ public sealed class PlayerFight : MonoBehaviour
             specialAttackChargeSounds.Stop();
         }
 
-        PlayerManager.Parameters.SetBool(FightAnimData.boolHoldingAttack, attackButtonPressed);
+        PlayerManager.Parameters.SetBool(PlayerAnimatorParameter.AttackPressed, attackButtonPressed);
     }
 
     /// <summary>
@@ -564,7 +564,7 @@ public sealed class PlayerFight : MonoBehaviour
 
         chargeUpPointEvent = Time.time;
 
-        PlayerManager.Parameters.SetTrigger(FightAnimData.triggerChargeAnimationStart);
+        PlayerManager.Parameters.SetTrigger(PlayerAnimatorParameter.ChargeAttackTrigger);
         PlayerManager.AddState(PlayerState.Attacking);
 
         SetChargeCamera(true);
@@ -578,8 +578,8 @@ public sealed class PlayerFight : MonoBehaviour
 
     private void ResetAttackTrigger()
     {
-        PlayerManager.Parameters.ResetTrigger(FightAnimData.triggerStartAttack);
-        PlayerManager.Parameters.SetBool(FightAnimData.boolHoldingAttack, false);
+        PlayerManager.Parameters.ResetTrigger(PlayerAnimatorParameter.AttackTrigger);
+        PlayerManager.Parameters.SetBool(PlayerAnimatorParameter.AttackPressed, false);
     }
 
     private void HandleDodging()
@@ -657,9 +657,9 @@ public sealed class PlayerFight : MonoBehaviour
             // Pending sweep hits are dropped when a dodge starts.
             currentHits.Clear();
 
-            PlayerManager.Parameters.ResetTrigger(FightAnimData.triggerParry);
-            PlayerManager.Parameters.ResetTrigger(FightAnimData.triggerStartAttack);
-            PlayerManager.Parameters.SetTrigger(FightAnimData.triggerDodge);
+            PlayerManager.Parameters.ResetTrigger(PlayerAnimatorParameter.Repelled);
+            PlayerManager.Parameters.ResetTrigger(PlayerAnimatorParameter.AttackTrigger);
+            PlayerManager.Parameters.SetTrigger(PlayerAnimatorParameter.DodgeStart);
             PlayerManager.AddState(PlayerState.Dodging);
 
             StadiaPlayerStats.IncrementStat(StadiaStatIds.numberOfDodges);
@@ -695,7 +695,7 @@ public sealed class PlayerFight : MonoBehaviour
             }
 
             CanQueueInput = false;
-            PlayerManager.Parameters.SetTrigger(FightAnimData.triggerStartAttack);
+            PlayerManager.Parameters.SetTrigger(PlayerAnimatorParameter.AttackTrigger);
         }
     }
 
@@ -802,8 +802,8 @@ public sealed class PlayerFight : MonoBehaviour
     /// </summary>
     private void HandleBeginAttack()
     {
-        PlayerManager.Parameters.ResetTrigger(FightAnimData.triggerParry);
-        PlayerManager.Parameters.ResetTrigger(FightAnimData.triggerEquip);
+        PlayerManager.Parameters.ResetTrigger(PlayerAnimatorParameter.Repelled);
+        PlayerManager.Parameters.ResetTrigger(PlayerAnimatorParameter.SwordUnsheath);
         finalAttackEngaged = false;
         chargeAttackEngaged = false;
         ++CurrentAttackEvents;
@@ -999,9 +999,9 @@ public sealed class PlayerFight : MonoBehaviour
         CanSpecialAttack = false;
         chargeUpPointEvent = float.PositiveInfinity;
         holdTimePointEvent = float.PositiveInfinity;
-        PlayerManager.Parameters.SetBool(FightAnimData.boolHoldingAttack, false);
-        PlayerManager.Parameters.ResetTrigger(FightAnimData.triggerChargeAnimationStart);
-        PlayerManager.Parameters.SetTrigger(FightAnimData.triggerFinalAttack);
+        PlayerManager.Parameters.SetBool(PlayerAnimatorParameter.AttackPressed, false);
+        PlayerManager.Parameters.ResetTrigger(PlayerAnimatorParameter.ChargeAttackTrigger);
+        PlayerManager.Parameters.SetTrigger(PlayerAnimatorParameter.BreakChargeAttack);
         specialAttackChargeSounds.Stop();
         SetChargeCamera(false);
     }

@@ -505,7 +505,7 @@ public sealed class PlayerHealth : ErrorLessStateBehaviour, IStateClearable, IAc
         }
     }
 
-    public void Hit(int damageAmount, DamageType damageType = DamageType.PlayerSword, bool overrideDamageTime = false)
+    public void Hit(int damageAmount, DamageType damageType = DamageType.PlayerSword, bool overrideDamageTime = false, bool bypassEvent = false)
     {
         if (!isInvulnerable && Health > 0 && ((CanBeHit) || overrideDamageTime))
         {
@@ -524,8 +524,8 @@ public sealed class PlayerHealth : ErrorLessStateBehaviour, IStateClearable, IAc
                 hurtVoices.Play();
                 CameraManager.CameraController.SetCameraShake(gettingHitShake, this);
 
-                wasHit.Invoke();
-                PlayerManager.Parameters.SetTrigger(PlayerParameterName.Hit);
+                if (!bypassEvent) wasHit.Invoke();
+                PlayerManager.Parameters.SetTrigger(PlayerAnimatorParameter.GetHit);
             }
         }
     }

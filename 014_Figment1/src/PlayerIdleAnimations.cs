@@ -127,16 +127,16 @@ public sealed class PlayerIdleAnimations : MonoBehaviour
     private void TriggerIdleEnter()
     {
         waitState = SheathWaitState.None;
-        PlayerManager.Parameters.SetInt(PlayerParameterName.IdleState, idleState);
-        PlayerManager.Parameters.SetTrigger(PlayerParameterName.IdleEnter);
+        PlayerManager.Parameters.SetInt(PlayerAnimatorParameter.IdleState, idleState);
+        PlayerManager.Parameters.SetTrigger(PlayerAnimatorParameter.IdleEnter);
     }
 
     private void SetIdleExit(bool value)
     {
-        PlayerManager.Parameters.SetBool(PlayerParameterName.IdleExit, value);
+        PlayerManager.Parameters.SetBool(PlayerAnimatorParameter.IdleExit, value);
         if (value)
         {
-            PlayerManager.Parameters.ResetTrigger(PlayerParameterName.IdleEnter);
+            PlayerManager.Parameters.ResetTrigger(PlayerAnimatorParameter.IdleEnter);
         }
     }
 }

@@ -270,7 +270,7 @@ public sealed class PlayerInteract : MonoBehaviour, PlayerAutoMove.IPlayerAutoMo
     private void StartInteract(UseType useType) {
         interactionState = InteractionState.PreInteract;
         // So the camera does not jerk during the interact
-        PlayerManager.Parameters.SetBool(PlayerState.Interacting, true);
+        PlayerManager.Parameters.SetBool(PlayerAnimatorParameter.Interact, true);
 
         PlayAnimation(useType);
 
@@ -307,7 +307,7 @@ public sealed class PlayerInteract : MonoBehaviour, PlayerAutoMove.IPlayerAutoMo
                 Time.deltaTime);
 
             if (PlayerManager.Transform.rotation.Approximately(nearestObjectInteractPosition.rotation)) {
-                PlayerManager.Parameters.SetFloat(PlayerParameters.FloatParam.Velocity, 0f);
+                PlayerManager.Parameters.SetFloat(PlayerAnimatorParameter.LocomotionSpeed, 0f);
                 // Snaps exactly onto the node rotation once approximately equal, so the animation
                 // starts aligned.
                 PlayerManager.Transform.rotation = nearestObjectInteractPosition.rotation;
@@ -346,8 +346,8 @@ public sealed class PlayerInteract : MonoBehaviour, PlayerAutoMove.IPlayerAutoMo
             case UseType.InteractHigh:
             case UseType.SwordPickup:
             case UseType.Knock:
-                PlayerManager.Parameters.SetInt(PlayerParameters.IntParam.InteractType, (int)useType);
-                PlayerManager.Parameters.SetFloat(PlayerParameters.FloatParam.Velocity, 0f);
+                PlayerManager.Parameters.SetInt(PlayerAnimatorParameter.InteractState, (int)useType);
+                PlayerManager.Parameters.SetFloat(PlayerAnimatorParameter.LocomotionSpeed, 0f);
                 break;
             default:
                 InteractAnimationEventHandler();
@@ -484,8 +484,8 @@ public sealed class PlayerInteract : MonoBehaviour, PlayerAutoMove.IPlayerAutoMo
     private void StopInteract() {
         // Keyed on the animator flag, so repeated calls fire OnInteractEndAnimation at most once
         // per interaction.
-        if (PlayerManager.Parameters.GetBool(PlayerState.Interacting)) {
-            PlayerManager.Parameters.SetBool(PlayerState.Interacting, false);
+        if (PlayerManager.Parameters.GetBool(PlayerAnimatorParameter.Interact)) {
+            PlayerManager.Parameters.SetBool(PlayerAnimatorParameter.Interact, false);
 
             if (CurrentInteractable != null) {
                 CurrentInteractable.OnInteractEndAnimation();

@@ -33,8 +33,8 @@ public sealed class PlayerJump : MonoBehaviour {
     }
 
     private void HandlePostLoad() {
-        PlayerManager.Parameters.ResetTrigger(PlayerParameters.TriggerParam.Land);
-        PlayerManager.Parameters.ResetTrigger(PlayerParameters.TriggerParam.Jump);
+        PlayerManager.Parameters.ResetTrigger(PlayerAnimatorParameter.JumpEnd);
+        PlayerManager.Parameters.ResetTrigger(PlayerAnimatorParameter.JumpStart);
         PlayerManager.RemoveState(PlayerState.Jumping);
         if (jumpTrail != null) {
             PoolManager.Free(jumpTrail);
@@ -52,8 +52,8 @@ public sealed class PlayerJump : MonoBehaviour {
         if (PlayerManager.CanJump) {
             jumpAudioSource.Play();
             jumpTrail = DodgeTrail.AddDodgeTrail(dodgeTrailPrefab, trailParent);
-            PlayerManager.Parameters.SetTrigger(PlayerParameters.TriggerParam.Jump);
-            PlayerManager.Parameters.ResetTrigger(PlayerParameters.TriggerParam.Slam);
+            PlayerManager.Parameters.SetTrigger(PlayerAnimatorParameter.JumpStart);
+            PlayerManager.Parameters.ResetTrigger(PlayerAnimatorParameter.Slam);
             PlayerManager.AddState(PlayerState.Jumping);
             this.jump = jump;
             t = 0f;
@@ -69,13 +69,13 @@ public sealed class PlayerJump : MonoBehaviour {
             // Fires Land once, on the first step inside the landing window; previousT of 0 allows
             // it when the very first step already lands.
             if (ShouldLand(t) && !(ShouldLand(previousT) && previousT != 0f)) {
-                PlayerManager.Parameters.SetTrigger(PlayerParameters.TriggerParam.Land);
+                PlayerManager.Parameters.SetTrigger(PlayerAnimatorParameter.JumpEnd);
             }
 
             if (t >= 1f) {
                 PoolManager.Free(jumpTrail);
                 PlayerManager.RemoveState(PlayerState.Jumping);
-                PlayerManager.Parameters.ResetTrigger(PlayerParameters.TriggerParam.Slam);
+                PlayerManager.Parameters.ResetTrigger(PlayerAnimatorParameter.Slam);
                 jump.InvokeCallback();
                 landAudioSource.Play();
                 PoolManager.Allocate(landParticlesPrefab, PlayerManager.Position).Play();

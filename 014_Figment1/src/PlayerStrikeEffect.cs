@@ -237,7 +237,7 @@ public sealed class PlayerStrikeEffect : MonoBehaviour
             case StrikeEffect2.KnockBack:
                 // Knockback is sent as an animator trigger on the player, so position and rotation
                 // are not used.
-                PlayerManager.Parameters.SetTrigger(PlayerTrigger.PunchBack);
+                PlayerManager.Parameters.SetTrigger(PlayerAnimatorParameter.Repelled);
                 break;
             case StrikeEffect2.ScreenShakeSmall:
                 // Passes this component as the shake's source.

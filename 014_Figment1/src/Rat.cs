@@ -248,7 +248,7 @@ public sealed class Rat : ErrorLessStateBehaviour, IHarmable, IActivationNode, I
     /// The bar appears only for a harmable, damaged rat whose health changed since its last combat
     /// ended. It is hidden while merely surfaced.
     /// </summary>
-    void UpdateHealthbarVisibility() => healthBar.SetVisible(IsHarmable && health < maxHealth && health != lastEncounterHealth && State != RatState.Surfaced, animate: false);
+    void UpdateHealthbarVisibility() => healthBar.SetVisible(IsHarmable && health < maxHealth && health != lastEncounterHealth && State != RatState.Surfaced, force: true);
 
     void HandleSurfacing() {
         // surfaceTime is infinity except after a burrow, so surfacing waits for the random burrow

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
+using ZaldeLix.Utility;
 
 /// <summary>
 /// Adapts the size of a safe zone with the overscan setting

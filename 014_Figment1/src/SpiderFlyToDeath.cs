@@ -44,7 +44,7 @@ public sealed class SpiderFlyToDeath : MonoBehaviour
     }
 
     private void Start() {
-        PoolManager.PreAllocate(explosionParticlesPrefab, PoolPersistence.SceneLoads);
+        PoolManager.PreAllocate(explosionParticlesPrefab);
     }
 
     private void FixedUpdate() {

@@ -274,7 +274,7 @@ public class TouchControlEnabler : MonoBehaviour
 
     private bool IsIdle
     {
-        get => !InputManager.AnyInputButton && !TimeManager.IsPaused && PlayerManager.HasInstance && PlayerManager.State == Player.PlayerState.Ground && !InputManager.PrimaryVelocityActive;
+        get => !InputManager.AnyInputButton && !TimeManager.IsPaused && PlayerManager.HasInstance && PlayerManager.State == PlayerState.None && !InputManager.PrimaryVelocityActive;
     }
 
     protected virtual bool IsActive()

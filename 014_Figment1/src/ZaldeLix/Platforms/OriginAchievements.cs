@@ -54,7 +54,7 @@ namespace ZaldeLix.Platforms
             var data = new List<Achievement>();
             // Only achievements that the game defines and Origin also returns are included. The
             // stored progress is raised to Origin's value and never lowered.
-            foreach (var achievement in Achievement.GetAllAchievements(useLocalization: false).Values)
+            foreach (var achievement in Achievement.GetAllAchievements().Values)
             {
                 var originAchievementId = achievement.ToIdentifier();
 #pragma warning disable CS0618 // Type or member is obsolete
