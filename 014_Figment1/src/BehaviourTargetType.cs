@@ -5,5 +5,6 @@ public enum BehaviourTargetType
 {
     Ping,
     Activate,
-    Activatable,
+    /// <summary>Older name of Activate.</summary>
+    Activatable = Activate,
 }
