@@ -56,6 +56,7 @@ namespace UnityEngine
 		public static RuntimePlatform platform => OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
 		public static bool isEditor => false;
 		public static bool isPlaying => true;
+		public static bool isShowingSplashScreen => false;
 		public static bool isBatchMode => true;
 		public static bool isMobilePlatform => false;
 		public static bool isConsolePlatform => false;

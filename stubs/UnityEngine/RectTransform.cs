@@ -14,6 +14,14 @@ namespace UnityEngine
 		public Vector2 offsetMin { get => anchoredPosition - Vector2.Scale(sizeDelta, pivot); set { var d = value - offsetMin; sizeDelta -= d; anchoredPosition += Vector2.Scale(d, Vector2.one - pivot); } }
 		public Vector2 offsetMax { get => anchoredPosition + Vector2.Scale(sizeDelta, Vector2.one - pivot); set { var d = value - offsetMax; sizeDelta += d; anchoredPosition += Vector2.Scale(d, pivot); } }
 		public Rect rect => new Rect(-pivot.x * sizeDelta.x, -pivot.y * sizeDelta.y, sizeDelta.x, sizeDelta.y);
+		public void GetWorldCorners(Vector3[] fourCornersArray)
+		{
+			var r = rect;
+			fourCornersArray[0] = TransformPoint(new Vector3(r.xMin, r.yMin, 0f));
+			fourCornersArray[1] = TransformPoint(new Vector3(r.xMin, r.yMax, 0f));
+			fourCornersArray[2] = TransformPoint(new Vector3(r.xMax, r.yMax, 0f));
+			fourCornersArray[3] = TransformPoint(new Vector3(r.xMax, r.yMin, 0f));
+		}
 		public void SetSizeWithCurrentAnchors(Axis axis, float size)
 		{
 			var s = sizeDelta;
@@ -28,6 +36,7 @@ namespace UnityEngine
 	{
 		public RenderMode renderMode { get; set; }
 		public int sortingOrder { get; set; }
+		public Camera worldCamera { get; set; }
 		public float scaleFactor { get; set; } = 1f;
 		public static void ForceUpdateCanvases() { }
 	}
@@ -43,5 +52,12 @@ namespace UnityEngine
 	public static partial class UISystemProfilerApi
 	{
 		public static void AddMarker(string name, Object obj) { }
+	}
+
+	public sealed partial class CanvasRenderer : Component
+	{
+		Color m_Color = Color.white;
+		public Color GetColor() => m_Color;
+		public void SetColor(Color color) => m_Color = color;
 	}
 }

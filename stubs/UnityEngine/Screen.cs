@@ -15,6 +15,7 @@ namespace UnityEngine
 
 		public static int width => current.width;
 		public static int height => current.height;
+		public static Rect safeArea => new Rect(0f, 0f, width, height);
 		/// <summary>Unity answers 0 when the display's density is unknown.</summary>
 		public static float dpi => 0f;
 		public static bool fullScreen { get; set; }

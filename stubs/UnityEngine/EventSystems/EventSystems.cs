@@ -23,6 +23,19 @@ namespace UnityEngine.EventSystems
 
 	public enum MoveDirection { Left, Up, Right, Down, None }
 
+	public static partial class ExecuteEvents
+	{
+		public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
+		public static EventFunction<IPointerExitHandler> pointerExitHandler { get; } = (h, d) => h.OnPointerExit((PointerEventData)d);
+		public static bool Execute<T>(GameObject target, BaseEventData eventData, EventFunction<T> functor) where T : IEventSystemHandler
+		{
+			if (target == null) return false;
+			var handlers = target.GetComponents<T>();
+			foreach (var h in handlers) functor(h, eventData);
+			return handlers.Length > 0;
+		}
+	}
+
 	public abstract partial class AbstractEventData
 	{
 		public bool used { get; private set; }

@@ -9,6 +9,10 @@ namespace TMPro
 
 	public partial class TMP_FontAsset : ScriptableObject { }
 
+	public enum TMP_TextElementType { Character, Sprite }
+	public partial struct TMP_CharacterInfo { public TMP_TextElementType elementType; public float scale; public Vector3 bottomLeft, topRight; public int lineNumber; }
+	public partial class TMP_TextInfo { public TMP_CharacterInfo[] characterInfo = new TMP_CharacterInfo[0]; }
+
 	public abstract partial class TMP_Text : MaskableGraphic
 	{
 		string m_Text = "";
@@ -19,6 +23,9 @@ namespace TMPro
 		public bool enableWordWrapping { get; set; } = true;
 		public float alpha { get => color.a; set { var c = color; c.a = value; color = c; } }
 		public int maxVisibleCharacters { get; set; } = 99999;
+		public bool isRightToLeftText { get; set; }
+		public Material fontSharedMaterial { get; set; }
+		public TMP_TextInfo textInfo { get; } = new TMP_TextInfo();
 		public void SetText(string sourceText) => text = sourceText;
 		public void SetText(string sourceText, bool syncTextInputBox) => text = sourceText;
 		public void SetText(string format, float arg0) => text = format.Replace("{0}", arg0.ToString());

@@ -14,6 +14,7 @@ namespace UnityEngine.UI
 		public virtual bool raycastTarget { get; set; } = true;
 		public RectTransform rectTransform => GetComponent<RectTransform>();
 		public Canvas canvas => GetComponentInParent<Canvas>();
+		public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>() ?? gameObject.AddComponent<CanvasRenderer>();
 		public virtual void SetAllDirty() { }
 		public virtual void SetVerticesDirty() { }
 		public virtual void SetLayoutDirty() { }
@@ -56,6 +57,10 @@ namespace UnityEngine.UI
 		[Flags] public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
 		public Mode mode { get; set; }
 		public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
+		public Selectable selectOnUp { get; set; }
+		public Selectable selectOnDown { get; set; }
+		public Selectable selectOnLeft { get; set; }
+		public Selectable selectOnRight { get; set; }
 	}
 
 	public partial class Selectable : UIBehaviour, IPointerEnterHandler, IPointerExitHandler, IPointerDownHandler, IPointerUpHandler, ISelectHandler, IDeselectHandler, IMoveHandler
@@ -63,6 +68,7 @@ namespace UnityEngine.UI
 		public bool interactable { get; set; } = true;
 		public Graphic targetGraphic { get; set; }
 		public Navigation navigation { get; set; } = Navigation.defaultNavigation;
+		public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
 		public virtual bool IsInteractable() => interactable && IsActive();
 		public virtual void Select() { if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject); }
 		public virtual void OnPointerEnter(PointerEventData eventData) { }
@@ -72,6 +78,44 @@ namespace UnityEngine.UI
 		public virtual void OnSelect(BaseEventData eventData) { }
 		public virtual void OnDeselect(BaseEventData eventData) { }
 		public virtual void OnMove(AxisEventData eventData) { }
+	}
+
+	public partial struct ColorBlock
+	{
+		public Color normalColor { get; set; }
+		public Color highlightedColor { get; set; }
+		public Color pressedColor { get; set; }
+		public Color selectedColor { get; set; }
+		public Color disabledColor { get; set; }
+		public static ColorBlock defaultColorBlock => new ColorBlock { normalColor = Color.white, highlightedColor = Color.white, pressedColor = Color.white, selectedColor = Color.white, disabledColor = Color.white };
+	}
+
+	public partial class Slider : Selectable
+	{
+		[Serializable] public partial class SliderEvent : UnityEvent<float> { }
+		float m_Value;
+		public float minValue { get; set; }
+		public float maxValue { get; set; } = 1f;
+		public float value { get => m_Value; set { float v = Mathf.Clamp(value, minValue, maxValue); if (v == m_Value) return; m_Value = v; onValueChanged.Invoke(v); } }
+		public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+	}
+
+	public partial class Text : MaskableGraphic
+	{
+		public string text { get; set; } = "";
+	}
+
+	public interface ILayoutElement
+	{
+		float minWidth { get; }
+		float preferredWidth { get; }
+		float flexibleWidth { get; }
+		float minHeight { get; }
+		float preferredHeight { get; }
+		float flexibleHeight { get; }
+		int layoutPriority { get; }
+		void CalculateLayoutInputHorizontal();
+		void CalculateLayoutInputVertical();
 	}
 
 	public partial class Button : Selectable, IPointerClickHandler, ISubmitHandler

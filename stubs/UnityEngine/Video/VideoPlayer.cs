@@ -25,6 +25,7 @@ namespace UnityEngine.Video
 		[field: SerializeField] public string url { get; set; }
 		[field: SerializeField] public VideoClip clip { get; set; }
 		public VideoRenderMode renderMode { get; set; }
+		public Camera targetCamera { get; set; }
 		public VideoAudioOutputMode audioOutputMode { get; set; } = VideoAudioOutputMode.Direct;
 		public bool playOnAwake { get; set; } = true;
 		public bool waitForFirstFrame { get; set; } = true;

@@ -103,5 +103,6 @@ namespace InControl
 }
 
 // Namespaces of the library that 014 imports without using a type from them.
-namespace InControl.UnityDeviceProfiles { }
-namespace InControl.ControlsUtility { }
+// Empty namespaces are not seen from another assembly, so each holds one internal marker type.
+namespace InControl.UnityDeviceProfiles { internal static class NamespaceMarker { } }
+namespace InControl.ControlsUtility { internal static class NamespaceMarker { } }

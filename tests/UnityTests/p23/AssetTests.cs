@@ -11,6 +11,7 @@ using ZaldeLix.Assets;
 
 namespace UnityTests.P23
 {
+    using SceneManager = UnityEngine.SceneManagement.SceneManager;
     [Collection("p23 player loop")]
     public class AssetTests
     {

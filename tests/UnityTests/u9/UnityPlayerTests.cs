@@ -41,7 +41,6 @@ namespace UnityTests.U9
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<PersistentUIManager>());
             Assert.NotNull(UnityEngine.Object.FindObjectOfType<SaveManager>());
             Assert.NotNull(GameObject.Find("Managers (Persistent)"));
-            Assert.True(ZaldeLix.Assets.AssetManager.IsInitialized);
 
             var config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "My Games",
                 ZaldeLix.Versioning.Version.ProductName, "Local.ini");

@@ -6,6 +6,7 @@ using ZaldeLix.Localization;
 
 namespace UnityTests.Z7c
 {
+    using Locale = ZaldeLix.Localization.Locale;
     /// <summary>
     /// Makes a temp folder the only Resources root (UNITY_STANDIN_ROOT) for the test's
     /// duration; tests that change that variable share this collection so they never overlap.
