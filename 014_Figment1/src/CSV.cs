@@ -585,8 +585,8 @@ public sealed class CSV : IEnumerable<CSV.Row>
 				count += CharacterCount(line, textDelimiter);
 			}
 
-			// The joined text ends with a trailing line break. That break falls outside any field
-			// only once the quotes are balanced, and it is then kept as part of the last field.
+			// The line break after the last joined line ends the row; it is not part of a field.
+			builder.Length -= Environment.NewLine.Length;
 			return builder.ToString();
 		}
 	}

@@ -26,6 +26,7 @@ public static class UnityPlayer
 	{
 		int frames = args.Length > 0 && int.TryParse(args[0], out int n) ? n : DefaultFrames;
 		Console.WriteLine($"UnityPlayer: {Application.productName}, data in {Application.persistentDataPath}");
+		UnityEngine.SceneManagement.SceneManager.sceneLoaded += (scene, mode) => Console.WriteLine($"UnityPlayer: frame {Time.frameCount}: scene {scene.name} loaded ({mode})");
 		int ran = Run(frames);
 		Console.WriteLine($"UnityPlayer: ran {ran} frames{(ran < frames ? " (Application.Quit)" : "")}, exit code {Application.ExitCode}");
 		return Application.ExitCode;

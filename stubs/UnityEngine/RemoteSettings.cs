@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.RemoteSettings (Unity Analytics): values from the JSON object in the file named by UNITY_STANDIN_REMOTE_SETTINGS
-// (read at first use and on ForceUpdate); no file means no settings.
+// (read at first use and when a ForceUpdate completes, at the end of its frame); no file means no settings.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -24,14 +24,18 @@ namespace UnityEngine
 			try { return JObject.Parse(File.ReadAllText(path)); }
 			catch (Exception e) { Debug.LogWarning("RemoteSettings: unreadable " + path + ": " + e.Message); return new JObject(); }
 		}
+		// Like Unity's fetch, the update completes later: at the end of the current frame.
 		public static void ForceUpdate()
 		{
 			BeforeFetchFromServer?.Invoke();
-			var old = s_Values?.ToString();
-			s_Values = Read();
-			bool changed = old != s_Values.ToString();
-			Updated?.Invoke();
-			Completed?.Invoke(false, changed, 0);
+			FramePump.Post(() =>
+			{
+				var old = s_Values?.ToString();
+				s_Values = Read();
+				bool changed = old != s_Values.ToString();
+				Updated?.Invoke();
+				Completed?.Invoke(false, changed, 0);
+			});
 		}
 		public static bool WasLastUpdatedFromServer() => false;
 		static T Get<T>(string key, T defaultValue) { var t = Values[key]; if (t == null) return defaultValue; try { return t.ToObject<T>(); } catch { return defaultValue; } }
