@@ -1,6 +1,7 @@
 // The Unity player's part for the game's scripts (the Unity engine itself can't be had): it runs the
 // [RuntimeInitializeOnLoadMethod] methods of Assembly-CSharp in Unity's order, creates the boot scene's objects
-// and runs the stand-in's player loop for a number of frames or until Application.Quit.
+// (and the data four manager prefabs hold) and runs the stand-in's player loop for a number of frames or until
+// Application.Quit.
 // usage: UnityPlayer [frames] [the game's own switches: -load <entry point> -newgameloadscreen cheats -noachievements ...]
 using System;
 using System.Collections.Generic;
@@ -39,6 +40,7 @@ public static class UnityPlayer
 		PlayerLoopRunner.Install();
 		// The game keeps its settings and saves under the user's documents folder, which .NET on Linux reports only if it exists.
 		Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
+		Activate(PlaceManagers());
 		foreach (var when in new[] { RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded,
 			RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad })
 			RunInitializers(when);
@@ -68,10 +70,24 @@ public static class UnityPlayer
 		}
 	}
 
-	// The boot scene: its objects with their inspector values. Its ScreenFadeManager and SceneManager are found by
-	// their EnsureExistence; the scene list comes from the Resources "Scenes" assets.
-	static void CreateBootScene()
+	// Four managers work only with their prefab's data: the screen fader's ScreenFader, the input manager's input module,
+	// touch manager and touch controls, the persistent UI's monitor and indicators, and the scene manager's scene list
+	// (from the Resources "Scenes" assets). They are in place before the game starts, where EnsureExistence finds them
+	// (asset initializers may ask for them before the first scene).
+	static GameObject[] PlaceManagers()
 	{
+		var input = Inactive("InputManager", typeof(InControl.InControlInputModule), typeof(InControl.TouchManager), typeof(InputManager));
+		var inputManager = input.GetComponent<InputManager>();
+		inputManager.touchManager = input.GetComponent<InControl.TouchManager>();
+		inputManager.touchObjects = new GameObject("TouchControls");
+		inputManager.touchObjects.transform.SetParent(input.transform, false);
+		var ui = Inactive("PersistentUIManager", typeof(PersistentUIManager));
+		foreach (var part in new[] { typeof(Tayx.Graphy.GraphyManager), typeof(LoadingIndicator), typeof(SavingIndicator) })
+			Inactive(part.Name, typeof(TInterpolator), part).transform.SetParent(ui.transform, false);
+		var saving = ui.GetComponentInChildren<SavingIndicator>(true);
+		saving.interpolator = saving.GetComponent<TInterpolator>();
+		saving.gameObject.SetActive(true);
+		ui.GetComponentInChildren<LoadingIndicator>(true).gameObject.SetActive(true);
 		var fader = Inactive("ScreenFadeManager", typeof(RawImage), typeof(ScreenFader), typeof(ScreenFadeManager));
 		var scenes = Inactive("SceneManager", typeof(SceneManager));
 		var sceneManager = scenes.GetComponent<SceneManager>();
@@ -80,7 +96,12 @@ public static class UnityPlayer
 		sceneManager.splashScreen = Mapping(SceneIdentifier.BrivonoSplash);
 		sceneManager.loadScreen = Mapping(SceneIdentifier.LoadScreen);
 		sceneManager.mainMenu = Mapping(SceneIdentifier.MainMenu);
+		return new[] { input, ui, fader, scenes };
+	}
 
+	// The boot scene: its objects with their inspector values.
+	static void CreateBootScene()
+	{
 		var splashObject = Inactive("SplashScreen", typeof(Camera), typeof(TInterpolator), typeof(CanvasGroup), typeof(CanvasGroupFader),
 			typeof(SceneLoaderPingable), typeof(CommandLineArgsToScene), typeof(SplashScreen));
 		var movie = Inactive("Movie", typeof(VideoPlayer));
@@ -100,7 +121,12 @@ public static class UnityPlayer
 		var boot = Inactive("Initialize", typeof(Initialize));
 
 		movie.SetActive(true);
-		foreach (var go in new[] { fader, scenes, splashObject, launcher, boot })
+		Activate(splashObject, launcher, boot);
+	}
+
+	static void Activate(params GameObject[] objects)
+	{
+		foreach (var go in objects)
 		{
 			foreach (var c in go.GetComponentsInChildren<MonoBehaviour>(true)) FillSerialized(c, 0);
 			go.SetActive(true);

@@ -8,6 +8,7 @@ namespace UnityTests.T8
     /// Achievements from Resources/Achievements/Achievements.json: progress through the manager
     /// (platform: the log-only one) and the per-save storage format.
     /// </summary>
+    [Collection("t8")]
     public class AchievementTests
     {
         [Fact]

@@ -8,6 +8,7 @@ namespace UnityTests.T8
     /// <summary>
     /// The subtitle (.srt) parser the DialogueManager feeds, and the CSV reader/writer.
     /// </summary>
+    [Collection("t8")]
     public class TextFormatTests
     {
         [Fact]

@@ -15,11 +15,16 @@ namespace UnityTests.U9
         private readonly string home = Path.Combine(Path.GetTempPath(), "u9-" + Guid.NewGuid().ToString("N"));
         private readonly string oldHome = Environment.GetEnvironmentVariable("HOME");
         private readonly string oldData = Environment.GetEnvironmentVariable("UNITY_STANDIN_DATA");
+        private readonly string oldRemote = Environment.GetEnvironmentVariable("UNITY_STANDIN_REMOTE_SETTINGS");
 
         public UnityPlayerTests()
         {
             Environment.SetEnvironmentVariable("HOME", home);
             Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", Path.Combine(home, "data"));
+            // The launcher's server is on this machine (nothing listens there).
+            Directory.CreateDirectory(home);
+            File.WriteAllText(Path.Combine(home, "remote.json"), "{\"brivono-launcher-path\":\"http://127.0.0.1:9/v2\"}");
+            Environment.SetEnvironmentVariable("UNITY_STANDIN_REMOTE_SETTINGS", Path.Combine(home, "remote.json"));
             PlayerLoopRunner.Reset();
         }
 
@@ -28,6 +33,7 @@ namespace UnityTests.U9
             PlayerLoopRunner.Reset();
             Environment.SetEnvironmentVariable("HOME", oldHome);
             Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", oldData);
+            Environment.SetEnvironmentVariable("UNITY_STANDIN_REMOTE_SETTINGS", oldRemote);
             Directory.Delete(home, true);
         }
 
