@@ -31,7 +31,7 @@ namespace InControl
 		public float Value => 0f;
 		public bool State => false;
 		public bool IsPressed => false;
-		public bool WasPressed => false;
+		public bool WasPressed { get; set; }   // a value holder: a test stands for this frame's press
 
 		public static implicit operator bool(PlayerAction action) => action.State;
 

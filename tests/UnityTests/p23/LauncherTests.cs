@@ -1,37 +1,19 @@
 using System;
 using System.Collections;
-using System.Collections.Generic;
-using System.Globalization;
+using System.IO;
 using System.Linq;
-using System.Threading.Tasks;
+using System.Reflection;
 using Brivono.Launcher;
 using UnityEngine;
 using Xunit;
 
 namespace UnityTests.P23
 {
-    // The host's side of the launcher, found by LauncherModel.FindBridge, until the game's own bridge is in the build.
-    public class TestLauncherBridge : ILauncherBridge
-    {
-        public static string Server;
-        public static int Returns, Hooks;
-        public static bool Enabled = true;
-        public void ReturnToGame() => Returns++;
-        public HashSet<string> Tags { get; } = new HashSet<string> { "figment" };
-        public CultureInfo Language => CultureInfo.GetCultureInfo("de");
-        public string ServerPath => Server;
-        public AudioVolumes AudioVolumes => default;
-        public ILinkParser LinkParser => null;
-        public bool IsLauncherEnabled => Enabled;
-        public event Action ActivateNews { add => Hooks++; remove { } }
-        public event Action<InputNavigation> Navigate { add { } remove { } }
-        public Task<ILauncherBridge> Initialize() => Task.FromResult<ILauncherBridge>(this);
-    }
-
     [Collection("p23 player loop")]
     public class LauncherTests
     {
-        static FileServer Serve()
+        // Serves the launcher's content; the game's bridge (FigmentLauncherBridge) reads its server path and tags from the remote settings.
+        static FileServer Serve(string tags = "BrivonoLauncher;figment")
         {
             var s = new FileServer();
             s.Write("v2/content.yml", "games: [other, figment]\nassets:\n  localizations-path: text/loc.csv\n  icons:\n    video: icons/video.png\n");
@@ -43,12 +25,20 @@ namespace UnityTests.P23
             s.Write("v2/news/b/content.yml", "- thumbnail: t.png\n  text: [news-1]\n");
             foreach (var p in new[] { "figment/thumb.png", "figment/logo.png", "figment/bg.png", "news/a/t.png", "news/b/t.png" })
                 s.Write("v2/" + p, FileServer.Png(16, 9));
-            TestLauncherBridge.Server = s.Url + "/v2";
+            s.Write("remote.json", $"{{\"brivono-launcher-path\":\"{s.Url}/v2\",\"brivono-launcher-tags\":\"{tags}\"}}");
+            Environment.SetEnvironmentVariable("UNITY_STANDIN_REMOTE_SETTINGS", Path.Combine(s.Root, "remote.json"));
+            // A new play session: the launcher's remote setting and the remote settings are read afresh.
+            typeof(RemoteSetting).GetMethod("Reset", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            RemoteSettings.ForceUpdate();
+            PlayerLoopRunner.RunFrame(0.02f);
             return s;
         }
 
         static LauncherController Start()
         {
+            // The bridge is found in the scene if there; an earlier test's one would keep its tags.
+            foreach (var bridge in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>().OfType<ILauncherBridge>())
+                UnityEngine.Object.DestroyImmediate(((MonoBehaviour)bridge).gameObject);
             var go = new GameObject("Launcher");
             var controller = go.AddComponent<LauncherController>();
             var view = new GameObject("View");
@@ -61,6 +51,7 @@ namespace UnityTests.P23
         public void LauncherBuildsHomeGameGamesAndNewsFromServer()
         {
             using var server = Serve();
+            SaveManager.Configuration.Language.Value = Language.German;
             var controller = Start();
             object model = null;
             Assert.True(Loop.RunUntil(() => (model ??= Loop.Get(controller, "Model")) != null
@@ -69,7 +60,7 @@ namespace UnityTests.P23
             var home = Loop.Get(model, "HomeGame");
             Assert.Equal("figment", home.ToString());
             Assert.Equal(0, Loop.Get(home, "Index"));
-            // The entry tagged like the bridge is taken over the first one; texts come localized, an empty cell in English.
+            // The entry tagged like the bridge (remote tags) is taken over the first one; texts come localized, an empty cell in English.
             var text = Loop.Get(home, "Text");
             Assert.Equal("Figment DE", Loop.Get(text, "Header"));
             Assert.Equal("A game, with \"news\"", Loop.Get(text, "Body"));
@@ -97,30 +88,39 @@ namespace UnityTests.P23
         {
             using var server = Serve();
             var controller = Start();
-            Assert.True(Loop.RunUntil(() => Loop.Get(controller, "Bridge") != null));
-            int before = TestLauncherBridge.Returns;
+            object bridge = null;
+            Assert.True(Loop.RunUntil(() => (bridge = Loop.Get(controller, "Bridge")) != null));
+            Assert.NotNull(Loop.Get(bridge, "activateNews"));
+            // As if the splash screen had handed over to the launcher.
+            bool returned = false;
+            Loop.Set(bridge, "nextLevelCallback", (Action)(() => returned = true));
+            InputManager.BrivonoNewsActive = true;
             // The view has no landing screen here, so hiding it fails; the bridge still gets control back.
             var exit = controller.Exit();
             Assert.True(Loop.RunUntil(() => exit.IsCompleted));
-            Assert.Equal(before + 1, TestLauncherBridge.Returns);
+            Assert.True(returned);
+            Assert.False(InputManager.BrivonoNewsActive);
             UnityEngine.Object.DestroyImmediate(controller.gameObject);
         }
 
         [Fact]
         public void DisabledLauncherStaysUnhooked()
         {
-            using var server = Serve();
-            int hooks = TestLauncherBridge.Hooks;
-            TestLauncherBridge.Enabled = false;
+            // A build whose metadata lacks the activation key, and remote tags without it.
+            var metadata = ZaldeLix.Versioning.Version.Metadata.Lookup;
+            bool had = metadata.Remove("BrivonoLauncher", out var key);
+            using var server = Serve("figment");
             try
             {
                 var controller = Start();
-                Assert.True(Loop.RunUntil(() => Loop.Get(controller, "Bridge") != null));
+                object bridge = null;
+                Assert.True(Loop.RunUntil(() => (bridge = Loop.Get(controller, "Bridge")) != null));
                 Loop.RunUntil(() => false, 300);
-                Assert.Equal(hooks, TestLauncherBridge.Hooks);
+                Assert.False(((ILauncherBridge)bridge).IsLauncherEnabled);
+                Assert.Null(Loop.Get(bridge, "activateNews"));
                 UnityEngine.Object.DestroyImmediate(controller.gameObject);
             }
-            finally { TestLauncherBridge.Enabled = true; }
+            finally { if (had) metadata["BrivonoLauncher"] = key; }
         }
 
         class RecordingParser : DefaultLinkParser

@@ -6,9 +6,44 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using UnityEngine;
+using Xunit;
 
 namespace UnityTests.P23
 {
+    [CollectionDefinition("p23 player loop")]
+    public class PlayerLoopCollection : ICollectionFixture<PlacedManagers> { }
+
+    // The four managers with the data their prefabs hold, placed as examples/UnityPlayer places them before the game
+    // starts (its PlaceManagers and Activate), with settings and saves in a temp HOME; all objects go at the end.
+    public sealed class PlacedManagers : IDisposable
+    {
+        readonly string home = Path.Combine(Path.GetTempPath(), "p23-home-" + Guid.NewGuid().ToString("N"));
+        readonly string oldHome = Environment.GetEnvironmentVariable("HOME"), oldData = Environment.GetEnvironmentVariable("UNITY_STANDIN_DATA");
+
+        public PlacedManagers()
+        {
+            Environment.SetEnvironmentVariable("HOME", home);
+            Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", Path.Combine(home, "data"));
+            Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
+            PlayerLoopRunner.Reset();
+            const BindingFlags hidden = BindingFlags.Static | BindingFlags.NonPublic;
+            var managers = typeof(UnityPlayer).GetMethod("PlaceManagers", hidden).Invoke(null, null);
+            typeof(UnityPlayer).GetMethod("Activate", hidden).Invoke(null, new[] { managers });
+        }
+
+        public void Dispose()
+        {
+            // The launcher tests' remote settings go too, so a later boot reads none.
+            Environment.SetEnvironmentVariable("UNITY_STANDIN_REMOTE_SETTINGS", null);
+            RemoteSettings.ForceUpdate();
+            PlayerLoopRunner.RunFrame(0.02f);
+            PlayerLoopRunner.Reset();
+            Environment.SetEnvironmentVariable("HOME", oldHome);
+            Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", oldData);
+            try { Directory.Delete(home, true); } catch (IOException) { }
+        }
+    }
+
     static class Loop
     {
         // Runs player-loop frames until the condition holds (false after the time limit).

@@ -1,48 +1,79 @@
-using System;
-using System.Threading;
+using System.IO;
 using UnityEngine;
 using Xunit;
 using ZaldeLix.Async;
+using ZaldeLix.Persistence;
 using ZaldeLix.State;
 
 namespace UnityTests.T8
 {
+    /// <summary>
+    /// SaveManager's disk side: a save on disk is read into chunks (upgraded by SaveUpgrader on
+    /// the way), the global chunk loads into the managers through their IReader states, and
+    /// writing back to disk keeps the upgraded chunks.
+    /// </summary>
     [Collection("t8")]
     public class SaveTests
     {
-        static bool RunUntil(Func<bool> done, int frames = 400)
+        // A save as SaveManager lays it out: chunk count, then the chunks.
+        static MemoryStream SaveFile(params SaveChunk[] chunks)
         {
-            for (int i = 0; i < frames && !done(); i++)
-            {
-                PlayerLoopRunner.RunFrame(0.02f);
-                Thread.Sleep(2);
-            }
-            return done();
+            var stream = new MemoryStream();
+            var writer = new BinaryWriter(stream);
+            writer.Write(chunks.Length);
+            foreach (SaveChunk chunk in chunks) chunk.Write(writer);
+            stream.Position = 0;
+            return stream;
         }
 
         [Fact]
-        public void Probe()
+        public void GameState_LoadsFromDisk_WithAnOldChunkUpgraded_AndWritesBack()
         {
             using var home = new TempHome();
-            GameObject player = Player.Create();
-            player.AddComponent<PlayerAppearance>();
-            player.AddComponent<PlayerHealth>();
-            player.AddComponent<CapsuleCollider>();
-            var camera = new GameObject("Camera") { tag = "MainCamera" };
-            camera.AddComponent<Camera>();
-            camera.AddComponent<CameraController>();
-            PlayerManager.EnsureExistence();
-            UnityEngine.Object.DestroyImmediate(UnityEngine.Object.FindObjectOfType<PlayerManager>().gameObject);
-            PlayerManager.EnsureExistence();
-            Assert.NotNull(TimeManager.Instance);
-            ActivatableManager.Instance.Propagate();
+            Player.Create();
             InventoryManager.Instance.AddInventoryItem(InventoryItemType.BATTERY_03);
+            AchievementManager.Instance.ClearState();
+            AchievementManager.Instance.SetProgress(2, 4);
+
+            // The global chunk, written by the managers as SaveManager.SaveGlobal does.
+            var global = new SaveChunk(SaveChunkId.Global, SaveUpgrader.CURRENT_VERSION);
+            MemoryStream data = global.GetWriteMemoryStream();
+            IWriter writer = new MemoryStreamStateWriter(data);
+            InventoryManager.Instance.GetState(writer);
+            global.SetLimit(Identifier.GlobalInventory, 0, data.Position);
+            long start = data.Position;
+            AchievementManager.Instance.GetState(writer);
+            global.SetLimit(Identifier.GlobalAchievements, start, data.Position - start);
+            // A level chunk from before version 7: relay 2417 stands at index 1 (its renderer 5032
+            // was saved off).
+            var level = new SaveChunk(SaveChunkId.Level1, 6);
+            data = level.GetWriteMemoryStream();
+            data.Write(new byte[] { 1, 0 }, 0, 2);
+            level.SetLimit(2417, 0, 2);
+            SaveData disk = PersistenceManager.SaveData.WaitResult();
+            Assert.True(disk.SaveOverwriteAsync(SaveFile(global, level)).WaitResult());
+            SaveDataHeader header = System.Linq.Enumerable.Single(disk.GetHeadersAsync().WaitResult());
+            InventoryManager.Instance.ClearState();
+            AchievementManager.Instance.ClearState();
+
             SaveManager save = SaveManager.Instance;
-            Assert.True(SaveManager.IsGameInitializedAndRunning);
-            bool written = false;
-            SaveManager.OnDiskWrite += s => written |= s == SaveManager.WriteState.WriteComplete;
-            RunUntil(() => written, 300);
-            Assert.True(false, $"{SaveManager.MemoryState} {SaveManager.BinaryMemoryState} {SaveManager.DiskState} g={save.GetSaveChunk(SaveChunkId.Global)?.MemoryStream.Length} r={save.GetSaveChunk(SaveChunkId.RestartScene)?.MemoryStream.Length} w={written} f={Time.frameCount} {string.Join(",", System.IO.Directory.GetFiles(home.Root, "*", System.IO.SearchOption.AllDirectories))}");
+            Assert.True(save.ReadFromDisk(header).WaitResult());
+            save.LoadGlobal();
+
+            Assert.True(save.HasLoadedGlobal);
+            Assert.NotNull(InventoryManager.Instance.TryGetInventoryItemInWorld(InventoryItemType.BATTERY_03));
+            Assert.Equal(4, AchievementManager.Instance.storage.GetAchievementInstance(2).Progress);
+            SaveChunk upgraded = save.GetSaveChunk(SaveChunkId.Level1);
+            Assert.Equal(7, upgraded.Version);
+            Assert.True(SaveVersion6Utility.GetReader(upgraded, 5032).ReadBoolean());
+            Assert.False(SaveVersion6Utility.GetReader(upgraded, 5031).ReadBoolean());
+
+            Assert.True(save.WriteToDiskAsync().WaitResult());
+            var chunks = new System.Collections.Generic.Dictionary<int, SaveChunk>();
+            SaveManager.ReadChunksToMaps(disk.LoadAsync(header.Identifier).WaitResult(), chunks, new System.Collections.Generic.Dictionary<int, BinaryDataSaveChunk>());
+            Assert.Equal(7, chunks[(sbyte)SaveChunkId.Level1].Version);
+            Assert.True(SaveVersion6Utility.GetReader(chunks[(sbyte)SaveChunkId.Level1], 5032).ReadBoolean());
+            Assert.True(chunks.ContainsKey((sbyte)SaveChunkId.Global));
         }
     }
 }
