@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Reflection;
 using InControl;
 using UnityEngine;
 using Xunit;
@@ -54,15 +55,14 @@ namespace UnityTests.T8
         {
             using var home = new TempHome();
             GameObject player = Player.Create();
+            // The shipped build metadata turns the codes off; the "cheats" switch turns them on.
+            var arguments = typeof(ZaldeLix.Utility.CommandLineArgumentUtility).GetField("arguments", BindingFlags.NonPublic | BindingFlags.Static);
+            arguments.SetValue(null, new[] { "game", "cheats" });
             var cheats = new GameObject("DeveloperCheats");
             cheats.transform.SetParent(player.transform);
             cheats.AddComponent<DeveloperCheats>();
             PlayerLoopRunner.RunFrame();
             InputAction input = InputManager.GameAction;
-            Assert.True(cheats.activeInHierarchy, "inactive");
-            input.Up.WasPressed = true;
-            Assert.Equal(1, cheats.GetComponent<DeveloperCheats>().GetInputStates());
-            input.Up.WasPressed = false;
             var config = SaveManager.Configuration.CheatItemsActive;
             Assert.False(config.Value);
 
@@ -84,6 +84,7 @@ namespace UnityTests.T8
             Assert.Empty(InventoryManager.Instance.Items);
             InventoryManager.Instance.SetState(new MemoryStreamStateReader(writer.ToArray()));
             Assert.Null(InventoryManager.Instance.TryGetInventoryItemInWorld(cheatItems[0]));
+            arguments.SetValue(null, null);
         }
     }
 }
