@@ -272,7 +272,7 @@ public sealed class IngameUIManager : MonoBehaviour
     private static SafeAction<bool> onUIEnabled = new SafeAction<bool>();
     public static event Action<bool> OnUIEnabled {
         add => onUIEnabled.Subscribe(value);
-        remove => onUIEnabled.Subscribe(value);
+        remove => onUIEnabled.Unsubscribe(value);
     }
 
 }  // IngameUIManager

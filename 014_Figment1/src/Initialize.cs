@@ -31,5 +31,6 @@ public sealed class Initialize : MonoBehaviour
         SceneManager.EnsureExistence();
         ScreenFadeManager.EnsureExistence();
         PersistentUIManager.EnsureExistence();
+        Warmer.WarmApplication();
     }
 }

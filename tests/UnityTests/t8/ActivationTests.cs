@@ -23,7 +23,7 @@ namespace UnityTests.T8
         public void Propagation_CarriesTheRootStateThroughAnAndGate()
         {
             using var home = new TempHome();
-            PlayerLoopRunner.Reset();
+            Player.Scene();
             ActivatableRelay source = Relay(1, enabledByDefault: true);
             ActivatableRelay middle = Relay(2);
             ActivatableRelay gate = Relay(3, logic: Logic.AND);
@@ -41,6 +41,8 @@ namespace UnityTests.T8
             Assert.Equal(2, gate.minimumSignalCount);
             Assert.True(middle.Enabled);
             Assert.True(gate.Enabled);
+            for (int i = 0; i < 3; i++) PlayerLoopRunner.RunFrame();
+            Assert.True(gate.AppearEnabled);
 
             // After propagation a change travels on its own: one AND input off turns the gate off.
             middle.SetActivated(source, false, 0f);

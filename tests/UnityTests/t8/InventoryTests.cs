@@ -58,33 +58,39 @@ namespace UnityTests.T8
             // The shipped build metadata turns the codes off; the "cheats" switch turns them on.
             var arguments = typeof(ZaldeLix.Utility.CommandLineArgumentUtility).GetField("arguments", BindingFlags.NonPublic | BindingFlags.Static);
             arguments.SetValue(null, new[] { "game", "cheats" });
-            var cheats = new GameObject("DeveloperCheats");
-            cheats.transform.SetParent(player.transform);
-            cheats.AddComponent<DeveloperCheats>();
-            PlayerLoopRunner.RunFrame();
-            InputAction input = InputManager.GameAction;
-            var config = SaveManager.Configuration.CheatItemsActive;
-            Assert.False(config.Value);
+            try
+            {
+                var cheats = new GameObject("DeveloperCheats");
+                cheats.transform.SetParent(player.transform);
+                cheats.AddComponent<DeveloperCheats>();
+                PlayerLoopRunner.RunFrame();
+                InputAction input = InputManager.GameAction;
+                var config = SaveManager.Configuration.CheatItemsActive;
+                Assert.False(config.Value);
 
-            Press(input.Up); Press(input.Up); Press(input.Down); Press(input.Down);
-            Press(input.Left); Press(input.Right); Press(input.Left);
-            Press(input.Up);   // a wrong press starts the code over
-            Assert.False(config.Value);
-            foreach (var step in new[] { input.Up, input.Up, input.Down, input.Down, input.Left, input.Right, input.Left, input.Right, input.Dodge, input.Attack })
-                Press(step);
+                Press(input.Up); Press(input.Up); Press(input.Down); Press(input.Down);
+                Press(input.Left); Press(input.Right); Press(input.Left);
+                Press(input.Up);   // a wrong press starts the code over
+                Assert.False(config.Value);
+                foreach (var step in new[] { input.Up, input.Up, input.Down, input.Down, input.Left, input.Right, input.Left, input.Right, input.Dodge, input.Attack })
+                    Press(step);
 
-            Assert.True(config.Value);
-            InventoryItemType[] cheatItems = InventoryManager.Instance.Items.ToArray();
-            Assert.NotEmpty(cheatItems);
-            Assert.All(cheatItems, item => Assert.True(item < 0));
+                Assert.True(config.Value);
+                InventoryItemType[] cheatItems = InventoryManager.Instance.Items.ToArray();
+                Assert.NotEmpty(cheatItems);
+                Assert.All(cheatItems, item => Assert.True(item < 0));
 
-            var writer = new MemoryStreamStateWriter();
-            InventoryManager.Instance.GetState(writer);
-            config.Value = false;
-            Assert.Empty(InventoryManager.Instance.Items);
-            InventoryManager.Instance.SetState(new MemoryStreamStateReader(writer.ToArray()));
-            Assert.Null(InventoryManager.Instance.TryGetInventoryItemInWorld(cheatItems[0]));
-            arguments.SetValue(null, null);
+                var writer = new MemoryStreamStateWriter();
+                InventoryManager.Instance.GetState(writer);
+                config.Value = false;
+                Assert.Empty(InventoryManager.Instance.Items);
+                InventoryManager.Instance.SetState(new MemoryStreamStateReader(writer.ToArray()));
+                Assert.Null(InventoryManager.Instance.TryGetInventoryItemInWorld(cheatItems[0]));
+            }
+            finally
+            {
+                arguments.SetValue(null, null);
+            }
         }
     }
 }
