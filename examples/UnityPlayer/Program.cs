@@ -74,7 +74,7 @@ public static class UnityPlayer
 	// touch manager and touch controls, the persistent UI's monitor and indicators, and the scene manager's scene list
 	// (from the Resources "Scenes" assets). They are in place before the game starts, where EnsureExistence finds them
 	// (asset initializers may ask for them before the first scene).
-	static GameObject[] PlaceManagers()
+	public static GameObject[] PlaceManagers()
 	{
 		var input = Inactive("InputManager", typeof(InControl.InControlInputModule), typeof(InControl.TouchManager), typeof(InputManager));
 		var inputManager = input.GetComponent<InputManager>();
@@ -124,7 +124,7 @@ public static class UnityPlayer
 		Activate(splashObject, launcher, boot);
 	}
 
-	static void Activate(params GameObject[] objects)
+	public static void Activate(params GameObject[] objects)
 	{
 		foreach (var go in objects)
 		{

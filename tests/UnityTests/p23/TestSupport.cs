@@ -26,9 +26,7 @@ namespace UnityTests.P23
             Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", Path.Combine(home, "data"));
             Environment.GetFolderPath(Environment.SpecialFolder.Personal, Environment.SpecialFolderOption.Create);
             PlayerLoopRunner.Reset();
-            const BindingFlags hidden = BindingFlags.Static | BindingFlags.NonPublic;
-            var managers = typeof(UnityPlayer).GetMethod("PlaceManagers", hidden).Invoke(null, null);
-            typeof(UnityPlayer).GetMethod("Activate", hidden).Invoke(null, new[] { managers });
+            UnityPlayer.Activate(UnityPlayer.PlaceManagers());
         }
 
         public void Dispose()
