@@ -137,13 +137,8 @@ namespace UnityEngine
 		public static int StringToHash(string name)
 		{
 			// Unity hashes names with CRC32; any stable hash serves the same purpose.
-			uint crc = 0xFFFFFFFF;
-			foreach (byte b in System.Text.Encoding.UTF8.GetBytes(name ?? ""))
-			{
-				crc ^= b;
-				for (int k = 0; k < 8; k++) crc = (crc >> 1) ^ (0xEDB88320u & (uint)-(int)(crc & 1));
-			}
-			return (int)~crc;
+			byte[] bytes = System.Text.Encoding.UTF8.GetBytes(name ?? "");
+			return (int)Crc32.Compute(bytes, 0, bytes.Length);
 		}
 
 		public float speed { get; set; } = 1f;

@@ -101,13 +101,7 @@ namespace UnityEngine
 			PutBigEndian(b, 0, data.Length);
 			for (int i = 0; i < 4; i++) b[4 + i] = (byte)type[i];
 			Buffer.BlockCopy(data, 0, b, 8, data.Length);
-			uint crc = 0xFFFFFFFF;
-			for (int i = 4; i < 8 + data.Length; i++)
-			{
-				crc ^= b[i];
-				for (int k = 0; k < 8; k++) crc = (crc >> 1) ^ (0xEDB88320u & (uint)-(int)(crc & 1));
-			}
-			PutBigEndian(b, 8 + data.Length, (int)~crc);
+			PutBigEndian(b, 8 + data.Length, (int)Crc32.Compute(b, 4, 4 + data.Length));
 			s.Write(b, 0, b.Length);
 		}
 		static void PutBigEndian(byte[] d, int i, int v) { d[i] = (byte)(v >> 24); d[i + 1] = (byte)(v >> 16); d[i + 2] = (byte)(v >> 8); d[i + 3] = (byte)v; }
