@@ -3,7 +3,7 @@ using System.IO;
 using UnityEngine;
 using ZaldeLix.Persistence;
 
-namespace UnityTests.T8
+namespace UnityTests
 {
     /// <summary>
     /// Points HOME (where settings and saves live) at a temp folder and starts a fresh

@@ -14,19 +14,11 @@ namespace UnityTests.Z7a
     [Collection("z7a home folder")]
     public class PersistenceTests : IDisposable
     {
-        private readonly string home = Path.Combine(Path.GetTempPath(), "z7a-" + Guid.NewGuid().ToString("N"));
-        private readonly string oldHome = Environment.GetEnvironmentVariable("HOME");
-
-        public PersistenceTests()
-        {
-            Directory.CreateDirectory(Path.Combine(home, "Documents"));
-            Environment.SetEnvironmentVariable("HOME", home);
-        }
+        private readonly TempHome home = new TempHome();
 
         public void Dispose()
         {
-            Environment.SetEnvironmentVariable("HOME", oldHome);
-            Directory.Delete(home, true);
+            home.Dispose();
         }
 
         [Fact]
@@ -64,7 +56,7 @@ namespace UnityTests.Z7a
             Assert.Equal(5, loaded.Read(payload, 0, 5));
             Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, payload);
 
-            string file = Directory.GetFiles(home, "*.sav", SearchOption.AllDirectories).Single();
+            string file = Directory.GetFiles(home.Root, "*.sav", SearchOption.AllDirectories).Single();
             byte[] bytes = File.ReadAllBytes(file);
             bytes[bytes.Length - 6] ^= 0xFF;
             File.WriteAllBytes(file, bytes);
