@@ -105,10 +105,7 @@ namespace UnityTests.P23
             var root = Path.Combine(Path.GetTempPath(), "p23-lookup-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(root, "Resources", "AssetManager"));
             File.WriteAllText(Path.Combine(root, "Resources", "AssetManager", "AssetLookup.txt"), Convert.ToBase64String(packed.ToArray()));
-            var oldRoot = Environment.GetEnvironmentVariable("UNITY_STANDIN_ROOT");
-            var repo = AppContext.BaseDirectory;
-            while (repo != null && !File.Exists(Path.Combine(repo, "Game.sln"))) repo = Path.GetDirectoryName(repo.TrimEnd('/', '\\'));
-            Environment.SetEnvironmentVariable("UNITY_STANDIN_ROOT", root + Path.PathSeparator + (oldRoot ?? repo));
+            var resources = new ExtraResourceRoot(root);
             try
             {
                 // The lookup reads its resource once; read it again if another test got there first.
@@ -122,7 +119,7 @@ namespace UnityTests.P23
             }
             finally
             {
-                Environment.SetEnvironmentVariable("UNITY_STANDIN_ROOT", oldRoot);
+                resources.Dispose();
                 Directory.Delete(root, true);
             }
         }

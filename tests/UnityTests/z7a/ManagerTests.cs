@@ -106,11 +106,7 @@ namespace UnityTests.Z7a
                 "{\"serializedMethods\":[{\"typeName\":\"" + type + "\",\"methodName\":\"AddOne\",\"category\":\"Test\",\"cheatName\":\"Plus\"}," +
                 "{\"typeName\":\"" + type + "\",\"methodName\":\"Fail\",\"category\":\"Test\",\"cheatName\":\"\"}]}");
 
-            // Other tests keep finding the repository's own Resources folders.
-            string oldRoot = Environment.GetEnvironmentVariable("UNITY_STANDIN_ROOT");
-            string repo = AppContext.BaseDirectory;
-            while (repo != null && !File.Exists(Path.Combine(repo, "Game.sln"))) repo = Path.GetDirectoryName(repo.TrimEnd('/', '\\'));
-            Environment.SetEnvironmentVariable("UNITY_STANDIN_ROOT", root + Path.PathSeparator + (oldRoot ?? repo));
+            var resources = new ExtraResourceRoot(root);
             try
             {
                 Assert.True(ZaldeLix.Cheats.Cheats.InvokeCheat("PLUS"));
@@ -120,7 +116,7 @@ namespace UnityTests.Z7a
             }
             finally
             {
-                Environment.SetEnvironmentVariable("UNITY_STANDIN_ROOT", oldRoot);
+                resources.Dispose();
                 Directory.Delete(root, true);
             }
         }

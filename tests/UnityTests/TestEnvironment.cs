@@ -35,4 +35,25 @@ namespace UnityTests
             try { Directory.Delete(Root, true); } catch (IOException) { }
         }
     }
+
+    /// <summary>
+    /// Puts a folder in front of the stand-in's Resources roots (UNITY_STANDIN_ROOT), keeping the
+    /// repository's own Resources folders; undone on Dispose.
+    /// </summary>
+    sealed class ExtraResourceRoot : IDisposable
+    {
+        readonly string oldRoot = Environment.GetEnvironmentVariable("UNITY_STANDIN_ROOT");
+
+        public ExtraResourceRoot(string root)
+        {
+            string repo = AppContext.BaseDirectory;
+            while (repo != null && !File.Exists(Path.Combine(repo, "Game.sln"))) repo = Path.GetDirectoryName(repo.TrimEnd('/', '\\'));
+            Environment.SetEnvironmentVariable("UNITY_STANDIN_ROOT", root + Path.PathSeparator + (oldRoot ?? repo));
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("UNITY_STANDIN_ROOT", oldRoot);
+        }
+    }
 }
