@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Figment1._0;
 using Figment1._0.Particles;
 using Microsoft.Xna.Framework;
@@ -98,6 +99,29 @@ namespace XnaTests
                 Assert.True(level.inBoss);
                 Assert.True(game.buyNow);
                 Assert.Null(Get<Level>(game, "level"));
+            });
+        }
+
+        [Fact]
+        public void FallingIntoThePitRespawnsAtTheCheckpointInTheSameLevel()
+        {
+            Run(game =>
+            {
+                Loaded(game);
+                Set(game, "inGame", true);
+                Set(game, "inMain", false);
+                // entered as the first level is: no checkpoint touched yet, (0, 0)
+                typeof(GameMain).GetMethod("LoadNextLevel", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(game,
+                    new object[] { new Vector2(1, 1), 0, 0, new GameTime(), new Vector2(100, 100), Vector2.Zero, 0 });
+                Level level = Get<Level>(game, "level");
+                game.IsFixedTimeStep = true;
+                Press(Keys.Right); // over the checkpoint beside the start, on into the pit
+                for (int i = 0; i < 1200 && Get<Level>(game, "level") == level; i++)
+                    game.RunOneFrame();
+                Level next = Get<Level>(game, "level");
+                Assert.NotSame(level, next);
+                Assert.Equal(new Vector2(1, 1), new Vector2(next.levelID, next.sublevelID));
+                Assert.Equal(new Vector2(3 * 64 + 32, 10 * 48 + 18), next.Aranha.Position); // on the checkpoint tile (3, 9)
             });
         }
 
