@@ -139,8 +139,8 @@ namespace InControl
 		}
 
 		/// <summary>
-		/// The bindings as text, one action a line: name, then tab-separated bindings
-		/// (K:key+key, M:mouse, D:control).
+		/// The bindings as one Base64 line: UTF-8 text, one action a line: name, then tab-separated
+		/// bindings (K:key+key, M:mouse, D:control).
 		/// </summary>
 		public string Save()
 		{
@@ -159,7 +159,7 @@ namespace InControl
 				}
 				sb.Append('\n');
 			}
-			return sb.ToString();
+			return Convert.ToBase64String(Encoding.UTF8.GetBytes(sb.ToString()));
 		}
 
 		/// <summary>Reads what Save wrote; actions it names get exactly those bindings, others keep theirs.</summary>
@@ -167,7 +167,7 @@ namespace InControl
 		{
 			if (string.IsNullOrEmpty(data))
 				return;
-			foreach (string line in data.Split('\n'))
+			foreach (string line in Encoding.UTF8.GetString(Convert.FromBase64String(data)).Split('\n'))
 			{
 				string[] parts = line.Split('\t');
 				PlayerAction action = this[parts[0]];

@@ -1,5 +1,7 @@
 using System.IO;
 using System.Linq;
+using InControl;
+using UnityEngine;
 using Xunit;
 using ZaldeLix.Persistence;
 
@@ -46,6 +48,40 @@ namespace UnityTests.T8
                 Assert.DoesNotContain("GraphicsQuality", local);
                 Assert.DoesNotContain("CheatPiper", local + roaming);
                 reloaded.CheatPiper.ResetToDefaultValue(save: true);
+            }
+        }
+
+        [Fact]
+        public void ReboundAction_IsSavedOnQuit_AndReadBackNextRun()
+        {
+            using (new TempHome())
+            {
+                PlayerLoopRunner.Reset();
+                UnityPlayer.Activate(UnityPlayer.PlaceManagers());
+                var entry = new GameObject("Rebind");
+                entry.SetActive(false);
+                var menu = entry.AddComponent<InputBindingMenuComponent>();
+                menu.configName = "GameActionSet";
+                // An action without key or mouse bindings, bound to a pad button: with no pad
+                // attached and no translations loaded, the entry looks up no text.
+                menu.actionName = "CONTROL_TAP";
+                menu.dontChangeButtonText = true;
+                menu.disableForPlatforms.platforms = new RuntimePlatform[0];
+                menu.buttonHintPosition = entry.AddComponent<RectTransform>();
+                UnityPlayer.Activate(entry);
+                PlayerLoopRunner.RunFrame();
+                PlayerAction tap = InputManager.GameAction.Tap;
+                var button = new DeviceBindingSource(InputControlType.Action1);
+                // As the listener reports a newly added binding.
+                tap.AddBinding(button);
+                tap.ListenOptions.OnBindingAdded(tap, button);
+                menu.ApplyConfig();
+                Application.Quit();
+
+                TempHome.Restart();
+                var bindings = new InputAction();
+                bindings.Load(new FigmentConfiguration().GameActionSet.Value);
+                Assert.True(bindings.Tap.HasBinding(button));
             }
         }
     }
