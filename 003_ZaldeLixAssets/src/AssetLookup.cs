@@ -141,9 +141,8 @@ namespace ZaldeLix.Assets
                 var rawLength = BitConverter.ToInt32(rawLengthBytes, 0);
                 using var gZipStream = new System.IO.Compression.GZipStream(input, System.IO.Compression.CompressionMode.Decompress);
                 byte[] rawData = new byte[rawLength];
-                // This makes a single Read call with no loop, so it relies on the whole payload
-                // arriving in one read.
-                gZipStream.Read(rawData, 0, rawLength);
+                // One Read may return only part of the payload, so this reads until all of it is in.
+                gZipStream.ReadExactly(rawData, 0, rawLength);
                 return rawData;
             }
             var compressedBytes = Convert.FromBase64String(input);

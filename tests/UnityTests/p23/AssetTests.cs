@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using UnityEngine;
@@ -95,7 +96,9 @@ namespace UnityTests.P23
         [Fact]
         public void AssetLookupDecodesItsResource()
         {
-            var json = "{\"0a1b\":{\"GUIDs\":[\"0a1b\"],\"Path\":\"assets/art/hat.png\",\"BundleMapping\":\"art\",\"Types\":[\"Texture2D\"]}," +
+            // Thousands of entries ahead of the ones looked up: more than one gzip read returns.
+            var filler = string.Concat(Enumerable.Range(0, 4000).Select(i => $"\"{i:x8}\":{{\"Path\":\"assets/filler/{i}.png\"}},"));
+            var json = "{" + filler + "\"0a1b\":{\"GUIDs\":[\"0a1b\"],\"Path\":\"assets/art/hat.png\",\"BundleMapping\":\"art\",\"Types\":[\"Texture2D\"]}," +
                        "\"f01d\":{\"GUIDs\":[\"0a1b\",\"0a1c\"],\"Path\":\"assets/art\",\"BundleMapping\":\"art\"}}";
             var raw = Encoding.UTF8.GetBytes(json);
             var packed = new MemoryStream();

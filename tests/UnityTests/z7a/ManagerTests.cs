@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using Assets.Scripts.Configuration;
 using UnityEngine;
@@ -10,13 +8,6 @@ using ZaldeLix.Managers.ObjectPool;
 
 namespace UnityTests.Z7a
 {
-    public static class CheatTarget
-    {
-        public static int Calls;
-        public static void AddOne() => Calls++;
-        public static void Fail() => throw new InvalidOperationException();
-    }
-
     /// <summary>
     /// One MainManager (a process-wide singleton) carries the pool and configuration managers, as
     /// its asset would in the game.
@@ -98,26 +89,24 @@ namespace UnityTests.Z7a
         [Fact]
         public void CheatsAreInvokedByName()
         {
-            string root = Path.Combine(Path.GetTempPath(), "z7a-cheats-" + Guid.NewGuid().ToString("N"));
-            string dataDir = Path.Combine(root, "Resources", "Cheats");
-            Directory.CreateDirectory(dataDir);
-            string type = typeof(CheatTarget).AssemblyQualifiedName;
-            File.WriteAllText(Path.Combine(dataDir, "Data.json"),
-                "{\"serializedMethods\":[{\"typeName\":\"" + type + "\",\"methodName\":\"AddOne\",\"category\":\"Test\",\"cheatName\":\"Plus\"}," +
-                "{\"typeName\":\"" + type + "\",\"methodName\":\"Fail\",\"category\":\"Test\",\"cheatName\":\"\"}]}");
-
-            var resources = new ExtraResourceRoot(root);
+            using var home = new TempHome();
+            T8.Player.Scene();
+            var monitor = SaveManager.Configuration.CheatPerformanceMonitor;
+            bool shown = monitor.Value;
+            // With no overlay in the scene the cheat throws, which InvokeCheat reports as false.
+            Assert.False(ZaldeLix.Cheats.Cheats.InvokeCheat("ToggleCameraAffectors"));
+            var overlay = new GameObject("z7a-overlay").AddComponent<DebugCameraAffectors>();
             try
             {
-                Assert.True(ZaldeLix.Cheats.Cheats.InvokeCheat("PLUS"));
-                Assert.Equal(1, CheatTarget.Calls);
-                Assert.False(ZaldeLix.Cheats.Cheats.InvokeCheat("Fail"));
+                Assert.True(ZaldeLix.Cheats.Cheats.InvokeCheat("togglecameraaffectors"));
+                Assert.True(overlay.enabled);
+                Assert.True(ZaldeLix.Cheats.Cheats.InvokeCheat("ToggleFPSCounter"));
+                Assert.NotEqual(shown, monitor.Value);
                 Assert.False(ZaldeLix.Cheats.Cheats.InvokeCheat("Missing"));
             }
             finally
             {
-                resources.Dispose();
-                Directory.Delete(root, true);
+                UnityEngine.Object.DestroyImmediate(overlay.gameObject);
             }
         }
     }
