@@ -1,4 +1,5 @@
-// Stand-in for I2 Localization (I2.Loc: LocalizationManager, LanguageSourceData, TermData): terms looked up in the loaded sources; with none loaded every term is not found (null).
+// Stand-in for I2 Localization (I2.Loc: LocalizationManager, LanguageSourceData, LanguageSourceAsset, TermData): terms looked up in the sources, loaded on first use from the
+// Resources asset I2Languages (a LanguageSourceAsset); a term no source holds is not found (null).
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -49,9 +50,17 @@ namespace I2.Loc
 		}
 	}
 
+	/// <summary>A language source kept as an asset in Resources.</summary>
+	public class LanguageSourceAsset : ScriptableObject
+	{
+		public LanguageSourceData mSource = new LanguageSourceData();
+	}
+
 	public static class LocalizationManager
 	{
-		public static List<LanguageSourceData> Sources = new List<LanguageSourceData>();
+		static List<LanguageSourceData> sources;
+
+		public static List<LanguageSourceData> Sources => sources ??= Resources.LoadAll<LanguageSourceAsset>("I2Languages").Select(a => a.mSource).ToList();
 
 		public static string CurrentLanguage { get; set; }
 

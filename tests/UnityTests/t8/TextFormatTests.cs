@@ -1,12 +1,15 @@
 using System.IO;
 using System.Linq;
 using Srt;
+using TMPro;
+using UnityEngine;
 using Xunit;
 
 namespace UnityTests.T8
 {
     /// <summary>
-    /// The subtitle (.srt) parser the DialogueManager feeds, and the CSV reader/writer.
+    /// The subtitle (.srt) parser the DialogueManager feeds, the shipped text it looks up, and the
+    /// CSV reader/writer.
     /// </summary>
     [Collection("t8")]
     public class TextFormatTests
@@ -45,6 +48,42 @@ namespace UnityTests.T8
             // An unknown event name is kept as a text line; a bare identifier line ends the group.
             EntryGroup group = Parser.ReadGroup("Odd", "1\n00:00:01,000\n[NoSuchEvent]\n\nEND\n\n2\n00:00:02,000\nLATER\n");
             Assert.Equal("[NoSuchEvent]", group.Entries.Single().Strings.Single());
+        }
+
+        [Fact]
+        public void ShippedText_ForATerm_AndForTheIntroSubtitlesWhilePlaying()
+        {
+            using var home = new TempHome();
+            Player.Scene();
+            LocalizationManager.EnsureExistence();
+            Assert.Equal("W01 L01", LocalizationManager.Get("W01_L01"));
+
+            // The audio, input and in-game UI managers (one subtitle line), and a voice with the
+            // clip named as the subtitle file, their fields set before Awake.
+            var audio = new GameObject("AudioManager");
+            audio.SetActive(false);
+            var snapshots = audio.AddComponent<AudioDefaultSnapshots>();
+            JsonUtility.FromJsonOverwrite("{\"worldDefaults\":[]}", snapshots);
+            audio.AddComponent<ZaldeLix.Audio.DeprecatedAudioManager>().defaultSnapshotHolder = snapshots;
+            audio.SetActive(true);
+            var input = new GameObject("InputManager").AddComponent<InputManager>();
+            input.touchManager = input.gameObject.AddComponent<InControl.TouchManager>();
+            var ui = new GameObject("IngameUIManager").AddComponent<IngameUIManager>();
+            var line = ui.gameObject.AddComponent<SubtitleText>();
+            line.texts = new TextMeshProUGUI[] { ui.gameObject.AddComponent<TextMeshProUGUI>() };
+            ui.gameObject.AddComponent<SubtitleContainer>().subtitles = new[] { line };
+            var voiceObject = new GameObject("Voice");
+            voiceObject.SetActive(false);
+            var voice = voiceObject.AddComponent<SubtitledAudioSource>();
+            var clip = new PrioritizedAudioClip(AudioClip.Create("Intro", 44100 * 6, 1, 44100, false), 0);
+            voice.prioritizedClips = new PrioritizedAudioClipCollection { collection = new[] { clip } };
+            voiceObject.SetActive(true);
+            PlayerLoopRunner.RunFrame();
+            voice.Play();
+            voice.SampleTime = 4;
+            PlayerLoopRunner.RunFrame();
+
+            Assert.Equal("Intro line 02", IngameUIManager.Subtitles[0]);
         }
 
         [Fact]
