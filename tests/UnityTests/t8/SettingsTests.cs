@@ -63,7 +63,7 @@ namespace UnityTests.T8
                 var menu = entry.AddComponent<InputBindingMenuComponent>();
                 menu.configName = "GameActionSet";
                 // An action without key or mouse bindings, bound to a pad button: with no pad
-                // attached and no translations loaded, the entry looks up no text.
+                // attached, the entry looks up no hint text (the shipped source holds none).
                 menu.actionName = "CONTROL_TAP";
                 menu.dontChangeButtonText = true;
                 menu.disableForPlatforms.platforms = new RuntimePlatform[0];
