@@ -21,7 +21,11 @@ namespace XnaTests
         {
             Run(game =>
             {
-                Press(Keys.Enter);
+                Press(Keys.Enter); // Story
+                Frames(game, 1);
+                Press();
+                Frames(game, 1);
+                Press(Keys.Enter); // the character select's default, Aranha
                 Frames(game, 2);
                 Press(Keys.Right); // hurries the intro scroll, then walks right
                 Level level = null;
@@ -43,16 +47,35 @@ namespace XnaTests
         }
 
         [Fact]
+        public void OneDownThenEnterOpensTheCredits()
+        {
+            Run(game =>
+            {
+                Press(Keys.Down);
+                Frames(game, 1);
+                Press();
+                Frames(game, 1);
+                Press(Keys.Enter);
+                Frames(game, 1);
+                Assert.True(Get<bool>(game, "inCredits"));
+                Assert.Equal(15, Get<List<string>>(game, "myCredits").Count);
+            });
+        }
+
+        [Fact]
         public void TrialListsBuyThatNeverPurchasesAndKeepsSecondPlayerOut()
         {
             Run(game =>
             {
                 var menu = Get<List<MenuEntry>>(game, "menuEntries");
                 Assert.Equal(3, menu.Last().type);
-                Press(Keys.Down);
-                Frames(game, 1);
-                Press();
-                Frames(game, 1);
+                for (int i = 0; i < 3; i++)
+                {
+                    Press(Keys.Down);
+                    Frames(game, 1);
+                    Press();
+                    Frames(game, 1);
+                }
                 Assert.Equal(3, Get<MenuEntry>(game, "selected").type);
                 Press(Keys.Enter); // on the buy entry: this profile may not purchase
                 Frames(game, 1);

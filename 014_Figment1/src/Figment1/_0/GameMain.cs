@@ -328,7 +328,7 @@ namespace Figment1._0
         private void HandleInput(GameTime gametime, PlayerIndex pix1, PlayerIndex pix2)
         {
             // Look up inputs for the active player profile.
-            KeyboardState keyboard = Keyboard.GetState();
+            KeyboardState keyboard = pix1 == PlayerIndex.One ? Keyboard.GetState() : new KeyboardState();
             GamePadState gamePad1 = GamePad.GetState(pix1);
             GamePadState gamePad2 = GamePad.GetState(pix2);
 
