@@ -16,7 +16,7 @@ namespace Brivono.Launcher
 
 			Application.focusChanged += ApplicationFocusChanged;
 
-			// These static events are not unsubscribed in OnDestroy. Only the focus handler is.
+			// These static events are unsubscribed in OnDestroy, like the focus handler.
 			Navigation.HighlightChanged += NavigationOnHighlightChanged;
 			Navigation.SelectionChanged += NavigationOnSelectionChanged;
 			Navigation.WasClicked += NavigationOnWasClicked;
@@ -102,6 +102,9 @@ namespace Brivono.Launcher
 
 		void OnDestroy() {
 			Application.focusChanged -= ApplicationFocusChanged;
+			Navigation.HighlightChanged -= NavigationOnHighlightChanged;
+			Navigation.SelectionChanged -= NavigationOnSelectionChanged;
+			Navigation.WasClicked -= NavigationOnWasClicked;
 		}
 	}
 }
