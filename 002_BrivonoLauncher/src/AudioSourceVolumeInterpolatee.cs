@@ -25,7 +25,7 @@ namespace Brivono.Launcher
         /// </summary>
         public float T
         {
-            get => Mathf.Lerp(0, MaxVolume, _audioSource.volume);
+            get => Mathf.InverseLerp(0, MaxVolume, _audioSource.volume);
             set
             {
                 _audioSource.volume = Mathf.Lerp(0, MaxVolume, value);
