@@ -37,7 +37,7 @@ namespace Brivono.Launcher
 
     public float T
     {
-      get => canvasGroup.alpha;
+      get => Mathf.InverseLerp(0, maxAlpha, inverseT ? 1-canvasGroup.alpha : canvasGroup.alpha);
       set {
         // maxAlpha caps the fade. With maxAlpha 0.8, T = 0.5 gives alpha 0.4.
         var alpha = Mathf.Lerp(0, maxAlpha, value);
