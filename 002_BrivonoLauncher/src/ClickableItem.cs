@@ -19,6 +19,11 @@ namespace Brivono.Launcher
             Navigation.WasClicked += WasClicked;
         }
 
+        private void OnDestroy()
+        {
+            Navigation.WasClicked -= WasClicked;
+        }
+
         private void WasClicked(GameObject obj)
         {
             if (obj != gameObject)
