@@ -28,6 +28,11 @@ namespace Brivono.Launcher
             }
         }
         
+        private void OnDestroy()
+        {
+            Navigation.SelectionChanged -= SelectionChanged;
+        }
+
         private void SelectionChanged(GameObject obj)
         {
             _interpolator.SetTarget(obj != gameObject);
