@@ -25,6 +25,12 @@ namespace Brivono.Launcher
             HighlightChanged(Navigation.Highlight);
         }
 
+        protected override void OnDestroy()
+        {
+            Navigation.HighlightChanged -= HighlightChanged;
+            base.OnDestroy();
+        }
+
         private void HighlightChanged(GameObject obj)
         {
             _highlightinterpolator.SetTarget(obj == gameObject);
@@ -58,6 +64,12 @@ namespace Brivono.Launcher
 
         public void OnPointerExit(PointerEventData eventData)
         {
+            // On touch, pointer exit is sent when the touch is released.
+            if (Input.touchCount > 0 && Input.GetTouch(0).phase == TouchPhase.Ended &&
+                Time.unscaledTime - _tapTime < TAP_TIME_THRESHOLD)
+            {
+                Navigation.TryHighlight(gameObject);
+            }
         }
     }
 }

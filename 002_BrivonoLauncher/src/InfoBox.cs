@@ -128,5 +128,10 @@ namespace Brivono.Launcher
             Navigation.HighlightChanged += NavigationOnHighlightChanged;
             _initialized = true;
         }
+
+        private void OnDestroy()
+        {
+            Navigation.HighlightChanged -= NavigationOnHighlightChanged;
+        }
     }
 }

@@ -76,6 +76,11 @@ namespace Brivono.Launcher
             Navigation.HighlightChanged += HighlightChanged;
         }
 
+        private void OnDestroy()
+        {
+            Navigation.HighlightChanged -= HighlightChanged;
+        }
+
         private void Update()
         {
             // MoveTowards caps _textT at 1, so this never returns early and the last position is
