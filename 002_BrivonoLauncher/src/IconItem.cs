@@ -23,7 +23,7 @@ namespace Brivono.Launcher
             var result = await IconUtility.GetIcon(downloadable);
 
             // Without content the texture is cleared so an earlier icon does not remain.
-            if (result.HasContent)
+            if (result != null && result.HasContent)
             {
                 _image.texture = result.Texture;
             }

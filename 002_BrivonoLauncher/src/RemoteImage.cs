@@ -34,7 +34,7 @@ namespace Brivono.Launcher
             // Hidden while loading, and stays hidden if the icon turns out to have no content.
             _image.enabled = false;
             var icon = await IconUtility.GetIcon(_key);
-            if (icon.HasContent)
+            if (icon != null && icon.HasContent)
             {
                 _image.enabled = true;
                 _image.texture = icon.Texture;

@@ -89,7 +89,7 @@ namespace Brivono.Launcher
             var key = ControlToIcon[value];
 
             var icon = await IconUtility.GetIcon(key);
-            if (icon.HasContent)
+            if (icon != null && icon.HasContent)
             {
                 _image.texture = (await IconUtility.GetIcon(key))?.Texture;
                 _aspectRatioFitter.aspectRatio = Utils.GetAspectRatio(_image.texture);
