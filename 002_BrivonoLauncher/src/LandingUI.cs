@@ -48,31 +48,39 @@ namespace Brivono.Launcher
             _initTask = new TaskCompletionSource<LandingUI>();
             _audioManager = audioManager;
             
-            // The root is awaited before localized strings and the home game are read.
-            await model.GetRoot();
+            try
+            {
+                // The root is awaited before localized strings and the home game are read.
+                await model.GetRoot();
 
-            _startText.SetText(Localizations.GetString("start"));
-            _newsTitle.SetText(Localizations.GetString("news"));
-            _gamesTitle.SetText(Localizations.GetString("our-games"));
-            
-            var game = await model.GetHomeGame();
+                _startText.SetText(Localizations.GetString("start"));
+                _newsTitle.SetText(Localizations.GetString("news"));
+                _gamesTitle.SetText(Localizations.GetString("our-games"));
+                
+                var game = await model.GetHomeGame();
 
-            // The game and its music are downloaded together, and both must finish before
-            // particles, audio and artwork are set.
-            await Task.WhenAll(game.Download(),
-                game.Music.Download()
-            );
+                // The game and its music are downloaded together, and both must finish before
+                // particles, audio and artwork are set.
+                await Task.WhenAll(game.Download(),
+                    game.Music.Download()
+                );
 
-            _particles.Initialize(game.Particles);
-            _audioManager.Initialize((await model.GetBridge()).AudioVolumes);
-            _audioManager.SetMusic(game.Music);
-            
-            Utils.SetTextureAndAspect(_background, game.Background);
-            _background.color = Color.white;
-            Utils.SetTextureAndAspect(_logo, game.Logo);
-            _logo.color = Color.white;
-            // Sides keep their current colour when the game has none.
-            _sides.ForEach(g => g.color = game.Color ?? g.color);
+                _particles.Initialize(game.Particles);
+                _audioManager.Initialize((await model.GetBridge()).AudioVolumes);
+                _audioManager.SetMusic(game.Music);
+                
+                Utils.SetTextureAndAspect(_background, game.Background);
+                _background.color = Color.white;
+                Utils.SetTextureAndAspect(_logo, game.Logo);
+                _logo.color = Color.white;
+                // Sides keep their current colour when the game has none.
+                _sides.ForEach(g => g.color = game.Color ?? g.color);
+            }
+            catch (Exception e)
+            {
+                _initTask.TrySetException(e);
+                throw;
+            }
             _initTask.TrySetResult(this);
             return this;
         }
