@@ -128,8 +128,8 @@ namespace Brivono.Launcher
             
             _isDisposing = true;
             
-            View.Dispose();
-            Model.Dispose();
+            View?.Dispose();
+            Model?.Dispose();
         }
     }
 }
