@@ -60,7 +60,7 @@ namespace Brivono.Launcher
                 Bridge = await FindBridge();
                 OnBridgeFound?.Invoke(Bridge);
                 WebHelper = new WebHelper(gameObject, Bridge);
-                FindRootData(Bridge.Language);
+                await FindRootData(Bridge.Language);
             }
             catch (System.Exception e)
             {
@@ -229,7 +229,7 @@ namespace Brivono.Launcher
 
             var newsTasks = new List<System.Threading.Tasks.Task>();
 
-            for (var i = 0; i < gameRawData.Value.children.Count; i++)
+            for (var i = 0; i < (gameRawData.Value.children?.Count ?? 0); i++)
             {
                 var newsName = gameRawData.Value.children[i];
                 newsTasks.Add(CreateNews(game, newsName, i));
