@@ -34,7 +34,7 @@ namespace Brivono.Launcher
             public void AddLocalization(CultureInfo info, string text)
             {
                 // Empty cells are not stored, so they fall back to English.
-                if (string.IsNullOrEmpty(text)) return;
+                if (info == null || string.IsNullOrEmpty(text)) return;
                 Localizations[info] = text;
             }
 
@@ -132,8 +132,8 @@ namespace Brivono.Launcher
         public void Dispose()
         {
             // Clears static state that every instance shares.
-            _englishFallback = null;
-            _data = null;
+            _englishFallback = CultureInfo.GetCultureInfo("en");
+            _data.Clear();
             _currentLanguage = null;
         }
     }
