@@ -52,7 +52,7 @@ namespace Brivono.Launcher
 			{
 				newsItem.SetDownloadable(null);
 				// TryGetValue leaves newsList null for a game with no news.
-				_model.News.TryGetValue(game, out var newsList);
+				if (!_model.News.TryGetValue(game, out var newsList) || newsList == null) continue;
 				foreach (var n in newsList)
 				{
 					_children[n.Index].SetDownloadable(n);
