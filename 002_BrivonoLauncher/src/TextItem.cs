@@ -123,6 +123,7 @@ namespace Brivono.Launcher
             if (instant)
             {
                 _textHolder.anchoredPosition = moveTarget;
+                _startPosition = moveTarget;
             }
         }
 
