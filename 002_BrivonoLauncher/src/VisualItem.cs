@@ -29,6 +29,13 @@ namespace Brivono.Launcher
             Navigation.ActivationChanged += NavigationActivationChanged;
         }
 
+        private void OnDestroy()
+        {
+            Navigation.HighlightChanged -= HighlightChanged;
+            Navigation.SelectionChanged -= SelectionChanged;
+            Navigation.ActivationChanged -= NavigationActivationChanged;
+        }
+
         private void NavigationActivationChanged(bool active)
         {
             // Video plays only while navigation is active and this item is selected.
