@@ -352,7 +352,7 @@ namespace Brivono.Launcher
 		{
 			if (_urlToVisual.TryGetValue(url, out var taskVisual) && taskVisual.IsCompleted)
 			{
-				taskVisual.Result.Dispose();
+				taskVisual.Result?.Dispose();
 				_urlToVisual.Remove(url);
 			}
 		}
