@@ -67,12 +67,13 @@ namespace ZaldeLix.Persistence{
         }
         
         /// <summary>
-        /// Returns false and logs when the name fails the identifier pattern or the value is null,
-        /// empty or contains a newline; an existing key is overwritten.
+        /// Returns false and logs when the name fails the identifier pattern, the section holds
+        /// anything but letters and digits, or the value is null, empty, starts with whitespace or
+        /// contains a line break, ';' or '#'; an existing key is overwritten.
         /// </summary>
         public bool SetKey(string name, string value, string section)
         {
-            if (!(this.IsValidIdentifier(name) && IsValidValue(value)))
+            if (!(this.IsValidIdentifier(name) && IsValidValue(value) && IsValidSection(section)))
             {
                 LogError("Could not add {0} = {1} ({2})", name, value, section);
                 return false;
@@ -135,20 +136,38 @@ namespace ZaldeLix.Persistence{
             return validIdentifier.IsMatch(identifier);
         }
 
+        private static bool IsValidSection(string section)
+        {
+            for (int i = 0; i < section.Length; ++i)
+            {
+                if (!char.IsLetterOrDigit(section[i]))
+                {
+                    return false;
+                }
+            }
+
+            return true;
+        }
+
+        private static bool IsNameChar(char c)
+        {
+            return Regex.IsMatch(c.ToString(), @"\w");
+        }
+
         /// <summary>
         /// Empty values are refused because the parser can never read one back: a key line needs at
         /// least one value character.
         /// </summary>
         private static bool IsValidValue(string value)
         {
-            if (string.IsNullOrEmpty(value))
+            if (string.IsNullOrEmpty(value) || char.IsWhiteSpace(value[0]))
             {
                 return false;
             }
 
             for (int i = 0; i < value.Length; ++i)
             {
-                if (value[i] == '\n')
+                if (value[i] == '\n' || value[i] == '\r' || value[i] == ';' || value[i] == '#')
                 {
                     return false;
                 }
@@ -215,9 +234,9 @@ namespace ZaldeLix.Persistence{
                             continue;
                         }
 
-                        // Names must start with a letter and contain only letters, so "level2 = x"
-                        // is an Error even though SetKey would accept that name.
-                        if (char.IsLetter(line[i]))
+                        // Names use the same word characters (letters, digits, underscore) that
+                        // SetKey accepts.
+                        if (IsNameChar(line[i]))
                         {
                             tempString.Append(line[i]);
                             state = ParseState.ParseName;
@@ -299,7 +318,7 @@ namespace ZaldeLix.Persistence{
                             continue;
                         }
 
-                        if (char.IsLetter(line[i]))
+                        if (IsNameChar(line[i]))
                         {
                             tempString.Append(line[i]);
                             continue;
@@ -333,9 +352,9 @@ namespace ZaldeLix.Persistence{
                             continue;
                         }
 
-                        // The value must begin with a letter or digit; after that any character is
-                        // taken verbatim.
-                        if (char.IsLetterOrDigit(line[i]))
+                        // The value begins at the first non-whitespace character; after that any
+                        // character is taken verbatim.
+                        if (!char.IsWhiteSpace(line[i]))
                         {
                             tempString.Append(line[i]);
                             state = ParseState.ParseValue;
