@@ -154,7 +154,7 @@ namespace ZaldeLix.Persistence
 
         public string GetValueAsString()
         {
-            return value.ToString();
+            return value?.ToString() ?? string.Empty;
         }
 
         public static implicit operator T(ValueStore<T> instance)
