@@ -88,13 +88,13 @@ namespace Assets.Scripts.Configuration
         /// <returns></returns>
         public void SetValue(T value)
         {
-            // When custom mode is on, the custom value is written and the shared storage is also
-            // updated for the active configuration.
+            // When custom mode is on, only the custom value is written; otherwise the shared storage
+            // is updated for the active configuration.
             if (useCustomValue)
             {
                 customValue = value;
             }
-            if (storage != null)
+            else if (storage != null)
             {
                 storage.SetActiveValue(value);
             }
