@@ -50,6 +50,7 @@ namespace ZaldeLix.Identifiable
                     if (OnAnimatorIKEventForwarder.SubscriberCount < 1)
                     {
                         Destroy(OnAnimatorIKEventForwarder);
+                        onAnimatorIKEventForwarder = null;
                     }
                 }
             }
@@ -83,6 +84,7 @@ namespace ZaldeLix.Identifiable
                     if (OnAnimatorMoveEventForwarder.SubscriberCount < 1)
                     {
                         Destroy(OnAnimatorMoveEventForwarder);
+                        onAnimatorMoveEventForwarder = null;
                     }
                 }
             }

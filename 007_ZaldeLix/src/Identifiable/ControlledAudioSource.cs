@@ -94,11 +94,12 @@ namespace ZaldeLix.Identifiable {
 				// handler never creates a forwarder just to unsubscribe from it.
 				if (onAudioFilterReadEventForwarder != null) {
 					OnAudioFilterReadEventForwarder.AudioFilterRead -= value;
-					// Once the last handler is gone, the forwarder component is destroyed. The
-					// field keeps its reference, but it compares equal to null after destruction,
-					// so the next subscription creates a new forwarder.
+					// Once the last handler is gone, the forwarder component is destroyed. Destroy
+					// is deferred, so the field is cleared at once and the next subscription
+					// creates a new forwarder.
 					if (OnAudioFilterReadEventForwarder.SubscriberCount < 1) {
 						Destroy(OnAudioFilterReadEventForwarder);
+						onAudioFilterReadEventForwarder = null;
 					}
 				}
 			}

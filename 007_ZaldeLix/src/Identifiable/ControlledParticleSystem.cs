@@ -122,6 +122,7 @@ namespace ZaldeLix.Identifiable
 					if (OnParticleCollisionEventForwarder.SubscriberCount < 1)
 					{
 						Destroy(OnParticleCollisionEventForwarder);
+						onParticleCollisionEventForwarder = null;
 					}
 				}
 			}
@@ -148,6 +149,7 @@ namespace ZaldeLix.Identifiable
 					if (OnParticleTriggerEventForwarder.SubscriberCount < 1)
 					{
 						Destroy(OnParticleTriggerEventForwarder);
+						onParticleTriggerEventForwarder = null;
 					}
 				}
 			}

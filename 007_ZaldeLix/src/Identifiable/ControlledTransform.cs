@@ -71,6 +71,7 @@ namespace ZaldeLix.Identifiable
 					if (OnTransformChildrenChangedEventForwarder.SubscriberCount < 1)
 					{
 						Destroy(OnTransformChildrenChangedEventForwarder);
+						onTransformChildrenChangedEventForwarder = null;
 					}
 				}
 			}
@@ -90,6 +91,7 @@ namespace ZaldeLix.Identifiable
 					if (OnTransformParentChangedEventForwarder.SubscriberCount < 1)
 					{
 						Destroy(OnTransformParentChangedEventForwarder);
+						onTransformParentChangedEventForwarder = null;
 					}
 				}
 			}
