@@ -9,8 +9,8 @@ using UInt32 = System.UInt32;
 
 namespace ZaldeLix.Identifiable {
 	/// <summary>
-	/// The RequireComponent attribute makes Unity add an AudioSource when this component is added,
-	/// but the audioSource field is only filled by Reset or by SetControlledObject.
+	/// The RequireComponent attribute makes Unity add an AudioSource when this component is added;
+	/// the audioSource field is filled by Reset, by SetControlledObject, or by Awake when still empty.
 	/// </summary>
 	[RequireComponent(typeof(AudioSource))]
 	public class ControlledAudioSource : InterpolateableStateBehaviour, IControlledAudioSource {
@@ -55,7 +55,7 @@ namespace ZaldeLix.Identifiable {
 		/// </summary>
 		protected Sequence<AudioClip> clipSequence;
 		/// <summary>
-		/// This is the reciprocal of maxVolume. When maxVolume is 0, it becomes positive infinity.
+		/// This equals maxVolume. When maxVolume is 0, every set gives a source volume of 0.
 		/// </summary>
 		float volumeFactor;
 		float startVolume;
@@ -269,9 +269,12 @@ namespace ZaldeLix.Identifiable {
 		/// Unity Awake. Caches the starting volume for get/set state. Create the sequence for shuffled/loop sequences.
 		/// </summary>
 		protected virtual void Awake() {
-			// Volume divides by this factor. With maxVolume 0.5, the factor is 2, and a source
-			// volume of 1 reads as Volume 0.5.
-			volumeFactor = 1.0f / maxVolume;
+			if (audioSource == null) {
+				audioSource = GetComponent<AudioSource>();
+			}
+			// Volume divides by this factor. With maxVolume 0.5, the factor is 0.5, and a source
+			// volume of 0.5 reads as Volume 1.
+			volumeFactor = maxVolume;
 			// This has to run after volumeFactor is set, because the Volume getter divides by it.
 			startVolume = Volume;
 			clipSequence = new Sequence<AudioClip>(InternalClips, sequence);
@@ -454,7 +457,7 @@ namespace ZaldeLix.Identifiable {
 			get {
 				// The getter reverses the scaling used by the setter. The input is clamped to 0–1
 				// before scaling, so the source never receives more than 1 times the factor.
-				return audioSource.volume / volumeFactor;
+				return volumeFactor > 0 ? audioSource.volume / volumeFactor : 0;
 			}
 			set {
 				audioSource.volume = Mathf.Clamp01(value) * volumeFactor;
