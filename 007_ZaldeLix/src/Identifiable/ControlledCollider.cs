@@ -134,6 +134,7 @@ namespace ZaldeLix.Identifiable {
 					OnCollisionEnterEventForwarder.CollisionEnter -= value;
 					if (OnCollisionEnterEventForwarder.SubscriberCount < 1) {
 						Destroy(OnCollisionEnterEventForwarder);
+						onCollisionEnterEventForwarder = null;
 					}
 				}
 			}
@@ -151,6 +152,7 @@ namespace ZaldeLix.Identifiable {
 					OnCollisionStayEventForwarder.CollisionStay -= value;
 					if (OnCollisionStayEventForwarder.SubscriberCount < 1) {
 						Destroy(OnCollisionStayEventForwarder);
+						onCollisionStayEventForwarder = null;
 					}
 				}
 			}
@@ -168,6 +170,7 @@ namespace ZaldeLix.Identifiable {
 					OnCollisionExitEventForwarder.CollisionExit -= value;
 					if (OnCollisionExitEventForwarder.SubscriberCount < 1) {
 						Destroy(OnCollisionExitEventForwarder);
+						onCollisionExitEventForwarder = null;
 					}
 				}
 			}
@@ -185,6 +188,7 @@ namespace ZaldeLix.Identifiable {
 					OnTriggerEnterEventForwarder.TriggerEnter -= value;
 					if (OnTriggerEnterEventForwarder.SubscriberCount < 1) {
 						Destroy(OnTriggerEnterEventForwarder);
+						onTriggerEnterEventForwarder = null;
 					}
 				}
 			}
@@ -202,6 +206,7 @@ namespace ZaldeLix.Identifiable {
 					OnTriggerExitEventForwarder.TriggerExit -= value;
 					if (OnTriggerExitEventForwarder.SubscriberCount < 1) {
 						Destroy(OnTriggerExitEventForwarder);
+						onTriggerExitEventForwarder = null;
 					}
 				}
 			}
@@ -219,6 +224,7 @@ namespace ZaldeLix.Identifiable {
 					OnTriggerStayEventForwarder.TriggerStay -= value;
 					if (OnTriggerStayEventForwarder.SubscriberCount < 1) {
 						Destroy(OnTriggerStayEventForwarder);
+						onTriggerStayEventForwarder = null;
 					}
 				}
 			}
