@@ -52,7 +52,8 @@ namespace ZaldeLix.Identifiable
         {
             get
             {
-                // Built lazily once; Reset drops it so it is rebuilt for a newly linked renderer.
+                // Built lazily once; Reset or linking a different renderer drops it so it is
+                // rebuilt for the newly linked renderer.
                 if (materialCollection == null && meshRenderer != null)
                 {
                     materialCollection = new RendererMaterialCollection(meshRenderer);
@@ -100,6 +101,10 @@ namespace ZaldeLix.Identifiable
             MeshRenderer candidate = controlledObject as MeshRenderer;
             if (candidate != null)
             {
+                if (candidate != meshRenderer)
+                {
+                    materialCollection = null;
+                }
                 meshRenderer = candidate;
                 return true;
             }

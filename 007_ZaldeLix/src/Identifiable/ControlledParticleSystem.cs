@@ -160,7 +160,7 @@ namespace ZaldeLix.Identifiable
 			get
 			{ return particleSystem; }
 			set
-			{ particleSystem = value as ParticleSystem; }
+			{ SetParticleSystem(value as ParticleSystem); }
 		}
 
 		/// <summary>
@@ -237,8 +237,8 @@ namespace ZaldeLix.Identifiable
 				//Create a the collection only if needed (especially seeing as the particleSystemRenderer might not be created yet in Awake)
 				if (materialCollection == null && ParticleSystemRenderer != null)
 				{
-					// Built once and kept. Reset clears it, so it is rebuilt against whichever
-					// renderer is found after that.
+					// Built once and kept. Reset or a different system clears it, so it is rebuilt
+					// against whichever renderer is found after that.
 					materialCollection = new RendererMaterialCollection(ParticleSystemRenderer);
 				}
 				return materialCollection;
@@ -356,7 +356,7 @@ namespace ZaldeLix.Identifiable
 		{
 			if (controlledObject == null)
 			{
-				particleSystem = null;
+				SetParticleSystem(null);
 				// Null is accepted and clears the reference; any other non-ParticleSystem object
 				// is rejected and the current system is kept.
 				return true;
@@ -365,11 +365,25 @@ namespace ZaldeLix.Identifiable
 			ParticleSystem castedSystem = controlledObject as ParticleSystem;
 			if (castedSystem != null)
 			{
-				particleSystem = castedSystem;
+				SetParticleSystem(castedSystem);
 				return true;
 			}
 
 			return false;
+		}
+
+		/// <summary>
+		/// A different system drops the cached renderer and material collection, so they are looked
+		/// up again for it.
+		/// </summary>
+		private void SetParticleSystem(ParticleSystem system)
+		{
+			if (system != particleSystem)
+			{
+				particleSystemRenderer = null;
+				materialCollection = null;
+			}
+			particleSystem = system;
 		}
 
 		/// <summary>
