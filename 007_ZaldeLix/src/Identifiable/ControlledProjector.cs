@@ -38,7 +38,15 @@ namespace ZaldeLix.Identifiable
         public override object ControlledObject
         {
             get { return projector; }
-            set { projector = value as Projector; }
+            set
+            {
+                Projector candidate = value as Projector;
+                if (candidate != projector)
+                {
+                    materialCollection = null;
+                }
+                projector = candidate;
+            }
         }
 
         /// <summary>
@@ -60,9 +68,8 @@ namespace ZaldeLix.Identifiable
         {
             get
             {
-                // Built lazily and kept for the component's lifetime, so swapping the projector
-                // afterwards keeps the collection bound to the old projector until Reset clears
-                // it.
+                // Built lazily and dropped whenever a different projector is assigned, so it is
+                // rebuilt for the new projector.
                 if (materialCollection == null && projector != null)
                 {
                     materialCollection = new ProjectorMaterialCollection(projector);
@@ -136,11 +143,16 @@ namespace ZaldeLix.Identifiable
             if (controlledObject == null)
             {
                 projector = null;
+                materialCollection = null;
                 return true;
             }
             Projector candidate = controlledObject as Projector;
             if (candidate != null)
             {
+                if (candidate != projector)
+                {
+                    materialCollection = null;
+                }
                 projector = candidate;
                 return true;
             }
