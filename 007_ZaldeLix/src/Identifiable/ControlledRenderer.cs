@@ -37,12 +37,12 @@ namespace ZaldeLix.Identifiable
                 if (onBecameInvisibleEventForwarder != null)
                 {
                     OnBecameInvisibleEventForwarder.BecameInvisible -= value;
-                    // Destroy is deferred to the end of the frame, but the field still refers to
-                    // the destroyed component; Unity's overloaded null check makes it compare as
-                    // null, so the next subscribe creates a fresh forwarder.
+                    // Destroy is deferred to the end of the frame, so the field is cleared at once
+                    // and the next subscribe creates a fresh forwarder.
                     if (OnBecameInvisibleEventForwarder.SubscriberCount < 1)
                     {
                         Destroy(OnBecameInvisibleEventForwarder);
+                        onBecameInvisibleEventForwarder = null;
                     }
                 }
             }
@@ -69,6 +69,7 @@ namespace ZaldeLix.Identifiable
                     if (OnBecameVisibleEventForwarder.SubscriberCount < 1)
                     {
                         Destroy(OnBecameVisibleEventForwarder);
+                        onBecameVisibleEventForwarder = null;
                     }
                 }
             }
@@ -95,6 +96,7 @@ namespace ZaldeLix.Identifiable
                     if (OnWillRenderObjectEventForwarder.SubscriberCount < 1)
                     {
                         Destroy(OnWillRenderObjectEventForwarder);
+                        onWillRenderObjectEventForwarder = null;
                     }
                 }
             }
