@@ -352,9 +352,8 @@ namespace ZaldeLix.Identifiable
 
 		public void WarpPositionLocal(Vector3 position)
 		{
-			// Converts with the inverse point transform, unlike LocalPosition which uses the
-			// forward one.
-			WarpPosition(transform.ParentInverseTransformPoint(position));
+			// Converts with the forward point transform, like LocalPosition.
+			WarpPosition(transform.ParentTransformPoint(position));
 		}
 
 		public void WarpRotationLocal(Quaternion rotation)
