@@ -44,7 +44,7 @@ namespace ZaldeLix.Interpolation
 
         public bool IsEndPointDynamic
         {
-            get { return origin.type == MoveTarget.MoveTargetType.LocalPosition || destination.type == MoveTarget.MoveTargetType.Transform ; }
+            get { return origin.type == MoveTarget.MoveTargetType.Transform || destination.type == MoveTarget.MoveTargetType.Transform ; }
         }
 
         private void Reset()
