@@ -531,26 +531,26 @@ namespace ZaldeLix.LegacyManagers
         }
 
         /// <summary>
-        /// The cast sends the game object through the Object path, so it resolves in the active
-        /// scene and not in its own scene.
+        /// This takes the game object path, so it resolves in the game object's own scene and
+        /// not in the active scene.
         /// </summary>
         public static void Write(State.IWriter writer, GameObject gameObject)
         {
-            writer.Write(GetId((UnityEngine.Object)gameObject));
+            writer.Write(GetId(gameObject));
         }
 
         /// <summary>
-        /// The cast skips the material-only path, so a material that is not global is looked up in
-        /// the active scene's objects array instead of being logged as not found.
+        /// This takes the material-only path, so a material that is not global is logged as not
+        /// found and written as 0.
         /// </summary>
         public static void Write(State.IWriter writer, UnityEngine.Material material)
         {
-            writer.Write(GetId((UnityEngine.Object)material));
+            writer.Write(GetId(material));
         }
 
         public static void Write(State.IWriter writer, UnityEngine.Texture texture)
         {
-            writer.Write(GetId((UnityEngine.Object)texture));
+            writer.Write(GetId(texture));
         }
 
         /// <summary>
