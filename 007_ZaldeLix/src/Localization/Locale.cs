@@ -385,7 +385,8 @@ namespace ZaldeLix.Localization
             builder_ = builder_.AddToBuilderNotNullOrEmpty(objectModel.Name, "Name");
 
             StringBuilder builder__ = null;
-            builder__ = builder.AddToBuilderNotNull(objectModel.Entries, "Entries");
+            builder__ = builder__.AddToBuilderNotNull(objectModel.Entries, "Entries");
+            builder_ = builder_.AddToBuilder(builder__);
 
             Dictionary<string, string> entries = null;
             if (builder__ == null)
