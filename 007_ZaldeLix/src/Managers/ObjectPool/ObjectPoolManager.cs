@@ -100,7 +100,7 @@ namespace ZaldeLix.Managers.ObjectPool
             
             for (var i = 0; i < numberToPreload; i++)
             {
-                instances.Add(FetchInternal<UnityEngine.Object>(prefab));
+                instances.Add(FetchInternal<UnityEngine.Object>(prefab is Component component ? component.gameObject : prefab));
             }
 
             foreach (var instance in instances)
@@ -330,6 +330,11 @@ namespace ZaldeLix.Managers.ObjectPool
             
             if (checkedOutInstance == null && !(instance is PoolableObject))
             {
+                if (IsPooled(component != null ? component.gameObject : instance))
+                {
+                    return false;
+                }
+                
                 if (component != null)
                 {
                     Destroy(component.gameObject);
@@ -375,6 +380,19 @@ namespace ZaldeLix.Managers.ObjectPool
             var free = GetFreeObjectStack(checkOut);
             
             free.Push(instance);
+        }
+
+        private bool IsPooled(UnityEngine.Object instance)
+        {
+            foreach (var pool in pools.Values)
+            {
+                if (pool.Contains(instance))
+                {
+                    return true;
+                }
+            }
+
+            return false;
         }
 
         private HashSet<UnityEngine.Object> GetPool(UnityEngine.Object original)
@@ -521,8 +539,8 @@ namespace ZaldeLix.Managers.ObjectPool
         }
 
         /// <summary>
-        /// Release is deferred to LateUpdate. True means it was queued, false means the object was
-        /// destroyed instead.
+        /// Release is deferred to LateUpdate. True means it was queued, false means it was not; an
+        /// object that never belonged to a pool is destroyed instead.
         /// </summary>
         public static bool Release(UnityEngine.Object instance)
         {
