@@ -268,9 +268,8 @@ namespace ZaldeLix.Persistence
         }
 
         /// <summary>
-        /// Returns true when the write stream could not be created, because that failure is only
-        /// logged inside TryGetFileWriteStream. Only exceptions during the copy make it return
-        /// false.
+        /// Returns false when the write stream could not be created (that failure is logged inside
+        /// TryGetFileWriteStream) or when an exception occurs during the copy.
         /// </summary>
         private static bool Write(string path, Stream stream)
         {
@@ -283,6 +282,10 @@ namespace ZaldeLix.Persistence
                     {
                         PersistenceUtility.CopyStream(stream, fileStream);
                     }
+                }
+                else
+                {
+                    return false;
                 }
             }
             catch (Exception)
