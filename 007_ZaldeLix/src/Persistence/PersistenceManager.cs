@@ -37,8 +37,7 @@ namespace ZaldeLix.Persistence
         {
             get
             {
-                // The roaming storage is never initialized here; only local storage gets
-                // Initialize().
+                // Both local and roaming storage get Initialize() here.
                 EnsureConfigInitialized();
                 return Instance.roamingStorage;
             }
@@ -157,6 +156,7 @@ namespace ZaldeLix.Persistence
             if(!configurationInitialized)
             {
                 Instance.localStorage.Initialize();
+                Instance.roamingStorage.Initialize();
                 configurationInitialized = true;
             }
         }
