@@ -197,20 +197,24 @@ namespace ZaldeLix.Persistence
 
         protected virtual bool DeleteAll(string user)
         {
-            // Only this user's payloads are removed, but the header key is deleted and the list
-            // cleared for every user.
+            // Only this user's payloads and headers are removed; the other users' headers are kept.
+            List<string> removed = new List<string>();
             foreach (var header in headers.Values)
             {
                 if (header.User == user)
                 {
                     PlayerPrefs.DeleteKey(header.Identifier);
+                    removed.Add(header.Identifier);
                 }
             }
 
-            PlayerPrefs.DeleteKey(HEADERS);
+            foreach (string identifier in removed)
+            {
+                headers.Remove(identifier);
+            }
             PlayerPrefs.Save();
 
-            headers.Clear();
+            SaveHeaders();
 
             return true;
         }
