@@ -86,8 +86,8 @@ namespace ZaldeLix.Platforms.NintendoSwitch
 			// exit interval.
 			if (fileAccess == FileAccess.Write) StartWriteToSwitch();
 			
-			// Without a null check, disposing a read stream throws NullReferenceException.
-			memoryStream.Dispose();
+			// Read streams keep a null buffer, so the buffer is disposed only when present.
+			memoryStream?.Dispose();
 			base.Dispose(disposing);
 		}
 		#endregion
