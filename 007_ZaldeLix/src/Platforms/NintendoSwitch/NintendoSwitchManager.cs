@@ -152,6 +152,11 @@ namespace ZaldeLix.Platforms.NintendoSwitch
 		private static readonly System.Collections.Generic.HashSet<object> exitHandlers = new System.Collections.Generic.HashSet<object>();
 
 		/// <summary>
+		/// True while the exit request is still being delivered to its subscribers.
+		/// </summary>
+		private static volatile bool dispatchingExitRequest;
+
+		/// <summary>
 		/// Raised when the exit request for the exit request interval component occurs. The <see cref="ExitHandlerResponse"/> could
 		/// be sent from the caller to notify the Nintendo Switch Manager that the application is available to be closed.
 		/// </summary>
@@ -181,9 +186,8 @@ namespace ZaldeLix.Platforms.NintendoSwitch
 					break;
 			}
 
-			// Exit runs as soon as the set is empty, so a handler answering Finished without an
-			// earlier Wait can trigger it while others have not replied yet.
-			if (!exitHandlers.Any())
+			// Exit runs once the set is empty and every subscriber has received the request.
+			if (!dispatchingExitRequest && !exitHandlers.Any())
 			{
 				// There is no reason to stall the interval exit, since all callbacks have
 				// been handled.
@@ -320,7 +324,20 @@ namespace ZaldeLix.Platforms.NintendoSwitch
 			// responses.
 			if (exitRequestReceived.Count > 0)
 			{
-				exitRequestReceived.Invoke(HandleExitHandlerCallback);
+				dispatchingExitRequest = true;
+				try
+				{
+					exitRequestReceived.Invoke(HandleExitHandlerCallback);
+				}
+				finally
+				{
+					dispatchingExitRequest = false;
+				}
+
+				if (!exitHandlers.Any())
+				{
+					Exit();
+				}
 			}
 			else
 			{
