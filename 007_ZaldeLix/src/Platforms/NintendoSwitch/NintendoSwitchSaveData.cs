@@ -103,9 +103,8 @@ namespace ZaldeLix.Platforms.NintendoSwitch
 
 		private bool IsSave(string identifier)
 		{
-			// The pattern needs a ".sav" suffix, so bare identifiers match only when they equal
-			// AutoSaveIdentifier.
-			return identifier == AutoSaveIdentifier || identifierRegex.IsMatch(identifier);
+			// The pattern needs a ".sav" suffix, so the extension is added back before matching.
+			return identifier == AutoSaveIdentifier || identifierRegex.IsMatch(identifier + EXTENSION);
 		}
 
 		public override AsyncResult<bool> DeleteAsync(string identifier) => SemaphoreAsyncResult<bool>.Run(() => DeleteSave(identifier));
@@ -174,10 +173,10 @@ namespace ZaldeLix.Platforms.NintendoSwitch
 			do
 			{
 				// Gives "000.sav", "001.sav", and so on. The listed identifiers have no extension,
-				// so this lookup never matches and "000.sav" is always returned.
+				// so the lookup also checks the name without it.
 				identifier = $"{c++:000}{EXTENSION}";
 			}
-			while (identifierSet.Contains(identifier));
+			while (identifierSet.Contains(identifier) || identifierSet.Contains(Path.GetFileNameWithoutExtension(identifier)));
 
 			return identifier;
 		}
