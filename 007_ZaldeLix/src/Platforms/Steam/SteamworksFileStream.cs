@@ -81,8 +81,7 @@ namespace ZaldeLix.Platforms.Steam
 			var buffer = memoryStream.ToArray();
 			var result = SteamRemoteStorage.FileWrite(path, buffer, buffer.Length);
 
-			// A failed upload is only logged; the caller is not told and Dispose continues
-			// normally.
+			// A failed upload is logged and then reported to the caller as an IOException.
 			if (!result)
 			{
 				
@@ -91,12 +90,13 @@ namespace ZaldeLix.Platforms.Steam
 				if (!SteamRemoteStorage.GetQuota(out var availableQuota, out var totalQuota))
 				{
 					Debug.LogErrorFormat("SteamWorksFileStream could not get quota");
-					return;
+					throw new IOException("SteamWorksFileStream could not write " + path);
 				}
 
 				// Arguments are passed total first, then available, so the logged figures appear
 				// in the opposite order to the message text.
 				Debug.LogFormat("SteamWorksFileStream quota reported: {0} available of {1} total", CoreEnvironment.UnitFormatter.Byte.FromBytes((long)totalQuota), CoreEnvironment.UnitFormatter.Byte.FromBytes((long)availableQuota));
+				throw new IOException("SteamWorksFileStream could not write " + path);
 			}
 		}
 
