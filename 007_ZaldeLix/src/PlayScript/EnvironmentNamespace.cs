@@ -2,6 +2,7 @@ namespace ZaldeLix.PlayScript
 {
     using System.Collections.Generic;
     using System.IO;
+    using System.Linq;
     using System.Reflection;
     using System.Text;
 
@@ -146,6 +147,18 @@ namespace ZaldeLix.PlayScript
             return sb.ToString();
         }
 
+        private static IEnumerable<System.Type> GetLoadableTypes(Assembly assembly)
+        {
+            try
+            {
+                return assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return e.Types.Where(t => t != null);
+            }
+        }
+
         private static IEnumerable<NamespacedMember> GetMembers()
         {
             var assemblies = System.AppDomain.CurrentDomain.GetAssemblies();
@@ -160,9 +173,9 @@ namespace ZaldeLix.PlayScript
                     continue;
                 }
 
-                // GetTypes throws ReflectionTypeLoadException if any type in an assembly fails to
-                // load.
-                foreach (var type in assembly.GetTypes())
+                // Types that fail to load are left out, so the other types of the assembly are
+                // still scanned.
+                foreach (var type in GetLoadableTypes(assembly))
                 {
                     foreach (var memberInfo in type.GetMembers(BindingFlags.DeclaredOnly | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.InvokeMethod))
                     {
