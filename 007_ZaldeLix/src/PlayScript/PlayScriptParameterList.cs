@@ -69,7 +69,7 @@ namespace ZaldeLix.PlayScript
                 return false;
             }
 
-            for (int i = 0; i < a.Count; i++)
+            for (int i = 0; i < GetParameterCount(a); i++)
             {
                 if (a.GetType(i) != b.GetType(i))
                 {
