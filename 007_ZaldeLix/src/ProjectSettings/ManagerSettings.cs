@@ -71,6 +71,11 @@ namespace ZaldeLix.ProjectSettings
         {
             // Stores assembly-qualified names so that Type.GetType can resolve them again when the
             // list is read back.
+            if (blackListWrapper.Value == null)
+            {
+                blackListWrapper.Value = new BlackListWrapper();
+            }
+
             blackListWrapper.Value.BlackList.Clear();
 
             foreach (Type type in newBlacklist)
