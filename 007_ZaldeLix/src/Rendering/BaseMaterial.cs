@@ -26,8 +26,8 @@ namespace ZaldeLix.Rendering
         protected Dictionary<int, int> hashToIndex;
         protected List<ShaderValue> shaderValues;
         /// <summary>
-        /// Grows only, one entry per property ever set, and is never cleared, so a reset can
-        /// restore every property changed at any time.
+        /// One entry per property set since the last SetState, which restores and clears it, so a
+        /// reset can restore every property changed since then.
         /// </summary>
         protected List<ShaderValue> defaultShaderValues;
 
@@ -295,8 +295,16 @@ namespace ZaldeLix.Rendering
 
         public void SetState(IReader reader)
         {
-            // Clearing both lists while keeping the defaults lets StoreShaderValue rebuild the
-            // indices from zero without capturing the defaults again.
+            // Restoring every default and then clearing all three records lets StoreShaderValue
+            // rebuild the indices from zero and capture the defaults again from the restored material.
+            if (defaultShaderValues != null)
+            {
+                for (int i = 0; i < defaultShaderValues.Count; i++)
+                {
+                    InternalSetShaderValue(defaultShaderValues[i]);
+                }
+                defaultShaderValues.Clear();
+            }
             if (shaderValues != null)
             {
                 shaderValues.Clear();
