@@ -129,9 +129,13 @@ namespace ZaldeLix.Rendering {
 				source = tempTexture;
 				commandBuffer.Blit(BuiltinRenderTextureType.CurrentActive, source);
 				if (fixFlipping) {
-					// Blits the copy onto itself through the image effect material to undo
-					// platform texture flipping.
-					commandBuffer.Blit(source, source, ImageEffectTexture);
+					// Blits the copy back into itself via a second temporary texture, through the
+					// image effect material, to undo platform texture flipping.
+					int flipTexture = Shader.PropertyToID("_ImageEffectFlipTexture");
+					commandBuffer.GetTemporaryRT(flipTexture, -1, -1);
+					commandBuffer.Blit(source, flipTexture);
+					commandBuffer.Blit(flipTexture, source, ImageEffectTexture);
+					commandBuffer.ReleaseTemporaryRT(flipTexture);
 				}
 			}
 			SetCommandBufferBlit(commandBuffer, source, target, mat);
