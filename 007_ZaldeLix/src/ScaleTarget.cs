@@ -65,7 +65,7 @@ namespace ZaldeLix
                     ScaleVector = Vector3Utility.InverseScale(localScale, TransformLocalScale);
                     return;
                 case ScaleTargetType.WorldScale:
-                    ScaleVector = source.InverseTransformVector(localScale);
+                    ScaleVector = source.ParentTransformVector(localScale);
                     return;
             }
             ScaleVector = localScale;
