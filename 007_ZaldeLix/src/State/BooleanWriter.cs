@@ -34,6 +34,7 @@ namespace ZaldeLix.State {
 				writer.Write(pack);
 				// In case we're misused afterwards.
 				this.writer = null;
+				written = 0;
 			}
 		}
 
