@@ -1087,6 +1087,10 @@ namespace ZaldeLix.State
 					var color32Array = new Color[count];
 					ReadInternal(color32Array);
 					return color32Array;
+				case SaveValueType.ColorHDR:
+					var colorHDRArray = new Color[count];
+					for (var i = 0; i < count; i++) colorHDRArray[i] = ReadColorHDRInternal();
+					return colorHDRArray;
 				case SaveValueType.Quaternion:
 					var quaternionArray = new Quaternion[count];
 					ReadInternal(quaternionArray);

@@ -175,13 +175,14 @@ namespace ZaldeLix.State
 				else
 					WriteObjectArrayRaw(type, value);
 			}
-			catch (Exception)
+			catch (Exception e)
 			{
+				LogError("Could not write value as {0}: {1}", type, e.Message);
 			}
 		}
 		/// <summary>
-		/// This list has no ColorHDR case, so ColorHDR arrays only log an error after their header
-		/// is written. Type arrays go through WriteType.
+		/// ColorHDR arrays write each element in the HDR format. Type arrays write each element's
+		/// name without a nested header.
 		/// </summary>
 		protected virtual void WriteObjectArrayRaw(SaveValueType type, object value)
 		{
@@ -206,11 +207,11 @@ namespace ZaldeLix.State
 				case SaveValueType.Vector4: WriteInternal((Vector4[])value); break;
 				case SaveValueType.Matrix: WriteInternal((Matrix4x4[])value); break;
 				case SaveValueType.Color: WriteInternal((Color32[])value); break;
+				case SaveValueType.ColorHDR: foreach (var c in (Color[])value) WriteInternal(c); break;
 				case SaveValueType.Quaternion: WriteInternal((Quaternion[])value); break;
 				case SaveValueType.Rect: WriteInternal((Rect[])value); break;
-				// A Type array resolves to WriteType(object), which writes a full Type header of
-				// its own for the array object's type rather than the element names.
-				case SaveValueType.Type: WriteType((Type[])value); break;
+				// Each element's name is written without a header of its own.
+				case SaveValueType.Type: foreach (var t in (Type[])value) WriteInternal(t); break;
 
 				default: Debug.LogErrorFormat("Unknwon SaveValueType: {0}", type); break;
 			}
