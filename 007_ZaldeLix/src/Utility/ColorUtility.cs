@@ -94,7 +94,7 @@ namespace ZaldeLix.Utility
 
 		public static Color HsvaToColor(Vector4 hsva) => HsvToColor(hsva.xyz()).ReplaceA(hsva.w);
 
-		public static Color HsvToColor(Vector3 hsv) => Color.HSVToRGB(hsv.x / ANGLE_360, hsv.y, hsv.z);
+		public static Color HsvToColor(Vector3 hsv) => Color.HSVToRGB(MathUtility.Mod(hsv.x, ANGLE_360) / ANGLE_360, hsv.y, hsv.z);
 
 		public static Vector3 ColorToHsl(Color color)
 		{
@@ -214,7 +214,7 @@ namespace ZaldeLix.Utility
 			// before taking the magnitude.
 			delta.x /= HALF_360;
 			float xxMagnitude = delta.magnitude;
-			float aDistance = b.w - a.w;
+			float aDistance = a.w - b.w;
 
 			Vector2 distance = new Vector2(xxMagnitude, aDistance);
 
@@ -279,7 +279,7 @@ namespace ZaldeLix.Utility
 			Vector3 delta = DistanceHxx(target.xyz(), current.xyz());
 			delta.x /= HALF_360;
 			float xxMagnitude = delta.magnitude;
-			float aDistance = target.w - current.w;
+			float aDistance = current.w - target.w;
 
 			Vector2 distance = new Vector2(xxMagnitude, aDistance);
 
