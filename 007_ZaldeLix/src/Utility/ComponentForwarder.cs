@@ -54,9 +54,10 @@ namespace ZaldeLix.Utility
 		{
 			List<T> components = new List<T>();
 
-			// Unlike the single lookups, null entries are not skipped here.
+			// As with the single lookups, null entries are skipped here.
 			foreach (GameObject go in ForwardingTargets)
-				components.AddRange(go.GetComponents<T>());
+				if (go != null)
+					components.AddRange(go.GetComponents<T>());
 
 			return components;
 		}
