@@ -51,12 +51,13 @@ public sealed class ExtendedCurve
         set
         {
             keyFrames = value;
+            largestKeyFrame = null;
             animationCurve.keys = value;
         }
     }
 
     /// <summary>
-    /// Cached once; setting KeyFrames does not reset it.
+    /// Cached once; setting KeyFrames resets it.
     /// </summary>
     private float? largestKeyFrame;
 

@@ -45,6 +45,7 @@ namespace ZaldeLix.Utility
 			set 
 			{
 				keyFrames = value;
+				largestKeyFrame = null;
 				animationCurve.keys = value;
 			}
 		}
