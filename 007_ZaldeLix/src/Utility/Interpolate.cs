@@ -225,7 +225,7 @@ namespace ZaldeLix.Utility
 
         public static float Lerp(float from, float to, float t)
         {
-            return Mathf.Lerp(from, to, t);
+            return from + ((to - from) * t);
         }
 
         public static Quaternion Lerp(Quaternion from, Quaternion to, float t)
