@@ -252,7 +252,7 @@ namespace ZaldeLix.Utility
 		
 		public static int UniqueRandom(int current, int min, int max)
 		{
-			return min + UniqueRandom(current, max - min);
+			return min + UniqueRandom(current - min, max - min);
 		}
 
 		public static int UniqueRandom(int current, int max)
