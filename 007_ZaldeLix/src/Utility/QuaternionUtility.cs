@@ -18,9 +18,10 @@ namespace ZaldeLix.Utility
 		#region Methods
 		public static bool Approximately(this Quaternion a, Quaternion b, float minDot = MIN_DOT)
 		{
-			// Only the forward axes are compared, so a pure roll around forward counts as equal,
-			// and so do opposite facings because of the absolute value.
-			return Mathf.Abs(Vector3.Dot(a * Vector3Utility.forward, b * Vector3Utility.forward)) >= minDot;
+			// The full rotations are compared: 2 * dot * dot - 1 is the cosine of the angle between
+			// them, and q and -q count as the same rotation.
+			float dot = Quaternion.Dot(a, b);
+			return 2f * dot * dot - 1f >= minDot;
 		}
 
 		public static Quaternion SmoothTowards(Quaternion from, Quaternion to, ref float rotateVelocity, float rotationSmoothTime, float rotationSpeed, Clock updateMode)
