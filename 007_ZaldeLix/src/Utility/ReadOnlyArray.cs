@@ -43,8 +43,10 @@ namespace ZaldeLix.Utility
 		#region Methods
 		public T[] Clone()
 		{
-			// This copies the whole backing array, including the slots past Length.
-			return (T[])Array.Clone();
+			// This copies only the first Length items of the backing array.
+			var result = new T[Length];
+			System.Array.Copy(Array, result, Length);
+			return result;
 		}
 
 		public IEnumerator<T> GetEnumerator()
