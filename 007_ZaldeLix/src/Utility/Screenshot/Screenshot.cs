@@ -50,7 +50,7 @@ namespace ZaldeLix.Utility.Screenshot
                 }
 
                 // superSize is not passed on here.
-                ScreenCapture.CaptureScreenshot(fullName);
+                ScreenCapture.CaptureScreenshot(Application.isMobilePlatform ? relativeFilename : fullName);
                 result = new ScreenshotFileResult(fullName);
             }
             catch (Exception ex)
