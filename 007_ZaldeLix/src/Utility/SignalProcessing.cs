@@ -31,11 +31,11 @@ namespace ZaldeLix.Utility
             float[] samples = new float[sampleDataLength];
 
             // Loops to graph
-            int loopsAvailable = (int)(clip.length) * loopsPerSecond;
+            int loopsAvailable = (int)(clip.length * loopsPerSecond);
 
             // Samples per whole second of clip. For example, 96000 samples over a 2.0 s clip gives
             // 48000.
-            int loopMultiplier = clip.samples / (int)(clip.length);
+            int loopMultiplier = clip.frequency;
 
             // Add key at time 0
             loudnessCurve.AddKey(0, 0);
