@@ -275,22 +275,21 @@ namespace ZaldeLix.Persistence
                     // text throws FormatException.
                     return Convert.ToBoolean(stringValue);
                 case TypeCode.String:
-                case TypeCode.Char:
                     return stringValue;
+                case TypeCode.Char:
+                    return Convert.ToChar(stringValue);
                 case TypeCode.Byte:
                 case TypeCode.SByte:
                 case TypeCode.Int16:
                 case TypeCode.UInt16:
                 case TypeCode.Int32:
                 case TypeCode.UInt32:
-                    // Every integer type up to 32 bits comes back as Int32, so a stored UInt32
-                    // above int.MaxValue overflows, and a later cast to the original type such as
-                    // (byte) throws InvalidCastException on the boxed int.
-                    return Convert.ToInt32(stringValue);
+                    // Every integer type up to 32 bits comes back as its own stored type.
+                    return Convert.ChangeType(stringValue, Type);
                 case TypeCode.Int64:
                 case TypeCode.UInt64:
-                    // UInt64 values above long.MaxValue throw OverflowException here.
-                    return Convert.ToInt64(stringValue);
+                    // 64-bit integers come back as their own stored type.
+                    return Convert.ChangeType(stringValue, Type);
                 case TypeCode.Single:
                     return Convert.ToSingle(stringValue);
                 case TypeCode.Double:
