@@ -254,7 +254,16 @@ namespace ZaldeLix.Utility
                 {
                     // Dead handlers are not called and are left out of the compaction, so this one
                     // pass both fires and prunes.
-                    handler();
+                    try
+                    {
+                        handler();
+                    }
+                    catch
+                    {
+                        Subscribers.RemoveRange(writeIndex, i - writeIndex);
+                        IsInvoking = false;
+                        throw;
+                    }
                     
                     if (i != writeIndex)
                     {
