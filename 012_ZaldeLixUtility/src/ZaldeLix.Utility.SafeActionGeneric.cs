@@ -260,7 +260,16 @@ namespace ZaldeLix.Utility
                 {
                     // Only live handlers are called. Dead ones are neither called nor written
                     // back, so firing also prunes.
-                    handler(parameter);
+                    try
+                    {
+                        handler(parameter);
+                    }
+                    catch
+                    {
+                        Subscribers.RemoveRange(writeIndex, i - writeIndex);
+                        IsInvoking = false;
+                        throw;
+                    }
                     
                     if (i != writeIndex)
                     {
@@ -538,7 +547,16 @@ namespace ZaldeLix.Utility
                 Action<T, TU> handler = Subscribers[i];
                 if (handler.Method.IsStatic || !(handler.Target is UnityEngine.Object) || (UnityEngine.Object) handler.Target != null)
                 {
-                    handler(firstParameter, secondParameter);
+                    try
+                    {
+                        handler(firstParameter, secondParameter);
+                    }
+                    catch
+                    {
+                        Subscribers.RemoveRange(writeIndex, i - writeIndex);
+                        IsInvoking = false;
+                        throw;
+                    }
                     
                     if (i != writeIndex)
                     {
@@ -811,7 +829,16 @@ namespace ZaldeLix.Utility
                 Action<T, TU, TV> handler = Subscribers[i];
                 if (handler.Method.IsStatic || !(handler.Target is UnityEngine.Object) || (UnityEngine.Object) handler.Target != null)
                 {
-                    handler(firstParameter, secondParameter, thirdParameter);
+                    try
+                    {
+                        handler(firstParameter, secondParameter, thirdParameter);
+                    }
+                    catch
+                    {
+                        Subscribers.RemoveRange(writeIndex, i - writeIndex);
+                        IsInvoking = false;
+                        throw;
+                    }
                     
                     if (i != writeIndex)
                     {
