@@ -138,20 +138,40 @@ namespace ZaldeLix.Reflection
         public static MethodInfo GetImplicitConversionMethod(Type originType, Type destinationType)
         {
             TypeBuffer[0] = originType;
-            MethodInfo originMethd = destinationType.GetMethod("op_Implicit", TypeBuffer);
+            MethodInfo originMethd = FindImplicitOperator(destinationType, originType, destinationType);
 
             if (originMethd != null && originMethd.ReturnType == destinationType)
             {
                 return originMethd;
             }
             TypeBuffer[0] = originType;
-            MethodInfo destinationMethod = originType.GetMethod("op_Implicit", TypeBuffer);
+            MethodInfo destinationMethod = FindImplicitOperator(originType, originType, destinationType);
 
             if (destinationMethod != null && destinationMethod.ReturnType == destinationType)
             {
                 return destinationMethod;
             }
             return null;
+        }
+
+        private static MethodInfo FindImplicitOperator(Type declaringType, Type originType, Type destinationType)
+        {
+            try
+            {
+                return declaringType.GetMethod("op_Implicit", TypeBuffer);
+            }
+            catch (AmbiguousMatchException)
+            {
+                foreach (MethodInfo m in declaringType.GetMethods(BindingFlags.Public | BindingFlags.Static))
+                {
+                    if (m.Name != "op_Implicit" || m.ReturnType != destinationType)
+                        continue;
+                    ParameterInfo[] ps = m.GetParameters();
+                    if (ps.Length == 1 && ps[0].ParameterType == originType)
+                        return m;
+                }
+                return null;
+            }
         }
 
         /// <summary>
