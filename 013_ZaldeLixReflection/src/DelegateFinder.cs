@@ -27,7 +27,8 @@ namespace ZaldeLix.Reflection
         public IEnumerable<KeyValuePair<MethodKey, Delegate>> GetDelegates()
         {
             foreach (var f in _cachedMethods)
-                yield return GetDelegate(f);
+                foreach (var att in f.GetCustomAttributes<DelegateLinkerAttribute>(false))
+                    yield return GetDelegate(f, att);
         }
 
         /// <summary>
@@ -37,10 +38,15 @@ namespace ZaldeLix.Reflection
         /// </summary>
         KeyValuePair<MethodKey, Delegate> GetDelegate(MethodInfo mInfo)
         {
-            DelegateLinkerAttribute att = mInfo.GetCustomAttribute(typeof(DelegateLinkerAttribute), false) as DelegateLinkerAttribute;
+            DelegateLinkerAttribute att = mInfo.GetCustomAttributes<DelegateLinkerAttribute>(false).FirstOrDefault();
             if (att == null)
                 throw new ArgumentException("The MethodInfo does not have the expected Attribute");
 
+            return GetDelegate(mInfo, att);
+        }
+
+        KeyValuePair<MethodKey, Delegate> GetDelegate(MethodInfo mInfo, DelegateLinkerAttribute att)
+        {
             MethodKey methodKey = new MethodKey(att.MethodName, att.DeclaringType, att.RawDelegateType);
             // Throws if the annotated method's signature does not match the delegate type given in
             // the attribute.
