@@ -205,7 +205,7 @@ namespace ZaldeLix.Reflection
             }
             
             //Unbox value type instance
-            if (DeclaringType.IsValueType)
+            if (!IsStatic && DeclaringType.IsValueType)
             {
                 // The instance arrives as object. Unbox yields a pointer into the boxed value, so
                 // field stores and method calls act on that box.
@@ -220,7 +220,7 @@ namespace ZaldeLix.Reflection
                 for (int i = 0; i < MethodInfo.GetParameters().Length; i++)
                 {
                     // Argument 0 is the instance, so the member's parameters start at index 1.
-                    ILGenerator.Emit(OpCodes.Ldarg, i + 1);
+                    ILGenerator.Emit(OpCodes.Ldarg, (short)(i + 1));
                 }
 
                 //Call method
@@ -264,7 +264,7 @@ namespace ZaldeLix.Reflection
                 var loc = ILGenerator.DeclareLocal(typeof(Empty));
                 // A void member still has to return a value, so the default of an uninitialised
                 // Empty local is returned.
-                ILGenerator.Emit(OpCodes.Ldloc, loc.LocalIndex);
+                ILGenerator.Emit(OpCodes.Ldloc, loc);
             }
             //Otherwise apply an implicit conversion to the delegate's return type if one exists
             else if (Conversion.CanConvert(returnType, ReturnType))
