@@ -3,14 +3,16 @@ using System;
 namespace ZaldeLix.Reflection
 {
     /// <summary>
-    /// Equality compares the precomputed hash and the name, so two keys whose types differ but
-    /// whose hashes collide compare equal.
+    /// Equality compares the precomputed hash, the name and both types, so two keys whose types
+    /// differ never compare equal, even when their hashes collide.
     /// </summary>
     public struct MethodKey
         : IEquatable<MethodKey>
     {
         public readonly string name;
         public readonly int    hashCode;
+        private readonly Type  declaringType;
+        private readonly Type  delegateType;
 
         public MethodKey(string methodName, Type declaringType, Type delegateType)
         {
@@ -20,11 +22,14 @@ namespace ZaldeLix.Reflection
             hashCode =  17 + methodName.Length;
             hashCode *= 92821 + declaringType.GetHashCode();
             hashCode *= 17 + delegateType.GetHashCode();
+            this.declaringType = declaringType;
+            this.delegateType  = delegateType;
         }
 
         public bool Equals(MethodKey other)
         {
-            return hashCode == other.hashCode && name.Equals(other.name);
+            return hashCode == other.hashCode && name.Equals(other.name)
+                && declaringType == other.declaringType && delegateType == other.delegateType;
         }
 
         public override int GetHashCode()
