@@ -68,11 +68,14 @@ namespace ZaldeLix.Reflection
         public static void CacheCompiledDelegates(params Assembly[] assemblies)
         {
             DelegateFinder delegateFinder = new DelegateFinder(assemblies);
-            LoadedAssemblies.UnionWith(assemblies);
-
-            foreach (var d in delegateFinder.GetDelegates())
+            lock (CachedDelegates)
             {
-                CachedDelegates[d.Key] = d.Value;
+                LoadedAssemblies.UnionWith(assemblies);
+
+                foreach (var d in delegateFinder.GetDelegates())
+                {
+                    CachedDelegates[d.Key] = d.Value;
+                }
             }
         }
 
@@ -188,6 +191,8 @@ namespace ZaldeLix.Reflection
         {
             Delegate rawDelegate;
 
+            lock (CachedDelegates)
+            {
             //Delegate hasn't been created yet, time to build one
             if (!CachedDelegates.TryGetValue(methodKey, out rawDelegate))
             {
@@ -230,6 +235,7 @@ namespace ZaldeLix.Reflection
                         CachedDelegates[methodKey] = rawDelegate;
                     }
                 }
+            }
             }
 
             //Yield result if found
