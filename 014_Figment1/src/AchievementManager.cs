@@ -135,6 +135,7 @@ public sealed class AchievementManager : MonoBehaviour, IStateClearable
             {
                 // The platform is called only when progress exceeds what it already holds, so
                 // repeated values are not re-sent.
+                instance.Progress = adjustedProgress;
                 if (adjustedProgress > instance.CloudProgress)
                 {
                     instance.CloudProgress = adjustedProgress;
@@ -147,7 +148,6 @@ public sealed class AchievementManager : MonoBehaviour, IStateClearable
                         platform.SetAchievementProgress(instance, adjustedProgress);
                     }
                 }
-                instance.Progress = adjustedProgress;
                 onAchievementChanged.Invoke(instance);
             }
         }
@@ -165,8 +165,9 @@ public sealed class AchievementManager : MonoBehaviour, IStateClearable
                 instance.Progress = adjustedProgress;
                 if (adjustedProgress > instance.CloudProgress)
                 {
+                    int increment = adjustedProgress - instance.CloudProgress;
                     instance.CloudProgress = adjustedProgress;
-                    platform.IncrementAchievementProgress(instance, amount);
+                    platform.IncrementAchievementProgress(instance, increment);
                 }
                 onAchievementChanged.Invoke(instance);
             }
