@@ -76,9 +76,11 @@ public sealed class ActivatableManager : MonoBehaviour
 
     private void Awake()
     {
-        // Replaces the field initializer's instance in Awake, which runs before Start and
-        // EnsureExistence's Initialize.
-        onPropagated = new SafeAction();
+        // Keeps any existing instance, since other objects may subscribe before this Awake runs.
+        if (onPropagated == null)
+        {
+            onPropagated = new SafeAction();
+        }
     }
 
     /// <summary>
