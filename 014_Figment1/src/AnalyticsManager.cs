@@ -158,8 +158,7 @@ public static class AnalyticsManager
         float currentTime = Time.unscaledTime;
         // Throttled per distinct message text. Different messages do not block each other, and
         // each text is sent at most once per 30 s.
-        lastError.TryGetValue(condition, out float lastErrorTime);
-        if (currentTime - lastErrorTime > MIN_TIME_BETWEEN_ERRORS)
+        if (!lastError.TryGetValue(condition, out float lastErrorTime) || currentTime - lastErrorTime > MIN_TIME_BETWEEN_ERRORS)
         {
             lastError[condition] = currentTime;
             info.Clear();
