@@ -74,9 +74,9 @@ public sealed class AnimatorFloatPingable : PingableStateBehaviour
         float v = controlledAnimator.GetFloat(parameterHash);
         if (smoothingDuration > 0)
         {
-            // SmoothDamp's fourth argument is a smooth time in seconds; here it receives a
-            // per-frame distance, not smoothingDuration.
-            v = Mathf.SmoothDamp(v, targetT, ref velocity, Speed * Time.deltaTime);
+            // SmoothDamp's fourth argument is a smooth time in seconds; here it receives
+            // smoothingDuration.
+            v = Mathf.SmoothDamp(v, targetT, ref velocity, smoothingDuration);
         }
         else
         {
