@@ -37,7 +37,7 @@ public sealed class AnimatorParameterWrapper<T> where T : struct, IComparable, I
             enumValues[i] = name;
         }
 
-        // offset stores the shift for negative enum values, but the indexing below does not use
+        // offset stores the shift for negative enum values, and the indexing below uses
         // it.
         offset = -minValue;
         // The table covers min to max, so sparse enums leave gaps holding 0; values 0, 2 and 5
@@ -48,8 +48,8 @@ public sealed class AnimatorParameterWrapper<T> where T : struct, IComparable, I
             // Parameters are found by their enum name, so renaming an enum member breaks the link
             // to the animator parameter.
             var nameHash = Animator.StringToHash(index.ToString());
-            // An enum with negative values gives an index below zero here, which throws.
-            enumToHash[index.ToInt32(NumberFormatInfo.InvariantInfo)] = nameHash;
+            // The offset shifts negative enum values to an index of zero or above.
+            enumToHash[index.ToInt32(NumberFormatInfo.InvariantInfo) + offset] = nameHash;
             if (!animator.HasParameter(nameHash))
             {
                 Log.ErrorNoContext("{0} does not have parameter {1} ({2})", animator, index, nameHash);
@@ -126,9 +126,10 @@ public sealed class AnimatorParameterWrapper<T> where T : struct, IComparable, I
     private int ToHash(int name)
     {
         // An out-of-range value logs an error and returns hash 0.
-        if (name >= 0 && name < enumToHash.Length)
+        int slot = name + offset;
+        if (slot >= 0 && slot < enumToHash.Length)
         {
-            return enumToHash[name];
+            return enumToHash[slot];
         }
 
         Log.ErrorNoContext("Value {0} is not a valid parameter.", name);
