@@ -73,15 +73,15 @@ public sealed class AspectRatioMenuComponent : ConfigMenuComponent
 
     /// <summary>
     /// Steps the ratio by toAdd and reports false when the resolution list has no entry for that
-    /// ratio, so the caller can try the next one. Wrapping past the end goes to index 0, and going
-    /// below zero adds length, so with 5 ratios and toAdd -1 from index 0 it lands on 4.
+    /// ratio, so the caller can try the next one. The index wraps around in both directions, so
+    /// with 5 ratios and toAdd -1 from index 0 it lands on 4.
     /// </summary>
     private bool Advance(int toAdd)
     {
         int length = aspectRatioEnumLength;
         int selected = (int) resolutionComponent.CurrentAspectRatio + toAdd; //SAFE: This is an enum, but there's no C# way of expressing this constraint, so we cast to and from int
-        selected = selected > length - 1 ? 0 : selected;
-        selected = selected < 0 ? length + toAdd : selected;
+        selected = selected % length;
+        selected = selected < 0 ? selected + length : selected;
 
         if (!resolutionComponent.HasRatio((FigmentConfiguration.AspectRatio) selected)) {
             return false;
