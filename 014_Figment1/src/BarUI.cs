@@ -262,7 +262,10 @@ public abstract class BarUI : PingableStateBehaviour
         // width from.
         sectionDimensions = ResizeSection(setup.barSection);
 
-        setup.fluidGlowInterpolator.OnStateChanged += OnFluidGlowInterpolatorStateChange;
+        if (setup.fluidGlowInterpolator != null)
+        {
+            setup.fluidGlowInterpolator.OnStateChanged += OnFluidGlowInterpolatorStateChange;
+        }
     }
 
     protected override void Start()
@@ -522,7 +525,7 @@ public abstract class BarUI : PingableStateBehaviour
     public override void GetState(IWriter writer)
     {
         // The flags are written through writer directly while the BooleanWriter is opened and
-        // closed around them; SetState reads them back through a BooleanReader.
+        // closed around them; SetState reads them back the same way.
         var bw = new BooleanWriter(writer);
 
         writer.Write(wasBarShouldMoveUpInvoked);
@@ -533,10 +536,8 @@ public abstract class BarUI : PingableStateBehaviour
 
     public override void SetState(IReader reader)
     {
-        var br = new BooleanReader(reader);
-
-        wasBarShouldMoveUpInvoked = br.Read();
-        wasMaxValueIncreased = br.Read();
+        wasBarShouldMoveUpInvoked = reader.ReadBoolean();
+        wasMaxValueIncreased = reader.ReadBoolean();
     }
 
     public override IIdentifiableStateType StateBehaviourType
