@@ -203,7 +203,7 @@ public sealed class Bauble : MonoBehaviour, IPoolable
 			writer.Write(spawnPosition);
 			break;
 		case BaubleState.Activatable:
-			writer.Write(spawnPosition);
+			writer.Write(base.transform.position);
 			break;
 		}
 	}
