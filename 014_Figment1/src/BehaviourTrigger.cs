@@ -36,7 +36,7 @@ public sealed class BehaviourTrigger
 	/// The ping parameter is cloned and the target is shared, so edits to the copy's parameter stay
 	/// off the source.
 	/// </summary>
-	public BehaviourTrigger Clone() => new BehaviourTrigger(targetType, animationDelay, pingParameter.Clone(), target, activate);
+	public BehaviourTrigger Clone() => new BehaviourTrigger(targetType, animationDelay, pingParameter?.Clone(), target, activate);
 
 	public BehaviourTrigger() : this(BehaviourTargetType.Ping, 0f, new PingParameter(), null, true) { }
 	
