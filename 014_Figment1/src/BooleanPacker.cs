@@ -57,9 +57,9 @@ public static class BooleanPacker
             return default(byte);
         }
         
-        // The field is ORed in without clearing it first, so bits already set in that range stay
-        // set.
-        return (byte)(pack | (value << position));
+        // The field is cleared first, then the new value is ORed in, so old bits in that range
+        // do not stay set.
+        return (byte)((pack & ~((0xFF >> (BITS_IN_BYTE - count)) << position)) | (value << position));
     }
 
     public static byte Get(byte pack, int position, int count)

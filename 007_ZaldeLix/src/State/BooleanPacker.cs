@@ -46,9 +46,9 @@ namespace ZaldeLix.State {
 				Debug.LogErrorFormat("Value {0} is too large to fit in {1} bits.", value, count);
 				return 0;
 			}
-			// Only ORs the value in, so the target bits must already be zero for the result to
-			// hold it.
-			return (byte)(pack | value << position);
+			// Clears the target bits first, then ORs the value in, so old bits there do not stay
+			// set.
+			return (byte)((pack & ~((0xFF >> (BITS_IN_BYTE - count)) << position)) | value << position);
 		}
 
 		public static byte Get(byte pack, int position, int count) {
