@@ -476,7 +476,8 @@ public sealed class CameraController : ErrorLessStateBehaviour
 			// spin and final-attack zooms are not included in the snapped size.
 			movePosition = GetTargetPosition() + GetTargetOffset();
 			SetPositionByMovePosition(movePosition);
-			CachedCamera.orthographicSize = GetTargetZoom(GetUseMaxTargetZoom()) + GetOrthographicSize();
+			zoomSize = GetTargetZoom(GetUseMaxTargetZoom()) + GetOrthographicSize();
+			CachedCamera.orthographicSize = zoomSize;
 			CachedUICamera.orthographicSize = CachedCamera.orthographicSize;
 		}
 	}
