@@ -186,12 +186,12 @@ public sealed class CameraInterpolateTriggerPingable : PingableStateBehaviour, I
 		bw.Write(initialized);
 		bw.Close();
 
-		// Times are saved relative to now so they stay valid after a load at a different
-		// Time.time; SetState must read the same fields under the same condition or the stream
-		// misaligns.
+		// The start time is saved relative to now so it stays valid after a load at a different
+		// Time.time, and the delay is a duration saved as is; SetState must read the same fields
+		// under the same condition or the stream misaligns.
 		if (transmit && useDeprecatedWeightBehaviour) {
 			float curTime = Time.time;
-			writer.Write(activationDelay - curTime);
+			writer.Write(activationDelay);
 			writer.Write(activationStart - curTime);
 		}
 	}
@@ -203,7 +203,7 @@ public sealed class CameraInterpolateTriggerPingable : PingableStateBehaviour, I
 
 		if (transmit && useDeprecatedWeightBehaviour) {
 			float curTime = Time.time;
-			activationDelay = reader.ReadSingle() + curTime;
+			activationDelay = reader.ReadSingle();
 			activationStart = reader.ReadSingle() + curTime;
 		}
 	}
