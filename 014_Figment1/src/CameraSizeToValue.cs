@@ -68,6 +68,7 @@ public sealed class CameraSizeToValue : MonoBehaviour {
 		// size means smaller t. min equal to max divides by zero.
 		t = 1f - interpolation.Get((size - minDistance) * (1f / (maxDistance - minDistance)));
 		foreach (var tInterpolatee in TInterpolatees) {
+			if (tInterpolatee == null) continue;
 			tInterpolatee.T = t;
 		}
 	}
