@@ -79,6 +79,8 @@ public sealed class CanvasGroupFader : MonoBehaviour
             this.callback += callback;
         targetT = 1f;
         isFading = canvasGroup.alpha != targetT;
+        if (!isFading)
+            InvokeCallback();
     }
     public void FadeOut(System.Action callback = null)
     {
@@ -91,6 +93,8 @@ public sealed class CanvasGroupFader : MonoBehaviour
             this.callback += callback;
         targetT = 0f;
         isFading = canvasGroup.alpha != targetT;
+        if (!isFading)
+            InvokeCallback();
     }
 
     private void InvokeCallback()
