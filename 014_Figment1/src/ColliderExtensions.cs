@@ -246,6 +246,7 @@ public static class ColliderExtensions
 	public static bool Check(this GameObject gameObject, Vector3 position, Quaternion orientation, int? layerMask, QueryTriggerInteraction queryTriggerInteraction, bool includeInactive)
 	{
 		var center = gameObject.transform.position;
+		var relative = orientation * Quaternion.Inverse(gameObject.transform.rotation);
 		gameObject.GetComponentsInChildren(includeInactive, ColliderBuffer);
 		for (var i = 0; i < ColliderBuffer.Count; i++)
 		{
@@ -254,7 +255,7 @@ public static class ColliderExtensions
 			if (!collider.isTrigger || queryTriggerInteraction != QueryTriggerInteraction.Ignore)
 			{
 				// Without a given mask, each collider tests only against its own object's layer.
-				if (!collider.Check(orientation * (collider.transform.position - center) + position, orientation, layerMask.HasValue ? layerMask.Value : collider.gameObject.layer.LayerToMask(), queryTriggerInteraction))
+				if (!collider.Check(relative * (collider.transform.position - center) + position, relative * collider.transform.rotation, layerMask.HasValue ? layerMask.Value : collider.gameObject.layer.LayerToMask(), queryTriggerInteraction))
 				{
 					ColliderBuffer.Clear();
 					return false;
@@ -292,23 +293,23 @@ public static class ColliderExtensions
 	}
 
 	/// <summary>
-	/// The orientation is multiplied by the collider's own rotation, so callers pass a rotation
-	/// relative to it. Other collider types fall back to their current world bounds, so position
+	/// The orientation is the collider's world rotation at the tested pose. Other collider types
+	/// fall back to their current world bounds, so position
 	/// and orientation are ignored for them.
 	/// </summary>
 	public static bool Check(this Collider collider, Vector3 position, Quaternion orientation, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
 	{
 		if (collider is SphereCollider sphereCollider)
 		{
-			return sphereCollider.Check(position, orientation * sphereCollider.transform.rotation, layerMask, queryTriggerInteraction);
+			return sphereCollider.Check(position, orientation, layerMask, queryTriggerInteraction);
 		}
 		else if (collider is CapsuleCollider capsuleCollider)
 		{
-			return capsuleCollider.Check(position, orientation * capsuleCollider.transform.rotation, layerMask, queryTriggerInteraction);
+			return capsuleCollider.Check(position, orientation, layerMask, queryTriggerInteraction);
 		}
 		else if (collider is BoxCollider boxCollider)
 		{
-			return boxCollider.Check(position, orientation * boxCollider.transform.rotation, layerMask, queryTriggerInteraction);
+			return boxCollider.Check(position, orientation, layerMask, queryTriggerInteraction);
 		}
 		else
 		{
@@ -402,9 +403,10 @@ public static class ColliderExtensions
 
 	public static bool Check(this BoxCollider collider, Vector3 position, Quaternion orientation, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
 	{
-		// The center is not rotated by the orientation, unlike the capsule and sphere checks.
-		DebugUtility.DrawBox(position + collider.center, Vector3.Scale(collider.size * 0.5f, collider.transform.lossyScale), orientation, Color.red, 10);
-		return PhysicsReplacement.CheckBox(position + collider.center, Vector3.Scale(collider.size * 0.5f, collider.transform.lossyScale), orientation, layerMask, queryTriggerInteraction);
+		// The center is scaled and rotated by the orientation, like the capsule and sphere checks.
+		var boxCenter = position + orientation * Vector3.Scale(collider.center, collider.transform.lossyScale);
+		DebugUtility.DrawBox(boxCenter, Vector3.Scale(collider.size * 0.5f, collider.transform.lossyScale), orientation, Color.red, 10);
+		return PhysicsReplacement.CheckBox(boxCenter, Vector3.Scale(collider.size * 0.5f, collider.transform.lossyScale), orientation, layerMask, queryTriggerInteraction);
 	}
 
 	public static bool Check(this Bounds bounds, int layerMask)
