@@ -244,6 +244,6 @@ public sealed class ColliderTriggerPingableRelay : PingableStateBehaviour, ITrig
 
         // When transmit flag gets true, and its matching the preserved states
         if (transmit && oldState == false && isEntered == (triggerState == ColliderTriggerPingableRelay.TriggerState.OnEnter))
-            targets.Invoke(this, isEntered);
+            targets.Invoke(this, true);
     }
 }
