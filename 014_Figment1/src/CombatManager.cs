@@ -19,15 +19,33 @@ public sealed class CombatManager : MonoBehaviour
 
     private SafeAction<CombatChangedEventArgs> combatChanged = new SafeAction<CombatChangedEventArgs>();
 
+    private static readonly List<Action<CombatChangedEventArgs>> pendingSubscribers = new List<Action<CombatChangedEventArgs>>();
+    private static bool creatingInstance;
+
     public static event Action<CombatChangedEventArgs> CombatChanged
     {
-        add => Instance.combatChanged.Subscribe(value);
+        add
+        {
+            CombatManager manager = Instance;
+            if (manager != null)
+            {
+                manager.combatChanged.Subscribe(value);
+            }
+            else
+            {
+                pendingSubscribers.Add(value);
+            }
+        }
         remove
         {
             // Unsubscribing avoids creating a manager just to remove a handler.
             if (HasInstance)
             {
                 Instance.combatChanged.Unsubscribe(value);
+            }
+            else
+            {
+                pendingSubscribers.Remove(value);
             }
         }
     }
@@ -45,13 +63,13 @@ public sealed class CombatManager : MonoBehaviour
 
     public static void EnsureExistence()
     {
-        if (instance != null)
+        if (instance != null || creatingInstance)
         {
             return;
         }
 
         // Fire-and-forget: when a manager must be created, Instance can return null until creation
-        // completes, and repeated calls may start several creations.
+        // completes, and repeated calls wait on the same creation.
         InstantiateManagerAsync();
     }
 
@@ -61,7 +79,15 @@ public sealed class CombatManager : MonoBehaviour
 
         if (component == null)
         {
-            component = await ManagerManager.CreateManager<CombatManager>();
+            creatingInstance = true;
+            try
+            {
+                component = await ManagerManager.CreateManager<CombatManager>();
+            }
+            finally
+            {
+                creatingInstance = false;
+            }
         }
 
         instance = component;
@@ -85,6 +111,12 @@ public sealed class CombatManager : MonoBehaviour
     private void Initialize()
     {
         combatants = new HashSet<ICombatant>();
+
+        foreach (Action<CombatChangedEventArgs> subscriber in pendingSubscribers)
+        {
+            combatChanged.Subscribe(subscriber);
+        }
+        pendingSubscribers.Clear();
 
         // Handlers are added on every Initialize, so reinitializing the same manager subscribes
         // again.
