@@ -342,11 +342,11 @@ public sealed class CompanionNavigation : ErrorLessStateBehaviour
     private void HandleDestinationChanged()
     {
         // Move directly if the target is directly reachable
-        if (IsReachableDirectly(MoveTarget))
+        if (IsReachableDirectly(Destination))
         {
             state = CompanionState.MovingDirectly;
         }
-        else if (IsReachableByPath(MoveTarget) && StartPath())
+        else if (IsReachableByPath(Destination) && StartPath())
         {
             // Otherwise, move with NavMesh
             state = CompanionState.MovingByPath;
@@ -659,7 +659,7 @@ public sealed class CompanionNavigation : ErrorLessStateBehaviour
         // The agent's position must be synced before planning because it is never moved by the
         // agent itself.
         cachedAgent.Warp(rootTransform.position);
-        return cachedAgent.SetDestination(MoveTarget);
+        return cachedAgent.SetDestination(Destination);
     }
 
     /// Tries to move Piper the passed amount.
@@ -756,6 +756,7 @@ public sealed class CompanionNavigation : ErrorLessStateBehaviour
     private void TrySetDestination(Vector3 target) {
         // A clicked point is approached to within 1 m rather than playerDistance.
         destination = GetDestination(Position, target, 1f);
+        HandleDestinationChanged();
     }
 
     private void HandleMouseClick() {
