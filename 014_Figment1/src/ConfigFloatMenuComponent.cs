@@ -236,10 +236,11 @@ public class ConfigFloatMenuComponent : ConfigMenuComponent
 
         // If we are choosing to snap to the next value and we're done dragging the slider, snap to the next value coinciding with where the user is dragging
         if (snapToNextValue) {
-            if (value > snapped && (closestValue + 1) < snapValues.Length) {
+            float previous = configuration.Value;
+            if (value > previous && snapped <= previous && (closestValue + 1) < snapValues.Length) {
                 snapped = snapValues[closestValue + 1];
             }
-            else if (value < snapped && (closestValue - 1) >= 0) {
+            else if (value < previous && snapped >= previous && (closestValue - 1) >= 0) {
                 snapped = snapValues[closestValue - 1];
             }
         }
