@@ -14,7 +14,7 @@ public sealed class ControlledMeshRenderer : MonoBehaviour
 #region Callbacks
     public bool IsVisible => meshRenderer.isVisible;
 
-    private SafeAction<Renderer, bool> onVisibilityChanged;
+    private SafeAction<Renderer, bool> onVisibilityChanged = new SafeAction<Renderer, bool>();
     public event Action<Renderer, bool> OnVisibilityChanged {
         add { this.onVisibilityChanged.Subscribe(value); }
         remove { this.onVisibilityChanged.Unsubscribe(value); }
@@ -22,10 +22,6 @@ public sealed class ControlledMeshRenderer : MonoBehaviour
 #endregion
 #endregion
 #region Unity Methods
-    private void Awake() {
-        this.onVisibilityChanged = new SafeAction<Renderer, bool>();
-    }
-
     private void Reset()
     {
         this.meshRenderer = this.GetComponent<MeshRenderer>();
