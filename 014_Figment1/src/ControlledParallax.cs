@@ -61,8 +61,7 @@ public sealed class ControlledParallax : ErrorLessStateBehaviour, IEnableable
     public override void GetState(IWriter writer) => writer.Write(active);
 
     /// <summary>
-    /// Only the flag is restored; the components keep their current enabled state until IsActive is
-    /// set again.
+    /// Restores the flag and applies it to the controlled components.
     /// </summary>
-    public override void SetState(IReader reader) => active = reader.ReadBoolean();
+    public override void SetState(IReader reader) => IsActive = reader.ReadBoolean();
 }
