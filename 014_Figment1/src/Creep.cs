@@ -448,7 +448,7 @@ public sealed class Creep : ErrorLessStateBehaviour, IHarmable, IActivationNode,
                 SetStateIfDoneWaiting(CreepState.CrushHit);
                 break;
             case CreepState.CrushVulnerableStart:
-                SetStateIfDoneWaiting(CreepState.CrushHit);
+                SetStateIfDoneWaiting(CreepState.CrushHitProjectiles);
                 break;
             case CreepState.Vulnerable:
                 SetStateIfDoneWaiting(CreepState.VulnerableEnd);
@@ -799,15 +799,13 @@ public sealed class Creep : ErrorLessStateBehaviour, IHarmable, IActivationNode,
         Vector3 differenceVector = new Vector3(difference.x, 0, difference.y).normalized;
 
         // A player standing exactly on the creep's XZ position gives a zero direction. The fixed
-        // +X direction keeps LookRotation and the fan search valid.
+        // +X direction keeps the fan search valid.
         if (differenceVector == Vector3Utility.zero)
         {
             differenceVector = new Vector3(1, 0, 0);
         }
 
         differenceVector *= knockbackMaxDistance;
-
-        Quaternion rotation = Quaternion.LookRotation(differenceVector);
 
         float angle = 0;
 
@@ -817,7 +815,7 @@ public sealed class Creep : ErrorLessStateBehaviour, IHarmable, IActivationNode,
             // 180. This fans out from straight away from the creep, checking both sides in turn.
             angle += (i % 2 * 2 - 1) * i * 36;
             Quaternion rotateAngle = Quaternion.AngleAxis(angle, Vector3Utility.up);
-            Vector3 position = (rotateAngle * rotation * differenceVector) + Position;
+            Vector3 position = (rotateAngle * differenceVector) + Position;
 
             if (PlayerMovement.GroundSpherePosition(position, out Vector3 groundPosition))
             {
