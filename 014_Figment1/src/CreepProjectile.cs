@@ -399,7 +399,10 @@ public sealed class CreepProjectile : MonoBehaviour, IPoolable
 		{
 			while (splitProjectiles.First != null)
 			{
-				PoolManager.Free(splitProjectiles.First.Value);
+				CreepProjectile child = splitProjectiles.First.Value;
+				splitProjectiles.RemoveFirst();
+				child.OnFree -= splitProjectileFreeHandler;
+				PoolManager.Free(child);
 			}
 		}
 	}
