@@ -94,9 +94,10 @@ public sealed class DarknessSpawner : PingableStateBehaviour, IActivationNode
         if (setup.blockerScales.Length == setup.blockers.Length)
             return;
 
-        // On a length mismatch, the scales are replaced by two entries of 1, whatever the number
-        // of blockers.
-        setup.blockerScales = new float[] { 1f, 1f };
+        // On a length mismatch, the scales are replaced by one entry of 1 per blocker.
+        setup.blockerScales = new float[setup.blockers.Length];
+        for (int i = 0; i < setup.blockerScales.Length; i++)
+            setup.blockerScales[i] = 1f;
     }
 
     public void OnPathEnd(Darkness obj)
@@ -113,6 +114,7 @@ public sealed class DarknessSpawner : PingableStateBehaviour, IActivationNode
         while (Time.time >= nextSpawn)
         {
             if (active) SpawnDarkness();
+            if (TimeBetweenSpawns <= 0f) break;
             nextSpawn += TimeBetweenSpawns;
         }
     }
