@@ -205,8 +205,8 @@ public sealed partial class DialogueManager : MonoBehaviour
     {
         // Short-circuits: active and displayed entries are cleared only if a player for this
         // source existed, and displayed only if an active one was removed.
-        if (RemoveSubtitlePlayer(audioSource) && RemoveActiveEntry(audioSource))
-            RemoveDisplayedEntry(audioSource);
+        if (RemoveSubtitlePlayer(audioSource) && RemoveActiveEntry(audioSource) && RemoveDisplayedEntry(audioSource))
+            UpdateDisplayedEntries();
     }
 
     private bool RemoveSubtitlePlayer(SubtitledAudioSource audioSource)
@@ -604,6 +604,8 @@ public sealed partial class DialogueManager : MonoBehaviour
         if (!subtitledAudioSources.TryGetValue(subtitledAudioSourceId, out subtitledAudioSource))
         {
             UnityExtensions.Error(this, "Subtitled audiosource with ID: {0} was not found.", subtitledAudioSourceId);
+            reader.ReadInt32();
+            reader.ReadDouble();
             return null;
         }
 
