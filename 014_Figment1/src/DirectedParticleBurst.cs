@@ -126,9 +126,9 @@ public sealed class DirectedParticleBurst : MonoBehaviour, IPoolable
             //Get a random factor
             float randomFactor = UnityEngine.Random.Range(minimumRandomFactor, maximumRandomFactor);
 
-            // The progress used is age divided by remaining lifetime, not by total lifetime;
-            // halfway through life it is 1, and it grows without limit near death.
-            particles[i].velocity = direction * (Interpolate.Get(startVelocity, endVelocity, (currentParticle.startLifetime - currentParticle.remainingLifetime) / (currentParticle.remainingLifetime), velocityInterpolation) * randomFactor);
+            // The progress used is age divided by total lifetime;
+            // it runs from 0 at birth to 1 at death.
+            particles[i].velocity = direction * (Interpolate.Get(startVelocity, endVelocity, (currentParticle.startLifetime - currentParticle.remainingLifetime) / (currentParticle.startLifetime), velocityInterpolation) * randomFactor);
         }
 
         //Set the particles
