@@ -20,12 +20,11 @@ public class DisableForControls : MonoBehaviour
 
     void OnBindingSourceTypeChanged(BindingSourceType type)
     {
-        bool state = true;
+        bool state = false;
 
-        // With several types the state stays true only when all equal the current one, so it holds
-        // for at most one distinct type.
+        // With several types the state is true when any of them equals the current one.
         foreach (var currType in types)
-            state &= currType == type;
+            state |= currType == type;
 
         // Not inverted, the object hides on a match; inverted, it shows only on a match.
         gameObject.SetActive(state ^ !invert);
