@@ -34,6 +34,8 @@ public sealed class EnemyHitManager : MonoBehaviour
     private List<EnemyHit> enemiesHit = new List<EnemyHit>(4);
 
     private static EnemyHitManager instance;
+    private static bool isCreating;
+    private static readonly List<EnemyHit> pendingHits = new List<EnemyHit>(4);
 
     public static EnemyHitManager Instance
     {
@@ -51,7 +53,7 @@ public sealed class EnemyHitManager : MonoBehaviour
     /// </summary>
     public static async void EnsureExistence()
     {
-        if (instance != null)
+        if (instance != null || isCreating)
         {
             return;
         }
@@ -60,17 +62,29 @@ public sealed class EnemyHitManager : MonoBehaviour
 
         if (enemyHitManger == null)
         {
+            isCreating = true;
             enemyHitManger = await ManagerManager.CreateManager<EnemyHitManager>();
+            isCreating = false;
         }
 
         instance = enemyHitManger;
 
         instance.Initialize();
+
+        instance.enemiesHit.AddRange(pendingHits);
+        pendingHits.Clear();
     }
 
     public static void RegisterHit(EnemyHit hit)
     {
-        Instance.enemiesHit.Add(hit);
+        EnemyHitManager manager = Instance;
+        if (manager == null)
+        {
+            pendingHits.Add(hit);
+            return;
+        }
+
+        manager.enemiesHit.Add(hit);
     }
 
     private void Initialize()
