@@ -149,11 +149,7 @@ public sealed class FaceTargetPingable : PingableStateBehaviour
         switch (parameter.parameterType)
         {
             case PingParameterType.None:
-                controlledTransform.Rotation = Quaternion.RotateTowards(
-                    controlledTransform.Rotation,
-                    GetConstrainedTargetRotation(),
-                    9999 * UpdateClock.GetDeltaTime()
-                );
+                controlledTransform.Rotation = GetConstrainedTargetRotation();
                 break;
             case PingParameterType.Bool:
                 active = parameter.boolParameter;
