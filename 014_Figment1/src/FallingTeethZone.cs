@@ -97,9 +97,9 @@ public sealed class FallingTeethZone : ActivatableStateBehaviour
         tooth.Damage = damagePerHit;
 
         Vector3 fallingPosition, fallingDestination;
-        int weight = chanceOfHittingPlayer == 0 ? 0 : 100 / chanceOfHittingPlayer;
+        int weight = chanceOfHittingPlayer;
 
-        if (weight != 0 && Random.Range(0, weight) == 0)
+        if (weight != 0 && Random.Range(0, 100) < weight)
         {
             // Save performance by reusing the player range search
             if (GetAreaNearPlayer(out var area))

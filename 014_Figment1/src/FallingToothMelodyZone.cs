@@ -67,8 +67,8 @@ public sealed class FallingToothMelodyZone : ActivatableStateBehaviour
         switch (toothNote.fallMode)
         {
             case FallMode.Zone:
-                int weight = toothNote.chanceOfHittingPlayer == 0 ? 0 : 100 / toothNote.chanceOfHittingPlayer;
-                if (weight != 0 && Random.Range(0, weight) == 0)
+                int weight = toothNote.chanceOfHittingPlayer;
+                if (weight != 0 && Random.Range(0, 100) < weight)
                 {
                     // Save performance by reusing the player range search
                     if (GetAreaNearPlayer(out var area))
