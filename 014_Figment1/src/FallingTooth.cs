@@ -192,6 +192,7 @@ public sealed class FallingTooth : MonoBehaviour, IPoolable
             DestinationReached.Invoke(this);
             PlayHitEffect();
             SplinterTooth();
+            return;
         }
 
         if (PlayerManager.PlayerExists)
