@@ -109,13 +109,24 @@ public sealed class FallingTeethZone : ActivatableStateBehaviour
             }
             else
             {
+                if (area == null)
+                {
+                    PoolManager.Free(tooth);
+                    return;
+                }
                 GetRandomFallingLocation(area, out fallingDestination);
                 fallingPosition = new Vector3(fallingDestination.x, fallingDestination.y + fallingHeight, fallingDestination.z);
             }
         }
         else
         {
-            GetRandomFallingLocation(GetRandomArea(), out fallingDestination);
+            var randomArea = GetRandomArea();
+            if (randomArea == null)
+            {
+                PoolManager.Free(tooth);
+                return;
+            }
+            GetRandomFallingLocation(randomArea, out fallingDestination);
             fallingPosition = new Vector3(fallingDestination.x, fallingDestination.y + fallingHeight, fallingDestination.z);
         }
 
@@ -176,6 +187,10 @@ public sealed class FallingTeethZone : ActivatableStateBehaviour
     private FallingTeethArea GetRandomArea()
     {
         var activeAreas = GetActiveAreas();
+        if (activeAreas.Count == 0)
+        {
+            return null;
+        }
         return activeAreas[Random.Range(0, activeAreas.Count)];
     }
 

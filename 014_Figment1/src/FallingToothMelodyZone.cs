@@ -80,6 +80,7 @@ public sealed class FallingToothMelodyZone : ActivatableStateBehaviour
                     {
                         if (area == null)
                         {
+                            PoolManager.Free(tooth);
                             return;
                         }
                         GetRandomFallingLocation(area, out fallingDestination);
@@ -88,7 +89,13 @@ public sealed class FallingToothMelodyZone : ActivatableStateBehaviour
                 }
                 else
                 {
-                    GetRandomFallingLocation(GetRandomArea(), out fallingDestination);
+                    var randomArea = GetRandomArea();
+                    if (randomArea == null)
+                    {
+                        PoolManager.Free(tooth);
+                        return;
+                    }
+                    GetRandomFallingLocation(randomArea, out fallingDestination);
                     fallingPosition = new Vector3(fallingDestination.x, fallingDestination.y + toothNote.fallingHeight, fallingDestination.z);
                 }
                 break;
@@ -183,6 +190,10 @@ public sealed class FallingToothMelodyZone : ActivatableStateBehaviour
     private FallingTeethArea GetRandomArea()
     {
         var activeAreas = GetActiveAreas();
+        if (activeAreas.Count == 0)
+        {
+            return null;
+        }
         return activeAreas[Random.Range(0, activeAreas.Count)];
     }
 
