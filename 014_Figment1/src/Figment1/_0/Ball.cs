@@ -25,13 +25,15 @@ namespace Figment1._0
         public Ball() { }
 
         /// <summary>
-        /// The texture argument is not stored; LoadContent reads the field, so subclasses must set
-        /// the texture and idle animation before calling it.
+        /// The texture argument is stored and used as the idle animation; LoadContent reads the
+        /// fields, so subclasses must set the texture and idle animation before calling it.
         /// </summary>
         public Ball(Level level, Vector2 position, Texture2D texture)
         {
             Level = level;
             Position = position;
+            this.texture = texture;
+            idleAnimation = new Animation(texture, 0.15f, true);
             MaxJumpSpeed = -9000;
             LoadContent();
         }
