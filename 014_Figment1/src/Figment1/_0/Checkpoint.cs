@@ -60,7 +60,7 @@ namespace Figment1._0
             // Zero gravity so the checkpoint stays where it was placed.
             GravityAcceleration = 0;
 
-            localBounds = new Rectangle(left, height, width, top);
+            localBounds = new Rectangle(left, top, width, height);
         }
 
         public void Update(GameTime gameTime)
