@@ -488,7 +488,7 @@ namespace Figment1._0
                     else if (gamePad1.IsButtonDown(ContinueButton) || gamePad1.IsButtonDown(Buttons.Start) || keyboard.IsKeyDown(Keys.Enter))
                     {
                         onlyOnce = false;
-                        if (!characterSelect && !inGame && !loading)
+                        if (!thisPressed && !characterSelect && !inGame && !loading)
                         {
                             switch (selected.type)
                             {
