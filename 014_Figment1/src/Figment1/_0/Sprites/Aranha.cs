@@ -2305,7 +2305,7 @@ namespace Figment1._0.Sprites
                 // 1000. When blocked on the facing side, the unflipped value stays as it is.
                 velocity = new Vector2(-1000, 0);
             }
-            if (!this.right && blocked != 1)
+            if (this.right && blocked != 1)
             {
                 velocity *= -1;
             }
