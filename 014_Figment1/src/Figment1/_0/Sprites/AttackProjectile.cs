@@ -24,6 +24,8 @@ namespace Figment1._0.Sprites
 
         public Vector2 prevpos;
 
+        private bool ownerTracked;
+
         #endregion
 
         #region Initialization
@@ -51,6 +53,11 @@ namespace Figment1._0.Sprites
         {
             // Counts frames, not seconds; the caller decides when it has expired.
             duration--;
+            if (!ownerTracked)
+            {
+                prevpos = pos;
+                ownerTracked = true;
+            }
             Position = new Vector2(Position.X + speed + (pos.X - prevpos.X), Position.Y);
             prevpos = pos;
         }
