@@ -362,6 +362,7 @@ namespace Figment1._0.Sprites
                         }
                         
                         //run towards target
+                        direction = target.Position.X < Position.X ? FaceDirection.Left : FaceDirection.Right;
                         movement = (int)direction;
 
 
