@@ -346,6 +346,7 @@ namespace Figment1._0.Sprites
                         {
                             result = randy.Next(100);
                         }
+                        previousAI = 1;
                         if (result < 20)
                         {
 
@@ -578,7 +579,7 @@ namespace Figment1._0.Sprites
                     {
                         // Hover-shakes 3 units a frame within 10 of home for 10 turns, then aims
                         // at the player once; the dive keeps that heading.
-                        if (vibe < 1)
+                        if (vibe < 1 && closePLAYER != null)
                         {
                             currentsubAI = 1;
                             moveAngle = FindAngle(Position.X, closePLAYER.Position.X, Position.Y, closePLAYER.Position.Y);
