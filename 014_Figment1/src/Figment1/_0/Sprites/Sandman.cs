@@ -884,7 +884,7 @@ namespace Figment1._0.Sprites
                         }
                         else if (Position.X - cosangle * 20 > level.Aranha.Position.X)
                         {
-                            Position = new Vector2(Position.X - (int)cosangle*20, Position.Y);
+                            Position = new Vector2((float)(Position.X - cosangle*20), Position.Y);
                         }
                         else
                         {
@@ -1521,7 +1521,7 @@ namespace Figment1._0.Sprites
                         startjump = true;
                     // A jump starts on a fresh ground press without guard, or continues while
                     // jumpTime is above zero.
-                    if ((!inputManager.wasJumping && IsOnGround && !guardon) || jumpTime > 0.0f)
+                    if ((!inputManager.wasJumping && IsOnGround && !guardOn) || jumpTime > 0.0f)
                     {
                         if (jumpTime == 0.0f)
                         {
