@@ -651,7 +651,7 @@ namespace Figment1._0.Sprites
             // Get the player's bounding rectangle and find neighboring tiles.
             int leftTile = (int)Math.Floor(bounds.Left / 64f);
             int rightTile = (int)Math.Ceiling(bounds.Right / 64f) - 1;
-            int topTile = (int)Math.Floor(bounds.Top / 64f);
+            int topTile = (int)Math.Floor(bounds.Top / 48f);
             int bottomTile = (int)Math.Ceiling(bounds.Bottom / 48f) - 1;
 
             // Reset flag to search for ground collision.
