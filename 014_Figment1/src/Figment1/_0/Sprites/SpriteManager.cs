@@ -450,13 +450,13 @@ namespace Figment1._0.Sprites
                                 aranha.GDPSwhere = aranha.Position;
                             }
 
-                            // Here sandman's resetPoint is left unchanged and only the level and
-                            // number are copied. When sandman touches the checkpoint instead,
-                            // aranha's resetPoint is copied as well.
+                            // Here sandman gets the same reset point, level and number. When
+                            // sandman touches the checkpoint instead, aranha's are copied as well.
                             if (sandman != null)
                             {
                                 sandman.HP = sandman.maxHP;
                                 sandman.CPPSmake = true;
+                                sandman.resetPoint = c.Position;
                                 sandman.resetLevel = new Vector2((float)c.level.levelID, (float)c.level.sublevelID);
                                 sandman.resetNumber = c.number;
 
@@ -1758,11 +1758,12 @@ namespace Figment1._0.Sprites
                     }
                 }
 
-                // Sandman's swing is compared to currentAI without checking whether it overlaps
-                // the boss. In state 0 any active swing counts as a hit.
+                // Sandman's swing counts as a hit only in state 0 and when it overlaps the boss.
                 if (sandman != null)
                 {
-                    if (sandman.attackProj != null)
+                    if (sandman.attackProj != null && boss.BoundingRectangle.Intersects(new Rectangle((int)(sandman.attackProj.Position.X - sandman.attackProj.size.X),
+                                (int)(sandman.attackProj.Position.Y - sandman.attackProj.size.Y), (int)(sandman.attackProj.size.X * 2),
+                                (int)(2 * sandman.attackProj.size.Y))))
                     {
                         tempBoss = boss;
                         if (tempBoss.currentAI == 0)
