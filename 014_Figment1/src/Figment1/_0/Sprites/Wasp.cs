@@ -209,8 +209,8 @@ namespace Figment1._0.Sprites
                             destination = (int)home.X + 100 + randy.Next(200);
                         }
                     }
-                    if ((movingUp && Position.Y >= home.Y - 100) ||
-                       (!movingUp && Position.Y <= home.Y + 100))
+                    if ((movingUp && Position.Y <= home.Y - 100) ||
+                       (!movingUp && Position.Y >= home.Y + 100))
                     {
                         if (movingUp)
                         {
