@@ -9,6 +9,8 @@ using ZaldeLix.LegacyManagers;
 public sealed class GasCloudManager : MonoBehaviour
 {
     private static GasCloudManager instance = null;
+    private static bool creating = false;
+    private static readonly List<KeyValuePair<PoisonGasCloud, bool>> pendingActivations = new List<KeyValuePair<PoisonGasCloud, bool>>();
 
     /// <summary>
     /// Parking spot that keeps the shared source out of hearing range when nothing is active.
@@ -36,7 +38,7 @@ public sealed class GasCloudManager : MonoBehaviour
     /// </summary>
     public static async void EnsureExistence()
     {
-        if (HasInstance)
+        if (HasInstance || creating)
         {
             return;
         }
@@ -44,11 +46,24 @@ public sealed class GasCloudManager : MonoBehaviour
         var loaded_instance = FindObjectOfType<GasCloudManager>();
         if(loaded_instance == null)
         {
-            loaded_instance = await ManagerManager.CreateManager<GasCloudManager>();
+            creating = true;
+            try
+            {
+                loaded_instance = await ManagerManager.CreateManager<GasCloudManager>();
+            }
+            finally
+            {
+                creating = false;
+            }
         }
 
         instance = loaded_instance;
         loaded_instance.Initialize();
+        foreach (var pending in pendingActivations)
+        {
+            loaded_instance.SetActiveInternal(pending.Key, pending.Value);
+        }
+        pendingActivations.Clear();
     }
 
     public static bool HasInstance
@@ -64,7 +79,13 @@ public sealed class GasCloudManager : MonoBehaviour
     /// </summary>
     public static void SetActive(PoisonGasCloud gasCloud, bool active)
     {
-        Instance.SetActiveInternal(gasCloud, active);
+        EnsureExistence();
+        if (!HasInstance)
+        {
+            pendingActivations.Add(new KeyValuePair<PoisonGasCloud, bool>(gasCloud, active));
+            return;
+        }
+        instance.SetActiveInternal(gasCloud, active);
     }
 
     public static float AudioSourceRadius
