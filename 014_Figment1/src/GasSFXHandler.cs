@@ -44,6 +44,7 @@ public sealed class GasSFXHandler : MonoBehaviour
                 }
             }
         }
+        gasAudioTransform.gameObject.SetActive(distanceSqr < float.MaxValue);
     }
 
 
