@@ -199,8 +199,8 @@ public sealed class GenericProjectile : ErrorLessStateBehaviour, IPoolable
   {
     if(this.isFlying)
     {
-      // Off-screen freeing applies only if a renderer was found; freeIfOffScreen is not consulted.
-      if(Time.time > this.endOfLifeTime || (this.biggestRenderer != null && !this.biggestRenderer.isVisible))
+      // Off-screen freeing applies only if freeIfOffScreen is set and a renderer was found.
+      if(Time.time > this.endOfLifeTime || (this.freeIfOffScreen && this.biggestRenderer != null && !this.biggestRenderer.isVisible))
       {
         this.FreeSelf();
       }
