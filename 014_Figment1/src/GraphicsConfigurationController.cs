@@ -18,6 +18,7 @@ public sealed class GraphicsConfigurationController : MonoBehaviour
     private FigmentConfiguration configuration;
     private bool initialized;
     private PostProcessLayer postProcessLayer;
+    private GameObject glowCamera;
     
 
     private void Start()
@@ -82,8 +83,12 @@ public sealed class GraphicsConfigurationController : MonoBehaviour
         if(cam != null && cam.profile.TryGetSettings<FigmentPostGlow>(out postGlow))
         {
             postGlow.active = value;
-            // Throws if no object named GlowCamera is active.
-            GameObject.Find("GlowCamera").SetActive(value);
+            // Throws if no object named GlowCamera is active when it is first looked up.
+            if (glowCamera == null)
+            {
+                glowCamera = GameObject.Find("GlowCamera");
+            }
+            glowCamera.SetActive(value);
         }
     }
 
