@@ -154,7 +154,7 @@ public class GridMoverPingable : PingableStateBehaviour
                     {
                         Vector3 position = CachedTransform.InverseTransformPoint(
                             colliderTransform.TransformPoint(
-                                Vector3.Scale(new Vector3(i, j, k), colliderBounds.extents)
+                                colliderBounds.center + Vector3.Scale(new Vector3(i, j, k), colliderBounds.extents)
                             )
                         );
 
@@ -682,8 +682,8 @@ public class GridMoverPingable : PingableStateBehaviour
     public void RefreshGridPosition()
     {
         gridOrigin.y = CachedTransform.position.y;
-        var localPosition = Position - originPos;
-        // Coordinates are measured from the spawn position, so the starting x and y are dropped
+        var localPosition = Quaternion.Inverse(gridRotation) * (Position - gridOrigin);
+        // Coordinates are measured from the grid origin, so the starting x and y are kept
         // here.
         x = Mathf.RoundToInt(localPosition.x / gridSize);
         y = Mathf.RoundToInt(localPosition.z / gridSize);
