@@ -133,9 +133,9 @@ public sealed class GridMoverUseable : UseableRelay
         base.HandleBeingUsedChanged();
         if (BeingUsed)
         {
-            // Axis from player to object on XZ; it is not normalized, so the dot grows with the
-            // player's distance.
-            currentDirection = (gridMover.Position - PlayerManager.Position).xz();
+            // Axis from player to object on XZ; it is normalized, so the dot does not depend on
+            // the player's distance.
+            currentDirection = (gridMover.Position - PlayerManager.Position).xz().normalized;
             state = GridMoveState.Holding;
             PlayerManager.Parameters.SetBool(PlayerAnimatorParameter.UsingGridMover, true);
         }
