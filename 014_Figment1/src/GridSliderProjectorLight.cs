@@ -355,7 +355,7 @@ public sealed class GridSliderProjectorLight : ErrorLessStateBehaviour
                 }
                 break;
             case LightState.FadingOut:
-                if (t == targetT)
+                if (t == TargetT)
                 {
                     State = LightState.Deactivated;
                 }
