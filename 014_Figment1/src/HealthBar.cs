@@ -52,6 +52,7 @@ public sealed class HealthBar : TargetMatcher
     public RectTransform shakeRect;
     public float shakeAmount = 0.1f; 
     public float shakeDuration = 0.1f;
+    Vector2 shakePivot;
 
     [Header("Particle System")]
     public ParticleSystem particle;
@@ -133,6 +134,8 @@ public sealed class HealthBar : TargetMatcher
             // Transform initial values
             if (scaleRect != null)
                 originalSizeDelta = scaleRect.sizeDelta;
+            if (shakeRect != null)
+                shakePivot = shakeRect.pivot;
         }
     }
 
@@ -229,11 +232,11 @@ public sealed class HealthBar : TargetMatcher
     void SetTransformHealth(RectTransform transform, float health)
     {
         if (transform == null) return;
-        var offsetMin = transform.offsetMin;
+        var offsetMax = transform.offsetMax;
 
         // Pulls the right edge in by the missing fraction: health 0.75 on a 200-wide rect gives
         // offsetMax.x = -50.
-        transform.offsetMax = new Vector2((health - 1) * rectWidth, offsetMin.y);
+        transform.offsetMax = new Vector2((health - 1) * rectWidth, offsetMax.y);
     }
 
     void SetHealthBar(Image healthBar, float fill)
@@ -280,8 +283,8 @@ public sealed class HealthBar : TargetMatcher
                 SetParticleSystem(Mathf.Lerp(this.health, health, 0.5f));
                 SetShake();
                 scaleT = 0;
-                // Scale is set to zero and then grows back to full size through UpdateScale.
-                SetScale(0);
+                // Scale jumps to scaleFactor and then eases back to full size through UpdateScale.
+                SetScale(scaleFactor);
             }
             this.health = health;
         }
@@ -367,7 +370,7 @@ public sealed class HealthBar : TargetMatcher
     }
     Vector2 GetOriginalPivot()
     {
-        return shakeRect.pivot;
+        return shakePivot;
     }
 
     public override void Allocate()
