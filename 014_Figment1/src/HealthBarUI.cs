@@ -380,6 +380,8 @@ public sealed class HealthBarUI : BarUI
             // While not initialized, this only records the value, so a load does not flash or
             // glow.
             lastValue = InternalValue;
+            maxHealthChanged = false;
+            muteAudioEffects = muteSetting;
             return;
         }
 
