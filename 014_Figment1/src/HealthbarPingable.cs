@@ -47,6 +47,7 @@ public sealed class HealthbarPingable : PingableStateBehaviour
                 AddHealth(parameter.intParameter);
                 break;
             case PingParameterType.Reset:
+                health = maxHealth;
                 healthBar.SetHealth(1, force: true);
                 break;
             default:
