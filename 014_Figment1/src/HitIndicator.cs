@@ -177,13 +177,12 @@ public sealed class HitIndicator : MonoBehaviour, IPoolable
 	}
 
 	/// <summary>
-	/// isAllocated stays false here, so Deallocate only frees when some other code has set the
-	/// flag.
+	/// isAllocated is set here, so Deallocate can return the indicator to the pool.
 	/// </summary>
 	public void Allocate()
 	{
 		DoReset();
-		isAllocated = false;
+		isAllocated = true;
 	}
 
 	public void Free()
