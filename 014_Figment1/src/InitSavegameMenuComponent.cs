@@ -82,6 +82,13 @@ public sealed class InitSavegameMenuComponent : MonoBehaviour {
     private void UpdateMemoryReadResult() {
         if (saveReadResult != null
         && saveReadResult.IsCompleted) {
+            if (!saveReadResult.Result) {
+                saveReadResult = null;
+                initTime = null;
+                InvokeInitialized();
+                return;
+            }
+
             SaveManager.Instance.LoadGlobal();
 
             saveReadResult = null;
