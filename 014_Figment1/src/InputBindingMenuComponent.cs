@@ -245,6 +245,7 @@ public class InputBindingMenuComponent : ConfigMenuComponent {
     protected virtual bool HandleBindingFound(PlayerAction action, BindingSource binding) {
         var type = binding.BindingSourceType;
         var keyMouseCount = action.CountBindingsOfType(BindingSourceType.KeyBindingSource);
+        var illegal = illegalBindings.Contains(binding);
         var mouseCount = action.CountBindingsOfType(BindingSourceType.MouseBindingSource);
 
         if (binding.BindingSourceType == BindingSourceType.KeyBindingSource
@@ -255,7 +256,7 @@ public class InputBindingMenuComponent : ConfigMenuComponent {
                                           action.CountBindingsOfType(BindingSourceType.MouseBindingSource)) >= options.MaxAllowedBindingsPerType;
 
             // A limit of 0 skips eviction, since the loop condition would always be true.
-            if (options.MaxAllowedBindingsPerType > 0
+            if (!illegal && options.MaxAllowedBindingsPerType > 0
                 && hasBothMax()) {
                 // Remove first keyboard bindings until we are able to add again
                 while (hasBothMax()) {
@@ -267,9 +268,8 @@ public class InputBindingMenuComponent : ConfigMenuComponent {
             }
         }
 
-        // Eviction has already happened even when the binding turns out to be illegal, so an
-        // illegal press can still remove an existing binding.
-        var illegal = illegalBindings.Contains(binding);
+        // Eviction is skipped when the binding is illegal, so an illegal press leaves existing
+        // bindings in place.
 
         if (illegal) {
             // Stop listening
