@@ -160,10 +160,9 @@ public sealed class InputManager : MonoBehaviour
 			{
 				InputDevice device = devices[i];
 
-				// Stops at the first touch device and returns false, so devices listed after it
-				// are not checked.
+				// Touch devices are skipped, so devices listed after them are still checked.
 				if (device is TouchInputDevice)
-					return false;
+					continue;
 
 				if (device.CommandWasPressed || device.AnyButtonWasPressed || device.Direction.HasChanged || device.DPad.Value != Vector2Utility.zero)
 					return true;
