@@ -122,6 +122,7 @@ public sealed class InventoryManager : MonoBehaviour, IStateClearable
 			this.Warning("Multiple Inventory Managers in scene.");
 			// Destroys only this component, not its GameObject.
 			Destroy(this);
+			return;
 		}
 		SaveManager.OnPostLoad += HandlePostLoad;
 	}

@@ -67,9 +67,8 @@ public sealed class ObjectiveManager : MonoBehaviour, IStateClearable
 		{
 			this.Warning("Multiple Objective Managers in scene.");
 			UnityEngine.Object.Destroy(this);
+			return;
 		}
-		// Subscribed even on a duplicate that is being destroyed, so that component's handler
-		// stays registered.
 		SaveManager.OnPostLoad += HandlePostLoad;
 	}
 
