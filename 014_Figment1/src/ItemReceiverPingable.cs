@@ -324,6 +324,8 @@ public sealed class ItemReceiverPingable : PingableStateBehaviour
 
         for (int i = 0; i < itemActivations.Length; i++)
             itemActivations[i].containsItem = containsItem ? itemActivations[i].Contains(containedItem) : false;
+
+        UpdateCanInteract();
     }
 
     /// <summary>
@@ -356,7 +358,8 @@ public sealed class ItemReceiverPingable : PingableStateBehaviour
                 nodes = System.Linq.Enumerable.Concat(nodes, activationNodes);
             }
 
-            // itemInsertions receivers are not included in this list.
+            // The general insert and remove receivers are included as well.
+            nodes = System.Linq.Enumerable.Concat(nodes, itemInsertions.Receivers);
             nodes = System.Linq.Enumerable.Concat(nodes, itemRemovals.Receivers);
 
             return nodes;
