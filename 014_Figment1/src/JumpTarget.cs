@@ -14,7 +14,7 @@ public sealed class JumpTarget : ErrorLessStateBehaviour, IActivationNode, IJump
     public BehaviourTriggerCollection onPointReached = new BehaviourTriggerCollection("On Point Reached");
 
     /// <summary>
-    /// Only ever set by loading; it starts false and OnPointReachedCallback does not change it.
+    /// Set by loading and by OnPointReachedCallback; it starts false.
     /// </summary>
     private bool wasPointReached = false;
 
@@ -30,6 +30,7 @@ public sealed class JumpTarget : ErrorLessStateBehaviour, IActivationNode, IJump
     }
     public void OnPointReachedCallback()
     {
+        wasPointReached = true;
         onPointReached.Invoke(this, true);
     }
 
