@@ -140,7 +140,7 @@ public sealed class LightFlickerPingable : PingableStateBehaviour
                 flicker = 1f;
             }
             else {
-                flicker = 0f;
+                flicker = 1f;
                 // Yielding each frame while disabled keeps this endless loop from freezing the
                 // game.
                 yield return null;
