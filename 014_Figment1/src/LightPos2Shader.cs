@@ -15,6 +15,6 @@ public sealed class LightPos2Shader : MonoBehaviour
     {
         // The radius rides in the w channel. Each light needs a distinct lightNumber, or they
         // overwrite the same global.
-        Shader.SetGlobalColor("_DarkLightPos" + lightNumber.ToString(), new Vector4(transform.position.x, transform.position.y, transform.position.z, lightRadius));
+        Shader.SetGlobalVector("_DarkLightPos" + lightNumber.ToString(), new Vector4(transform.position.x, transform.position.y, transform.position.z, lightRadius));
     }
 }
