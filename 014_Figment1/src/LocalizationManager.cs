@@ -101,7 +101,7 @@ public sealed class LocalizationManager : MonoBehaviour
     /// <summary>
     /// Resolves a key to an I2 term, trying it bare and then under each category. The hit is cached
     /// in keyMap, so the category search runs once per key. Missing keys are cached as bare and
-    /// return null, so the Replace call throws.
+    /// return null.
     /// </summary>
     public static string Get(string id, Language? overrideLanguage = null, bool applyParameters = false)
     {
@@ -116,7 +116,7 @@ public sealed class LocalizationManager : MonoBehaviour
             TryGetTrans(localizeKey.Item2, out localized, overrideLang, applyParameters);
             // A cached hit is not rechecked, so localized may be null here if the term is later
             // removed.
-            return localized.Replace("\\n", "\n");
+            return localized?.Replace("\\n", "\n");
         }
         
         if (!TryGetTrans(id, out localized, overrideLang, applyParameters))
@@ -134,7 +134,7 @@ public sealed class LocalizationManager : MonoBehaviour
         }
         
         keyMap[id] = new("", id);
-        return localized.Replace("\\n", "\n");
+        return localized?.Replace("\\n", "\n");
 
         static bool TryGetTrans(string term, out string translation, string overrideLang, bool applyParameters)
         {
