@@ -88,6 +88,9 @@ public sealed class LogicGate : MonoBehaviour {
     /// enable / disable target
     /// </summary>
     private void ActivateDeactivate() {
+        if (!target) {
+            return;
+        }
         if (activated) {
             target.SendMessage("Activate");
         } else {
