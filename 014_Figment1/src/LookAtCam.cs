@@ -56,12 +56,16 @@ public sealed class LookAtCam : MonoBehaviour {
     void Awake() {
         wasEnabledAtInstantiation = enabled;
         targetRotation = null;
-        // Renderer events are hooked only if this component starts enabled. Otherwise
-        // rendererEvents stays null and IsVisible would throw.
+        // Renderer events are hooked here only if this component starts enabled. Otherwise
+        // they are hooked in Start.
         rendererEvents = wasEnabledAtInstantiation ? GetRendererEvents() : null;
     }
 
     void Start() {
+        if (rendererEvents == null) {
+            rendererEvents = GetRendererEvents();
+        }
+
         // The script disables itself when not visible, and visibility callbacks turn it back on.
         enabled = IsVisible;
 
