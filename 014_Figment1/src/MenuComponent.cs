@@ -89,11 +89,6 @@ public class MenuComponent : PingableStateBehaviour, ISelectHandler, IDeselectHa
             if (gameObject == null)
                 return;
 
-            // The previous value is kept so SetInteractive(true) can restore it.
-            // ResetInteractableState clears it to null, so only the first restore after a change
-            // takes effect.
-            lastInteractableState = isInteractable;
-
             isInteractable = value;
             // Turning off interactable and blocksRaycasts on the CanvasGroup also blocks pointer
             // input to every child, not only to this button.
@@ -200,7 +195,7 @@ public class MenuComponent : PingableStateBehaviour, ISelectHandler, IDeselectHa
 	/// Just a local variable to track the transition from one state to the other.
 	/// </summary>
 	private bool isInteractable = true;
-    private bool? lastInteractableState = true;
+    private bool? lastInteractableState;
 
     private CanvasGroup canvasGroup;
 	protected CanvasGroup CanvasGroup
@@ -294,6 +289,9 @@ public class MenuComponent : PingableStateBehaviour, ISelectHandler, IDeselectHa
 	{
 		if(!interactable)
 		{
+			// Only the first of repeated disables keeps the state that enabling restores;
+			// ResetInteractableState clears it to null.
+			lastInteractableState ??= isInteractable;
 			IsInteractable = false;
 		}
 		else
