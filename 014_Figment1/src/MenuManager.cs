@@ -645,6 +645,7 @@ public sealed class MenuManager : PingableStateBehaviour, IManualLocalizationMig
 
         if (active)
         {
+            history.Clear();
             for (var i = 0; i < menus.Length; i++)
             {
                 // The containers are hidden again so that opening always starts at initialMenu,
