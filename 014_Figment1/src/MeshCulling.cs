@@ -550,9 +550,9 @@ public sealed class MeshCulling
                 Mul(localToWorld, meshVertices[vertexA]),
                 Mul(localToWorld, meshVertices[vertexB]),
                 Mul(localToWorld, meshVertices[vertexC]),
-                meshNormals[vertexA],
-                meshNormals[vertexB],
-                meshNormals[vertexC],
+                localToWorld.MultiplyVector(meshNormals[vertexA]),
+                localToWorld.MultiplyVector(meshNormals[vertexB]),
+                localToWorld.MultiplyVector(meshNormals[vertexC]),
                 camera);
 
             // Triangles that collapse to a line or a point on screen (zero denominator) are
