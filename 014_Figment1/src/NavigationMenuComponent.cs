@@ -67,6 +67,7 @@ public class NavigationMenuComponent : MenuComponent
             // The old hint goes back to the pool before a new one is taken, so repeated calls
             // never pile up hints.
             PoolManager.Free(lastHint);
+            lastHint = null;
         }
 
         var hint = ButtonHintUtility.GetButtonHint(Action, InputManager.LastBindingSourceType,
