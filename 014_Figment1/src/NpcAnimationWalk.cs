@@ -256,7 +256,7 @@ public class NpcAnimationWalk : ErrorLessStateBehaviour, IActivationNode
 				}
 				currentPath = routeQueue.First.Value;
 				routeQueue.RemoveFirst();
-				currentTarget = 0;
+				currentTarget = -1;
 			}
 		}
 	}
