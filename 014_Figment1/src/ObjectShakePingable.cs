@@ -49,10 +49,12 @@ public sealed class ObjectShakePingable : PingableStateBehaviour
             if (elapsed >= duration)
             {
                 // Without looping, the object goes back to orgPos when time runs out.
-                if (!Loop)
-                    offset = Vector3Utility.zero;
-                else
+                offset = Vector3Utility.zero;
+                if (Loop)
+                {
+                    target.LocalPosition = orgPos;
                     SetDuration(duration);
+                }
             }
             else
             {
