@@ -125,7 +125,7 @@ public sealed class ObjectiveManager : MonoBehaviour, IStateClearable
 	public void GetState(ZaldeLix.State.IWriter writer)
 	{
 		latestObjectiveData.GetState(writer);
-		// Empty text is saved as "INVALID"; SetState reads it back as that literal string.
+		// Empty text is saved as "INVALID"; SetState reads it back as empty text.
 		writer.Write((LOCALIZATION_objective.IsNullOrEmpty ? "INVALID" : LOCALIZATION_objective.ToString()));
 		writer.Write(objectiveProgress);
 	}
@@ -136,7 +136,8 @@ public sealed class ObjectiveManager : MonoBehaviour, IStateClearable
 	public void SetState(ZaldeLix.State.IReader reader)
 	{
 		latestObjectiveData.SetState(reader);
-		LOCALIZATION_objective = (Localization)reader.ReadString();
+		string objectiveText = reader.ReadString();
+		LOCALIZATION_objective = (Localization)(objectiveText == "INVALID" ? string.Empty : objectiveText);
 		objectiveProgress = reader.ReadInt16();
 	}
 
