@@ -207,6 +207,8 @@ public abstract class Orb : ErrorLessStateBehaviour, IPoolable, IActivationNode
 
         colorInterpolator.SetT(0);
         CanBeCollected = false;
+        pickedUp = false;
+        collected = false;
         despawnTime = Mathf.Infinity;
         // Clearing both events on every reset keeps handlers from a previous use off reused orbs.
         onDespawned.Clear();
