@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using UnityEngine;
 using ZaldeLix.Persistence;
 
@@ -54,6 +56,21 @@ namespace UnityTests
         public void Dispose()
         {
             Environment.SetEnvironmentVariable("UNITY_STANDIN_ROOT", oldRoot);
+        }
+    }
+
+    /// <summary>
+    /// Unhooks AnalyticsManager's report of logged errors: reading its scene, player and settings
+    /// context creates managers that a test did not set up, from whatever thread logged.
+    /// </summary>
+    static class NoErrorAnalytics
+    {
+        [ModuleInitializer]
+        internal static void Unhook()
+        {
+            RuntimeHelpers.RunClassConstructor(typeof(AnalyticsManager).TypeHandle);
+            MethodInfo report = typeof(AnalyticsManager).GetMethod("OnLogMessageReceived", BindingFlags.NonPublic | BindingFlags.Static);
+            Application.logMessageReceived -= (Application.LogCallback)Delegate.CreateDelegate(typeof(Application.LogCallback), report);
         }
     }
 }

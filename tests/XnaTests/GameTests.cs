@@ -148,6 +148,21 @@ namespace XnaTests
             });
         }
 
+        [Fact]
+        public void GroundDashGoesTheWayAranhaFaces()
+        {
+            Run(game =>
+            {
+                var level = new Level(Loaded(game), false, playerSelect.aranha, playerSelect.none, PlayerIndex.One, PlayerIndex.Two,
+                    game.Services, Path.Combine(AppContext.BaseDirectory, "Content/Levels/1_1.txt"), new Vector2(1, 1), 0, 1280,
+                    false, 0, new Vector2(100, 100), new Vector2(1, 1), 0, false, Guide.IsTrialMode);
+                MethodInfo dash = typeof(Figment1._0.Sprites.Aranha).GetMethod("Dash", BindingFlags.NonPublic | BindingFlags.Instance);
+                level.Aranha.right = true;
+                var velocity = (Vector2)dash.Invoke(level.Aranha, new object[] { Vector2.Zero, new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1 / 60.0)) });
+                Assert.Equal(new Vector2(1000, 0), velocity);
+            });
+        }
+
         class Probe : CombatParticleSystem
         {
             public Probe(Texture2D texture) : base(1, texture) { }

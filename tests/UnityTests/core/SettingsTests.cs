@@ -74,5 +74,18 @@ namespace UnityTests.Core
             Assert.True(copy.Delete("volume", "Audio"));
             Assert.DoesNotContain("volume", copy.ToINIString());
         }
+
+        [Fact]
+        public void IniReadsBackWhatSetKeyAccepted()
+        {
+            var ini = new INI();
+            Assert.True(ini.SetKey("level2", "-1"));
+
+            var copy = new INI();
+            copy.ParseINI(new StringReader(ini.ToINIString()));
+
+            Assert.True(copy.TryGetValue("level2", out string level));
+            Assert.Equal("-1", level);
+        }
     }
 }

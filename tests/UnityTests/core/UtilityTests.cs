@@ -73,6 +73,25 @@ namespace UnityTests.Core
         }
 
         [Fact]
+        public void SafeActionKeepsWorkingAfterAHandlerThrows()
+        {
+            int calls = 0;
+            bool fail = true;
+            var action = new SafeAction();
+            var go = new UnityEngine.GameObject("dead handler owner");
+            action += go.transform.DetachChildren;
+            action += () => calls++;
+            action += () => { if (fail) { fail = false; throw new System.InvalidOperationException(); } };
+            UnityEngine.Object.DestroyImmediate(go);
+
+            Assert.Throws<System.InvalidOperationException>(() => action.Invoke());
+            action.Invoke();
+
+            Assert.Equal(2, calls);
+            Assert.Equal(2, action.Count);
+        }
+
+        [Fact]
         public void ReflectionUtilityGetsSetsAndInvokes()
         {
             var target = new ReflectionTarget();

@@ -91,6 +91,73 @@ namespace UnityTests.G2
             Object.DestroyImmediate(go);
         }
 
+        [Fact]
+        public void Bauble_SavedWhileWaitingForThePlayer_LoadsWhereItWaits()
+        {
+            var go = new GameObject("bauble");
+            go.AddComponent<Animator>();
+            var bauble = go.AddComponent<Bauble>();
+            bauble.spawnDelay = -1f;
+            go.transform.position = new Vector3(3f, 4f, 0f);
+            bauble.Allocate();
+            PlayerLoopRunner.RunFrame();
+
+            var writer = new MemoryStreamStateWriter();
+            bauble.GetState(writer);
+            bauble.SetState(new MemoryStreamStateReader(writer.ToArray()));
+
+            Assert.Equal(new Vector3(3f, 4f, 0f), go.transform.position);
+            Object.DestroyImmediate(go);
+        }
+
+        [Fact]
+        public void MenuComponent_RepeatedDisable_ThenEnable_RestoresTheEarlierState()
+        {
+            var button = new GameObject("button").AddComponent<MenuComponent>();
+            button.SetInteractive(false);
+            button.SetInteractive(false);
+            button.SetInteractive(true);
+            Assert.True(button.IsInteractable);
+
+            // A button turned off on its own stays off after a disable and enable around it.
+            button.IsInteractable = false;
+            button.SetInteractive(false);
+            button.SetInteractive(true);
+            Assert.False(button.IsInteractable);
+            Object.DestroyImmediate(button.gameObject);
+        }
+
+        [Fact]
+        public void CanvasGroupFader_FadeInWhenAlreadyShown_RunsCallback()
+        {
+            var go = new GameObject("fader");
+            go.SetActive(false);
+            var fader = go.AddComponent<CanvasGroupFader>();
+            fader.canvasGroup = go.AddComponent<CanvasGroup>();
+            go.SetActive(true);
+            int calls = 0;
+
+            fader.FadeIn(() => calls++);
+
+            Assert.Equal(1, calls);
+            Object.DestroyImmediate(go);
+        }
+
+        [Fact]
+        public void ColliderTriggerRelay_OnExitTurnedOnWithNothingInside_PingsTargets()
+        {
+            var target = new GameObject("target").AddComponent<RecordingPingable>();
+            var relay = new GameObject("relay").AddComponent<ColliderTriggerPingableRelay>();
+            relay.triggerState = ColliderTriggerPingableRelay.TriggerState.OnExit;
+            relay.transmit = false;
+            relay.targets.Add(new BehaviourTrigger(BehaviourTargetType.Ping, 0f, new PingParameter(target, PingParameterType.None), null, true));
+
+            relay.AppearPinged(relay, new PingParameter(true));
+
+            Assert.Equal(1, target.pings);
+            Object.DestroyImmediate(relay.gameObject);
+            Object.DestroyImmediate(target.gameObject);
+        }
         private sealed class RecordingPingable : PingableStateBehaviour
         {
             public int pings;
@@ -112,6 +179,44 @@ namespace UnityTests.G2
 
             Assert.Equal(1, target.pings);
             Object.DestroyImmediate(target.gameObject);
+        }
+
+        [Fact]
+        public void HitIndicator_FadedOut_ReturnsToThePool()
+        {
+            using var home = new TempHome();
+            T8.Player.Scene();
+            var prefab = new GameObject("hit-indicator");
+            prefab.SetActive(false);
+            prefab.AddComponent<HitIndicator>().fadeOutDuration = 0.1f;
+
+            HitIndicator indicator = PoolManager.Allocate(prefab.GetComponent<HitIndicator>());
+            indicator.Play();
+            for (int i = 0; i < 5; i++) PlayerLoopRunner.RunFrame(0.05f);
+
+            Assert.False(indicator.gameObject.activeSelf);
+            Assert.Same(indicator, PoolManager.Allocate(prefab.GetComponent<HitIndicator>()));
+        }
+
+        [Fact]
+        public void GridMover_RefreshGridPosition_KeepsTheStartingCell()
+        {
+            PlayerLoopRunner.Reset();
+            var go = new GameObject("grid-mover");
+            go.SetActive(false);
+            go.transform.position = new Vector3(5f, 0f, 7f);
+            go.AddComponent<BoxCollider>();
+            var mover = go.AddComponent<GridMoverPingable>();
+            mover.x = 2;
+            mover.y = 3;
+            go.SetActive(true);
+
+            mover.RefreshGridPosition();
+            Assert.Equal((2, 3), (mover.x, mover.y));
+            go.transform.position += new Vector3(1f, 0f, 0f);
+            mover.RefreshGridPosition();
+            Assert.Equal((3, 3), (mover.x, mover.y));
+            Object.DestroyImmediate(go);
         }
     }
 }

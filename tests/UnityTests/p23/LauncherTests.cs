@@ -84,6 +84,28 @@ namespace UnityTests.P23
         }
 
         [Fact]
+        public void GameWithoutNewsIsLoaded()
+        {
+            using var server = Serve();
+            // A game entry with no children list: a game without news.
+            server.Write("v2/other/content.yml", "- thumbnail: thumb.png\n  text: []\n");
+            var controller = Start();
+            object model = null;
+            Assert.True(Loop.RunUntil(() => (model ??= Loop.Get(controller, "Model")) != null
+                && ((IDictionary)Loop.Get(model, "Games")).Count == 2));
+            UnityEngine.Object.DestroyImmediate(controller.gameObject);
+        }
+
+        [Fact]
+        public void LocalizationsSkipColumnThatIsNoCulture()
+        {
+            var type = typeof(ILauncherBridge).Assembly.GetType("Brivono.Launcher.Localizations");
+            var csv = "key,en,translator notes\r\ntitle,Start,shown on the button\r\n";
+            ((System.Threading.Tasks.Task)type.GetMethod("Create").Invoke(null, new object[] { csv, System.Globalization.CultureInfo.GetCultureInfo("en") })).GetAwaiter().GetResult();
+            Assert.Equal("Start", type.GetMethod("GetString").Invoke(null, new object[] { "title" }));
+        }
+
+        [Fact]
         public void ExitReturnsToGameThroughBridge()
         {
             using var server = Serve();

@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Xunit;
 using ZaldeLix.State;
 
@@ -42,6 +44,41 @@ namespace UnityTests.T8
             Assert.Equal(1, fresh.GetAchievementInstance(1).Progress);
             Assert.Equal(0, fresh.GetAchievementInstance(183833600).Progress);
             Assert.Null(fresh.GetAchievementInstance(999));
+        }
+
+        sealed class RecordingPlatform : IAchievementPlatform
+        {
+            public readonly List<string> Calls = new List<string>();
+            public void Initialize() { }
+            public void ConnectUser(Action<List<Achievement>> platformData) { }
+            public bool IsAchieved(Achievement achievement) => false;
+            public void GrantAchievement(Achievement achievement, Action<bool> callback = null) => Calls.Add("grant");
+            public void IncrementAchievementProgress(Achievement achievement, int amount) => Calls.Add("add " + amount);
+            public void SetAchievementProgress(Achievement achievement, int progress, Action<bool> callback = null) => Calls.Add("set " + progress);
+            public bool IsConnected() => true;
+        }
+
+        [Fact]
+        public void SetProgress_ReachingTheSteps_GrantsOnThePlatform()
+        {
+            AchievementManager manager = AchievementManager.Instance;
+            FieldInfo field = typeof(AchievementManager).GetField("platform", BindingFlags.Instance | BindingFlags.NonPublic);
+            object oldPlatform = field.GetValue(manager);
+            AchievementStorage oldStorage = manager.storage;
+            var platform = new RecordingPlatform();
+            field.SetValue(manager, platform);
+            manager.storage = new AchievementStorage();
+            try
+            {
+                manager.SetProgress(2, manager.storage.GetAchievementInstance(2).progressSteps);
+            }
+            finally
+            {
+                field.SetValue(manager, oldPlatform);
+                manager.storage = oldStorage;
+            }
+
+            Assert.Equal(new[] { "grant" }, platform.Calls);
         }
 
         [Fact]

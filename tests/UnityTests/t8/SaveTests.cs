@@ -27,6 +27,18 @@ namespace UnityTests.T8
         }
 
         [Fact]
+        public void JumpTarget_LandedOn_IsSavedAsReached()
+        {
+            var target = new GameObject("JumpTarget").AddComponent<JumpTarget>();
+            target.OnPointReachedCallback();
+            var writer = new MemoryStreamStateWriter();
+            target.GetState(writer);
+
+            Assert.True(new MemoryStreamStateReader(writer.ToArray()).ReadBoolean());
+            Object.DestroyImmediate(target.gameObject);
+        }
+
+        [Fact]
         public void GameState_LoadsFromDisk_WithAnOldChunkUpgraded_AndWritesBack()
         {
             using var home = new TempHome();
@@ -74,6 +86,19 @@ namespace UnityTests.T8
             Assert.Equal(7, chunks[(sbyte)SaveChunkId.Level1].Version);
             Assert.True(SaveVersion6Utility.GetReader(chunks[(sbyte)SaveChunkId.Level1], 5032).ReadBoolean());
             Assert.True(chunks.ContainsKey((sbyte)SaveChunkId.Global));
+        }
+
+        [Fact]
+        public void Objective_SavedWithNoneSet_LoadsAsNone()
+        {
+            ObjectiveManager objectives = ObjectiveManager.Instance;
+            objectives.ClearState();
+            var writer = new MemoryStreamStateWriter();
+            objectives.GetState(writer);
+
+            objectives.SetState(new MemoryStreamStateReader(writer.ToArray()));
+
+            Assert.True(ObjectiveManager.Objective.IsNullOrEmpty);
         }
     }
 }

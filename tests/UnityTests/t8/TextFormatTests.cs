@@ -87,6 +87,14 @@ namespace UnityTests.T8
         }
 
         [Fact]
+        public void Localization_TermWithNoTranslation_GivesNull()
+        {
+            // Looked up twice: the second call takes the cached key.
+            Assert.Null(LocalizationManager.Get("NO_SUCH_TERM"));
+            Assert.Null(LocalizationManager.Get("NO_SUCH_TERM"));
+        }
+
+        [Fact]
         public void Csv_WriteThenRead_KeepsQuotedFieldsAndDropsShortRows()
         {
             var csv = new CSV(new[] { "id", "text" });

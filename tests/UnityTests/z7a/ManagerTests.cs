@@ -66,6 +66,25 @@ namespace UnityTests.Z7a
         }
 
         [Fact]
+        public void PooledObjectReleasedAgainInALaterFrameStaysUsable()
+        {
+            EnsureMainManager();
+            // A world reset in an earlier test takes the Updater, and with it the pool's hook.
+            ZaldeLix.Utility.Updater.LateUpdateEvent += (System.Action)System.Delegate.CreateDelegate(
+                typeof(System.Action), MainManager.Instance.GetManager<ObjectPoolManager>(), "OnLateUpdate");
+            var prefab = new GameObject("Twice");
+            GameObject copy = ObjectPoolManager.Fetch(prefab);
+            Assert.True(ObjectPoolManager.Release(copy));
+            PlayerLoopRunner.RunFrame();
+
+            ObjectPoolManager.Release(copy);
+            PlayerLoopRunner.RunFrame();
+
+            Assert.True(copy != null);
+            Assert.Same(copy, ObjectPoolManager.Fetch(prefab));
+        }
+
+        [Fact]
         public void ConfigurationValuesFollowTheActiveConfiguration()
         {
             EnsureMainManager();

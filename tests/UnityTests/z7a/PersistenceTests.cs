@@ -67,9 +67,37 @@ namespace UnityTests.Z7a
         }
 
         [Fact]
+        public void SaveFailsWhenItsFileCannotBeCreated()
+        {
+            Assert.True(PersistenceFileUtility.WriteSaveGame("Z7aGame", "Taken.sav", new byte[] { 1 }));
+            string file = Directory.GetFiles(home.Root, "Taken.sav", SearchOption.AllDirectories).Single();
+            File.Delete(file);
+            Directory.CreateDirectory(file);
+            Assert.False(PersistenceFileUtility.WriteSaveGame("Z7aGame", "Taken.sav", new byte[] { 1 }));
+        }
+
+        [Fact]
         public void TooShortSaveIsRejected()
         {
             Assert.Null(NamedStreamSaveData.Load(new MemoryStream(new byte[] { 1, 2 })));
+        }
+
+        private sealed class PrefsSaves : PlayerPrefsSaveData
+        {
+            public PrefsSaves() : base("Z7aPrefs", 1) { }
+            public bool Save(string id, string user) => SaveOverwrite(new SaveDataHeader(id, id, "Z7aPrefs", user, 1, ""), new MemoryStream(4));
+            public MemoryStream LoadSave(string id) => Load(id);
+            public void DeleteAllOf(string user) => DeleteAll(user);
+        }
+
+        [Fact]
+        public void DeletingOneUsersSavesKeepsTheOthersListed()
+        {
+            var saves = new PrefsSaves();
+            Assert.True(saves.Save("ann", "Ann") && saves.Save("bo", "Bo"));
+            saves.DeleteAllOf("Ann");
+            Assert.Null(saves.LoadSave("ann"));
+            Assert.NotNull(saves.LoadSave("bo"));
         }
     }
 }

@@ -48,6 +48,30 @@ namespace UnityTests.Z7b
         }
 
         [Fact]
+        public void AudioSourceAddedAtRuntimeCapsItsVolumeAtMaxVolume()
+        {
+            var go = new GameObject("z7b-audio");
+            go.SetActive(false);
+            var audio = go.AddComponent<ZaldeLix.Identifiable.ControlledAudioSource>();
+            audio.maxVolume = 0.5f;
+            go.SetActive(true);
+            audio.Volume = 1f;
+            Assert.Equal(0.5f, go.GetComponent<AudioSource>().volume);
+        }
+
+        [Fact]
+        public void HandlerAddedRightAfterTheLastOneLeftKeepsItsForwarder()
+        {
+            var collider = new GameObject("z7b-collider").AddComponent<ZaldeLix.Identifiable.ControlledCollider>();
+            System.Action<GameObject, Collision> first = (_, _) => { }, second = (_, _) => { };
+            collider.OnCollisionEnter += first;
+            collider.OnCollisionEnter -= first;
+            collider.OnCollisionEnter += second;
+            PlayerLoopRunner.RunFrame();
+            Assert.NotNull(collider.GetComponent<OnCollisionEnterEventForwarder>());
+        }
+
+        [Fact]
         public void ScreenshotResultWaitsForAWrittenPng()
         {
             var result = Screenshot.CaptureScreenshotPngFile(1);

@@ -148,6 +148,22 @@ namespace UnityTests.Z7b
         }
 
         [Fact]
+        public void MaterialRollsBackToItsDefaultsAfterALoadedState()
+        {
+            int color = Shader.PropertyToID("_Color");
+            var material = new Material(Shader.Find("Test"));
+            material.SetColor(color, Color.white);
+            var wrapper = new MaterialWrapper(material);
+            wrapper.Color = Color.red;
+            var writer = new MemoryStreamStateWriter();
+            wrapper.GetState(writer);
+
+            wrapper.SetState(new MemoryStreamStateReader(writer.ToArray()));
+            wrapper.SetDefaultState();
+            Assert.Equal(Color.white, material.GetColor(color));
+        }
+
+        [Fact]
         public void ErrorChecksNameWhatIsMissing()
         {
             var target = new InvokeMethodTarget();
