@@ -67,8 +67,8 @@ public sealed class FallingToothMelodyZone : ActivatableStateBehaviour
         switch (toothNote.fallMode)
         {
             case FallMode.Zone:
-                int weight = toothNote.chanceOfHittingPlayer == 0 ? 0 : 100 / toothNote.chanceOfHittingPlayer;
-                if (weight != 0 && Random.Range(0, weight) == 0)
+                int weight = toothNote.chanceOfHittingPlayer;
+                if (weight != 0 && Random.Range(0, 100) < weight)
                 {
                     // Save performance by reusing the player range search
                     if (GetAreaNearPlayer(out var area))
@@ -80,6 +80,7 @@ public sealed class FallingToothMelodyZone : ActivatableStateBehaviour
                     {
                         if (area == null)
                         {
+                            PoolManager.Free(tooth);
                             return;
                         }
                         GetRandomFallingLocation(area, out fallingDestination);
@@ -88,7 +89,13 @@ public sealed class FallingToothMelodyZone : ActivatableStateBehaviour
                 }
                 else
                 {
-                    GetRandomFallingLocation(GetRandomArea(), out fallingDestination);
+                    var randomArea = GetRandomArea();
+                    if (randomArea == null)
+                    {
+                        PoolManager.Free(tooth);
+                        return;
+                    }
+                    GetRandomFallingLocation(randomArea, out fallingDestination);
                     fallingPosition = new Vector3(fallingDestination.x, fallingDestination.y + toothNote.fallingHeight, fallingDestination.z);
                 }
                 break;
@@ -183,6 +190,10 @@ public sealed class FallingToothMelodyZone : ActivatableStateBehaviour
     private FallingTeethArea GetRandomArea()
     {
         var activeAreas = GetActiveAreas();
+        if (activeAreas.Count == 0)
+        {
+            return null;
+        }
         return activeAreas[Random.Range(0, activeAreas.Count)];
     }
 
