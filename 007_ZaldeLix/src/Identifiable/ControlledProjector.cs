@@ -142,18 +142,13 @@ namespace ZaldeLix.Identifiable
         {
             if (controlledObject == null)
             {
-                projector = null;
-                materialCollection = null;
+                ControlledObject = null;
                 return true;
             }
             Projector candidate = controlledObject as Projector;
             if (candidate != null)
             {
-                if (candidate != projector)
-                {
-                    materialCollection = null;
-                }
-                projector = candidate;
+                ControlledObject = candidate;
                 return true;
             }
             return false;
