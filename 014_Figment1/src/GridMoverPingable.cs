@@ -47,7 +47,6 @@ public class GridMoverPingable : PingableStateBehaviour
 
     private int originX;
     private int originY;
-    private Vector3 originPos;
     private bool isMoving;
     private float t;
     private Quaternion gridRotation;
@@ -84,7 +83,6 @@ public class GridMoverPingable : PingableStateBehaviour
         hasFailedMove = false;
         cachedRigidBody = GetComponent<Rigidbody>();
         SetupGrid();
-        originPos = transform.position;
         bounds = ReadBounds();
     }
 
