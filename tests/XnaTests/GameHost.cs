@@ -1,12 +1,14 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using Figment1._0;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 
 namespace XnaTests
@@ -85,5 +87,11 @@ namespace XnaTests
             lm.Load10(); lm.Load11(); lm.Load12(); lm.Load13(); lm.Load14(); lm.Load15();
             return lm;
         }
+
+        /// <summary>Sublevel n of world 1 for Aranha alone, built as the game builds a level.</summary>
+        public static Level NewLevel(GameMain game, int sublevel) =>
+            new Level(Loaded(game), false, playerSelect.aranha, playerSelect.none, PlayerIndex.One, PlayerIndex.Two,
+                game.Services, Path.Combine(AppContext.BaseDirectory, $"Content/Levels/1_{sublevel}.txt"), new Vector2(1, sublevel), 0, 1280,
+                false, 0, new Vector2(100, 100), new Vector2(1, sublevel), 0, false, Guide.IsTrialMode);
     }
 }

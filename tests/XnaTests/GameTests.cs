@@ -110,9 +110,7 @@ namespace XnaTests
         {
             Run(game =>
             {
-                var level = new Level(Loaded(game), false, playerSelect.aranha, playerSelect.none, PlayerIndex.One, PlayerIndex.Two,
-                    game.Services, Path.Combine(AppContext.BaseDirectory, "Content/Levels/1_6.txt"), new Vector2(1, 6), 0, 1280,
-                    false, 0, new Vector2(100, 100), new Vector2(1, 6), 0, false, Guide.IsTrialMode);
+                var level = NewLevel(game, 6);
                 Set(game, "level", level);
                 Set(game, "inGame", true);
                 Set(game, "inMain", false);
@@ -153,9 +151,7 @@ namespace XnaTests
         {
             Run(game =>
             {
-                var level = new Level(Loaded(game), false, playerSelect.aranha, playerSelect.none, PlayerIndex.One, PlayerIndex.Two,
-                    game.Services, Path.Combine(AppContext.BaseDirectory, "Content/Levels/1_1.txt"), new Vector2(1, 1), 0, 1280,
-                    false, 0, new Vector2(100, 100), new Vector2(1, 1), 0, false, Guide.IsTrialMode);
+                var level = NewLevel(game, 1);
                 MethodInfo dash = typeof(Figment1._0.Sprites.Aranha).GetMethod("Dash", BindingFlags.NonPublic | BindingFlags.Instance);
                 level.Aranha.right = true;
                 var velocity = (Vector2)dash.Invoke(level.Aranha, new object[] { Vector2.Zero, new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1 / 60.0)) });

@@ -158,6 +158,7 @@ namespace UnityTests.G2
             Object.DestroyImmediate(relay.gameObject);
             Object.DestroyImmediate(target.gameObject);
         }
+
         private sealed class RecordingPingable : PingableStateBehaviour
         {
             public int pings;

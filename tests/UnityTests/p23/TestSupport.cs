@@ -126,13 +126,18 @@ namespace UnityTests.P23
                 var path = ctx.Request.Url.AbsolutePath;
                 Requests.Enqueue(path);
                 var file = Path.Combine(Root, Uri.UnescapeDataString(path).TrimStart('/'));
-                if (File.Exists(file))
+                try
                 {
-                    var data = File.ReadAllBytes(file);
-                    ctx.Response.OutputStream.Write(data, 0, data.Length);
+                    if (File.Exists(file))
+                    {
+                        var data = File.ReadAllBytes(file);
+                        ctx.Response.OutputStream.Write(data, 0, data.Length);
+                    }
+                    else ctx.Response.StatusCode = 404;
+                    ctx.Response.Close();
                 }
-                else ctx.Response.StatusCode = 404;
-                ctx.Response.Close();
+                // Disposed while a request was open: the test is over, so the answer is dropped.
+                catch (Exception) when (!listener.IsListening) { return; }
             }
         }
 
