@@ -50,15 +50,12 @@ public class ParallaxObjectController : PingableStateBehaviour
 
     void Awake()
     {
-        // j only counts rotating types but is used as an index into all types. The two match only
-        // when the rotating types come first.
-        int j = 0;
+        // Each coroutine is given i, the index into all types.
         for (int i = 0; i < parallaxObjectTypes.Length; i++)
         {
             if (parallaxObjectTypes[i].usePoolRotation)
             {
-                StartCoroutine(ToggleRotation(j));
-                j++;
+                StartCoroutine(ToggleRotation(i));
             }
         }
     }
