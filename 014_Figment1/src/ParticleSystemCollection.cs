@@ -44,8 +44,8 @@ public sealed class ParticleSystemCollection : MonoBehaviour
     {
         for (int i = 0; i < particleSystems.Length; i++)
         {
-            // The false argument goes to SafeStop as given.
-            particleSystems[i].SafeStop(false);
+            // The true argument goes to SafeStop as given.
+            particleSystems[i].SafeStop(true);
         }
     }
 }
