@@ -164,7 +164,7 @@ public sealed class ParticleSystemWind : MonoBehaviour
             particleBufferCounts[psID] = cachedParticleSystems[psID].GetParticles(particleBuffers[psID]); //Update array with new particles
             // Local-space systems need the direction turned into their frame; world-space ones use
             // it as is.
-            Quaternion spaceRotation = (cachedParticleSystems[psID].simulationSpace == ParticleSystemSimulationSpace.World ? QuaternionUtility.identity : cachedTransform.rotation);
+            Quaternion spaceRotation = (cachedParticleSystems[psID].simulationSpace == ParticleSystemSimulationSpace.World ? QuaternionUtility.identity : Quaternion.Inverse(cachedTransform.rotation));
             for (int i = 0; i < particleBufferCounts[psID]; i++)
             {
                 ParticleSystem.Particle particle = particleBuffers[psID][i];
