@@ -562,8 +562,8 @@ public class PatternStepTileController : StepTileController {
 
     public override bool OccupyTile(PatternStepTile tile, bool entering, Collider col) {
         PatternStepTile found = null;
-        // Each collider can hold one tile at a time. It is freed only when it leaves a tile that
-        // someone currently holds.
+        // Each collider can hold one tile at a time. It is freed only when it leaves the tile that
+        // it currently holds.
         usedTiles.TryGetValue(col.gameObject, out found);
 
         if (entering) {
@@ -574,7 +574,7 @@ public class PatternStepTileController : StepTileController {
         }
 
         else {
-            if (usedTiles.ContainsValue(tile)) {
+            if (found == tile) {
                 return (usedTiles.Remove(col.gameObject));
             }
         }
