@@ -12,6 +12,8 @@ public sealed class PersistentUIManager : MonoBehaviour
 {
 	private static PersistentUIManager instance;
 
+	private static bool isCreating;
+
 	public BundleMapping buttonHintsBundle;
 
 	private SavingIndicator savingIndicator;
@@ -51,16 +53,24 @@ public sealed class PersistentUIManager : MonoBehaviour
 	/// </summary>
 	public static async void EnsureExistence()
 	{
-		if (!(instance != null))
+		// A call made while creation is pending returns without creating a second manager.
+		if (!(instance != null) && !isCreating)
 		{
 			PersistentUIManager persistentUIManager = UnityEngine.Object.FindObjectOfType<PersistentUIManager>();
 			if (persistentUIManager == null)
 			{
-				persistentUIManager = await ManagerManager.CreateManager<PersistentUIManager>();
+				isCreating = true;
+				try
+				{
+					persistentUIManager = await ManagerManager.CreateManager<PersistentUIManager>();
+				}
+				finally
+				{
+					isCreating = false;
+				}
 				((Object)persistentUIManager).name = "PersistentUIManager";
 			}
 			instance = persistentUIManager;
-			// When two calls both start creating, the one that finishes later overwrites instance.
 			persistentUIManager.Initialize();
 		}
 	}
