@@ -54,6 +54,7 @@ public sealed class PixelPerfectScreenshot : MonoBehaviour
 
         // Replace the original active Render Texture.
         RenderTexture.active = currentRT;
+        cam.targetTexture = null;
         return image;
     }
 }
