@@ -451,9 +451,9 @@ public sealed class PlayerFight : MonoBehaviour
             return;
         }
 
-        // Becomes ready once charge progress passes chargeUpThreshold. SpecialCharge is clamped to
+        // Becomes ready once charge progress reaches chargeUpThreshold. SpecialCharge is clamped to
         // 0..1.
-        if (!CanSpecialAttack && SpecialCharge > chargeUpThreshold)
+        if (!CanSpecialAttack && IsCharging && SpecialCharge >= chargeUpThreshold)
         {
             CanSpecialAttack = true;
         }
