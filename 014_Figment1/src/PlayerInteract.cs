@@ -564,8 +564,8 @@ public sealed class PlayerInteract : MonoBehaviour, PlayerAutoMove.IPlayerAutoMo
 
         for (var i = 0; i < nodes.Length; i++) {
             InteractNode interactNode = nodes[i];
-            Transform node = interactNode.transform;
-            if (!(interactNode != null) || interactNode.IsActive) {
+            if (interactNode != null && interactNode.IsActive) {
+                Transform node = interactNode.transform;
                 float squareDistance = Vector3.SqrMagnitude(PlayerManager.Position - node.position);
                 // The reachability raycast runs only for nodes closer than the current best,
                 // keeping the cost low.
