@@ -20,7 +20,7 @@ public sealed class PlayerJumpPingable : PingableStateBehaviour
     public BehaviourTriggerCollection onJumpCompleted = new BehaviourTriggerCollection("On Jump Completed");
 
     /// <summary>
-    /// Only reset in Awake and read from a save; the completion callback never sets it.
+    /// Reset in Awake, set by the completion callback and read from a save.
     /// </summary>
     private bool hasJumpCompleted = false;
 
@@ -66,6 +66,7 @@ public sealed class PlayerJumpPingable : PingableStateBehaviour
     }
     private void InvokeJumpCompleted()
     {
+        hasJumpCompleted = true;
         onJumpCompleted.Invoke(this, true);
     }
 
