@@ -302,12 +302,13 @@ public sealed class PlayerManager : MonoBehaviour
     {
         GameObject player = GameObjectUtility.FindWithTagInCurrentScene(PLAYER_TAG);
 
+        // eventMap exists even when no player was found. State changes and (un)subscription
+        // read it.
+        eventMap = new Dictionary<PlayerState, HashSet<Action<PlayerState, PlayerState>>>();
+
         if (player != null)
         {
             Register(player);
-            // eventMap exists only when a player was found. State changes and (un)subscription
-            // read it.
-            eventMap = new Dictionary<PlayerState, HashSet<Action<PlayerState, PlayerState>>>();
         }
 
         // base.transform is the manager's own Transform. The hidden field holds the player's.
