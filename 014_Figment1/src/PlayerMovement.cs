@@ -98,7 +98,7 @@ public sealed class PlayerMovement : MonoBehaviour
 
 
 
-    public void UpdateAnimatorUpdateMode(AnimatorUpdateMode mode = AnimatorUpdateMode.AnimatePhysics) => PlayerManager.Animator.updateMode = AnimatorUpdateMode.AnimatePhysics;
+    public void UpdateAnimatorUpdateMode(AnimatorUpdateMode mode = AnimatorUpdateMode.AnimatePhysics) => PlayerManager.Animator.updateMode = mode;
     #endregion
 
     private void Awake()
@@ -732,7 +732,7 @@ public sealed class PlayerMovement : MonoBehaviour
                 rotation = RotateByVelocity(rotation, velocity);
             }
 
-            speed = Mathf.SmoothDamp(speed, Vector3.Dot(velocity == Vector3Utility.zero ? (rotation * Vector3Utility.zero) : (CameraManager.FlatRotation * velocity), (rotation * Vector3Utility.forward)), ref speedCurrentVelocity, 0.1f, Time.fixedDeltaTime);
+            speed = Mathf.SmoothDamp(speed, Vector3.Dot(velocity == Vector3Utility.zero ? (rotation * Vector3Utility.zero) : velocity, (rotation * Vector3Utility.forward)), ref speedCurrentVelocity, 0.1f, Time.fixedDeltaTime);
 
             Vector3 step;
 
