@@ -72,8 +72,9 @@ public sealed class PlayerSlide : MonoBehaviour
     {
         if (callback != null)
         {
-            callback();
+            Action pending = callback;
             callback = null;
+            pending();
         }
     }
 }
