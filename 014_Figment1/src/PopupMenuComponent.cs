@@ -108,7 +108,7 @@ public sealed class PopupMenuComponent : MonoBehaviour
                 onPopupEnter.Invoke();
 
                 // Back is the default focus, so a stray confirm press declines.
-                lastValidSelection = backNavigation.gameObject;
+                lastValidSelection = options.LOCALIZATION_backText != "EMPTY" ? backNavigation.gameObject : acceptNavigation.gameObject;
                 SetSelection(lastValidSelection);
                 active = true;
 
@@ -138,13 +138,16 @@ public sealed class PopupMenuComponent : MonoBehaviour
         public void TakeDecision(bool accept)
         {
                 activationInterpolator.SetTarget(0);
-                onDecisionTaken.Invoke(accept);
-                onDecisionTaken.Clear();
+                var decision = onDecisionTaken;
+                onDecisionTaken = new SafeAction<bool>();
 
                 onPopupExit.Invoke();
                 active = false;
                 backNavigation.SetActive(false, false);
                 acceptNavigation.SetActive(false, false);
+
+                decision.Invoke(accept);
+                decision.Clear();
         }
 
         private void SetSelection(GameObject obj)
