@@ -74,12 +74,12 @@ public sealed class PositionCopy : MonoBehaviour
             if (transform.parent != null)
             {
                 // origPos is a local position, so it is converted through the parent. Without a
-                // parent, the object's own transform is used.
+                // parent, it is already a world position.
                 localPos = transform.parent.LocalToWorld(origPos);
             }
             else
             {
-                localPos = transform.LocalToWorld(origPos);
+                localPos = origPos;
             }
 
             // An xzInfluence of 0 pins x and z to the start spot, and 1 follows the target fully.
@@ -97,7 +97,7 @@ public sealed class PositionCopy : MonoBehaviour
             }
             else
             {
-                localPos = transform.LocalToWorld(origPos);
+                localPos = origPos;
             }
             // This applies after onlyY and blends over its result, with one factor per axis.
             pos = new Vector3(Mathf.Lerp(localPos.x, pos.x, vectorInfluence.x), Mathf.Lerp(localPos.y, pos.y, vectorInfluence.y), Mathf.Lerp(localPos.z, pos.z, vectorInfluence.z));
