@@ -12,9 +12,8 @@ public static class ProjectorExtensions
 	{
 			// Values
 			Transform projectorTransform = projector.GetComponent <Transform> ();
-			// The corners are offset by the world position and then transformed again by
+			// The corners are built in local space and then transformed by
 			// TransformPoint.
-			Vector3 projectorPosition = projectorTransform.position;
 			float verticalSize = projector.orthographicSize;
 			float horizontalSize = verticalSize * projector.aspectRatio;
 			
@@ -32,7 +31,7 @@ public static class ProjectorExtensions
 					{
 						// Depth runs from the near plane to near plus far, not to the far plane
 						// itself.
-						Vector3 iterationVertex = projectorTransform.TransformPoint (new Vector3 (projectorPosition.x - horizontalSize + horizontalSize * 2 * i3, projectorPosition.y - verticalSize + verticalSize * 2 * i2, projectorPosition.z + projector.nearClipPlane + projector.farClipPlane * i));
+						Vector3 iterationVertex = projectorTransform.TransformPoint (new Vector3 (-horizontalSize + horizontalSize * 2 * i3, -verticalSize + verticalSize * 2 * i2, projector.nearClipPlane + projector.farClipPlane * i));
 						boundingBox.Encapsulate (iterationVertex);
                     }
                 }
