@@ -74,9 +74,9 @@ public sealed class ProjectorPingable : PingableStateBehaviour {
     {
         if (t != targetT)
         {
-            // Shrinking, where t is above targetT, uses the in speed and growing uses the out
+            // Shrinking, where t is above targetT, uses the out speed and growing uses the in
             // speed.
-            t = MathUtility.MoveTowards(t, targetT, (t > targetT ? LerpInSpeed : LerpOutSpeed) * Time.deltaTime);
+            t = MathUtility.MoveTowards(t, targetT, (t > targetT ? LerpOutSpeed : LerpInSpeed) * Time.deltaTime);
             projector.orthographicSize = Mathf.Lerp(startSize, targetSize, t);
         }
     }
