@@ -821,11 +821,15 @@ public sealed class Rat : ErrorLessStateBehaviour, IHarmable, IActivationNode, I
         surfaceTime = float.PositiveInfinity;
         rotationForce = 0f;
         timeOfDefeat = float.PositiveInfinity;
-        // At most one extra float follows, and which one depends on the restored state. Every
-        // other state leaves surfaceTime and timeOfDefeat at infinity and rotationForce at 0.
+        // At most one extra float follows, and which one depends on the restored state. Surfacing
+        // draws a new burrow delay without reading. Every other state leaves surfaceTime and
+        // timeOfDefeat at infinity and rotationForce at 0.
         switch (state) {
             case RatState.Idle:
                 surfaceTime = reader.ReadSingle() + time;
+                break;
+            case RatState.Surfacing:
+                surfaceTime = time + Random.Range(minBurrowedDelay, maxBurrowedDelay);
                 break;
             case RatState.Targeting:
             case RatState.Windup:
