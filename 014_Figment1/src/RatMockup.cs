@@ -156,10 +156,12 @@ public sealed class RatMockup : MonoBehaviour
             case AIState.Appear:
                 break;
             case AIState.Chase:
+                navMeshAgent.isStopped = false;
                 navMeshAgent.speed = chaseSpeed;
                 sneezeStartTime = Time.time;
                 break;
             case AIState.Return:
+                navMeshAgent.isStopped = false;
                 navMeshAgent.speed = returnSpeed;
                 navMeshAgent.SetDestination(startPosition);
                 break;
