@@ -129,7 +129,8 @@ public sealed class RatacleSpawnerPingable : PingableStateBehaviour
 	{
 		anyRatacleDied = true;
 		onDeath.Invoke(this, true);
-		// The dead Ratacle is never removed from the list, so the count here includes it.
+		// The dead Ratacle is removed from the list first, so the count here excludes it.
+		ratacles.Remove(ratacle);
 		onAllDead.Invoke(this, ratacles.Count < 1);
 		
 		PoolManager.Free(ratacle);
