@@ -14,7 +14,7 @@ public sealed class Rotater : MonoBehaviour
                 case AnimatorUpdateMode.Normal:
                     return Time.deltaTime;
                 case AnimatorUpdateMode.AnimatePhysics:
-                    return Time.fixedDeltaTime;
+                    return Time.deltaTime;
                 case AnimatorUpdateMode.UnscaledTime:
                     return Time.unscaledDeltaTime;
                 default:
