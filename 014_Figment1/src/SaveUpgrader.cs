@@ -306,10 +306,16 @@ public static class SaveUpgrader
 		// original stream, so the ref stream is swapped for the new one.
 		var upgraded = new MemoryStream();
 		var output = new BinaryWriter(upgraded);
+		SaveUpgradeResult conversionResult;
 		using (var reader = new BinaryReader(stream))
 		{
-			// The inner result is ignored, so a Failed conversion is still reported as Upgraded.
-			UpgradeStateLimitCountFromUInt16toUIn32All(reader, output);
+			// A Failed conversion is reported as Failed and the partial output is not used.
+			conversionResult = UpgradeStateLimitCountFromUInt16toUIn32All(reader, output);
+		}
+		if (SaveUpgradeResult.Failed == conversionResult)
+		{
+			upgraded.Dispose();
+			return SaveUpgradeResult.Failed;
 		}
 		upgraded.Position = 0;
 		stream = upgraded;
