@@ -274,13 +274,14 @@ public static class SaveVersion4Utility
             }
 
             /// <summary>
-            /// Write does not emit the presence bool that Read expects, so output from this method
-            /// does not line up with Read's layout.
+            /// Write emits the presence bool that Read expects, so output from this method lines
+            /// up with Read's layout.
             /// </summary>
             public void Write(IWriter writer)
             {
                 writer.Write(LayerWeight);
                 CurrentState.Write(writer);
+                writer.Write(TransitionRemaining.HasValue);
                 if (TransitionRemaining.HasValue)
                 {
                     writer.Write(TransitionRemaining.Value);
