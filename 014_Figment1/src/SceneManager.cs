@@ -553,18 +553,16 @@ public sealed class SceneManager : MonoBehaviour, IStateClearable,
     {
         if (transition.DoSave)
         {
-            // If a save is already pending, this returns before choosing a load mode. The state
-            // then stays at SceneTransitionActivation and nothing advances it.
-            if (SavePending)
+            // If a save is already pending, no new save is started; the load mode is still chosen
+            // below.
+            if (!SavePending)
             {
-                return;
+                SavePending = true;
+                Save(() =>
+                {
+                    SavePending = false;
+                });
             }
-
-            SavePending = true;
-            Save(() =>
-            {
-                SavePending = false;
-            });
         }
         // Prepare for scene transition
         switch (transition.LoadMode)
