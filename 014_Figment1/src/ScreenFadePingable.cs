@@ -48,13 +48,13 @@ public sealed class ScreenFadePingable : PingableStateBehaviour
 
         if (fadeOut)
         {
-            // The handler names are swapped relative to the calls: finishing a fade out fires
-            // onFadeInComplete, and finishing a fade in fires onFadeOutComplete.
-            ScreenFadeManager.ScreenFader.FadeOut(settings, OnFadeInComplete);
+            // The handler names match the calls: finishing a fade out fires
+            // onFadeOutComplete, and finishing a fade in fires onFadeInComplete.
+            ScreenFadeManager.ScreenFader.FadeOut(settings, OnFadeOutComplete);
         }
         else
         {
-            ScreenFadeManager.ScreenFader.FadeIn(settings, OnFadeOutComplete);
+            ScreenFadeManager.ScreenFader.FadeIn(settings, OnFadeInComplete);
         }
     }
 
