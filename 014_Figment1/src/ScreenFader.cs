@@ -116,7 +116,7 @@ public sealed class ScreenFader : MonoBehaviour
 
     private void EnsureComponents()
     {
-        image = image ?? GetComponent<RawImage>();
+        image = image != null ? image : GetComponent<RawImage>();
     }
 
     private void Update()
@@ -185,10 +185,10 @@ public sealed class ScreenFader : MonoBehaviour
         }
         else
         {
-            // isFading is set while targetT is still the old value. If targetT was 1, Update sees
-            // t equal to targetT, clears isFading at once and fires TargetReached, and then counts
-            // down the wait frames.
-            isFading = true;
+            // t is held at black and isFading is cleared, so Update only counts down the wait
+            // frames before the fade in starts.
+            t = 1f;
+            isFading = false;
             waitFrames = LAG_WAIT_FRAMES;
             fadeWaitCallback = () => SetTarget(0f, callback, instant);
         }
