@@ -46,6 +46,9 @@ public sealed class SetCameraDepthMode : MonoBehaviour
     /// after re-enabling.
     /// </summary>
     private void OnEnable() {
+        if (camera == null) {
+            camera = GetComponent<Camera>();
+        }
         if (camera != null) {
             camera.depthTextureMode = depthTextureMode;
         }
