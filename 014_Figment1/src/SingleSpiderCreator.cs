@@ -36,8 +36,11 @@ public sealed class SingleSpiderCreator : ErrorLessStateBehaviour {
     if(state == Spider.SpiderState.Despawned)
     {
       spider.OnStateChanged -= this.spiderStateHandler;
-      // Only the parameter is cleared; the spider field keeps its reference.
-      spider = null;
+      // The field is cleared only when it still refers to this spider.
+      if(this.spider == spider)
+      {
+        this.spider = null;
+      }
     }
   }
 
@@ -55,13 +58,21 @@ public sealed class SingleSpiderCreator : ErrorLessStateBehaviour {
     Vector3 position = reader.ReadVector3();
 
     this.spider = PoolManager.Allocate(this.spiderPrefab, position);
+    this.spider.OnStateChanged += this.spiderStateHandler;
     this.spider.SetState(reader);
   }
 
   public override void GetState(IWriter writer)
   {
-    writer.Write(this.spider.Position);
-    this.spider.GetState(writer);
+    // SetState always reads a spider, so once it has despawned a fresh pooled one is written in
+    // its place and freed again; it restores as an inert Frozen spider, as before.
+    Spider spider = this.spider != null ? this.spider : PoolManager.Allocate(this.spiderPrefab, this.GetComponent<Transform>().position);
+    writer.Write(spider.Position);
+    spider.GetState(writer);
+    if(spider != this.spider)
+    {
+      PoolManager.Free(spider);
+    }
   }
 
   private void OnDrawGizmos()
