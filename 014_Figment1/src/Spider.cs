@@ -471,9 +471,9 @@ public sealed class Spider : MonoBehaviour, ICombatant, IHarmable, IPoolable
     [Tooltip("Projectiles fired when attacking")]
     public int projectileAmount;
     [Tooltip("Duration in seconds the spider will be vulnerable.")]
-    private float vulnerableDuration;
+    [SerializeField] private float vulnerableDuration;
     [Tooltip("Duration in seconds the spider will be hidden after being vulnerable.")]
-    private float hiddenDuration;
+    [SerializeField] private float hiddenDuration;
 
     #endregion
 
@@ -1784,7 +1784,7 @@ public sealed class Spider : MonoBehaviour, ICombatant, IHarmable, IPoolable
             return false;
         }
 
-        return Vector2.Dot(toPlayer.normalized, PlayerManager.Forward) >=
+        return Vector2.Dot(toPlayer.normalized, PlayerManager.Forward.xz()) >=
             Mathf.Lerp(-0.2f, 0.8f, distanceToPlayer / BLOCK_MAX_DISTANCE);
     }
 
@@ -2247,7 +2247,10 @@ public sealed class Spider : MonoBehaviour, ICombatant, IHarmable, IPoolable
         if (State != SpiderState.Orb && State != SpiderState.Frozen)
         {
             controlledTransform.GetState(writer);
-            healthbar.GetState(writer);
+            if (healthbar != null)
+            {
+                healthbar.GetState(writer);
+            }
             controlledAnimator.GetState(writer);
             spiderMovement.GetState(writer);
             flyToDeath.GetState(writer);
@@ -2358,7 +2361,10 @@ public sealed class Spider : MonoBehaviour, ICombatant, IHarmable, IPoolable
         if (State != SpiderState.Orb && State != SpiderState.Frozen)
         {
             controlledTransform.SetState(reader);
-            healthbar.SetState(reader);
+            if (healthbar != null)
+            {
+                healthbar.SetState(reader);
+            }
             controlledAnimator.SetState(reader);
             spiderMovement.SetState(reader);
             flyToDeath.SetState(reader);
