@@ -42,12 +42,7 @@ public sealed class SpiderCollider : MonoBehaviour
     /// <summary>
     /// ProjectileTrigger drops the player layer, so probes in that mode ignore the player.
     /// </summary>
-    public int Mask => ColliderMode switch {
-        SpiderColliderMode.ProjectileTrigger => projectileColliderMask & ~playerMask,
-        SpiderColliderMode.Projectile => projectileColliderMask,
-        SpiderColliderMode.Agent => agentColliderMask,
-        _ => 0,
-    };
+    public int Mask => MaskForMode(ColliderMode);
 
     public float Radius => ColliderMode switch {
         SpiderColliderMode.Projectile or SpiderColliderMode.ProjectileTrigger => projectileCollider.radius,
@@ -124,7 +119,7 @@ public sealed class SpiderCollider : MonoBehaviour
                 // Leaving NoCollision or ProjectileTrigger would enable a solid collider; if the
                 // capsule overlaps geometry here the switch is deferred and retried each
                 // FixedUpdate until it fits.
-                if (currentColliderMode is SpiderColliderMode.NoCollision or SpiderColliderMode.ProjectileTrigger && !CanFitAtPosition(rigidbody.position)) {
+                if (currentColliderMode is SpiderColliderMode.NoCollision or SpiderColliderMode.ProjectileTrigger && !CanFitAtPosition(rigidbody.position, MaskForMode(nextColliderMode))) {
                     return;
                 }
                 SetColliderMode(nextColliderMode);
@@ -134,6 +129,13 @@ public sealed class SpiderCollider : MonoBehaviour
                 return;
         }
     }
+
+    private int MaskForMode(SpiderColliderMode mode) => mode switch {
+        SpiderColliderMode.ProjectileTrigger => projectileColliderMask & ~playerMask,
+        SpiderColliderMode.Projectile => projectileColliderMask,
+        SpiderColliderMode.Agent => agentColliderMask,
+        _ => 0,
+    };
 
     private void SetColliderMode(SpiderColliderMode colliderMode) {
         currentColliderMode = colliderMode;
