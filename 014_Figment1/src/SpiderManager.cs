@@ -432,7 +432,7 @@ public sealed class SpiderManager : MonoBehaviour
         {
             // Squared distances are compared directly; the order is the same as for true
             // distances.
-            float targetDistance = SpiderPosition.SquareDistance(directionNode.Value * distance);
+            float targetDistance = SpiderPosition.SquareDistance(PlayerManager.Position.xz() + directionNode.Value * distance);
 
             if (targetDistance < shortestDistance)
             {
