@@ -288,9 +288,8 @@ public sealed class SpiderMovement : MonoBehaviour
         }
 
         float distance = (nextPosition - lastNextPosition).sqrMagnitude;
-        // This compares a squared distance per fixed step against 50, about 7 units. As a result
-        // most steps count as standing still, and the event fires roughly every maxStandStillTime
-        // seconds.
+        // This compares the squared distance covered since the last reference position against
+        // minStandStillSqrDistance, so progress is accumulated over the whole stand-still window.
         standStillTime = distance < minStandStillSqrDistance ? standStillTime + Time.deltaTime : 0;
 
         if (standStillTime > maxStandStillTime)
@@ -299,7 +298,7 @@ public sealed class SpiderMovement : MonoBehaviour
             onPathfindingFailed.Invoke(agent.destination);
         }
 
-        lastNextPosition = nextPosition;
+        if (standStillTime == 0) lastNextPosition = nextPosition;
     }
 
     private void HandleExpand()
