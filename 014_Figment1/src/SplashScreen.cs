@@ -155,6 +155,9 @@ public sealed class SplashScreen : MonoBehaviour
 	}
 
 	private void PlayNextSplashScreen () {
+		if (skipping) {
+			return;
+		}
 		if(splashImagesInternal.Count > 0) {
 			splashImagesInternal.Pop().Activate(PlayNextSplashScreen);
 		} else {
