@@ -25,6 +25,7 @@ public sealed class SplinteringTooth : MonoBehaviour, IPoolable
         {
             transform.localPosition = startPosition;
             rigidBody.velocity = Vector3.zero;
+            rigidBody.angularVelocity = Vector3.zero;
             transform.localRotation = startRotation;
         }
     }
