@@ -144,6 +144,13 @@ namespace Srt
             }
             ++index;
 
+            if (index >= lines.Length)
+            {
+                LogError("Expected text at line: {0}", index + 1);
+                index = startIndex;
+                return false;
+            }
+
             // At least one line after the time range is always consumed, even a blank one, which
             // then ends the group.
             do
