@@ -53,6 +53,7 @@ public sealed class StepMoverPingable : PingableStateBehaviour
 		// Play starts resting on startState, so startState must be a valid index into the child
 		// positions.
 		origin = states[startState];
+		state = startState;
 		startWasInvoked = stopWasInvoked = false;
 	}
 
