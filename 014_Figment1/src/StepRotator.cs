@@ -67,7 +67,7 @@ public abstract class StepRotator : ActivatableStateBehaviour
             else if (rigidBody != null)
             {
                 if (force)
-                    rigidBody.rotation = rotation;
+                    rigidBody.rotation = transform.ParentTransformRotation(rotation);
                 else
                     rigidBody.MoveRotation(transform.LocalToWorld(rotation));
             }
