@@ -114,7 +114,7 @@ public abstract class StepTileController : PingableStateBehaviour
         }
         else
         {
-            if (usedTiles.ContainsValue(tile))
+            if (found == tile)
             {
                 return (usedTiles.Remove(col.gameObject));
             }
