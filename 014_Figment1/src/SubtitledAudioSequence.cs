@@ -66,7 +66,7 @@ public sealed class SubtitledAudioSequence : SubtitledAudioSource {
         int remaining = clipSamples - timeSamples;
         // Swaps when the samples left, less the buffer, are no more than the samples played in the
         // last frame. This means the end will fall inside the next frame.
-        if (remaining - bufferSamples <= System.Math.Max(timeSamples - sample, 0)) {
+        if (timeSamples != sample && remaining - bufferSamples <= System.Math.Max(timeSamples - sample, 0)) {
 
             // swap audio source
             AudioSource swapSource = lastAudioSource;
@@ -74,7 +74,7 @@ public sealed class SubtitledAudioSequence : SubtitledAudioSource {
             CachedAudioSource = swapSource;
 
             // Estimates DSP seconds per sample from the last frame and converts the remaining
-            // samples into a start time. If no samples advanced, this divides by zero.
+            // samples into a start time. The swap waits for a frame in which samples advanced.
             double dspPerSample = (DeprecatedAudioManager.DspTime - dspTime) / (timeSamples - sample);
             PlayNext(clipSequence.Get(sequence), DeprecatedAudioManager.DspTime + remaining * dspPerSample);
         }
