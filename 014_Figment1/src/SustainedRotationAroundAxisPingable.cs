@@ -64,6 +64,8 @@ public sealed class SustainedRotationAroundAxisPingable : PingableStateBehaviour
 		if(!time.ToUpdateMode().UseUpdate())
 			return;
 		
+		UpdateRotationSpeed();
+		
 		Rotate();
 	}
 
@@ -72,7 +74,7 @@ public sealed class SustainedRotationAroundAxisPingable : PingableStateBehaviour
 		if(!time.ToUpdateMode().UseFixedUpdate())
 			return;
 
-		// The accelerated speed is stepped only in fixed update.
+		// The accelerated speed is stepped before each rotation.
 		UpdateRotationSpeed();
 		
 		Rotate();
@@ -85,8 +87,8 @@ public sealed class SustainedRotationAroundAxisPingable : PingableStateBehaviour
 
 	void Rotate()
 	{
-		// Rotation uses the target speed directly, not the accelerated one.
-		var angle = rotationSpeed * time.ToUpdateMode().GetDeltaTime();
+		// Rotation uses the accelerated speed, not the target speed directly.
+		var angle = currentRotationSpeed * time.ToUpdateMode().GetDeltaTime();
 		// Multiplied on the left, so each step turns around the axis as given, not re-expressed in
 		// the current rotation.
 		controlledTransform.Rotation = Quaternion.AngleAxis(angle, Axis) * controlledTransform.Rotation;
