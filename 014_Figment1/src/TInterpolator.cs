@@ -41,7 +41,7 @@ public sealed class TInterpolator : MonoBehaviour, ITInterpolatee
     public TInterpolatorState State
     {
         get { return state; }
-        // Reaching an end snaps t exactly to 0 or 1 and can start the reverse run; listeners are
+        // Reaching the target snaps t exactly onto it and can start the reverse run; listeners are
         // told before the snap and the auto-reverse happen.
         private set
         {
@@ -53,13 +53,13 @@ public sealed class TInterpolator : MonoBehaviour, ITInterpolatee
 
             if (state == TInterpolatorState.ForwardReached)
             {
-                SetT(1);
+                SetT(targetT);
                 if (autoReverseOnForwardCompletion)
                     SetTarget(0f);
             }
             else if (state == TInterpolatorState.BackwardsReached)
             {
-                SetT(0);
+                SetT(targetT);
                 if (autoReverseOnBackwardsCompletion)
                     SetTarget(1f);
             }
