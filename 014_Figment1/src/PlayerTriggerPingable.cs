@@ -169,6 +169,6 @@ public sealed class PlayerTriggerPingable : PingableStateBehaviour, ITriggerable
 
         // When transmit flag gets true, and its matching the preserved states
         if (transmit && oldState == false && isEntered == (triggerState == TriggerState.OnEnter) && IsWithinOuterBounds())
-            activations.Invoke(this, isEntered);
+            activations.Invoke(this, true);
     }
 }

@@ -173,6 +173,6 @@ public sealed class TargetTriggerPingable : PingableStateBehaviour, ITriggerable
 
         // When transmit flag gets true, and its matching the preserved states
         if (transmit && oldState == false && isEntered == (triggerState == TriggerState.OnEnter))
-            activations.Invoke(this, isEntered);
+            activations.Invoke(this, true);
     }
 }
