@@ -164,7 +164,7 @@ public class TouchButtonControlNonAlloc : TouchButtonControl, ITouchControlNonAl
     private void Awake()
     {
         // baseOffset is the pre-safe-area offset that every recomputation starts from.
-        if (MobileManager.IsTablet)
+        if (MobileManager.IsTablet && useTabletOffset)
         {
             baseOffset = tabletOffset;
         }
