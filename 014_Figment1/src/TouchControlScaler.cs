@@ -52,6 +52,11 @@ public class TouchControlScaler : MonoBehaviour
 
     private void Update()
     {
+        if (!initialized)
+        {
+            return;
+        }
+
         // Screen.dpi reports 0 when the density is unknown, so FallbackDPI is used. Example: 320
         // dpi against a reference of 160 gives a ratio of 2.
         float adjustmentRatio = (float)(Screen.dpi == 0 ? FallbackDPI : Screen.dpi) / ReferenceDPI;
