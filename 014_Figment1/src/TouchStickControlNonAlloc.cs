@@ -160,7 +160,7 @@ public class TouchStickControlNonAlloc : TouchStickControl, ITouchControlNonAllo
     {
         // The base offset is captured in Awake, before CreateControl overwrites Offset with the
         // safe-area result.
-        if (MobileManager.IsTablet)
+        if (MobileManager.IsTablet && useTabletOffset)
         {
             baseOffset = tabletOffset;
         }
