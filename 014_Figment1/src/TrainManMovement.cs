@@ -449,6 +449,9 @@ public sealed class TrainManMovement : PingableStateBehaviour
 
 		for (var i = 0; i < TrainTrackPaths.Length; i++)
 		{
+			if (TrainTrackPaths[i] == skipPath)
+				continue;
+
 			GetTrainTrackPointTarget(
 				i, 
 				originPosition,
