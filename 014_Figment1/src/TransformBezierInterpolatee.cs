@@ -10,12 +10,13 @@ public sealed class TransformBezierInterpolatee : MonoBehaviour, ITInterpolatee
     public bool alignForwardAlongPath;
     float t = 0f;
     float lastT;
+    bool wasForward = true;
     Quaternion lastRot;
 
     /// <summary>
     /// On the first set lastT is 0, so any positive t counts as moving forward.
     /// </summary>
-    bool IsForward => t > lastT;
+    bool IsForward => t == lastT ? wasForward : t > lastT;
 
     void Awake()
     {
@@ -64,6 +65,7 @@ public sealed class TransformBezierInterpolatee : MonoBehaviour, ITInterpolatee
                 transformToModify.Position = newPos;
 
                 // Stored after use so the next set compares against this step's t.
+                wasForward = IsForward;
                 lastT = t;
             }
         }
