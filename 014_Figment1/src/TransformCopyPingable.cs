@@ -218,7 +218,12 @@ public class TransformCopyPingable : PingableStateBehaviour
         }
         else if (controlledTransform != null || target != null)
         {
-            SetTransform(reader.ReadVector3(), reader.ReadQuaternion());
+            Vector3 storedPosition = reader.ReadVector3();
+            Quaternion storedRotation = reader.ReadQuaternion();
+            if (transformDirection == TransformDirection.TargetToThis)
+            {
+                SetTransform(storedPosition, storedRotation);
+            }
         }
     }
     public override void GetState(IWriter writer)
