@@ -34,7 +34,7 @@ public sealed class TransformInterpolatee : MonoBehaviour, ITInterpolatee
         if (originTransform == null)
             originTransform = transformToModify.CachedTransform;
 
-        from = TransformInformation.CreateFromLocalSpace(originTransform);
+        from = TransformInformation.CreateFromOtherSpace(originTransform, transformToModify.CachedTransform.parent);
         // The target is expressed in the space of the modified transform's parent, so it can be
         // written as local values; a scale divides per axis by the parent's lossy scale.
         to = TransformInformation.CreateFromOtherSpace(targetTransform, transformToModify.CachedTransform.parent);
