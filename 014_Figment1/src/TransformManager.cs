@@ -73,6 +73,7 @@ public sealed class TransformManager : MonoBehaviour
         Transform transform = GetObject(path);
         if (transform != null)
         {
+            transform.SetParent(null, true);
             Destroy(transform.gameObject);
             return true;
         }
