@@ -258,9 +258,9 @@ public sealed class TransformPingable : PingableStateBehaviour
 		}
 		cachedRigidBody = transformToModify.GetComponent<Rigidbody>();
 		cachedControlledTransform = transformToModify.GetComponent<ControlledTransform>();
-		// The origin is read in local space, while the target is turned into the parent's space,
-		// so both ends are comparable to localPosition.
-		from = TransformInformation.CreateFromLocalSpace(originTransform);
+		// The origin is read in local space when it shares the parent, otherwise it is turned into
+		// the parent's space like the target, so both ends are comparable to localPosition.
+		from = (originTransform.parent == transformToModify.parent) ? TransformInformation.CreateFromLocalSpace(originTransform) : TransformInformation.CreateFromOtherSpace(originTransform, transformToModify.parent);
 		to = TransformInformation.CreateFromOtherSpace(targetTransform, transformToModify.parent);
 		// Runs FixedUpdate once; with t == targetT == 0 it disables itself on the first step.
 		enabled = true;
