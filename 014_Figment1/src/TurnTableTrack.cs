@@ -170,6 +170,7 @@ public sealed class TurnTableTrack : ErrorLessStateBehaviour, IActivationNode
     {
         if (isTrainManOnPlatform)
         {
+            tableRotation = stepRotator.target.rotation;
             UpdateTrainmanTransform(true);
             VariableManager.Set(isTrainManStuckVariable, (byte)(IsTrainManStuck ? 1 : 0));
         }
