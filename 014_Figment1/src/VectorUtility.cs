@@ -90,9 +90,8 @@ public static class VectorUtility
         // If a and b are the same, line segment is effectively a point
         if (distanceFromAToBSquared == 0)
         {
-            // NaN spreads to the closest point and the distance, so callers must check for it when
-            // a equals b.
-            return float.NaN;
+            // Every t gives the same point, so the start of the segment is returned.
+            return 0f;
         }
  
         return Mathf.Clamp01(Vector2.Dot(p - a, b - a) / distanceFromAToBSquared);
