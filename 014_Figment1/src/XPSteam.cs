@@ -31,6 +31,11 @@ public sealed class XPSteam : MonoBehaviour
         SaveManager.OnPreLoad += HandlePreLoad;
     }
 
+    void OnDestroy()
+    {
+        xpBar.XPMaxChanged -= UpdatePosition;
+    }
+
     void HandlePreLoad()
     {
         // Particles are cleared on load so that steam from before the load does not linger.
