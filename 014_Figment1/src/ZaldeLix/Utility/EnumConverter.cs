@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 namespace ZaldeLix.Utility
 {
 	/// <summary>
-	/// ToValue always returns default(U); enumValue is stored but never read.
+	/// ToValue returns enumValue converted to its numeric value of type U.
 	/// </summary>
 	public struct EnumConverter<T,U> where T : struct where U : struct{
 
@@ -12,7 +12,7 @@ namespace ZaldeLix.Utility
 
 		EnumConverter (T enumValue)
 		{
-			value = default(U);
+			value = (U)System.Convert.ChangeType(enumValue, typeof(U));
 			this.enumValue = enumValue;
 		}
 
