@@ -86,7 +86,7 @@ public sealed class NpcTurnPingable : PingableStateBehaviour
         ActivatableManager.RegisterSender(this);
     }
 
-    public override void Propagate() => onReached.Propagate(this, Active && targetReached);
+    public override void Propagate() => onReached.Propagate(this, targetReached);
 
     private void OnValidate()
     {
