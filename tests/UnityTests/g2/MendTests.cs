@@ -219,5 +219,296 @@ namespace UnityTests.G2
             Assert.Equal((3, 3), (mover.x, mover.y));
             Object.DestroyImmediate(go);
         }
+
+        [Fact]
+        public void ParallaxController_RotatingTypeListedAfterAnother_RefillsItsOwnAllowance()
+        {
+            PlayerLoopRunner.Reset();
+            var go = new GameObject("parallax");
+            go.SetActive(false);
+            var controller = go.AddComponent<ParallaxObjectController>();
+            controller.parallaxObjectTypes = new[]
+            {
+                new ParallaxObjectTypeVar(),
+                new ParallaxObjectTypeVar { usePoolRotation = true, poolRotationTime = 0.1f, poolRotationAmount = 3 },
+            };
+            go.SetActive(true);
+
+            for (int i = 0; i < 5; i++) PlayerLoopRunner.RunFrame(0.05f);
+
+            Assert.Equal(0, controller.parallaxObjectTypes[0].poolRotationCurrentAmount);
+            Assert.Equal(3, controller.parallaxObjectTypes[1].poolRotationCurrentAmount);
+            Object.DestroyImmediate(go);
+        }
+
+        [Fact]
+        public void PlayerManager_WithoutAPlayer_TakesStateHandlers()
+        {
+            T8.Player.Scene();
+            PlayerManager.EnsureExistence();
+            int calls = 0;
+
+            Assert.True(PlayerManager.SubscribeStateHandler((to, from) => calls++, PlayerState.Waiting));
+            PlayerManager.AddState(PlayerState.Waiting);
+
+            Assert.Equal(1, calls);
+        }
+
+        [Fact]
+        public void PlayerSlide_CallbackStartingAnotherSlide_RunsTheSecondCallback()
+        {
+            var player = T8.Player.Create();
+            var slide = player.AddComponent<PlayerSlide>();
+            int done = 0;
+
+            slide.Slide(t => new Vector3(0f, 0f, t), 10f, () => slide.Slide(t => new Vector3(t, 0f, 1f), 10f, () => done++));
+            for (int i = 0; i < 20; i++) PlayerLoopRunner.RunFrame(0.05f);
+
+            Assert.Equal(1, done);
+        }
+
+        [Fact]
+        public void PositionCopy_OnlyYWithoutParent_KeepsItsStartSpot()
+        {
+            PlayerLoopRunner.Reset();
+            var target = new GameObject("target");
+            target.transform.position = new Vector3(1f, 3f, 1f);
+            var copy = new GameObject("copy").AddComponent<PositionCopy>();
+            copy.transform.position = new Vector3(5f, 0f, 7f);
+            copy.positionToCopy = target.transform;
+            copy.onlyY = true;
+
+            for (int i = 0; i < 3; i++) PlayerLoopRunner.RunFrame(0.05f);
+
+            Assert.Equal(new Vector3(5f, 3f, 7f), copy.transform.position);
+        }
+
+        [Fact]
+        public void ScreenFader_FadeInWithOwnSettings_FadesFromBlackForItsDuration()
+        {
+            PlayerLoopRunner.Reset();
+            GameObject[] managers = UnityPlayer.PlaceManagers();
+            UnityPlayer.Activate(managers);
+            ScreenFader fader = managers[2].GetComponent<ScreenFader>();
+            bool done = false;
+
+            // A fade in from a visible screen starts at black and runs for its own 0.5 s.
+            fader.FadeIn(new ScreenFader.Settings { fadeInDuration = 0.5f }, () => done = true);
+            for (int i = 0; i < 5; i++) PlayerLoopRunner.RunFrame(0.05f);
+            Assert.True(fader.T > 0.5f && !done);
+            for (int i = 0; i < 15; i++) PlayerLoopRunner.RunFrame(0.05f);
+            Assert.True(done);
+            PlayerLoopRunner.Reset();
+        }
+
+        [Fact]
+        public void ScreenFadePingable_TruePing_ReportsFadeOutComplete()
+        {
+            PlayerLoopRunner.Reset();
+            GameObject[] managers = UnityPlayer.PlaceManagers();
+            UnityPlayer.Activate(managers);
+            var fadedOut = new GameObject("faded-out").AddComponent<RecordingPingable>();
+            var fadedIn = new GameObject("faded-in").AddComponent<RecordingPingable>();
+            var pingable = new GameObject("fade").AddComponent<ScreenFadePingable>();
+            pingable.onFadeOutComplete = new BehaviourTriggerCollection();
+            pingable.onFadeInComplete = new BehaviourTriggerCollection();
+            pingable.onFadeOutComplete.Add(new BehaviourTrigger(BehaviourTargetType.Ping, 0f, new PingParameter(fadedOut, PingParameterType.None), null, true));
+            pingable.onFadeInComplete.Add(new BehaviourTrigger(BehaviourTargetType.Ping, 0f, new PingParameter(fadedIn, PingParameterType.None), null, true));
+
+            // A true ping fades to black; its completion goes to the fade-out receivers only.
+            pingable.AppearPinged(pingable, new PingParameter(true));
+            for (int i = 0; i < 80 && ScreenFadeManager.IsFading; i++) PlayerLoopRunner.RunFrame(0.05f);
+
+            Assert.Equal((1, 0), (fadedOut.pings, fadedIn.pings));
+            PlayerLoopRunner.Reset();
+        }
+
+        [Fact]
+        public void SceneManager_LoadWhileASaveIsPending_StillTransitions()
+        {
+            using var home = new TempHome();
+            PlayerLoopRunner.Reset();
+            UnityPlayer.Activate(UnityPlayer.PlaceManagers());
+            UnityEngine.SceneManagement.SceneManager.LoadScene("W01_L01");
+            PlayerLoopRunner.RunFrame();
+            var player = new GameObject("Player") { tag = "Player" };
+            player.AddComponent<ControlledAnimator>().animator = player.AddComponent<Animator>();
+            player.AddComponent<PlayerHealth>();
+            PlayerManager.EnsureExistence();
+
+            // The first load's save is still pending when the second load comes.
+            SceneManager.LoadScene(SceneIdentifier.W01_L02, SceneManager.LoadMode.DirectTransition);
+            SceneManager.LoadScene(SceneIdentifier.W01_L02, SceneManager.LoadMode.DirectTransition);
+
+            Assert.Equal(SceneManager.SceneState.TargetSceneStartTransition, SceneManager.State);
+            PlayerLoopRunner.Reset();
+        }
+
+        [Fact]
+        public void TInterpolator_ReachingAMidwayTarget_StaysOnIt()
+        {
+            var go = new GameObject("interpolator");
+            var interpolator = go.AddComponent<TInterpolator>();
+            interpolator.interpolateeBehaviours = new MonoBehaviour[0];
+            interpolator.interpolationIn = new ExtendedCurve();
+            interpolator.interpolationOut = new ExtendedCurve();
+            interpolator.durationIn = interpolator.durationOut = 1f;
+
+            interpolator.SetTarget(0.5f);
+            for (int i = 0; i < 60 && interpolator.State == TInterpolatorState.MovingForward; i++)
+                PlayerLoopRunner.RunFrame(0.05f);
+
+            Assert.Equal((0.5f, TInterpolatorState.ForwardReached), (interpolator.T, interpolator.State));
+            Object.DestroyImmediate(go);
+        }
+
+        [Fact]
+        public void SrtParser_FileEndingRightAfterATimeRange_ReadsAsMalformed()
+        {
+            Assert.Null(Srt.Parser.ReadGroup("Cut", "1\n00:00:01,000 --> 00:00:02,000\n"));
+        }
+
+        [Fact]
+        public void StepMover_PingedWithoutParameter_MovesOnFromTheStartState()
+        {
+            var states = new GameObject("states").transform;
+            for (int i = 0; i < 3; i++)
+            {
+                var state = new GameObject("state" + i).transform;
+                state.SetParent(states);
+                state.position = new Vector3(i, 0f, 0f);
+            }
+            var go = new GameObject("mover");
+            go.SetActive(false);
+            var mover = go.AddComponent<StepMoverPingable>();
+            mover.stateParent = states;
+            mover.startState = 1;
+            go.SetActive(true);
+
+            mover.AppearPinged(mover, new PingParameter());
+            for (int i = 0; i < 10; i++) PlayerLoopRunner.RunFrame(0.1f);
+
+            Assert.Equal(new Vector3(2f, 0f, 0f), go.transform.position);
+            Object.DestroyImmediate(go);
+            Object.DestroyImmediate(states.gameObject);
+        }
+
+        [Fact]
+        public void StepRotator_ForcedLocalRotationOfAParentedRigidbody_KeepsTheParentTurn()
+        {
+            var parent = new GameObject("parent").transform;
+            parent.rotation = Quaternion.AngleAxis(90f, Vector3.up);
+            var child = new GameObject("child");
+            child.transform.SetParent(parent);
+            child.transform.localRotation = Quaternion.AngleAxis(30f, Vector3.up);
+            child.AddComponent<Rigidbody>();
+            var target = new StepRotator.StepRotationTarget(child.transform, Space.Self);
+
+            target.SetRotation(Quaternion.AngleAxis(10f, Vector3.up), Space.Self, true);
+
+            Assert.True(Quaternion.Angle(Quaternion.AngleAxis(130f, Vector3.up), child.transform.rotation) < 0.01f);
+            Object.DestroyImmediate(parent.gameObject);
+        }
+
+        [Fact]
+        public void TargetTrigger_OnExitTurnedOnWithNothingInside_PingsTargets()
+        {
+            var target = new GameObject("target").AddComponent<RecordingPingable>();
+            var trigger = new GameObject("trigger").AddComponent<TargetTriggerPingable>();
+            trigger.triggerState = TargetTriggerPingable.TriggerState.OnExit;
+            trigger.transmit = false;
+            trigger.activations.Add(new BehaviourTrigger(BehaviourTargetType.Ping, 0f, new PingParameter(target, PingParameterType.None), null, true));
+
+            trigger.AppearPinged(trigger, new PingParameter(true));
+
+            Assert.Equal(1, target.pings);
+            Object.DestroyImmediate(trigger.gameObject);
+            Object.DestroyImmediate(target.gameObject);
+        }
+
+        [Fact]
+        public void VectorUtility_SegmentWithEqualEnds_GivesTheDistanceToThatPoint()
+        {
+            // Splat's knockback measures along a segment whose ends meet when the projector looks straight down.
+            Assert.Equal(5f, global::VectorUtility.DistancePointToLineSegment(new Vector2(3f, 4f), Vector2.zero, Vector2.zero));
+        }
+
+        private sealed class FakeTouchControl : MonoBehaviour, ITouchControlNonAlloc
+        {
+            public readonly SafeAction created = new SafeAction();
+            public TouchControlType ControlType => TouchControlType.TouchStick;
+            public TouchControlAnimator Animator => null;
+            public System.Collections.Generic.List<InControl.TouchSprite> TouchSprites { get; } = new System.Collections.Generic.List<InControl.TouchSprite>();
+            public Transform Transform => transform;
+            public Vector2 ControlOffset => Vector2.zero;
+            public event System.Action OnControlCreated { add => created.Subscribe(value); remove => created.Unsubscribe(value); }
+            public InControl.TouchControl Control => null;
+        }
+
+        [Fact]
+        public void TouchControlScaler_UpdateBeforeTheControlIsCreated_StillScalesTheSprites()
+        {
+            var go = new GameObject("touch-control");
+            var control = go.AddComponent<FakeTouchControl>();
+            var sprite = new InControl.TouchSprite { Size = new Vector2(10f, 10f) };
+            control.TouchSprites.Add(sprite);
+            var scaler = go.AddComponent<TouchControlScaler>();
+            void Set(string field, object value) => typeof(TouchControlScaler).GetField(field, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(scaler, value);
+            Set("ReferenceDPI", 160);
+            Set("FallbackDPI", 320);
+            Set("maxPhysicalScaling", 0.3f);
+
+            PlayerLoopRunner.RunFrame();
+            control.created.Invoke();
+            PlayerLoopRunner.RunFrame();
+
+            Assert.Equal(7f, sprite.Size.x, 3);
+            Object.DestroyImmediate(go);
+        }
+
+        [Fact]
+        public void TransformCopyPingable_InactiveCopyOntoThis_LoadLeavesThisObjectInPlace()
+        {
+            var target = new GameObject("copy-target");
+            var copy = new GameObject("copy").AddComponent<TransformCopyPingable>();
+            copy.target = target.transform;
+            copy.copyValues = TransformCopyPingable.TransformValues.Position;
+            copy.transformDirection = TransformCopyPingable.TransformDirection.ThisToTarget;
+            var writer = new MemoryStreamStateWriter();
+            copy.GetState(writer);
+
+            target.transform.position = new Vector3(5f, 0f, 0f);
+            copy.SetState(new MemoryStreamStateReader(writer.ToArray()));
+
+            Assert.Equal(Vector3.zero, copy.transform.position);
+            Object.DestroyImmediate(copy.gameObject);
+            Object.DestroyImmediate(target);
+        }
+
+        [Fact]
+        public void TransformBezierInterpolatee_SameTSetTwice_KeepsFacingAlongThePath()
+        {
+            var line = new GameObject("line");
+            foreach (var z in new[] { 0f, 10f })
+            {
+                var point = new GameObject("P" + z);
+                point.transform.SetParent(line.transform, false);
+                point.transform.localPosition = new Vector3(0f, 0f, z);
+                point.AddComponent<BezierPoint>();
+            }
+            var bezier = line.AddComponent<BezierLine>();
+            var mover = new GameObject("mover");
+            mover.AddComponent<ControlledTransform>();
+            var interpolatee = mover.AddComponent<TransformBezierInterpolatee>();
+            interpolatee.bezierToFollow = bezier;
+            interpolatee.alignForwardAlongPath = true;
+
+            interpolatee.T = 0.5f;
+            interpolatee.T = 0.5f;
+
+            Assert.True(mover.transform.forward.z > 0.9f);
+            Object.DestroyImmediate(mover);
+            Object.DestroyImmediate(line);
+        }
     }
 }
