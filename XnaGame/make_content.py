@@ -149,8 +149,8 @@ def scan(pattern, files):
 
 def main():
     code = ['LoadManager.cs'] + [os.path.relpath(os.path.join(d, f), SRC)
-                                 for d, _, fs in os.walk(os.path.join(SRC, 'Figment1', '_0')) for f in fs if f.endswith('.cs')]
-    for name in scan(r'Load<Texture2D>\("([^"]+)"\)', ['LoadManager.cs', 'Figment1/_0/Emoticon.cs']):
+                                 for d, _, fs in os.walk(os.path.join(SRC, 'Figment1')) for f in fs if f.endswith('.cs')]
+    for name in scan(r'Load<Texture2D>\("([^"]+)"\)', ['LoadManager.cs', 'Figment1/Emoticon.cs']):
         texture(name)
     font('credits/credits', 8, 14)
     font('credits/big', 16, 28)

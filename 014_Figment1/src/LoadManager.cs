@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using System;
-using Figment1._0.Sprites;
+using Figment1.Sprites;
 
     /// <summary>
     /// Splits asset loading into fifteen steps, Load1 to Load15, so a loading screen can advance

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using Figment1._0;
-using Figment1._0.Particles;
+using Figment1;
+using Figment1.Particles;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
@@ -152,7 +152,7 @@ namespace XnaTests
             Run(game =>
             {
                 var level = NewLevel(game, 1);
-                MethodInfo dash = typeof(Figment1._0.Sprites.Aranha).GetMethod("Dash", BindingFlags.NonPublic | BindingFlags.Instance);
+                MethodInfo dash = typeof(Figment1.Sprites.Aranha).GetMethod("Dash", BindingFlags.NonPublic | BindingFlags.Instance);
                 level.Aranha.right = true;
                 var velocity = (Vector2)dash.Invoke(level.Aranha, new object[] { Vector2.Zero, new GameTime(TimeSpan.Zero, TimeSpan.FromSeconds(1 / 60.0)) });
                 Assert.Equal(new Vector2(1000, 0), velocity);

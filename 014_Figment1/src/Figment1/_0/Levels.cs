@@ -1,9 +1,0 @@
-namespace Figment1._0.Levels
-{
-    /// <summary>
-    /// The namespace SpriteManager names with a using; nothing of it is used.
-    /// </summary>
-    internal static class LevelsNamespace
-    {
-    }
-}
