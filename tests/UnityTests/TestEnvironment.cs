@@ -13,7 +13,7 @@ namespace UnityTests
     /// </summary>
     sealed class TempHome : IDisposable
     {
-        public readonly string Root = Path.Combine(Path.GetTempPath(), "t8-" + Guid.NewGuid().ToString("N"));
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "home-" + Guid.NewGuid().ToString("N"));
         readonly string oldHome = Environment.GetEnvironmentVariable("HOME");
 
         public TempHome()

@@ -8,16 +8,16 @@ using System.Threading;
 using UnityEngine;
 using Xunit;
 
-namespace UnityTests.P23
+namespace UnityTests.Launcher
 {
-    [CollectionDefinition("p23 player loop")]
+    [CollectionDefinition("player loop")]
     public class PlayerLoopCollection : ICollectionFixture<PlacedManagers> { }
 
     // The four managers with the data their prefabs hold, placed as examples/UnityPlayer places them before the game
     // starts (its PlaceManagers and Activate), with settings and saves in a temp HOME; all objects go at the end.
     public sealed class PlacedManagers : IDisposable
     {
-        readonly string home = Path.Combine(Path.GetTempPath(), "p23-home-" + Guid.NewGuid().ToString("N"));
+        readonly string home = Path.Combine(Path.GetTempPath(), "launcher-home-" + Guid.NewGuid().ToString("N"));
         readonly string oldHome = Environment.GetEnvironmentVariable("HOME"), oldData = Environment.GetEnvironmentVariable("UNITY_STANDIN_DATA");
 
         public PlacedManagers()
@@ -83,7 +83,7 @@ namespace UnityTests.P23
     sealed class FileServer : IDisposable
     {
         readonly HttpListener listener = new HttpListener();
-        public readonly string Root = Path.Combine(Path.GetTempPath(), "p23-" + Guid.NewGuid().ToString("N"));
+        public readonly string Root = Path.Combine(Path.GetTempPath(), "launcher-" + Guid.NewGuid().ToString("N"));
         public readonly ConcurrentQueue<string> Requests = new ConcurrentQueue<string>();
         public string Url { get; }
 

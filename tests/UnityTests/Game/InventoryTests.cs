@@ -5,12 +5,12 @@ using UnityEngine;
 using Xunit;
 using ZaldeLix.State;
 
-namespace UnityTests.T8
+namespace UnityTests.Game
 {
     /// <summary>
     /// The player's inventory (InventoryManager) and the developer cheats that feed it.
     /// </summary>
-    [Collection("t8")]
+    [Collection("game")]
     public class InventoryTests
     {
         [Fact]

@@ -10,7 +10,7 @@ using ZaldeLix.State;
 using ZaldeLix.Utility;
 using ColorUtility = ZaldeLix.Utility.ColorUtility;
 
-namespace UnityTests.Z7b
+namespace UnityTests.Library
 {
     /// <summary>
     /// Sequence modes, easing curves, time values, colours, shuffling, material state and checks.
@@ -180,7 +180,7 @@ namespace UnityTests.Z7b
     }
 }
 
-namespace UnityTests.Z7b
+namespace UnityTests.Library
 {
     public class Probe : MonoBehaviour
     {

@@ -5,13 +5,13 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-namespace UnityTests.T8
+namespace UnityTests.Game
 {
     /// <summary>
     /// The subtitle (.srt) parser the DialogueManager feeds, the shipped text it looks up, and the
     /// CSV reader/writer.
     /// </summary>
-    [Collection("t8")]
+    [Collection("game")]
     public class TextFormatTests
     {
         [Fact]

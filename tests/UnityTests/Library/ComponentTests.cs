@@ -8,7 +8,7 @@ using ZaldeLix.Rendering;
 using ZaldeLix.Utility;
 using ZaldeLix.Utility.Screenshot;
 
-namespace UnityTests.Z7b
+namespace UnityTests.Library
 {
     /// <summary>
     /// Camera image effects, message forwarders, screenshots and dictionary JSON.
@@ -50,7 +50,7 @@ namespace UnityTests.Z7b
         [Fact]
         public void AudioSourceAddedAtRuntimeCapsItsVolumeAtMaxVolume()
         {
-            var go = new GameObject("z7b-audio");
+            var go = new GameObject("audio");
             go.SetActive(false);
             var audio = go.AddComponent<ZaldeLix.Identifiable.ControlledAudioSource>();
             audio.maxVolume = 0.5f;
@@ -62,7 +62,7 @@ namespace UnityTests.Z7b
         [Fact]
         public void HandlerAddedRightAfterTheLastOneLeftKeepsItsForwarder()
         {
-            var collider = new GameObject("z7b-collider").AddComponent<ZaldeLix.Identifiable.ControlledCollider>();
+            var collider = new GameObject("collider").AddComponent<ZaldeLix.Identifiable.ControlledCollider>();
             System.Action<GameObject, Collision> first = (_, _) => { }, second = (_, _) => { };
             collider.OnCollisionEnter += first;
             collider.OnCollisionEnter -= first;
@@ -96,15 +96,15 @@ namespace UnityTests.Z7b
         [Fact]
         public void SceneSearchPrefersTheShallowestMatch()
         {
-            var deep = new GameObject("z7b-target").transform;
-            deep.SetParent(new GameObject("z7b-mid").transform);
-            deep.parent.SetParent(new GameObject("z7b-root1").transform);
-            var shallow = new GameObject("z7b-target").transform;
-            shallow.SetParent(new GameObject("z7b-root2").transform);
+            var deep = new GameObject("target").transform;
+            deep.SetParent(new GameObject("mid").transform);
+            deep.parent.SetParent(new GameObject("root1").transform);
+            var shallow = new GameObject("target").transform;
+            shallow.SetParent(new GameObject("root2").transform);
 
-            Assert.Same(shallow.gameObject, GameObjectUtility.FindInCurrentScene("z7b-target"));
-            Assert.Null(GameObjectUtility.FindInCurrentSceneRoot("z7b-target"));
-            Assert.Equal("z7b-root2", GameObjectUtility.FindInCurrentSceneRoot("z7b-root2").name);
+            Assert.Same(shallow.gameObject, GameObjectUtility.FindInCurrentScene("target"));
+            Assert.Null(GameObjectUtility.FindInCurrentSceneRoot("target"));
+            Assert.Equal("root2", GameObjectUtility.FindInCurrentSceneRoot("root2").name);
         }
 
         [Fact]

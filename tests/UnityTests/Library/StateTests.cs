@@ -3,7 +3,7 @@ using UnityEngine;
 using Xunit;
 using ZaldeLix.State;
 
-namespace UnityTests.Z7a
+namespace UnityTests.Library
 {
     public class StateTests
     {

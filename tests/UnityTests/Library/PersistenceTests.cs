@@ -5,13 +5,13 @@ using Xunit;
 using ZaldeLix.Async;
 using ZaldeLix.Persistence;
 
-namespace UnityTests.Z7a
+namespace UnityTests.Library
 {
     /// <summary>
     /// Saves and configs live under the user's documents folder ($HOME/Documents for .NET on
     /// Linux, which must exist); each test points HOME at a fresh temp folder.
     /// </summary>
-    [Collection("z7a home folder")]
+    [Collection("home folder")]
     public class PersistenceTests : IDisposable
     {
         private readonly TempHome home = new TempHome();

@@ -10,10 +10,10 @@ using UnityEngine.SceneManagement;
 using Xunit;
 using ZaldeLix.Assets;
 
-namespace UnityTests.P23
+namespace UnityTests.Launcher
 {
     using SceneManager = UnityEngine.SceneManagement.SceneManager;
-    [Collection("p23 player loop")]
+    [Collection("player loop")]
     public class AssetTests
     {
         static void Boot()
@@ -34,7 +34,7 @@ namespace UnityTests.P23
         [Fact]
         public void AssetBootRunsLoadOrderAndOpensStartScene()
         {
-            var start = new SceneMapping("Start", null) { Name = "p23-start" };
+            var start = new SceneMapping("Start", null) { Name = "asset-start" };
             Loop.Set(AssetManager.Data, "assetHandler", null);
             Loop.Set(AssetManager.Data, "applicationStartTarget", start);
             try
@@ -42,7 +42,7 @@ namespace UnityTests.P23
                 Boot();
                 Assert.IsType<StreamingAssetsAssetHandler>(AssetManager.Data.AssetHandler);
                 Assert.Throws<System.Data.ReadOnlyException>(() => AssetManager.Data.AssetHandler = null);
-                Assert.True(Loop.RunUntil(() => SceneManager.GetActiveScene().name == "p23-start"));
+                Assert.True(Loop.RunUntil(() => SceneManager.GetActiveScene().name == "asset-start"));
                 Assert.True(start.IsActive);
             }
             finally { Loop.Set(AssetManager.Data, "applicationStartTarget", null); }
@@ -52,7 +52,7 @@ namespace UnityTests.P23
         public void BundleMappingsLoadFromFileOrServerAndUnload()
         {
             using var server = new FileServer();
-            server.Write("remote-p23", "bundle");
+            server.Write("remote-asset", "bundle");
             var oldData = Environment.GetEnvironmentVariable("UNITY_STANDIN_DATA");
             Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", server.Root);
             var failed = new List<BundleMapping>();
@@ -62,22 +62,22 @@ namespace UnityTests.P23
                 Loop.Set(AssetManager.Data, "assetHandler", new DownloadAssetHandler(AssetManager.Data, server.Url));
                 Boot();
                 Directory.CreateDirectory(AssetManager.AssetBundlesRuntimePath);
-                File.WriteAllText(AssetManager.AssetBundlesRuntimePath + "/local-p23", "bundle");
+                File.WriteAllText(AssetManager.AssetBundlesRuntimePath + "/local-asset", "bundle");
                 AssetManager.OnBundleMappingFailedToLoad += failed.Add;
                 AssetManager.OnBundleUnloaded += unloaded.Add;
-                BundleMapping local = Mapping("local-p23"), remote = Mapping("remote-p23"), missing = Mapping("missing-p23");
+                BundleMapping local = Mapping("local-asset"), remote = Mapping("remote-asset"), missing = Mapping("missing-asset");
 
                 var group = AssetManager.LoadBundleMappings(local, remote, missing);
                 Assert.True(Loop.RunUntil(() => group.IsCompleted));
                 Assert.Equal(1f, group.Progress);
                 Assert.NotNull(local.AssetBundle);
                 Assert.NotNull(remote.AssetBundle);
-                Assert.DoesNotContain("/local-p23", server.Requests);
-                Assert.Contains("/remote-p23", server.Requests);
+                Assert.DoesNotContain("/local-asset", server.Requests);
+                Assert.Contains("/remote-asset", server.Requests);
                 // A failed download marks the mapping invalid (so it counts as done) and is reported.
                 Assert.True(missing.IsInvalid && missing.AssetBundle == null);
                 Assert.Equal(new[] { missing }, failed);
-                Assert.Same(remote, AssetManager.GetAssetBundle("Remote-P23"));
+                Assert.Same(remote, AssetManager.GetAssetBundle("Remote-Asset"));
 
                 remote.UnloadSelf();
                 local.UnloadSelf();
@@ -88,7 +88,7 @@ namespace UnityTests.P23
             {
                 AssetManager.OnBundleMappingFailedToLoad -= failed.Add;
                 AssetManager.OnBundleUnloaded -= unloaded.Add;
-                AssetManager.Data.AllBundles.RemoveAll(b => b.Name.EndsWith("-p23"));
+                AssetManager.Data.AllBundles.RemoveAll(b => b.Name.EndsWith("-asset"));
                 Environment.SetEnvironmentVariable("UNITY_STANDIN_DATA", oldData);
             }
         }
@@ -105,7 +105,7 @@ namespace UnityTests.P23
             packed.Write(BitConverter.GetBytes(raw.Length));
             using (var gzip = new GZipStream(packed, CompressionMode.Compress, true)) gzip.Write(raw);
 
-            var root = Path.Combine(Path.GetTempPath(), "p23-lookup-" + Guid.NewGuid().ToString("N"));
+            var root = Path.Combine(Path.GetTempPath(), "asset-lookup-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Path.Combine(root, "Resources", "AssetManager"));
             File.WriteAllText(Path.Combine(root, "Resources", "AssetManager", "AssetLookup.txt"), Convert.ToBase64String(packed.ToArray()));
             var resources = new ExtraResourceRoot(root);

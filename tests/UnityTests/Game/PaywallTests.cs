@@ -3,13 +3,13 @@ using Figment.IAP;
 using Xunit;
 using ZaldeLix.Assets;
 
-namespace UnityTests.T8
+namespace UnityTests.Game
 {
     /// <summary>
     /// The paywall of an in-app-purchase build (the shipped Version metadata has InAppPurchase on):
     /// nothing in the game unlocks it; only the manager's own inspector toggle does.
     /// </summary>
-    [Collection("t8")]
+    [Collection("game")]
     public class PaywallTests
     {
         [Fact]

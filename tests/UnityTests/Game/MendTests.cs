@@ -5,7 +5,7 @@ using ZaldeLix.Identifiable;
 using ZaldeLix.State;
 using ZaldeLix.Utility;
 
-namespace UnityTests.G2
+namespace UnityTests.Game
 {
     public class MendTests
     {
@@ -186,7 +186,7 @@ namespace UnityTests.G2
         public void HitIndicator_FadedOut_ReturnsToThePool()
         {
             using var home = new TempHome();
-            T8.Player.Scene();
+            Player.Scene();
             var prefab = new GameObject("hit-indicator");
             prefab.SetActive(false);
             prefab.AddComponent<HitIndicator>().fadeOutDuration = 0.1f;
@@ -244,7 +244,7 @@ namespace UnityTests.G2
         [Fact]
         public void PlayerManager_WithoutAPlayer_TakesStateHandlers()
         {
-            T8.Player.Scene();
+            Player.Scene();
             PlayerManager.EnsureExistence();
             int calls = 0;
 
@@ -257,7 +257,7 @@ namespace UnityTests.G2
         [Fact]
         public void PlayerSlide_CallbackStartingAnotherSlide_RunsTheSecondCallback()
         {
-            var player = T8.Player.Create();
+            var player = Player.Create();
             var slide = player.AddComponent<PlayerSlide>();
             int done = 0;
 

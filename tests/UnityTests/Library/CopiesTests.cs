@@ -3,7 +3,7 @@ using Xunit;
 using ZaldeLix.State;
 using ZaldeLix.Utility;
 
-namespace UnityTests.G1
+namespace UnityTests.Library
 {
     /// <summary>
     /// The library copies that 014's callers were pointed at, with the members those callers use.
@@ -31,7 +31,7 @@ namespace UnityTests.G1
         [Fact]
         public void ComponentInActiveSceneIsOwned()
         {
-            var go = new GameObject("g1-owned");
+            var go = new GameObject("owned");
             Assert.True(go.transform.IsOwnedByCurrentScene());
             Object.DestroyImmediate(go);
             Assert.False(go.IsPartOfActiveScene());

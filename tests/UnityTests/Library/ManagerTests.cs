@@ -6,7 +6,7 @@ using Xunit;
 using ZaldeLix.Managers;
 using ZaldeLix.Managers.ObjectPool;
 
-namespace UnityTests.Z7a
+namespace UnityTests.Library
 {
     /// <summary>
     /// One MainManager (a process-wide singleton) carries the pool and configuration managers, as
@@ -109,12 +109,12 @@ namespace UnityTests.Z7a
         public void CheatsAreInvokedByName()
         {
             using var home = new TempHome();
-            T8.Player.Scene();
+            Game.Player.Scene();
             var monitor = SaveManager.Configuration.CheatPerformanceMonitor;
             bool shown = monitor.Value;
             // With no overlay in the scene the cheat throws, which InvokeCheat reports as false.
             Assert.False(ZaldeLix.Cheats.Cheats.InvokeCheat("ToggleCameraAffectors"));
-            var overlay = new GameObject("z7a-overlay").AddComponent<DebugCameraAffectors>();
+            var overlay = new GameObject("overlay").AddComponent<DebugCameraAffectors>();
             try
             {
                 Assert.True(ZaldeLix.Cheats.Cheats.InvokeCheat("togglecameraaffectors"));

@@ -5,7 +5,7 @@ using ZaldeLix.PlayScript.Parsing.Grammar;
 using ZaldeLix.PlayScript.Process;
 using ZaldeLix.Utility;
 
-namespace UnityTests.Z7c
+namespace UnityTests.Library
 {
     public class SpeedHolder : ScriptableObject
     {

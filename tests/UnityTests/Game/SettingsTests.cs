@@ -5,13 +5,13 @@ using UnityEngine;
 using Xunit;
 using ZaldeLix.Persistence;
 
-namespace UnityTests.T8
+namespace UnityTests.Game
 {
     /// <summary>
     /// FigmentConfiguration's settings kept through PersistenceManager's local, roaming and
     /// session storages.
     /// </summary>
-    [Collection("t8")]
+    [Collection("game")]
     public class SettingsTests
     {
         [Fact]

@@ -2,7 +2,7 @@ using System.IO;
 using Xunit;
 using ZaldeLix.State;
 
-namespace UnityTests.F6
+namespace UnityTests.Game
 {
     public class SaveFormatTests
     {

@@ -5,14 +5,14 @@ using ZaldeLix.Async;
 using ZaldeLix.Persistence;
 using ZaldeLix.State;
 
-namespace UnityTests.T8
+namespace UnityTests.Game
 {
     /// <summary>
     /// SaveManager's disk side: a save on disk is read into chunks (upgraded by SaveUpgrader on
     /// the way), the global chunk loads into the managers through their IReader states, and
     /// writing back to disk keeps the upgraded chunks.
     /// </summary>
-    [Collection("t8")]
+    [Collection("game")]
     public class SaveTests
     {
         // A save as SaveManager lays it out: chunk count, then the chunks.

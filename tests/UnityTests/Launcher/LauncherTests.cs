@@ -7,9 +7,9 @@ using Brivono.Launcher;
 using UnityEngine;
 using Xunit;
 
-namespace UnityTests.P23
+namespace UnityTests.Launcher
 {
-    [Collection("p23 player loop")]
+    [Collection("player loop")]
     public class LauncherTests
     {
         // Serves the launcher's content; the game's bridge (FigmentLauncherBridge) reads its server path and tags from the remote settings.

@@ -1,13 +1,13 @@
 using UnityEngine;
 using Xunit;
 
-namespace UnityTests.T8
+namespace UnityTests.Game
 {
     /// <summary>
     /// The activation graph: relays register with ActivatableManager, which propagates the start
     /// state from the root senders and counts each receiver's signals for its logic gate.
     /// </summary>
-    [Collection("t8")]
+    [Collection("game")]
     public class ActivationTests
     {
         static ActivatableRelay Relay(short id, bool enabledByDefault = false, Logic logic = Logic.OR)

@@ -4,7 +4,7 @@ using System.Linq;
 using Xunit;
 using ZaldeLix.Localization;
 
-namespace UnityTests.Z7c
+namespace UnityTests.Library
 {
     using Locale = ZaldeLix.Localization.Locale;
     /// <summary>
@@ -14,7 +14,7 @@ namespace UnityTests.Z7c
     [Collection("UNITY_STANDIN_ROOT")]
     public class LocaleTests : IDisposable
     {
-        readonly string root = Path.Combine(Path.GetTempPath(), "z7c-locale-" + Guid.NewGuid().ToString("N"));
+        readonly string root = Path.Combine(Path.GetTempPath(), "locale-" + Guid.NewGuid().ToString("N"));
         readonly string previous = System.Environment.GetEnvironmentVariable("UNITY_STANDIN_ROOT");
 
         public LocaleTests()

@@ -3,7 +3,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-namespace UnityTests.U9
+namespace UnityTests.Example
 {
     /// <summary>
     /// The Unity player example (examples/UnityPlayer) boots the game from its start: the
@@ -12,7 +12,7 @@ namespace UnityTests.U9
     /// </summary>
     public class UnityPlayerTests : IDisposable
     {
-        private readonly string home = Path.Combine(Path.GetTempPath(), "u9-" + Guid.NewGuid().ToString("N"));
+        private readonly string home = Path.Combine(Path.GetTempPath(), "player-" + Guid.NewGuid().ToString("N"));
         private readonly string oldHome = Environment.GetEnvironmentVariable("HOME");
         private readonly string oldData = Environment.GetEnvironmentVariable("UNITY_STANDIN_DATA");
         private readonly string oldRemote = Environment.GetEnvironmentVariable("UNITY_STANDIN_REMOTE_SETTINGS");

@@ -4,13 +4,13 @@ using System.Reflection;
 using Xunit;
 using ZaldeLix.State;
 
-namespace UnityTests.T8
+namespace UnityTests.Game
 {
     /// <summary>
     /// Achievements from Resources/Achievements/Achievements.json: progress through the manager
     /// (platform: the log-only one) and the per-save storage format.
     /// </summary>
-    [Collection("t8")]
+    [Collection("game")]
     public class AchievementTests
     {
         [Fact]

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace UnityTests.T8
+namespace UnityTests.Game
 {
     /// <summary>
     /// A fresh level scene: the scene manager, and for Create a bare player (tagged object with
