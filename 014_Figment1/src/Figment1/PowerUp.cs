@@ -74,9 +74,9 @@ namespace Figment1
             origin = new Vector2(texture.Width / 2f, texture.Height / 2f);
 
             PlayAnimation(idleAnimation);
-            int width = (int)idleAnimation.FrameWidth;
+            int width = idleAnimation.FrameWidth;
             int left = 0;
-            int height = (int)idleAnimation.FrameHeight;
+            int height = idleAnimation.FrameHeight;
             int top = 0;
             // Collision box covers one frame, anchored at the sprite's top-left.
             localBounds = new Rectangle(left, top, width, height);

@@ -98,9 +98,9 @@ namespace Figment1
             PlayAnimation(idleAnimation);
 
 
-            int width = (int)(idleAnimation.FrameWidth);
+            int width = idleAnimation.FrameWidth;
             int left = 0;
-            int height = (int)(idleAnimation.FrameHeight);
+            int height = idleAnimation.FrameHeight;
             int top = 0;
             localBounds = new Rectangle(left, top, width, height);
         }

@@ -47,9 +47,9 @@ namespace Figment1
             LoadContent();
 
             //load animation stuff
-            int width = (int)(idleAnimation.FrameWidth);
+            int width = idleAnimation.FrameWidth;
             int left = 0;
-            int height = (int)(idleAnimation.FrameHeight);
+            int height = idleAnimation.FrameHeight;
             int top = 0;
             localBounds = new Rectangle(left, top, width, height);
 

@@ -46,7 +46,7 @@ namespace Figment1.Sprites
         {
             // A single attack and projectile template is shared by every drip this hazard fires.
             projAttack = new Attack(new Vector2(0, -50), 35, -10, new Vector2(20, 40), 0, 20, null, 0, 10, 8);
-            projattproj = new AttackProjectile(Vector2.Zero, level, 0, Vector2.Zero, 0, projAttack.force, projAttack.stunTime, 0, (int)projAttack.damage);
+            projattproj = new AttackProjectile(Vector2.Zero, level, 0, Vector2.Zero, 0, projAttack.force, projAttack.stunTime, 0, projAttack.damage);
             projMan = new ProjectileManager(level);
             pause = 0;
             Level = level;

@@ -284,20 +284,20 @@ namespace Figment1.Sprites
 
                                         if (direction == FaceDirection.Right)
                                         {
-                                            projMan.addProjectile(new Projectiles(new Vector2(this.Position.X + (int)(this.Animation.FrameWidth /4), this.Position.Y), 1400f, 1, -1, .31415926f, projAnim, projDest, 10, true, this.Level, projattproj));
+                                            projMan.addProjectile(new Projectiles(new Vector2(this.Position.X + this.Animation.FrameWidth /4, this.Position.Y), 1400f, 1, -1, .31415926f, projAnim, projDest, 10, true, this.Level, projattproj));
                                             if (myscale == 1)
-                                                projMan.addProjectile(new Projectiles(new Vector2(this.Position.X + (int)(this.Animation.FrameWidth /4), this.Position.Y), 800f, 1, -1, .31415926f, projAnim, projDest, 10, true, this.Level, projattproj));
+                                                projMan.addProjectile(new Projectiles(new Vector2(this.Position.X + this.Animation.FrameWidth /4, this.Position.Y), 800f, 1, -1, .31415926f, projAnim, projDest, 10, true, this.Level, projattproj));
                                         }
                                         else
                                         {
 
                                             // Facing left, the first projectile is faster than the
                                             // right-facing one (1600 against 1400).
-                                            projMan.addProjectile(new Projectiles(new Vector2(this.Position.X - (int)(this.Animation.FrameWidth / 4), this.Position.Y), 1600f, -1, -1, .31415926f, projAnim, projDest, 10, true, this.Level, projattproj));
+                                            projMan.addProjectile(new Projectiles(new Vector2(this.Position.X - this.Animation.FrameWidth / 4, this.Position.Y), 1600f, -1, -1, .31415926f, projAnim, projDest, 10, true, this.Level, projattproj));
                                             // This second projectile spawns on the right-hand side
                                             // even when facing left.
                                             if (myscale == 1)
-                                                projMan.addProjectile(new Projectiles(new Vector2(this.Position.X + (int)(this.Animation.FrameWidth /4), this.Position.Y), 1400f, -1, -1, .31415926f, projAnim, projDest, 10, true, this.Level, projattproj));
+                                                projMan.addProjectile(new Projectiles(new Vector2(this.Position.X + this.Animation.FrameWidth /4, this.Position.Y), 1400f, -1, -1, .31415926f, projAnim, projDest, 10, true, this.Level, projattproj));
 
                                         }
                                         if (this.style == EnemyStyle.Normal)

@@ -50,7 +50,7 @@ namespace Figment1.Sprites
 
 
             // Calculate bounds within texture size.
-            int width = (int)(idleAnimation.FrameWidth / 4);
+            int width = idleAnimation.FrameWidth / 4;
             // Collision box is a quarter of the frame wide and sits in the bottom quarter, so only
             // the top of the pad's base touches.
             int left = (int)(idleAnimation.FrameWidth / 2.7);

@@ -1012,7 +1012,7 @@ namespace Figment1.Sprites
                 {
                     // Speeds under 350 px/s in either direction use the walk animation; faster
                     // speeds use the run animation; |Velocity.X| ≤ 0.02 counts as standing.
-                    if (Math.Abs((float)Velocity.X) - 0.02f > 0)
+                    if (Math.Abs(Velocity.X) - 0.02f > 0)
                     {
                         if (Velocity.X < 350 && Velocity.X > -350)
                         {
@@ -1034,7 +1034,7 @@ namespace Figment1.Sprites
             }
             if (IsAlive && IsOnGround && !suspendIdle)
             {
-                if (Math.Abs((float)Velocity.X) - 0.02f > 0)
+                if (Math.Abs(Velocity.X) - 0.02f > 0)
                 {
                     if (Velocity.X < 350 && Velocity.X > -350)
                     {
