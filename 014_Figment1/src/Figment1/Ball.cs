@@ -20,7 +20,7 @@ namespace Figment1
         protected SoundEffect collectedSound;
         protected Animation idleAnimation;
         public Color Color;
-        protected string a;
+        protected string baseName;
 
         public Ball() { }
 
@@ -93,7 +93,7 @@ namespace Figment1
             Level = level;
             Position = position;
             home = position;
-            a = basename;
+            baseName = basename;
             puzColor = pColor;
             // Anything that is neither blue nor red is tinted yellow.
             if (puzColor == PuzzleColor.Blue) { Color = Color.Blue; }

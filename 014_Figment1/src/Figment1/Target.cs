@@ -37,9 +37,8 @@ namespace Figment1
             Position = position;
             homePosition = position;
             this.type = type;
-            // a holds the base asset name; the Idle and Moving textures are loaded by adding a
-            // suffix to it.
-            this.a = basename;
+            // The Idle and Moving textures are loaded by adding a suffix to the base asset name.
+            this.baseName = basename;
             puzColor = pColor;
             maxHP = 1;
             GravityAcceleration = 0.0f;
@@ -91,9 +90,9 @@ namespace Figment1
         {
             // Content load with Level.Content; the three assets base, base plus Idle and base plus
             // Moving must all exist.
-            texture = Level.Content.Load<Texture2D>(a);
-            idleAnimation = new Animation(Level.Content.Load<Texture2D>(a + "Idle"), 0.15f, true);
-            movingAnimation = new Animation(Level.Content.Load<Texture2D>(a + "Moving"), 0.15f, true);
+            texture = Level.Content.Load<Texture2D>(baseName);
+            idleAnimation = new Animation(Level.Content.Load<Texture2D>(baseName + "Idle"), 0.15f, true);
+            movingAnimation = new Animation(Level.Content.Load<Texture2D>(baseName + "Moving"), 0.15f, true);
             origin = new Vector2(texture.Width / 2.0f, texture.Height / 2.0f);
             PlayAnimation(idleAnimation);
 
