@@ -46,9 +46,9 @@ namespace Figment1.Particles
             float theta = RandomBetween(0, MathHelper.TwoPi);
             // Both offsets are zero, so every sparkle starts exactly at the given point; raise
             // them to scatter the spawn position.
-            int iff = (int)RandomBetween(-maxXoffset, maxXoffset);
-            int jff = (int)RandomBetween(-maxYoffset, maxYoffset);
-            Vector2 offset = new Vector2(iff, jff);
+            int xOffset = (int)RandomBetween(-maxXoffset, maxXoffset);
+            int yOffset = (int)RandomBetween(-maxYoffset, maxYoffset);
+            Vector2 offset = new Vector2(xOffset, yOffset);
             
             
             float velocity = RandomBetween(minInitialSpeed, maxInitialSpeed);
