@@ -66,8 +66,8 @@ namespace Figment1.Sprites
 
         public bool wasUp = false;
 
-        protected int c = 1000;
-        protected int d = 1000;
+        protected int maxTimeBetweenCombos = 1000;
+        protected int maxTimeBetweenSpecials = 1000;
 
         // Texture paths for the hit effect dust particles
         private string dustTextureFile = "Particles/particledust";
@@ -1460,7 +1460,7 @@ namespace Figment1.Sprites
                         }
                         newComboTimer = 0;
                         isNewAttack = true;
-                        newSpecialTimer = d;
+                        newSpecialTimer = maxTimeBetweenSpecials;
                     }
                     else
                     {
@@ -1489,7 +1489,7 @@ namespace Figment1.Sprites
 
                         newComboTimer = 0;
                         isNewAttack = true;
-                        newSpecialTimer = d;
+                        newSpecialTimer = maxTimeBetweenSpecials;
 
                     }
                 }
@@ -1524,7 +1524,7 @@ namespace Figment1.Sprites
 
                         newComboTimer = 0;
                         isNewAttack = true;
-                        newSpecialTimer = d;
+                        newSpecialTimer = maxTimeBetweenSpecials;
 
                     }
                     else
@@ -1551,7 +1551,7 @@ namespace Figment1.Sprites
                         }
                         newComboTimer = 0;
                         isNewAttack = true;
-                        newSpecialTimer = d;
+                        newSpecialTimer = maxTimeBetweenSpecials;
                     }
                 }
             }
@@ -1586,7 +1586,7 @@ namespace Figment1.Sprites
                     }
                     newComboTimer = 0;
                     isNewAttack = true;
-                    newSpecialTimer = d;
+                    newSpecialTimer = maxTimeBetweenSpecials;
                 }
                 else
                 {
@@ -1609,7 +1609,7 @@ namespace Figment1.Sprites
                     }
                     newComboTimer = 0;
                     isNewAttack = true;
-                    newSpecialTimer = d;
+                    newSpecialTimer = maxTimeBetweenSpecials;
 
                 }
             }
