@@ -2462,10 +2462,10 @@ namespace Figment1.Sprites
             Rectangle bounds = BoundingRectangle;
             // Columns use 64 px tiles, but the bottom row divides by 48. Tile sizes must match
             // Level.GetBounds.
-            int leftTile = (int)Math.Floor((float)bounds.Left / 64);
-            int rightTile = (int)Math.Ceiling(((float)bounds.Right / 64)) - 1;
+            int leftTile = (int)Math.Floor((float)bounds.Left / Tile.Width);
+            int rightTile = (int)Math.Ceiling(((float)bounds.Right / Tile.Width)) - 1;
             int topTile = (int)Math.Floor((float)bounds.Top / 64);
-            int bottomTile = (int)Math.Ceiling(((float)bounds.Bottom / 48)) - 1;
+            int bottomTile = (int)Math.Ceiling(((float)bounds.Bottom / Tile.Height)) - 1;
             if (!isOnPlatform)
             {
                 IsOnGround = false;

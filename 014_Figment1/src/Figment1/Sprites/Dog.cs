@@ -208,8 +208,8 @@ namespace Figment1.Sprites
 
                 //EVIL DOG SENSORY RANGE STUFF! Checking and + back infront of, but right below, the dog, for cliff turnarounds
                 float infront = Position.X + localBounds.Width / 2 * (int)direction;
-                int tileX = (int)Math.Floor((infront / 64)) - (int)direction;
-                int tileY = (int)Math.Floor((Position.Y / 48));
+                int tileX = (int)Math.Floor((infront / Tile.Width)) - (int)direction;
+                int tileY = (int)Math.Floor((Position.Y / Tile.Height));
 
 
 

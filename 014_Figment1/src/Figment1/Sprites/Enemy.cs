@@ -229,8 +229,8 @@ namespace Figment1.Sprites
                 // and tileX is 3 - 1 = 2, so the test below checks tile 3.
                 float adjustx = Position.X +
                     ((localBounds.Width / 2) * (int)direction);
-                int tileX = (int)Math.Floor(adjustx / 64) - (int)direction;
-                int tileY = (int)Math.Floor(Position.Y / 48);
+                int tileX = (int)Math.Floor(adjustx / Tile.Width) - (int)direction;
+                int tileY = (int)Math.Floor(Position.Y / Tile.Height);
 
                 if (Position.X < playerx)
                 {

@@ -142,7 +142,7 @@ namespace Figment1.Sprites
                 
 
                 //if the key is WAY below the screen, get rid of it
-                if (key.Position.Y >= (key.level.Height + 2) * 48 && key != deadkey)
+                if (key.Position.Y >= (key.level.Height + 2) * Tile.Height && key != deadkey)
                 {
                     newkey = new PuzzleKey(key.level, key.home, key.name, key.pColor);
                     deadkey = key;
