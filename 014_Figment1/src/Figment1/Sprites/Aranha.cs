@@ -2376,8 +2376,8 @@ namespace Figment1.Sprites
             // is not, the float division gives infinity and the result is pi/2.
             float deltax = Math.Abs(x1 - x2);
             float deltay = Math.Abs(y1 - y2);
-            float ratio = (float)Math.Atan(deltax / deltay);
-            return ratio;
+            float angle = (float)Math.Atan(deltax / deltay);
+            return angle;
         }
 
         // A method to go to another level based on boundaries

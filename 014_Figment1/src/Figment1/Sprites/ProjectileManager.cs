@@ -85,9 +85,9 @@ namespace Figment1.Sprites
         /// </summary>
         public float FindAngle(float x1, float x2, float y1, float y2)
         {
-            float y = Math.Abs(x1 - x2);
+            float opp = Math.Abs(x1 - x2);
             float adj = Math.Abs(y1 - y2);
-            float angle = (float)Math.Atan(y / adj);
+            float angle = (float)Math.Atan(opp / adj);
             return angle;
         }
 
