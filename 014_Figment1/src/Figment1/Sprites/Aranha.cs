@@ -2108,7 +2108,7 @@ namespace Figment1.Sprites
 
             // One puff spawns per PlayLength divided by path.Count seconds. Index 0 is skipped
             // because the index is raised before use.
-            if ((((float)this.Animation.PlayLength / 1000) / path.Count <= currentDustSpawnTime))
+            if (((this.Animation.PlayLength / 1000) / path.Count <= currentDustSpawnTime))
             {
                 currentDustPoint++;
                 if (currentDustPoint >= path.Count) return;
@@ -2232,7 +2232,7 @@ namespace Figment1.Sprites
                 // which is allowed only once until landing resets airDodged.
                 if (IsOnGround && jumpTime <= 0 && dblJumpTime <= 0)
                 {
-                    dodgeTimer = ((float)dodgeGroundAnimation.PlayLength / 1000.0f) + 0.0f;
+                    dodgeTimer = (dodgeGroundAnimation.PlayLength / 1000.0f) + 0.0f;
                     PlayAnimation(dodgeGroundAnimation);
 
                     MaxMoveSpeed = 1000;
@@ -2241,7 +2241,7 @@ namespace Figment1.Sprites
                 else
                     if (airDodged == false)
                     {
-                        dodgeTimer = ((float)dodgeAirAnimation.PlayLength / 1000.0f) + 0.0f;
+                        dodgeTimer = (dodgeAirAnimation.PlayLength / 1000.0f) + 0.0f;
                         PlayAnimation(dodgeAirAnimation);
                         
 
@@ -2294,7 +2294,7 @@ namespace Figment1.Sprites
             {
                 // A dash lasts one third of the ground-dodge animation. PlayLength is in ms, so
                 // dividing by 3000 gives seconds.
-                this.dodgeTimer = 0 + ((float)dodgeGroundAnimation.PlayLength / 3000.0f);
+                this.dodgeTimer = 0 + (dodgeGroundAnimation.PlayLength / 3000.0f);
                 PlayAnimation(dodgeGroundAnimation);
                 MaxMoveSpeed = 2000;
                 GravityAcceleration = 0.0f;
