@@ -862,51 +862,51 @@ namespace Figment1.Sprites
                         // Pull homes in on level.Aranha, scaling each axis step by the ratio of
                         // the distances. Ratios over 100 (nearly axis-aligned, or a zero divisor
                         // giving infinity) are capped to 1.
-                        bool xbool = true, ybool = true;
+                        bool xMoving = true, yMoving = true;
                         //tan α
-                        double angle = Math.Abs(Position.Y-level.Aranha.Position.Y) / Math.Abs(Position.X - level.Aranha.Position.X);
-                        if(angle > 100)
+                        double tangent = Math.Abs(Position.Y-level.Aranha.Position.Y) / Math.Abs(Position.X - level.Aranha.Position.X);
+                        if(tangent > 100)
                         {
-                            angle = 1;
+                            tangent = 1;
                         }
-                        double cosangle = Math.Abs(Position.X - level.Aranha.Position.X) / Math.Abs(Position.Y - level.Aranha.Position.Y);
-                        if(cosangle > 100)
+                        double cotangent = Math.Abs(Position.X - level.Aranha.Position.X) / Math.Abs(Position.Y - level.Aranha.Position.Y);
+                        if(cotangent > 100)
                         {
-                            cosangle = 1;
+                            cotangent = 1;
                         }
 
-                        // With dx = 300 and dy = 100, cosangle = 3 and angle = 1/3, giving steps
+                        // With dx = 300 and dy = 100, cotangent = 3 and tangent = 1/3, giving steps
                         // of 60 in x and about 6.7 in y. An axis snaps onto the target once it is
                         // within one step.
-                        if (Position.X + cosangle * 20 < level.Aranha.Position.X)
+                        if (Position.X + cotangent * 20 < level.Aranha.Position.X)
                         {
-                            Position = new Vector2((float)(Position.X + cosangle*20), Position.Y);
+                            Position = new Vector2((float)(Position.X + cotangent*20), Position.Y);
                         }
-                        else if (Position.X - cosangle * 20 > level.Aranha.Position.X)
+                        else if (Position.X - cotangent * 20 > level.Aranha.Position.X)
                         {
-                            Position = new Vector2((float)(Position.X - cosangle*20), Position.Y);
+                            Position = new Vector2((float)(Position.X - cotangent*20), Position.Y);
                         }
                         else
                         {
                             Position = new Vector2(level.Aranha.Position.X, Position.Y);
-                            xbool = false;
+                            xMoving = false;
                         }
 
-                        if (Position.Y + angle * 20 < level.Aranha.Position.Y)
+                        if (Position.Y + tangent * 20 < level.Aranha.Position.Y)
                         {
-                            Position = new Vector2(Position.X, (float)(Position.Y + angle*20));
+                            Position = new Vector2(Position.X, (float)(Position.Y + tangent*20));
                         }
-                        else if (Position.Y - angle * 20 > level.Aranha.Position.Y)
+                        else if (Position.Y - tangent * 20 > level.Aranha.Position.Y)
                         {
-                            Position = new Vector2(Position.X,(float)(Position.Y - angle*20));
+                            Position = new Vector2(Position.X,(float)(Position.Y - tangent*20));
                         }
                         else
                         {
                             Position = new Vector2(Position.X, level.Aranha.Position.Y);
-							ybool = false;
+							yMoving = false;
                         }
 						// Pull ends only once both axes have snapped onto the target.
-						pull = xbool ? true : ybool;
+						pull = xMoving ? true : yMoving;
 
                         if (Velocity.Y < -500)
                         {
