@@ -2112,13 +2112,13 @@ namespace Figment1.Sprites
             {
                 currentDustPoint++;
                 if (currentDustPoint >= path.Count) return;
-                Vector4 v = path[currentDustPoint];
-                Vector2 s = new Vector2(v.X, v.Y);
+                Vector4 currentPoint = path[currentDustPoint];
+                Vector2 position = new Vector2(currentPoint.X, currentPoint.Y);
                 if (right == false)
                 {
-                    s.X *= -1;
+                    position.X *= -1;
                 }
-                s += Position;
+                position += Position;
                 currentDustSpawnTime = 0;
                 return;
             }
