@@ -28,10 +28,10 @@ namespace Figment1.Particles
         public override void AddParticles(Vector2 where)
         {
             // how many particles are we going to make
-            int num = random.Next(minNumParticles, maxNumParticles);
+            int numParticles = random.Next(minNumParticles, maxNumParticles);
             // Stops early when the pool runs out, so bursts are silently shortened rather than
             // failing.
-            for (int i = 0; i < num && freeParticles.Count > 0; i++)
+            for (int i = 0; i < numParticles && freeParticles.Count > 0; i++)
             {
                 // grab a particle from the freeParticles queue, and Initialize it.
                 Particle p = freeParticles.Dequeue();
