@@ -1322,22 +1322,22 @@ namespace Figment1
                     {
                         spriteBatch.Draw(openingImage, new Rectangle((int)openingPosition.X,
                             spriteBatch.GraphicsDevice.Viewport.TitleSafeArea.Y,
-                            (int)(openingImage.Width * stretchMultiple), (int)spriteBatch.GraphicsDevice.Viewport.TitleSafeArea.Height), new Color(255, 255, 255, openfade));
+                            (int)(openingImage.Width * stretchMultiple), spriteBatch.GraphicsDevice.Viewport.TitleSafeArea.Height), new Color(255, 255, 255, openfade));
                         // The second image is shifted left by the width the first one lost to
                         // scaling, so the two still touch.
                         spriteBatch.Draw(openingImage2, new Rectangle((int)(openingPosition2.X - openingImage.Width * (1 - stretchMultiple)),
                             spriteBatch.GraphicsDevice.Viewport.TitleSafeArea.Y,
-                            (int)(openingImage2.Width * stretchMultiple), (int)spriteBatch.GraphicsDevice.Viewport.TitleSafeArea.Height), new Color(255, 255, 255, openfade));
+                            (int)(openingImage2.Width * stretchMultiple), spriteBatch.GraphicsDevice.Viewport.TitleSafeArea.Height), new Color(255, 255, 255, openfade));
 
                     }
                     else
                     {
                         spriteBatch.Draw(openingImage, new Rectangle((int)openingPosition.X,
                             spriteBatch.GraphicsDevice.Viewport.TitleSafeArea.Y,
-                            (int)(openingImage.Width * stretchMultiple), (int)spriteBatch.GraphicsDevice.Viewport.TitleSafeArea.Height), Color.White);
+                            (int)(openingImage.Width * stretchMultiple), spriteBatch.GraphicsDevice.Viewport.TitleSafeArea.Height), Color.White);
                         spriteBatch.Draw(openingImage2, new Rectangle((int)(openingPosition2.X - openingImage.Width * (1 - stretchMultiple)),
                             spriteBatch.GraphicsDevice.Viewport.TitleSafeArea.Y,
-                            (int)(openingImage2.Width * stretchMultiple), (int)spriteBatch.GraphicsDevice.Viewport.TitleSafeArea.Height), Color.White);
+                            (int)(openingImage2.Width * stretchMultiple), spriteBatch.GraphicsDevice.Viewport.TitleSafeArea.Height), Color.White);
                     }
                     spriteBatch.End();
                 }

@@ -2468,9 +2468,9 @@ namespace Figment1
         {
             // Calculate the visible range of tiles.
 
-            int left = (int)Math.Floor((float) cameraXPosition / Tile.Width);
+            int left = (int)Math.Floor(cameraXPosition / Tile.Width);
             int right = left + spriteBatch.GraphicsDevice.Viewport.Width / Tile.Width;
-            int top = (int)Math.Floor((float) cameraYPosition / Tile.Height);
+            int top = (int)Math.Floor(cameraYPosition / Tile.Height);
             int bottom = top + spriteBatch.GraphicsDevice.Viewport.Height / Tile.Height;
            
             // The visible range is widened by 6 tiles on the left, 35 on the right, 15 above and 7
