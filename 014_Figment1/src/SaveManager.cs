@@ -755,12 +755,12 @@ public sealed class SaveManager : MonoBehaviour
 	// This is done separately so it can be used by the editor aswell.
 	private void ReadDataFromStream(SaveDataHeader header, Stream stream)
 	{
-		LogInternal((ZaldeLix.LogLevel)(int)LogLevel.Warning, "Running stream upgrading..");
+		LogInternal((ZaldeLix.LogLevel)LogLevel.Warning, "Running stream upgrading..");
         // The stream is passed by ref, so the upgrader may replace it with a different stream.
         // Everything after this uses the returned stream.
         var saveUpgradeResult = SaveUpgrader.Upgrade(header, ref stream);
 		if (saveUpgradeResult == SaveUpgrader.SaveUpgradeResult.Upgraded || saveUpgradeResult == SaveUpgrader.SaveUpgradeResult.Discarded || saveUpgradeResult == SaveUpgrader.SaveUpgradeResult.Failed)
-			LogInternal((ZaldeLix.LogLevel)(int)LogLevel.Warning, "Stream upgrade result: {0}", saveUpgradeResult);
+			LogInternal((ZaldeLix.LogLevel)LogLevel.Warning, "Stream upgrade result: {0}", saveUpgradeResult);
 
 		// Both maps are emptied before reading, so a discarded or failed save leaves no chunks,
 		// and later loads see an empty save.
@@ -768,16 +768,16 @@ public sealed class SaveManager : MonoBehaviour
 		idToBinaryChunk.Clear();
 		if (saveUpgradeResult == SaveUpgrader.SaveUpgradeResult.Discarded || saveUpgradeResult == SaveUpgrader.SaveUpgradeResult.Failed)
 		{
-			LogInternal((ZaldeLix.LogLevel)(int)LogLevel.Warning, "Data will not be read");
+			LogInternal((ZaldeLix.LogLevel)LogLevel.Warning, "Data will not be read");
 			return;
 		}
 			
-		LogInternal((ZaldeLix.LogLevel)(int)LogLevel.Warning, "Reading data from stream..");
+		LogInternal((ZaldeLix.LogLevel)LogLevel.Warning, "Reading data from stream..");
 		ReadChunksToMaps(stream, idToChunk, idToBinaryChunk);
-		LogInternal((ZaldeLix.LogLevel)(int)LogLevel.Warning, "Running chunk upgrading..");
+		LogInternal((ZaldeLix.LogLevel)LogLevel.Warning, "Running chunk upgrading..");
 		var chunkUpgradeResult = SaveUpgrader.Upgrade(idToChunk);
 		if (chunkUpgradeResult == SaveUpgrader.SaveUpgradeResult.Upgraded || chunkUpgradeResult == SaveUpgrader.SaveUpgradeResult.Discarded || chunkUpgradeResult == SaveUpgrader.SaveUpgradeResult.UpgradedAll || chunkUpgradeResult == SaveUpgrader.SaveUpgradeResult.Failed)
-			LogInternal((ZaldeLix.LogLevel)(int)LogLevel.Warning, "LogLevel.Release, Chunk upgrade result: {0}", chunkUpgradeResult);
+			LogInternal((ZaldeLix.LogLevel)LogLevel.Warning, "LogLevel.Release, Chunk upgrade result: {0}", chunkUpgradeResult);
 		// Upgraded chunks must be re-serialised into their binary chunks, or the next disk write
 		// would store the old bytes. UpgradedAll and unchanged results fall through with no
 		// rewrite.
@@ -960,12 +960,12 @@ public sealed class SaveManager : MonoBehaviour
 			// The cached scene chunk goes to the current scene's id, so a restart must happen in
 			// the scene the cache was taken from.
 			GetCreateSaveChunk((SaveChunkId)SceneManager.Scene).SetChunkData(sceneChunk);
-			LogInternal((ZaldeLix.LogLevel)(int)LogLevel.Warning, "SceneChunk was reset for {0}", SceneManager.Scene);
+			LogInternal((ZaldeLix.LogLevel)LogLevel.Warning, "SceneChunk was reset for {0}", SceneManager.Scene);
 		}
 
 		memoryState = SaveManagerMemoryState.Ready;
 
-		LogInternal((ZaldeLix.LogLevel)(int)LogLevel.Warning, "Restart data loaded.");
+		LogInternal((ZaldeLix.LogLevel)LogLevel.Warning, "Restart data loaded.");
 	}
 
     // Not yet async, but runs via semaphore with the initial LoadInit.
@@ -1035,7 +1035,7 @@ public sealed class SaveManager : MonoBehaviour
 
         memoryState = SaveManagerMemoryState.Ready;
 
-        LogInternal((ZaldeLix.LogLevel)(int)LogLevel.Warning, "Loaded.");
+        LogInternal((ZaldeLix.LogLevel)LogLevel.Warning, "Loaded.");
     }
 
     public void GarbageCollect()
@@ -1269,7 +1269,7 @@ public sealed class SaveManager : MonoBehaviour
 		
 		memoryState = SaveManagerMemoryState.Ready;
 
-		LogInternal((ZaldeLix.LogLevel)(int)LogLevel.Warning, "Saved.");
+		LogInternal((ZaldeLix.LogLevel)LogLevel.Warning, "Saved.");
 	}
 
 	private void SaveToRestartCache()
@@ -1279,7 +1279,7 @@ public sealed class SaveManager : MonoBehaviour
 		GetCreateSaveChunk(SaveChunkId.RestartGlobal).SetChunkData(GetSaveChunk(SaveChunkId.Global));
 		GetCreateSaveChunk(SaveChunkId.RestartScene).SetChunkData(GetSceneSaveChunk());
         
-		LogInternal((ZaldeLix.LogLevel)(int)LogLevel.Warning, "Copied restart data for {0}", scene);
+		LogInternal((ZaldeLix.LogLevel)LogLevel.Warning, "Copied restart data for {0}", scene);
 	}
 
 	private void SaveScene(Vector3 playerPosition, Quaternion playerRotation)
@@ -1530,7 +1530,7 @@ public sealed class SaveManager : MonoBehaviour
 		SaveChunk chunk = GetSceneSaveChunk();
 		if (chunk != null)
 		{
-			LogInternal((ZaldeLix.LogLevel)(int)LogLevel.Warning, "Loading savechunk for scene {0}", (SceneIdentifier)chunk.Id);
+			LogInternal((ZaldeLix.LogLevel)LogLevel.Warning, "Loading savechunk for scene {0}", (SceneIdentifier)chunk.Id);
 
 			StateLimit limit;
 			ReferenceStateLimit currentLimit = new ReferenceStateLimit();
@@ -1864,7 +1864,7 @@ public sealed class SaveManager : MonoBehaviour
     [Conditional("LOGGING")]
     private void LogInternal(string format, params object[] args)
     {
-        LogInternal((ZaldeLix.LogLevel)(int)LogLevel.Info, format, args);
+        LogInternal((ZaldeLix.LogLevel)LogLevel.Info, format, args);
     }
 
     [Conditional("LOGGING")]

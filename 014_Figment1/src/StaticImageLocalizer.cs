@@ -32,7 +32,7 @@ internal class StaticImageLocalizer : MonoBehaviour {
 	void Initialize () {
 		if (target == null) {
 			gameObject.SetActive(false);
-			BedLog.LogError(this, "No target found", (ZaldeLix.LogLevel)(int)LogLevel.ERROR, this);
+			BedLog.LogError(this, "No target found", (ZaldeLix.LogLevel)LogLevel.ERROR, this);
 			return;
 		}
 
