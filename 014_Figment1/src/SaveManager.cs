@@ -356,7 +356,7 @@ public sealed class SaveManager : MonoBehaviour
             if (saveDataResult == null)
                 saveDataResult = PersistenceManager.SaveData;
             if (!saveDataResult.IsCompleted)
-                ((WaitHandle)saveDataResult).WaitOne();
+                saveDataResult.WaitOne();
             return saveDataResult.Result;
         }
     }

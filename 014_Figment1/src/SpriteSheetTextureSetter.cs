@@ -41,7 +41,7 @@ public sealed class SpriteSheetTextureSetter : MonoBehaviour
             return;
 
         // Each tile covers one cell of the grid; for a 4 by 2 sheet the scale is (0.25, 0.5).
-        Vector2 spriteSize = new Vector2(1f / (float)xAmount, 1f / (float)yAmount);
+        Vector2 spriteSize = new Vector2(1f / xAmount, 1f / yAmount);
         renderer.material.SetTextureScale(textureProperty, spriteSize);
 
         if (random)

@@ -59,7 +59,7 @@ public class TouchControlScaler : MonoBehaviour
 
         // Screen.dpi reports 0 when the density is unknown, so FallbackDPI is used. Example: 320
         // dpi against a reference of 160 gives a ratio of 2.
-        float adjustmentRatio = (float)(Screen.dpi == 0 ? FallbackDPI : Screen.dpi) / ReferenceDPI;
+        float adjustmentRatio = (Screen.dpi == 0 ? FallbackDPI : Screen.dpi) / ReferenceDPI;
         // Inverts the ratio around 1, so denser screens get smaller sprites. Example: 2 becomes 0,
         // and 0.8 becomes 1.2.
         adjustmentRatio = 1f + (1f - adjustmentRatio);

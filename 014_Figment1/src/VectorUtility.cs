@@ -66,7 +66,7 @@ public static class VectorUtility
     /// </summary>
     public static float SignedAngle(Vector2 a, Vector2 b)
     {
-        return (float)Mathf.Atan2(a.x * b.y - a.y * b.x, Vector2.Dot(a, b));
+        return Mathf.Atan2(a.x * b.y - a.y * b.x, Vector2.Dot(a, b));
     }
 
     public static float DistancePointToLineSegment(Vector2 p, Vector2 a, Vector2 b)

@@ -91,7 +91,7 @@ public sealed class W03DarknessLightCaster : ShaderImageEffectCommandBuffer
         // Centers lookups on texels: for a width of 16, scale is 15/16 = 0.9375 and offset is 1/32
         // = 0.03125.
         int size = lookupTexture.width;
-        material.SetFloat(scaleName, (float)(size - 1) / (float)(size));
+        material.SetFloat(scaleName, (float)(size - 1) / size);
         material.SetFloat(offsetName, 1f / (2 * size));
         material.SetFloat(darknessFactorName, darknessFactor);
         material.SetFloat(lightColumnsFactorName, lightColumnsFactor);

@@ -544,7 +544,7 @@ public sealed class Windmill : ActivatableStateBehaviour
                 // pointed at this windmill before it is activated.
                 if (behaviourTrigger.target.GetType() == typeof(PoisonGasCloud))
                 {
-                    var windShadow = ((Component)behaviourTrigger.target).GetComponentInChildren<GasWindShadow>();
+                    var windShadow = behaviourTrigger.target.GetComponentInChildren<GasWindShadow>();
                     if (windShadow != null)
                     {
                         windShadow.WindOrigin = CachedTransform;
