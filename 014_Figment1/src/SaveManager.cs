@@ -1856,9 +1856,9 @@ public sealed class SaveManager : MonoBehaviour
 
     /**** UTILITY ****/
     [Conditional("LOGGING")]
-    private void LogException(Exception exception, MonoBehaviour obj)
+    private void LogException(Exception exception, MonoBehaviour behaviour)
     {
-        obj.Error("Encountered error {0} for object {1}", exception, obj.name);
+        behaviour.Error("Encountered error {0} for object {1}", exception, behaviour.name);
     }
 
     [Conditional("LOGGING")]

@@ -16,9 +16,9 @@ public sealed class SavingIndicator : MonoBehaviour
     /// Once the indicator has finished showing, a completion that arrived earlier (target 0) is
     /// applied now so it hides.
     /// </summary>
-    private void OnInterpolatorStateChange(TInterpolator arg1, TInterpolatorState arg2)
+    private void OnInterpolatorStateChange(TInterpolator sender, TInterpolatorState state)
     {
-        forwardReached = arg2 == TInterpolatorState.ForwardReached;
+        forwardReached = state == TInterpolatorState.ForwardReached;
 
         if (target == 0.0f)
             interpolator.SetTarget(target);

@@ -775,7 +775,7 @@ public sealed class Spider : MonoBehaviour, ICombatant, IHarmable, IPoolable
         spiderMovement.OnPathfindingFailed += HandlePathfindingFailed;
     }
 
-    private void EscapeFinishedHandler(string arg1, float arg2)
+    private void EscapeFinishedHandler(string state, float normalizedTime)
     {
         SetStateImmediate(SpiderState.Despawned);
     }

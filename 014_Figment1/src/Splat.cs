@@ -123,9 +123,9 @@ public sealed class Splat : MonoBehaviour, IPoolable
     this.ResetFade();
   }
 
-  private void HandleDeallocationRequest(Type obj)
+  private void HandleDeallocationRequest(Type type)
   {
-    if(this.gameObject.activeSelf && obj == this.GetType())
+    if(this.gameObject.activeSelf && type == this.GetType())
     {
       // Zero is in the past, so the next Update starts fading out and the splat frees itself at
       // the end.

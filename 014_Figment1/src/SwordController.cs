@@ -315,7 +315,7 @@ public sealed class SwordController : MonoBehaviour
         this.SetSheathFloat(1);
     }
 
-    private void HandleAttacking(PlayerState arg1, PlayerState arg2)
+    private void HandleAttacking(PlayerState state, PlayerState previousState)
     {
         SetParentUnsheathed();
     }
@@ -352,12 +352,12 @@ public sealed class SwordController : MonoBehaviour
         Sheathed = true;
     }
 
-    private void AnimHandleSwordUnsheathed(string arg1, float arg2)
+    private void AnimHandleSwordUnsheathed(string state, float normalizedTime)
     {
         this.SetParentUnsheathed();
     }
 
-    private void AnimHandleSwordSheathed(string arg1, float arg2)
+    private void AnimHandleSwordSheathed(string state, float normalizedTime)
     {
         this.SetParentSheathed();
     }

@@ -126,9 +126,9 @@ public sealed class UIHideOnPause : MonoBehaviour
         }
     }
 
-    void HandleInventory(InventoryUpdateState obj)
+    void HandleInventory(InventoryUpdateState state)
     {
-        switch (obj)
+        switch (state)
         {
             case InventoryUpdateState.Opened:
                 HandleState(UIType.Inventory, true);

@@ -52,18 +52,18 @@ public sealed class Vector3SmoothDamp
 
         // Example: with a 1/120 step and a 0.02 delta, this runs 2 steps and carries about 0.00333
         // to the next call. A delta shorter than one step leaves current unchanged.
-        var num = Mathf.FloorToInt(UnresolvedTime / TimeStep);
+        var steps = Mathf.FloorToInt(UnresolvedTime / TimeStep);
 
         switch (dampType)
         {
             case DampType.Regular:
-                for (int i = 0; i < num; i++)
+                for (int i = 0; i < steps; i++)
                 {
                     current = SmoothDamp(current, target, smoothTime, maxSpeed);
                 }
                 break;
             case DampType.Angle:
-                for (int i = 0; i < num; i++)
+                for (int i = 0; i < steps; i++)
                 {
                     current = SmoothDampAngle(current, target, smoothTime, maxSpeed);
                 }
@@ -71,7 +71,7 @@ public sealed class Vector3SmoothDamp
         }
         
         // Keeps the fraction of a step so that no time is lost between calls.
-        UnresolvedTime -= num * TimeStep;
+        UnresolvedTime -= steps * TimeStep;
 
         return current;
     }
