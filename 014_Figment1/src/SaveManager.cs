@@ -1144,7 +1144,7 @@ public sealed class SaveManager : MonoBehaviour
 	private SaveChunk GetSceneSaveChunk()
 	{
 		SceneIdentifier scene = SceneManager.Scene;
-		return GetSaveChunk((SaveChunkId)(sbyte)(int)SceneManager.Scene);
+		return GetSaveChunk((SaveChunkId)(sbyte)scene);
 	}
 
 	private SaveChunk GetCreateSaveChunk(SaveChunkId identifier)
