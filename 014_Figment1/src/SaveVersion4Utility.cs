@@ -128,9 +128,9 @@ public static class SaveVersion4Utility
         /// </summary>
         public static AnimatorInfo Read(IReader reader, int layerCount, UnityEngine.AnimatorControllerParameterType[] parameterTypes)
         {
-            LayerState[] layerShortNameHashes = ReadLayerStates(reader, layerCount);
+            LayerState[] layerStates = ReadLayerStates(reader, layerCount);
             ParameterValue[] parameterValues = ReadParameterValues(reader, parameterTypes);
-            return new AnimatorInfo(layerShortNameHashes, parameterValues, parameterTypes);
+            return new AnimatorInfo(layerStates, parameterValues, parameterTypes);
         }
 
         /// <summary>
@@ -334,10 +334,10 @@ public static class SaveVersion4Utility
             BooleanReader bReader = new BooleanReader(reader);
             // The two flags are read up front because both come from the same packed block ahead
             // of any payload.
-            bool spawnedOrbsCountCapacity = bReader.Read();
-            bool deathPositionCapacity = bReader.Read();
+            bool hasSpawnedOrbsCount = bReader.Read();
+            bool hasDeathPosition = bReader.Read();
             int? spawnedOrbsCount;
-            if (spawnedOrbsCountCapacity)
+            if (hasSpawnedOrbsCount)
             {
                 // The orb count takes one byte, so counts above 255 do not round-trip.
                 spawnedOrbsCount = reader.ReadByte();
@@ -347,7 +347,7 @@ public static class SaveVersion4Utility
                 spawnedOrbsCount = null;
             }
             Vector3? deathPosition;
-            if (deathPositionCapacity)
+            if (hasDeathPosition)
             {
                 deathPosition = reader.ReadVector3();
             }
