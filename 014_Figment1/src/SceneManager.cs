@@ -975,7 +975,7 @@ public sealed class SceneManager : MonoBehaviour, IStateClearable,
 
         foreach (var mapping in sceneMappings)
         {
-            if (mapping.MetaData.HasKey("entrypoint"))
+            if (mapping.MetaData.HasKey(SceneMappingExtensions.ENTRYPOINT))
             {
                 var entryPoint = mapping.ToEntrypoint();
                 // Add throws on a duplicate entry point, which aborts initialization. Duplicate
@@ -983,7 +983,7 @@ public sealed class SceneManager : MonoBehaviour, IStateClearable,
                 entryPointToSceneMapping.Add((int)entryPoint, mapping);
             }
 
-            if (mapping.MetaData.HasKey("scene"))
+            if (mapping.MetaData.HasKey(SceneMappingExtensions.SCENE))
             {
                 var scene = mapping.ToSceneIdentifier();
                 if (!sceneIDToSceneMapping.ContainsKey((int)scene))
