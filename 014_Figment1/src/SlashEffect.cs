@@ -61,17 +61,17 @@ public class SlashEffect : MonoBehaviour
 
     Vector4 GetScrollVector(float t)
     {
-        float val = scrollCurve.Evaluate(t);
+        float scrollOffset = scrollCurve.Evaluate(t);
         // Only the w component, the offset part of an _ST vector, is shifted by the curve; the
         // scale stays as it was.
-        return new Vector4(origScrollVector.x, origScrollVector.y, origScrollVector.z, origScrollVector.w + val);
+        return new Vector4(origScrollVector.x, origScrollVector.y, origScrollVector.z, origScrollVector.w + scrollOffset);
     }
 
     Color GetAlphaColor(float t)
     {
-        float val = alphaCurve.Evaluate(t);
+        float alpha = alphaCurve.Evaluate(t);
         // The curve value replaces the alpha instead of scaling it; RGB stays at its original
         // value.
-        return new Color(origAlphaColor.r, origAlphaColor.g, origAlphaColor.b, val);
+        return new Color(origAlphaColor.r, origAlphaColor.g, origAlphaColor.b, alpha);
     }
 }

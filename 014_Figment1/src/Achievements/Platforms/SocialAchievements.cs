@@ -162,9 +162,9 @@ namespace Achievements.Platforms
             // while authenticated.
             unityAchievement.percentCompleted = value;
             if (!Social.localUser.authenticated) return;
-            unityAchievement.ReportProgress(s =>
+            unityAchievement.ReportProgress(success =>
             {
-                BedLog.Log(unityAchievement.id + " update " + (s ? "succeeded" : "failed"));
+                BedLog.Log(unityAchievement.id + " update " + (success ? "succeeded" : "failed"));
             });
         }
     }
