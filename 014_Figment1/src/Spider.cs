@@ -1916,7 +1916,7 @@ public sealed class Spider : MonoBehaviour, ICombatant, IHarmable, IPoolable
         for (int i = 0; i < ATTEMPTS; i++)
         {
             // Samples 50 times spread across the attack duration, from 0 up to 49/50 of it.
-            float time = i * (1.0f / 50f) * attackDuration;
+            float time = i * (1.0f / ATTEMPTS) * attackDuration;
             Vector2 candidatePosition = PlayerManager.Movement.PredictPosition(time).xz();
 
             Vector2 candidateDirection = (candidatePosition - persuerOrigin).normalized;
