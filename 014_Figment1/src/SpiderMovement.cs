@@ -287,10 +287,10 @@ public sealed class SpiderMovement : MonoBehaviour
             Warp();
         }
 
-        float distance = (nextPosition - lastNextPosition).sqrMagnitude;
+        float sqrDistance = (nextPosition - lastNextPosition).sqrMagnitude;
         // This compares the squared distance covered since the last reference position against
         // minStandStillSqrDistance, so progress is accumulated over the whole stand-still window.
-        standStillTime = distance < minStandStillSqrDistance ? standStillTime + Time.deltaTime : 0;
+        standStillTime = sqrDistance < minStandStillSqrDistance ? standStillTime + Time.deltaTime : 0;
 
         if (standStillTime > maxStandStillTime)
         {
@@ -572,7 +572,7 @@ public sealed class SpiderMovement : MonoBehaviour
             return position;
         }
 
-        float distance = float.PositiveInfinity;
+        float closestSqrDistance = float.PositiveInfinity;
         Vector3 colliderPoint = default;
         for (int i = 0; i < colliders.Length; i++)
         {
@@ -585,10 +585,10 @@ public sealed class SpiderMovement : MonoBehaviour
 
             float sqrDistance = (p - position).sqrMagnitude;
 
-            if (sqrDistance < distance)
+            if (sqrDistance < closestSqrDistance)
             {
                 colliderPoint = p;
-                distance = sqrDistance;
+                closestSqrDistance = sqrDistance;
             }
         }
 
@@ -604,8 +604,7 @@ public sealed class SpiderMovement : MonoBehaviour
     {
         // Lerp clamps, so the speed reaches maxMoveSpeed at 10 units or more. Because squared
         // distance is used, 5 units gives only 25% of the range.
-        float speed = Mathf.Lerp(minMoveSpeed, maxMoveSpeed, transform.position.SquareDistanceXZ(CurrentTarget) / MAX_SPEED_DISTANCE_SQUARED);
-        agent.speed = speed;
+        agent.speed = Mathf.Lerp(minMoveSpeed, maxMoveSpeed, transform.position.SquareDistanceXZ(CurrentTarget) / MAX_SPEED_DISTANCE_SQUARED);
     }
 
     #region State Handling
