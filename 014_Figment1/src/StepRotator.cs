@@ -430,7 +430,7 @@ public abstract class StepRotator : ActivatableStateBehaviour
     private int GetNearestIndex(float rotation)
     {
         float closestAngle = float.PositiveInfinity;
-        int closestSet = -1;
+        int closestIndex = -1;
 
         for (int i = 0; i < steps.Length; i++)
         {
@@ -438,10 +438,10 @@ public abstract class StepRotator : ActivatableStateBehaviour
             if (angle < closestAngle)
             {
                 closestAngle = angle;
-                closestSet = i;
+                closestIndex = i;
             }
         }
-        return closestSet;
+        return closestIndex;
     }
 
 
