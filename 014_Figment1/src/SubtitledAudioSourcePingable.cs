@@ -77,11 +77,11 @@ public sealed class SubtitledAudioSourcePingable : PingableStateBehaviour {
     public override void SetState(IReader reader) {
         // Bit 0 is the target on or off, bit 1 marks whether t is exactly 0 or 1, and bit 2 holds
         // that value. Otherwise a float follows. GetState must keep this order.
-        byte b1 = reader.ReadByte();
-        targetT = BooleanPacker.Get(b1, 0) ? 1 : 0;
+        byte packed = reader.ReadByte();
+        targetT = BooleanPacker.Get(packed, 0) ? 1 : 0;
 
-        if (BooleanPacker.Get(b1, 1)) {
-            t = BooleanPacker.Get(b1, 2) ? 1 : 0;
+        if (BooleanPacker.Get(packed, 1)) {
+            t = BooleanPacker.Get(packed, 2) ? 1 : 0;
         } else {
             t = reader.ReadSingle();
         }
@@ -90,14 +90,14 @@ public sealed class SubtitledAudioSourcePingable : PingableStateBehaviour {
     }
 
     public override void GetState(IWriter writer) {
-        byte b1 = 0;
-        b1 = BooleanPacker.Set(b1, 0, targetT != 0);
+        byte packed = 0;
+        packed = BooleanPacker.Set(packed, 0, targetT != 0);
 
         // Common fully-on and fully-off states save four bytes by not writing the float.
         bool onOrOff = t == 0 || t == 1;
-        b1 = BooleanPacker.Set(b1, 1, onOrOff);
-        b1 = BooleanPacker.Set(b1, 2, t != 0);
-        writer.Write(b1);
+        packed = BooleanPacker.Set(packed, 1, onOrOff);
+        packed = BooleanPacker.Set(packed, 2, t != 0);
+        writer.Write(packed);
 
         if (!onOrOff) {
             writer.Write(t);

@@ -145,16 +145,16 @@ public sealed class SustainedRotationAroundAxisPingable : PingableStateBehaviour
 	{
 		var packedData = (byte)0;
 		// Zero and the base speed need no stored float; any other speed writes four bytes.
-		var hasNoCurrentRotationSpeed = rotationSpeed == 0f || rotationSpeed == baseRotationSpeed;
-		packedData = packedData.Set(0, hasNoCurrentRotationSpeed);
-		var isMinOrMaxRotationSpeed = rotationSpeed == baseRotationSpeed;
-		packedData = packedData.Set(1, isMinOrMaxRotationSpeed);
+		var isZeroOrBaseRotationSpeed = rotationSpeed == 0f || rotationSpeed == baseRotationSpeed;
+		packedData = packedData.Set(0, isZeroOrBaseRotationSpeed);
+		var isBaseRotationSpeed = rotationSpeed == baseRotationSpeed;
+		packedData = packedData.Set(1, isBaseRotationSpeed);
 		var hasCorrectRotationSpeed = currentRotationSpeed == rotationSpeed;
 		// When the current speed already equals the target, only the flag is written.
 		packedData = packedData.Set(2, hasCorrectRotationSpeed);
 		writer.Write(packedData);
 
-		if(!hasNoCurrentRotationSpeed)
+		if(!isZeroOrBaseRotationSpeed)
 		{
 			writer.Write(rotationSpeed);
 		}
