@@ -236,15 +236,15 @@ public sealed class SustainedRotationPingable : PingableStateBehaviour, IEnablea
         flags = flags.Set(2, hasActivatedTargets);
         // Both zero and the base speed are covered by the flags, so the float is skipped for
         // either.
-        bool speedIsZero = rotationSpeed == 0 || rotationSpeed == baseSpeed;
-        flags = flags.Set(3, speedIsZero);
+        bool speedIsZeroOrBase = rotationSpeed == 0 || rotationSpeed == baseSpeed;
+        flags = flags.Set(3, speedIsZeroOrBase);
         bool speedIsBase = rotationSpeed == baseSpeed;
         flags = flags.Set(4, speedIsBase);
         bool speedIsSame = currentRotationSpeed == rotationSpeed;
         flags = flags.Set(5, speedIsSame);
         writer.Write(flags);
         writer.Write(rotation);
-        if (!speedIsZero)
+        if (!speedIsZeroOrBase)
         {
             writer.Write(rotationSpeed);
         }

@@ -64,21 +64,21 @@ public sealed class TargetKnockbackPingable : PingableStateBehaviour {
     //Make the original position as default
     Vector3 DestinationCheck()
     {
-        Vector3 temp = NavMeshUtility.GetClosestPosition(destination, -1);
+        Vector3 candidate = NavMeshUtility.GetClosestPosition(destination, -1);
         if (GetGroundPosition(destination))
         {
             return destination;
         }
-        if (GetGroundPosition(temp))
+        if (GetGroundPosition(candidate))
         {
-            return temp;
+            return candidate;
         }
         for (int i = 0; i < 20; i++)
         {
-            temp = Vector3.Lerp(destination, target.Position, 0.05f * i);
-            if (GetGroundPosition(temp))
+            candidate = Vector3.Lerp(destination, target.Position, 0.05f * i);
+            if (GetGroundPosition(candidate))
             {
-                return temp;
+                return candidate;
             }
         }
         return origin;

@@ -26,7 +26,7 @@ public sealed class TentacleEyeAnimation : MonoBehaviour
         var offsetY  = yCurve.Evaluate(Time.time) * yMultiplier;
         // Tiling stays 1 and only the offset is animated, through the _MainTex2_ST shader
         // property.
-        var fullTest = new Vector4(1,1,offsetX, offsetY);
-        mat.SetVector("_MainTex2_ST", fullTest);
+        var tilingOffset = new Vector4(1,1,offsetX, offsetY);
+        mat.SetVector("_MainTex2_ST", tilingOffset);
     }
 }

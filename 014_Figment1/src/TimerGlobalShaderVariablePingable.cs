@@ -132,20 +132,20 @@ public sealed class TimerGlobalShaderVariablePingable : PingableStateBehaviour
         byte packer = 0;
         
         // t bit 0 & 1
-        bool targetIsT = targetT <= 0f || targetT >= 1f;
-        packer = BooleanPacker.Set(packer, 0, targetIsT);
+        bool targetTAtEnd = targetT <= 0f || targetT >= 1f;
+        packer = BooleanPacker.Set(packer, 0, targetTAtEnd);
         packer = BooleanPacker.Set(packer, 1, targetT > 0f);
         
         // t bit 2
-        bool tOneToOne = t == targetT;
-        packer = BooleanPacker.Set(packer, 2, tOneToOne);
+        bool tAtTarget = t == targetT;
+        packer = BooleanPacker.Set(packer, 2, tAtTarget);
         
         writer.Write(packer);
         // Floats are only written when the flags cannot encode them; SetState must read them back
         // in this same order.
-        if(!targetIsT)
+        if(!targetTAtEnd)
             writer.Write(targetT);
-        if(!tOneToOne)
+        if(!tAtTarget)
             writer.Write(t);
     }
 
