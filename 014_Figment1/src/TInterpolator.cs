@@ -227,18 +227,18 @@ public sealed class TInterpolator : MonoBehaviour, ITInterpolatee
     {
         for (int i = 0; i < interpolateeBehaviours.Length; i++)
         {
-            var tir = interpolateeBehaviours[i];
-            if (tir != null)
+            var behaviour = interpolateeBehaviours[i];
+            if (behaviour != null)
             {
-                var tirc = tir as ITInterpolatee;
+                var interpolatee = behaviour as ITInterpolatee;
 
-                if (tirc == null)
-                    tirc = tir.GetComponent<ITInterpolatee>();
+                if (interpolatee == null)
+                    interpolatee = behaviour.GetComponent<ITInterpolatee>();
 
-                if (tirc != null)
-                    AddInterpolatee(tirc);
+                if (interpolatee != null)
+                    AddInterpolatee(interpolatee);
                 else
-                    this.Error($"{tir} is not and does not contain an interpolatee.");
+                    this.Error($"{behaviour} is not and does not contain an interpolatee.");
             }
         }
     }
