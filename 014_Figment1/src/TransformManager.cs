@@ -93,15 +93,15 @@ public sealed class TransformManager : MonoBehaviour
     {
         // Empty segments and "." are skipped, so "a//./b" resolves the same as "a/b"; ".." has no
         // special meaning.
-        string[] arr = path.Split('/');
+        string[] segments = path.Split('/');
         Transform current = Root;
 
-        for (int i = 0; i < arr.Length; i++)
+        for (int i = 0; i < segments.Length; i++)
         {
-            if (string.IsNullOrEmpty(arr[i]) || arr[i] == ".")
+            if (string.IsNullOrEmpty(segments[i]) || segments[i] == ".")
                 continue;
 
-            current = GetObject(arr[i], current);
+            current = GetObject(segments[i], current);
             if (current == null)
             {
                 return null;
@@ -112,16 +112,16 @@ public sealed class TransformManager : MonoBehaviour
 
     private Transform GetCreateObject(string path)
     {
-        string[] arr = path.Split('/');
+        string[] segments = path.Split('/');
         Transform current = Root;
 
-        for (int i = 0; i < arr.Length; i++)
+        for (int i = 0; i < segments.Length; i++)
         {
-            if (string.IsNullOrEmpty(arr[i]) || arr[i] == ".")
+            if (string.IsNullOrEmpty(segments[i]) || segments[i] == ".")
                 continue;
 
             // Missing segments are created along the way, so this never returns null.
-            current = GetCreateObject(arr[i], current);
+            current = GetCreateObject(segments[i], current);
         }
         return current;
     }

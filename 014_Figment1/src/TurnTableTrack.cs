@@ -70,21 +70,21 @@ public sealed class TurnTableTrack : ErrorLessStateBehaviour, IActivationNode
         {
             // Negative infinity stands for a missing end, so an existing end always wins the
             // comparison.
-            float t = float.NegativeInfinity;
+            float startDot = float.NegativeInfinity;
             if (path.StartPosition.HasValue)
             {
-                t = Vector3.Dot(TrainManForward, (path.StartPosition.Value - TrainManPosition).normalized);
+                startDot = Vector3.Dot(TrainManForward, (path.StartPosition.Value - TrainManPosition).normalized);
             }
 
-            float t2 = float.NegativeInfinity;
+            float endDot = float.NegativeInfinity;
             if (path.EndPosition.HasValue)
             {
-                t2 = Vector3.Dot(TrainManForward, (path.EndPosition.Value - TrainManPosition).normalized);
+                endDot = Vector3.Dot(TrainManForward, (path.EndPosition.Value - TrainManPosition).normalized);
             }
 
             // If both are equal (including both NaN when he stands exactly on an end), the end
             // transform is chosen.
-            if (t > t2)
+            if (startDot > endDot)
             {
                 return path.StartTransform;
             }

@@ -100,10 +100,10 @@ public sealed class UIBezierTrailRenderer : MonoBehaviour, ITInterpolatee
         point.name = pointPrefab.name;
         point.transform.SetParent(holder.transform, false);
 
-        var canvas = holder.GetComponent<CanvasGroup>();
-        canvas.alpha = 0;
+        var canvasGroup = holder.GetComponent<CanvasGroup>();
+        canvasGroup.alpha = 0;
 
-        return canvas;
+        return canvasGroup;
     }
 
     void Update()
