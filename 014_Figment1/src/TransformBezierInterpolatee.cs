@@ -61,8 +61,7 @@ public sealed class TransformBezierInterpolatee : MonoBehaviour, ITInterpolatee
                 }
 
                 //Position component
-                var newPos = bezierToFollow.GetDistanceNormalizedPosition(t);
-                transformToModify.Position = newPos;
+                transformToModify.Position = bezierToFollow.GetDistanceNormalizedPosition(t);
 
                 // Stored after use so the next set compares against this step's t.
                 wasForward = IsForward;

@@ -26,8 +26,7 @@ public sealed class TriggerStay : MonoBehaviour
             return;
         }
 
-        Transform t = transform.parent;
-        Setup(t);
+        Setup(transform.parent);
     }
 
     /// <summary>
