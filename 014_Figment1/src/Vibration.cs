@@ -56,8 +56,8 @@ public sealed class Vibration: ScriptableObject, ISerializationCallbackReceiver 
 		FindMaxAmplitudeTime();
 	}
 
-	private void KeyFrameFix(ExtendedCurve x) {
-		Keyframe[] keyFrames = x.KeyFrames;
+	private void KeyFrameFix(ExtendedCurve curve) {
+		Keyframe[] keyFrames = curve.KeyFrames;
 		bool hasChanged = false;
 
 		for (int i = 0; i < keyFrames.Length; i++) {
@@ -75,7 +75,7 @@ public sealed class Vibration: ScriptableObject, ISerializationCallbackReceiver 
 		}
 
 		if (hasChanged) {
-			x.KeyFrames = keyFrames;
+			curve.KeyFrames = keyFrames;
 		}
 	}
 

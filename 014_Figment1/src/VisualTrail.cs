@@ -18,7 +18,7 @@ public sealed class VisualTrail : MonoBehaviour, IPoolable
 
     private void Awake()
     {
-        cachedTransform = GetComponent<Transform>() as Transform;
+        cachedTransform = GetComponent<Transform>();
         trail = cachedTransform.GetComponent<XftWeapon.XWeaponTrail>();
         if (trail == null)
         {
