@@ -101,21 +101,21 @@ public class AttackTrails : MonoBehaviour
     {
         bool parented = true;
         // With useSameValuesForAll, curves, length and detach timing use entry 0.
-        int shaderVal = i;
+        int valuesIndex = i;
         if (useSameValuesForAll)
         {
-            shaderVal = 0;
+            valuesIndex = 0;
         }
 
         //	offset
         var offsetTimer = 0f;
-        if (trailValues[shaderVal].animOffset > 0)
+        if (trailValues[valuesIndex].animOffset > 0)
         {
             while (offsetTimer < 1)
             {
                 // Counts from 0 to 1 over animOffset seconds, e.g. 0.2 s at 60 fps takes about 12
                 // frames.
-                offsetTimer += Time.deltaTime / trailValues[shaderVal].animOffset;
+                offsetTimer += Time.deltaTime / trailValues[valuesIndex].animOffset;
                 yield return new WaitForEndOfFrame();
             }
         }
@@ -127,17 +127,17 @@ public class AttackTrails : MonoBehaviour
         while (timer < 1)
         {
             // Curves are sampled on 0..1 progress, not seconds.
-            trailPool[cur].meshRenderer.material.SetFloat("_Length", trailValues[shaderVal].length.Evaluate(timer));
-            trailPool[cur].meshRenderer.material.SetFloat("_Radius", trailValues[shaderVal].radius.Evaluate(timer));
-            trailPool[cur].meshRenderer.material.SetFloat("_Alpha", trailValues[shaderVal].alpha.Evaluate(timer));
+            trailPool[cur].meshRenderer.material.SetFloat("_Length", trailValues[valuesIndex].length.Evaluate(timer));
+            trailPool[cur].meshRenderer.material.SetFloat("_Radius", trailValues[valuesIndex].radius.Evaluate(timer));
+            trailPool[cur].meshRenderer.material.SetFloat("_Alpha", trailValues[valuesIndex].alpha.Evaluate(timer));
 
             // animLength of zero would divide by zero here.
-            timer += Time.deltaTime / trailValues[shaderVal].animLength;
+            timer += Time.deltaTime / trailValues[valuesIndex].animLength;
 
             detachTimer += Time.deltaTime;
             // After detachTime seconds the trail leaves the parent so it stays in world space as
             // the player moves.
-            if(detachTimer > trailValues[shaderVal].detachTime && parented)
+            if(detachTimer > trailValues[valuesIndex].detachTime && parented)
             {
                 parented = false;
                 trailPool[cur].trans.parent = null;
