@@ -80,7 +80,7 @@ public static class UnityExtensions
 
         for (int i = 0; i < bufferList.Count; i++)
         {
-            if (bufferList[i] as T is T o)
+            if (bufferList[i] is T o)
             {
                 return o;
             }
