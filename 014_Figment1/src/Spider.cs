@@ -1776,15 +1776,15 @@ public sealed class Spider : MonoBehaviour, ICombatant, IHarmable, IPoolable
             return false;
         }
 
-        Vector2 toPlayer = controlledTransform.Position.xz() - PlayerManager.Position.xz();
-        float distanceToPlayer = toPlayer.magnitude;
+        Vector2 fromPlayer = controlledTransform.Position.xz() - PlayerManager.Position.xz();
+        float distanceToPlayer = fromPlayer.magnitude;
 
         if (distanceToPlayer > BLOCK_MAX_DISTANCE || PlayerVelocity.sqrMagnitude <= BLOCK_TARGET_MINIMUM_VELOCITY_SQUARED)
         {
             return false;
         }
 
-        return Vector2.Dot(toPlayer.normalized, PlayerManager.Forward.xz()) >=
+        return Vector2.Dot(fromPlayer.normalized, PlayerManager.Forward.xz()) >=
             Mathf.Lerp(-0.2f, 0.8f, distanceToPlayer / BLOCK_MAX_DISTANCE);
     }
 
