@@ -171,7 +171,7 @@ public sealed class OrbSpawnPingable : PingableStateBehaviour
             {
                 // The stored index points into spawnInfos, so reordering or shortening that array
                 // breaks orbs already in saves.
-                int behaviorIndex = (int)reader.ReadByte();
+                int behaviorIndex = reader.ReadByte();
 
                 OrbWrapper wrapper = OrbWrapper.Read(reader, Origin, spawnInfos[behaviorIndex]);
                 AddOrb(behaviorIndex, wrapper);

@@ -68,7 +68,7 @@ public sealed class PersistentUIManager : MonoBehaviour
 				{
 					isCreating = false;
 				}
-				((Object)persistentUIManager).name = "PersistentUIManager";
+				persistentUIManager.name = "PersistentUIManager";
 			}
 			instance = persistentUIManager;
 			persistentUIManager.Initialize();
@@ -87,7 +87,7 @@ public sealed class PersistentUIManager : MonoBehaviour
 
 	private void HandleTogglePerformanceMonitor(bool active)
 	{
-		((Component)GraphyManager).gameObject.SetActive(active);
+		GraphyManager.gameObject.SetActive(active);
 	}
 
 	public static Tayx.Graphy.GraphyManager GraphyManager

@@ -1495,7 +1495,7 @@ public sealed class Ratacle : PingableStateBehaviour, IHarmable, ITriggerable, I
 		hideDuration = reader.ReadSingle();
 		attackWaitDuration = reader.ReadSingle();
 
-		int c = (int)reader.ReadInt32();
+		int c = reader.ReadInt32();
 		areaPositions.Clear();
 		for (int i = 0; i < c; i++)
 		{
