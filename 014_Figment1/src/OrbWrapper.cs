@@ -149,16 +149,16 @@ public sealed class OrbWrapper
         byte packed = 0;
 
         // Bit 0 is set when t is exactly at an end (0 or 1), and then t itself is not written.
-        bool f_tDone = t <= 0 || t >= 1;
-        packed = BooleanPacker.Set(packed, 0, f_tDone);
+        bool isAtEnd = t <= 0 || t >= 1;
+        packed = BooleanPacker.Set(packed, 0, isAtEnd);
 
         // Bit 1 tells which end it was: set means t is 1 and clear means t is 0.
-        bool f_isZeroT = t > 0;
-        packed = BooleanPacker.Set(packed, 1, f_isZeroT);
+        bool isAtOne = t > 0;
+        packed = BooleanPacker.Set(packed, 1, isAtOne);
 
         writer.Write(packed);
 
-        if (!f_tDone)
+        if (!isAtEnd)
         {
             writer.Write(t);
         }
@@ -177,8 +177,8 @@ public sealed class OrbWrapper
         byte packed = reader.ReadByte();
 
         float t;
-        bool f_isT0 = BooleanPacker.Get(packed, 0);
-        if (f_isT0)
+        bool isAtEnd = BooleanPacker.Get(packed, 0);
+        if (isAtEnd)
         {
             // Bit 1 set gives t = 1; clear gives t = 0, which matches the two packed bits from
             // Write.

@@ -195,9 +195,9 @@ public sealed class PingableCounter : PingableStateBehaviour
     {
         // The layout must match GetState: one flag byte, wasInvoked in bit 0 and transmit in bit
         // 1, then the counter as Int16.
-        byte trans = reader.ReadByte();
-        wasInvoked = BooleanPacker.Get(trans, 0);
-        transmit = BooleanPacker.Get(trans, 1);
+        byte flags = reader.ReadByte();
+        wasInvoked = BooleanPacker.Get(flags, 0);
+        transmit = BooleanPacker.Get(flags, 1);
 
         // Saved as Int16, so counts outside -32768..32767 do not survive a save and load.
         counterCurrent = reader.ReadInt16();
@@ -205,10 +205,10 @@ public sealed class PingableCounter : PingableStateBehaviour
 
     public override void GetState(IWriter writer)
     {
-        byte trans = 0;
-        trans = BooleanPacker.Set(trans, 0, wasInvoked);
-        trans = BooleanPacker.Set(trans, 1, transmit);
-        writer.Write(trans);
+        byte flags = 0;
+        flags = BooleanPacker.Set(flags, 0, wasInvoked);
+        flags = BooleanPacker.Set(flags, 1, transmit);
+        writer.Write(flags);
 
         writer.WriteInt16(counterCurrent);
     }

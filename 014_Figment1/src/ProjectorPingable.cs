@@ -160,15 +160,15 @@ public sealed class ProjectorPingable : PingableStateBehaviour {
         byte data = 0;
         data = BooleanPacker.Set(data, 0, (targetT != 0 ? true : false));
         // Storing 0 or 1 as flags saves four bytes per value in the common resting states.
-        bool val = (t == 0.0f || t == 1.0f);
-        data = BooleanPacker.Set(data, 1, val);
+        bool isSpecialT = (t == 0.0f || t == 1.0f);
+        data = BooleanPacker.Set(data, 1, isSpecialT);
         data = BooleanPacker.Set(data, 2, (t != 0 ? true : false));
         float p = projector.orthographicSize;
         bool isSpecialProjOrthoSize = p == 0.0f || p == 1.0f;
         data = BooleanPacker.Set(data, 3, isSpecialProjOrthoSize);
         data = BooleanPacker.Set(data, 4, p != 0 ? true : false);
         writer.Write(data);
-        if (!val)
+        if (!isSpecialT)
         {
             writer.Write(t);
         }

@@ -137,18 +137,18 @@ public sealed class RotationCurvePingable : PingableStateBehaviour
     #region Save
     public override void SetState(IReader reader)
     {
-        byte val = reader.ReadByte();
+        byte packed = reader.ReadByte();
 
-        if (val.Get(0))
+        if (packed.Get(0))
         {
             // Bit 0 marks t as exactly 0 or 1, with bit 1 choosing which, so no float is stored.
-            t = val.Get(1) ? (byte)1 : (byte)0;
+            t = packed.Get(1) ? (byte)1 : (byte)0;
         }else
         {
             t = reader.ReadSingle();
         }
         // Bit 2 means a turn was running; it resumes towards 1.
-        if (val.Get(2))
+        if (packed.Get(2))
         {
             targetT = 1f;
         }
@@ -163,15 +163,15 @@ public sealed class RotationCurvePingable : PingableStateBehaviour
     }
     public override void GetState(IWriter writer)
     {
-        byte val = 0;
+        byte packed = 0;
         bool wrote_const = t == 0f || t == 1f;
-        val = val.Set(0, wrote_const);
-        val = val.Set(1, !(t == 0f));
+        packed = packed.Set(0, wrote_const);
+        packed = packed.Set(1, !(t == 0f));
 
         bool isAnimating = IsRotating;
-        val = val.Set(2, isAnimating);
+        packed = packed.Set(2, isAnimating);
 
-        writer.Write(val);
+        writer.Write(packed);
         if (!wrote_const)
         {
             writer.Write(t);
