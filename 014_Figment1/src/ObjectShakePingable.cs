@@ -70,8 +70,8 @@ public sealed class ObjectShakePingable : PingableStateBehaviour
     {
         // The curve scales the amplitude over time; each enabled axis gets its own random offset
         // between minus and plus that amount.
-        float val = interpolation.Get(t) * power;
-        return Random.Range(-val, val);
+        float amplitude = interpolation.Get(t) * power;
+        return Random.Range(-amplitude, amplitude);
     }
 
     public override void Ping(ErrorLessStateBehaviour sender, PingParameter parameter, float animationDelay, int index)

@@ -85,8 +85,8 @@ public sealed class ObjectiveManager : MonoBehaviour, IStateClearable
 			ObjectiveManager objectiveManager = UnityEngine.Object.FindObjectOfType<ObjectiveManager>();
 			if (objectiveManager == null)
 			{
-				GameObject obj = new GameObject("ObjectiveManager", typeof(ObjectiveManager));
-				objectiveManager = obj.GetComponent<ObjectiveManager>();
+				GameObject managerObject = new GameObject("ObjectiveManager", typeof(ObjectiveManager));
+				objectiveManager = managerObject.GetComponent<ObjectiveManager>();
 			}
 			instance = objectiveManager;
 			objectiveManager.Initialize();

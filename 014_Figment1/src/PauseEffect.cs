@@ -29,14 +29,14 @@ public sealed class PauseEffect : MonoBehaviour
     {
         var targetSate = state;
 
-        var val = targetSate ? 1f : 0f;
+        var targetValue = targetSate ? 1f : 0f;
 
         if (moveCamera)
         {
             SetCameraBehaviour(targetSate);
         }
 
-        imageEffectInterpolator.SetTarget(val);
+        imageEffectInterpolator.SetTarget(targetValue);
     }
 
     private void SetCameraBehaviour(bool state)

@@ -649,9 +649,9 @@ public sealed class PlayerFight : MonoBehaviour
             dodgeRotation = Quaternion.LookRotation(normalizedDodgeDirection);
             // The direction is brought back into camera space. Its dot with left then gives the
             // side of the dodge for vibration: positive to the left, negative to the right.
-            var test = Quaternion.Inverse(CameraManager.FlatRotation) * dodgeDirection;
+            var cameraSpaceDirection = Quaternion.Inverse(CameraManager.FlatRotation) * dodgeDirection;
 
-            var angle = Vector3.Dot(test, Vector3Utility.left);
+            var angle = Vector3.Dot(cameraSpaceDirection, Vector3Utility.left);
             PlayerManager.Vibration.VibrateDodge(angle);
 
             // Pending sweep hits are dropped when a dodge starts.
