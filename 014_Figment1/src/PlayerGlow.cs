@@ -80,10 +80,10 @@ public sealed class PlayerGlow : ErrorLessStateBehaviour
         ActivateBaseGlow();
     }
 
-    private void HandleInterpolatorStateChange(TInterpolator arg1, TInterpolatorState arg2)
+    private void HandleInterpolatorStateChange(TInterpolator arg1, TInterpolatorState state)
     {
         // When the glow pulse reaches full strength, it is sent back down toward the base glow.
-        if (arg2 == TInterpolatorState.ForwardReached)
+        if (state == TInterpolatorState.ForwardReached)
         {
             ActivateBaseGlow();
         }

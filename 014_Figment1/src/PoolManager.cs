@@ -257,15 +257,15 @@ public sealed class PoolManager : MonoBehaviour
     /// <summary>
     /// True for any clone this pool ever created, whether free or in use.
     /// </summary>
-    internal static bool Contains(GameObject obj)
+    internal static bool Contains(GameObject clone)
     {
-        if (obj == null)
+        if (clone == null)
         {
             return false;
         }
         else
         {
-            return Instance.instanceToPrefab.ContainsKey(obj.GetInstanceID());
+            return Instance.instanceToPrefab.ContainsKey(clone.GetInstanceID());
         }
     }
 

@@ -150,21 +150,21 @@ public sealed class PopupMenuComponent : MonoBehaviour
                 decision.Clear();
         }
 
-        private void SetSelection(GameObject obj)
+        private void SetSelection(GameObject target)
         {
-                StartCoroutine(SetSelectionInternal(obj));
+                StartCoroutine(SetSelectionInternal(target));
         }
 
         /// <summary>
         /// Three end-of-frame waits let layout and activation settle; clearing first forces a fresh
-        /// select event even when obj is already selected.
+        /// select event even when target is already selected.
         /// </summary>
-        private IEnumerator SetSelectionInternal(GameObject obj)
+        private IEnumerator SetSelectionInternal(GameObject target)
         {
                 yield return new WaitForEndOfFrame();
                 yield return new WaitForEndOfFrame();
                 yield return new WaitForEndOfFrame();
                 EventSystem.current.SetSelectedGameObject(null);
-                EventSystem.current.SetSelectedGameObject(obj);
+                EventSystem.current.SetSelectedGameObject(target);
         }
 }

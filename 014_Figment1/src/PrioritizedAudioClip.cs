@@ -18,21 +18,21 @@ public sealed class PrioritizedAudioClip : IEquatable<AudioClip> {
         return this.clip == other;
     }
 
-    public static bool operator ==(AudioClip arg1, PrioritizedAudioClip arg2) {
-        // Dereferences arg2, so a null PrioritizedAudioClip on the right-hand side throws.
-        return arg1 == arg2.clip;
+    public static bool operator ==(AudioClip left, PrioritizedAudioClip right) {
+        // Dereferences right, so a null PrioritizedAudioClip on the right-hand side throws.
+        return left == right.clip;
     }
 
-    public static bool operator !=(AudioClip arg1, PrioritizedAudioClip arg2) {
-        return arg1 != arg2.clip;
+    public static bool operator !=(AudioClip left, PrioritizedAudioClip right) {
+        return left != right.clip;
     }
 
-    public static bool operator <(PrioritizedAudioClip arg1, PrioritizedAudioClip arg2) {
-        return arg1.priority < arg2.priority;
+    public static bool operator <(PrioritizedAudioClip left, PrioritizedAudioClip right) {
+        return left.priority < right.priority;
     }
 
-    public static bool operator >(PrioritizedAudioClip arg1, PrioritizedAudioClip arg2) {
-        return arg1.priority > arg2.priority;
+    public static bool operator >(PrioritizedAudioClip left, PrioritizedAudioClip right) {
+        return left.priority > right.priority;
     }
 
     public override bool Equals(System.Object obj) {
