@@ -136,17 +136,13 @@ public class ParallaxObjectController : PingableStateBehaviour
     /// </summary>
     public Vector3 Vector3Lerp3(Vector3 x, Vector3 y, Vector3 z, float i)
     {
-        Vector3 result;
         if (i <= 0.5f)
         {
-            result = (Vector3.Lerp(x, y, i * 2f));
-            return result;
+            return Vector3.Lerp(x, y, i * 2f);
         }
 
 
-        result = (Vector3.Lerp(y, z, (i - .5f) * 2f));
-       
-        return result;
+        return Vector3.Lerp(y, z, (i - .5f) * 2f);
     }
 
     IEnumerator ToggleRotation(int index)

@@ -27,13 +27,11 @@ public sealed class PauseEffect : MonoBehaviour
     /// </summary>
     public void HandlePauseChanged(bool state)
     {
-        var targetSate = state;
-
-        var targetValue = targetSate ? 1f : 0f;
+        var targetValue = state ? 1f : 0f;
 
         if (moveCamera)
         {
-            SetCameraBehaviour(targetSate);
+            SetCameraBehaviour(state);
         }
 
         imageEffectInterpolator.SetTarget(targetValue);

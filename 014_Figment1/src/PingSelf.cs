@@ -139,8 +139,7 @@ public sealed class PingSelf : ErrorLessStateBehaviour, IActivationNode
 		{
 			hashSet.Add(collection[j].pingParameter.pingableTarget);
 		}
-		PingableStateBehaviour[] array = pingables;
-		foreach (PingableStateBehaviour pingableStateBehaviour in array)
+		foreach (PingableStateBehaviour pingableStateBehaviour in pingables)
 		{
 			if (!hashSet.Contains(pingableStateBehaviour))
 			{
