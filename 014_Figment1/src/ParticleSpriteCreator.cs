@@ -46,8 +46,7 @@ public sealed class ParticleSpriteCreator : MonoBehaviour
         for (int i = 0; i < pics.Length; i++)
         {
             int index = i * width;
-            Color[] d = pics[i].GetPixels();
-            final.SetPixels(index, 0, width, height, d, 0);
+            final.SetPixels(index, 0, width, height, pics[i].GetPixels(), 0);
         }
 
         final.Apply(false);

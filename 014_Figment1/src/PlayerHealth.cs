@@ -492,8 +492,7 @@ public sealed class PlayerHealth : ErrorLessStateBehaviour, IStateClearable, IAc
                     // than full health.
                     if (Time.time - heartRegenTime > delayBetweenHeartRegen)
                     {
-                        var newHealth = Health + 1;
-                        Health = newHealth;
+                        Health = Health + 1;
                         heartRegenTime = Time.time;
                     }
                 }

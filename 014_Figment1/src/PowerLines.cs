@@ -268,8 +268,7 @@ public sealed class PowerLines : MonoBehaviour
         halfWayPoint.y += h;
         // Quadratic Bezier through the raised midpoint. At t = 0.5 the result is a quarter of each
         // end plus half the control point.
-        Vector3 pos = Mathf.Pow(1 - t, 2) * p0 + 2 * t * (1 - t) * halfWayPoint + Mathf.Pow(t, 2) * p1;
-        return pos;
+        return Mathf.Pow(1 - t, 2) * p0 + 2 * t * (1 - t) * halfWayPoint + Mathf.Pow(t, 2) * p1;
     }
 
     /// <summary>

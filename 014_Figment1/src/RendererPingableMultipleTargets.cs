@@ -40,8 +40,7 @@ public sealed class RendererPingableMultipleTargets : PingableStateBehaviour {
             // setting enabled twice does no harm.
             foreach (Renderer t in targets)
             {
-                var temp = t.GetComponentsInChildren<Renderer>();
-                foreach (Renderer a in temp)
+                foreach (Renderer a in t.GetComponentsInChildren<Renderer>())
                 {
                     renderersTemp.Add(a);
                 }    
@@ -50,8 +49,7 @@ public sealed class RendererPingableMultipleTargets : PingableStateBehaviour {
             List<BlobShadowCreator> blobshadowCreatorsTemp = new List<BlobShadowCreator>();
             foreach (Renderer t in targets)
             {
-                var temp = t.GetComponentsInChildren<BlobShadowCreator>();
-                foreach (BlobShadowCreator a in temp)
+                foreach (BlobShadowCreator a in t.GetComponentsInChildren<BlobShadowCreator>())
                 {
                     blobshadowCreatorsTemp.Add(a);
                 }
