@@ -8,7 +8,7 @@ using UnityEngine;
 /// </summary>
 public sealed class ObjectShakePingable : PingableStateBehaviour
 {
-    public override IIdentifiableStateType StateBehaviourType => (IIdentifiableStateType)2;
+    public override IIdentifiableStateType StateBehaviourType => IIdentifiableStateType.NoSaveStateAndNoIdentifier;
 
     public ControlledTransform target;
     public bool shakeX = true, shakeY, shakeZ = true;

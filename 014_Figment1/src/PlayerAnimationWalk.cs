@@ -7,7 +7,7 @@ using UnityEngine;
 /// </summary>
 public sealed class PlayerAnimationWalk : NpcAnimationWalk
 {
-    public override ZaldeLix.Identifiable.IIdentifiableStateType StateBehaviourType => (ZaldeLix.Identifiable.IIdentifiableStateType)2;
+    public override ZaldeLix.Identifiable.IIdentifiableStateType StateBehaviourType => ZaldeLix.Identifiable.IIdentifiableStateType.NoSaveStateAndNoIdentifier;
 
     /// <summary>
     /// Lifts targets by the skin width.

@@ -56,7 +56,7 @@ public sealed class NpcRoutePingable : PingableStateBehaviour, IActivationNode
         }
     }
 
-    public override IIdentifiableStateType StateBehaviourType => onPathReached.GetStateType((IIdentifiableStateType)2);
+    public override IIdentifiableStateType StateBehaviourType => onPathReached.GetStateType(IIdentifiableStateType.NoSaveStateAndNoIdentifier);
 
     public override void Ping(ErrorLessStateBehaviour sender, PingParameter parameter, float animationDelay, int index)
     {
