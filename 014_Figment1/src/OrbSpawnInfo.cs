@@ -135,7 +135,7 @@ public sealed class OrbSpawnInfo
                 UnityEngine.Random.state = state;
         }
         // what if failed, should orbs be allowed to spawn outside of navmesh surfaces? - YES.
-        if (NavMesh.SamplePosition(result, out hit, Mathf.Infinity, -1))
+        if (NavMesh.SamplePosition(result, out hit, Mathf.Infinity, NavMesh.AllAreas))
             return hit.position;
 
         return result;

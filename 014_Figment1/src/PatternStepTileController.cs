@@ -50,7 +50,7 @@ public class PatternStepTileController : StepTileController {
     /// </summary>
     public List<TileLayout> savedLayouts => StoredData != null ? 
         StoredData.savedLayouts : 
-        (StoredData = JSONResource.LoadAsResource<SavedTileLayouts>("Misc/PatternStepTileLayoutCollection")).savedLayouts;
+        (StoredData = JSONResource.LoadAsResource<SavedTileLayouts>(SavedTileLayouts.RESOURCE_PATH)).savedLayouts;
 
     // Our prefab tile that we cycle through when allocating the tiles or when creating the board
     public PatternStepTile tilePrefab;
