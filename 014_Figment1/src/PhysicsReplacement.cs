@@ -41,17 +41,12 @@ public static class PhysicsReplacement
 	{
 		Vector3 delta = end - start;
 
-		Vector3		p0 = start;
-		Vector3		p1 = end;
-		float		rad = radius;
 		// Direction has no effect at zero distance but must still be given to the cast.
 		Vector3		dir = delta.normalized;
-		int			lay = layermask;
-		QueryTriggerInteraction	query = queryTriggerInteraction;
 
         // This is a replacement for Physics.CheckCapsule that can be AOT'd / Pre-Jit-Compiled
 #pragma warning disable 0618
-        return Physics.CapsuleCastNonAlloc(p0, p1, rad, dir, RAYCAST_DUMMY_BUFFER, 0f, lay, query) > 0;
+        return Physics.CapsuleCastNonAlloc(start, end, radius, dir, RAYCAST_DUMMY_BUFFER, 0f, layermask, queryTriggerInteraction) > 0;
 #pragma warning restore 0618
     }
 	

@@ -65,8 +65,7 @@ namespace ZaldeLix.Platforms
                 
                 var a = achievement.Copy();
                 var progress = originAchievement.Progress;
-                var total = originAchievement.Total;
-                a.progress = Mathf.Max((int)originAchievement.Progress, a.progress); 
+                a.progress = Mathf.Max(progress, a.progress); 
                 data.Add(a);
             }
             return data;
