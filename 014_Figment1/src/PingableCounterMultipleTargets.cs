@@ -78,8 +78,8 @@ public sealed class PingableCounterMultipleTargets : PingableStateBehaviour
     /// Each entry whose target equals the starting count counts as already invoked.
     /// </summary>
     private void Awake() {
-        foreach (var counters in targets)
-            counters.wasInvoked = counterCurrent == counters.counterTarget;
+        foreach (var counter in targets)
+            counter.wasInvoked = counterCurrent == counter.counterTarget;
     }
 
     protected override void Start()
@@ -90,8 +90,8 @@ public sealed class PingableCounterMultipleTargets : PingableStateBehaviour
 
     public override void Propagate() {
         // Each entry propagates its own invoked state to its own targets.
-        foreach (var counters in targets) 
-            counters.target.Propagate(this, counters.wasInvoked);
+        foreach (var counter in targets) 
+            counter.target.Propagate(this, counter.wasInvoked);
     }
 
     public override void Ping(ErrorLessStateBehaviour sender, PingParameter parameter, float animationDelay, int index)
@@ -188,9 +188,9 @@ public sealed class PingableCounterMultipleTargets : PingableStateBehaviour
 
         // Every entry matching the current value fires, so duplicate target values fire together,
         // in array order.
-        foreach (var counters in targets) 
-            if(counters.IsCounterReached(counterCurrent)) 
-                counters.InvokeTargets(this);
+        foreach (var counter in targets) 
+            if(counter.IsCounterReached(counterCurrent)) 
+                counter.InvokeTargets(this);
     }
 
     public override void SetState(IReader reader)
@@ -199,26 +199,26 @@ public sealed class PingableCounterMultipleTargets : PingableStateBehaviour
         // array order, then transmit.
         counterCurrent = reader.ReadInt16();
 
-        var groups = new BooleanReader(reader);
+        var booleanReader = new BooleanReader(reader);
         // The flag count follows the current targets array; if targets are added or removed, saved
         // state is misread.
-        foreach (var counters in targets)
-            counters.wasInvoked = groups.Read();
+        foreach (var counter in targets)
+            counter.wasInvoked = booleanReader.Read();
 
-        transmit = groups.Read();
+        transmit = booleanReader.Read();
     }
 
     public override void GetState(IWriter writer)
     {
         writer.WriteInt16(counterCurrent);
 
-        var groups = new BooleanWriter(writer);
-        foreach (var counters in targets)
-            groups.Write(counters.wasInvoked);
+        var booleanWriter = new BooleanWriter(writer);
+        foreach (var counter in targets)
+            booleanWriter.Write(counter.wasInvoked);
         
-        groups.Write(transmit);
+        booleanWriter.Write(transmit);
         // Close is needed so the last flags, which may fill only part of a byte, are written.
-        groups.Close();
+        booleanWriter.Close();
     }
 
     public override IEnumerable<IActivationNode> Receivers => targets.SelectMany(g => g.target.Receivers);
