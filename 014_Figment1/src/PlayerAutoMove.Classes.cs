@@ -131,9 +131,8 @@ public sealed partial class PlayerAutoMove
 
 		public void Write(IWriter writer)
 		{
-			IIdentifiable identifiable = sender;
 			// A missing sender or handler is written as -1, which Read maps back to null.
-			writer.Write(identifiable?.Identifier ?? (short)(-1));
+			writer.Write(sender?.Identifier ?? (short)(-1));
 			writer.WriteByte(path.Length);
 			for (int i = 0; i < path.Length; i++)
 			{
