@@ -584,11 +584,11 @@ public sealed class PlayerInteract : MonoBehaviour, PlayerAutoMove.IPlayerAutoMo
     private bool IsReachable(Vector3 destination) {
         // Both ends are raised 0.2 units so the ray does not graze the floor; any hit on
         // PlayerMask blocks the node.
-        Vector3 min = PlayerManager.Position.AddY(0.2f);
+        Vector3 start = PlayerManager.Position.AddY(0.2f);
         destination = destination.AddY(0.2f);
-        Vector3 deta = destination - min;
+        Vector3 deta = destination - start;
         ReadOnlyArray<RaycastHit> hits =
-            PhysicsUtility.RaycastVolatile(min, deta, deta.magnitude, PlayerManager.PlayerMask,
+            PhysicsUtility.RaycastVolatile(start, deta, deta.magnitude, PlayerManager.PlayerMask,
                 QueryTriggerInteraction.UseGlobal);
 
         return hits.Length == 0;

@@ -127,8 +127,8 @@ public sealed class PlayerKnockBack : MonoBehaviour {
     #endregion
 
     #region External Control
-    public void Knockback(Vector2 direction, float minimumDuration) {
-        currentKnockback = new KnockbackInfo(direction, minimumDuration);
+    public void Knockback(Vector2 offset, float minimumDuration) {
+        currentKnockback = new KnockbackInfo(offset, minimumDuration);
         // Resets curve progress so a new hit during an old knockback restarts from the player's
         // current position.
         DoReset();
