@@ -240,8 +240,8 @@ public sealed class PlayerMovement : MonoBehaviour
 
     private Quaternion RotateByMagnitude(Quaternion origin, Quaternion target, float magnitude)
     {
-        float t = Mathf.Lerp(stationaryTurnSpeed, movingTurnSpeed, magnitude);
-        return Quaternion.RotateTowards(origin, target, t * Time.deltaTime);
+        float turnSpeed = Mathf.Lerp(stationaryTurnSpeed, movingTurnSpeed, magnitude);
+        return Quaternion.RotateTowards(origin, target, turnSpeed * Time.deltaTime);
     }
 
     ///<summary>
@@ -449,9 +449,9 @@ public sealed class PlayerMovement : MonoBehaviour
 
     public float GetGroundAngle()
     {
-        if (Physics.Raycast(transform.position + transform.forward * 0.05f, Vector3.down, out RaycastHit f1, 0.5f) &&
-        Physics.Raycast(transform.position - transform.forward * 0.05f, Vector3.down, out RaycastHit f2, 0.5f))
-            return 90 - Vector3.Angle(Vector3.up, f1.point - f2.point);
+        if (Physics.Raycast(transform.position + transform.forward * 0.05f, Vector3.down, out RaycastHit frontHit, 0.5f) &&
+        Physics.Raycast(transform.position - transform.forward * 0.05f, Vector3.down, out RaycastHit backHit, 0.5f))
+            return 90 - Vector3.Angle(Vector3.up, frontHit.point - backHit.point);
         else
             return 0;
     }
@@ -792,16 +792,16 @@ public sealed class PlayerMovement : MonoBehaviour
 
     public void SetState(ZaldeLix.State.IReader reader)
     {
-        ZaldeLix.State.BooleanReader state = new ZaldeLix.State.BooleanReader(reader);
+        ZaldeLix.State.BooleanReader bReader = new ZaldeLix.State.BooleanReader(reader);
 
-        lockToNavigationMesh = state.Read();
+        lockToNavigationMesh = bReader.Read();
 
-        if (state.Read())
+        if (bReader.Read())
         {
             RestrictToColliders = null;
         }
 
-        if (state.Read())
+        if (bReader.Read())
         {
             snapTargetPosition = reader.ReadVector3();
         }
