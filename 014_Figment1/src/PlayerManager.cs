@@ -605,9 +605,9 @@ public sealed class PlayerManager : MonoBehaviour
     {
         if (PlayerExists)
         {
-            // Only the bits inside mask 128 are restored. The field is set directly, so no state
+            // Only the Waiting bit (128) is restored. The field is set directly, so no state
             // handlers fire.
-            Instance.state = (PlayerState)(reader.ReadInt32() & 128);
+            Instance.state = (PlayerState)(reader.ReadInt32() & (int)PlayerState.Waiting);
             Movement.SetState(reader);
             // The animator reset reads nothing, so it leaves the stream order unchanged.
             ControlledAnimator.DoReset();
