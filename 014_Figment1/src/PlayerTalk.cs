@@ -42,9 +42,8 @@ public sealed class PlayerTalk : TalkingAnimator
         // both are at zero.
         if (isTalking || currentArmPower > 0 || currentHeadPower > 0)
         {
-            // The same layers as armLayer and headLayer, written as numbers.
-            Animator.SetLayerWeight(1, newArmPower);
-            Animator.SetLayerWeight(2, newHeadPower);
+            Animator.SetLayerWeight(armLayer, newArmPower);
+            Animator.SetLayerWeight(headLayer, newHeadPower);
         }
     }
 }
