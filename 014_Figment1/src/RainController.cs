@@ -89,9 +89,9 @@ public class RainController : MonoBehaviour
         for (int i = 0; i < rainDrops.Length; i++)
         {
             // The count truncates. For example, 10 drops at 0.35 gives 3 active drops.
-            int ii = (int)(rainDrops.Length * state.rainDropPercentage);
+            int activeDropCount = (int)(rainDrops.Length * state.rainDropPercentage);
            
-            if (i >= ii)
+            if (i >= activeDropCount)
             {
                 
                 // Disabled drops keep moving until they next leave the screen, when GotKilled
