@@ -606,17 +606,17 @@ namespace Srt
             return false;
         }
 
-        private static bool ParseInteger(string line, out int index)
+        private static bool ParseInteger(string line, out int value)
         {
-            index = 0;
+            value = 0;
 
-            var _index = 0;
-            EatWhiteSpace(line, ref _index);
+            var index = 0;
+            EatWhiteSpace(line, ref index);
 
-            if (!ParseInteger(line, ref _index, out index))
+            if (!ParseInteger(line, ref index, out value))
                 return false;
 
-            return !HasRemainingCharacters(line, _index);
+            return !HasRemainingCharacters(line, index);
         }
 
         /// <summary>
