@@ -243,8 +243,8 @@ namespace ZaldeLix.Localization
             // inside the per-file reader set it again.
             isValuesFaulty = false;
 
-            List<Value> values_ = new List<Value>();
-            HashSet<string> groups_ = new HashSet<string>();
+            List<Value> loadedValues = new List<Value>();
+            HashSet<string> groupSet = new HashSet<string>();
 
             // Every TextAsset under the values folder is treated as a values file. The files are
             // read in whatever order Resources returns them.
@@ -252,23 +252,23 @@ namespace ZaldeLix.Localization
             {
                 foreach (Value value in ReadValues(textAsset))
                 {
-                    values_.Add(value);
+                    loadedValues.Add(value);
                     // Values with a null or empty group stay in Values but do not appear in
                     // Groups. The HashSet removes repeated group names.
                     if (!string.IsNullOrEmpty(value.Group))
                     {
-                        groups_.Add(value.Group);
+                        groupSet.Add(value.Group);
                     }
                 }
             }
             // Values are sorted by Name through Value.CompareTo, so the load order of the files
             // does not affect the result.
-            values_.Sort();
+            loadedValues.Sort();
             {
-                List<string> groups__ = new List<string>(groups_);
-                groups__.Sort();
-                values = new ReadOnlyCollection<Value>(values_);
-                groups = new ReadOnlyCollection<string>(groups__);
+                List<string> sortedGroups = new List<string>(groupSet);
+                sortedGroups.Sort();
+                values = new ReadOnlyCollection<Value>(loadedValues);
+                groups = new ReadOnlyCollection<string>(sortedGroups);
             }
         }
 
@@ -329,8 +329,8 @@ namespace ZaldeLix.Localization
                 foreach (LocalizedValue localizedValue in objectModel.values)
                 {
                     Value value;
-                    StringBuilder builder__ = FromObjectModel(localizedValue, out value);
-                    if (builder__ == null)
+                    StringBuilder valueErrors = FromObjectModel(localizedValue, out value);
+                    if (valueErrors == null)
                     {
                         // Invalid entries are skipped individually, and their errors are collected
                         // into the builder.
@@ -338,15 +338,15 @@ namespace ZaldeLix.Localization
                     }
                     else
                     {
-                        builder = builder.AddToBuilder(builder__);
+                        builder = builder.AddToBuilder(valueErrors);
                     }
                 }
             }
 
             // The uniqueness of names is checked only within this file. Duplicates across
             // different files are not detected here.
-            StringBuilder builder_ = listValue.AddToBuilderUnique(value => value.Name);
-            if (builder_ == null)
+            StringBuilder duplicateErrors = listValue.AddToBuilderUnique(value => value.Name);
+            if (duplicateErrors == null)
             {
                 values = listValue;
             }
@@ -357,7 +357,7 @@ namespace ZaldeLix.Localization
                 values = new List<Value>();
             }
 
-            builder = builder.AddToBuilder(builder_);
+            builder = builder.AddToBuilder(duplicateErrors);
             return builder;
         }
 
@@ -370,36 +370,36 @@ namespace ZaldeLix.Localization
         {
             value = null;
 
-            StringBuilder builder_ = null;
+            StringBuilder errors = null;
             // The Type field is checked first. The parse runs only when Type is present, so a
             // missing Type produces a single error instead of two.
-            builder_ = builder_.AddToBuilderNotNullOrEmpty(objectModel.Type, "Type");
+            errors = errors.AddToBuilderNotNullOrEmpty(objectModel.Type, "Type");
             // Bool is a placeholder used while there are errors. A Value is built only when
-            // builder_ is still null, so the placeholder never reaches a Value.
+            // errors is still null, so the placeholder never reaches a Value.
             ValueType valueType = ValueType.Bool;
-            if (builder_ == null && !objectModel.Type.TryParse(out valueType))
+            if (errors == null && !objectModel.Type.TryParse(out valueType))
             {
-                builder_ = builder_.AddToBuilderFormat("Invalid Value Type: {0}", objectModel.Type);
+                errors = errors.AddToBuilderFormat("Invalid Value Type: {0}", objectModel.Type);
             }
 
-            builder_ = builder_.AddToBuilderNotNullOrEmpty(objectModel.Name, "Name");
+            errors = errors.AddToBuilderNotNullOrEmpty(objectModel.Name, "Name");
 
-            StringBuilder builder__ = null;
-            builder__ = builder__.AddToBuilderNotNull(objectModel.Entries, "Entries");
-            builder_ = builder_.AddToBuilder(builder__);
+            StringBuilder entryErrors = null;
+            entryErrors = entryErrors.AddToBuilderNotNull(objectModel.Entries, "Entries");
+            errors = errors.AddToBuilder(entryErrors);
 
             Dictionary<string, string> entries = null;
-            if (builder__ == null)
+            if (entryErrors == null)
             {
                 entries = new Dictionary<string, string>();
 
-                // Each entry's errors are merged into builder_ and then cleared, so one bad entry
+                // Each entry's errors are merged into errors and entryErrors is cleared, so one bad entry
                 // does not stop the later entries from being checked.
                 for (int i = 0; i < objectModel.Entries.Length; i++)
                 {
                     KeyValuePair<string, string> entry;
-                    builder__ = FromObjectModel(builder__, objectModel.Entries[i], out entry);
-                    if(builder__ == null)
+                    entryErrors = FromObjectModel(entryErrors, objectModel.Entries[i], out entry);
+                    if(entryErrors == null)
                     {
                         if (!entries.ContainsKey(entry.Key))
                         {
@@ -409,25 +409,25 @@ namespace ZaldeLix.Localization
                         {
                             // Only the first definition of a language code is kept. Every later
                             // duplicate is reported as an error, which blocks the whole value.
-                            builder__ = builder__.AddToBuilderFormat("Multiple defines for language {0}", entry.Key);
+                            entryErrors = entryErrors.AddToBuilderFormat("Multiple defines for language {0}", entry.Key);
                         }
                     }
 
-                    if (builder__ != null)
+                    if (entryErrors != null)
                     {
-                        builder_ = builder_.AddToBuilder(builder__);
-                        builder__ = null;
+                        errors = errors.AddToBuilder(entryErrors);
+                        entryErrors = null;
                     }
                 }
             }
 
-            if (builder_ == null)
+            if (errors == null)
             {
                 // Group and Description are not validated and may be null.
                 value = new Value(objectModel.Name, valueType, objectModel.Group, objectModel.Description, entries);
             }
 
-            return builder.AddToBuilder(builder_);
+            return builder.AddToBuilder(errors);
         }
 
         private static StringBuilder FromObjectModel(LocalizationEntry objectModel, out KeyValuePair<string, string> value)
@@ -439,18 +439,18 @@ namespace ZaldeLix.Localization
         {
             value = new KeyValuePair<string, string>();
 
-            StringBuilder builder_ = null;
+            StringBuilder errors = null;
             // Both fields are checked even if the first one fails, so the error report lists every
             // missing field.
-            builder_ = builder_.AddToBuilderNotNullOrEmpty(objectModel.Language, "Language");
-            builder_ = builder_.AddToBuilderNotNullOrEmpty(objectModel.Value, "Value");
+            errors = errors.AddToBuilderNotNullOrEmpty(objectModel.Language, "Language");
+            errors = errors.AddToBuilderNotNullOrEmpty(objectModel.Value, "Value");
 
-            if(builder_ == null)
+            if(errors == null)
             {
                 value = new KeyValuePair<string, string>(objectModel.Language, objectModel.Value);
             }
 
-            return builder.AddToBuilder(builder_);
+            return builder.AddToBuilder(errors);
         }
 
         private static ReadOnlyCollection<Language> ReadLanguages()
@@ -517,27 +517,27 @@ namespace ZaldeLix.Localization
 
         private static StringBuilder FromObjectModel(StringBuilder builder, LocalizationLanguages objectModel, out List<Language> languages)
         {
-            List<Language> list_ = new List<Language>();
+            List<Language> loadedLanguages = new List<Language>();
 
             if (objectModel.languages != null)
             {
                 foreach (LocalizationLanguage localizedLanguage in objectModel.languages)
                 {
                     Language language;
-                    StringBuilder builder__ = FromObjectModel(localizedLanguage, out language);
-                    if (builder__ != null)
+                    StringBuilder languageErrors = FromObjectModel(localizedLanguage, out language);
+                    if (languageErrors != null)
                     {
-                        builder = builder.AddToBuilder(builder__);
+                        builder = builder.AddToBuilder(languageErrors);
                     }
                     // Unlike values, invalid languages are still added to the list, which is why
                     // ReadLanguages marks the whole list as faulty.
-                    list_.Add(language);
+                    loadedLanguages.Add(language);
                 }
             }
 
-            StringBuilder builder_ = list_.AddToBuilderUnique(language => language.Code);
-            languages = list_;
-            builder = builder.AddToBuilder(builder_);
+            StringBuilder duplicateErrors = loadedLanguages.AddToBuilderUnique(language => language.Code);
+            languages = loadedLanguages;
+            builder = builder.AddToBuilder(duplicateErrors);
             return builder;
         }
 
@@ -548,24 +548,24 @@ namespace ZaldeLix.Localization
 
         private static StringBuilder FromObjectModel(StringBuilder builder, LocalizationLanguage objectModel, out Language language)
         {
-            StringBuilder builder_ = null;
+            StringBuilder errors = null;
             // An empty SystemLanguage field is reported under the label "Name", the same label
             // used for the actual Name field.
-            builder_ = builder_.AddToBuilderNotNullOrEmpty(objectModel.SystemLanguage, "Name");
+            errors = errors.AddToBuilderNotNullOrEmpty(objectModel.SystemLanguage, "Name");
             // -1 is a sentinel for "no system language". It is written again after a failed parse
             // because TryParse may have overwritten the out variable.
             SystemLanguage systemLanguage = unchecked((SystemLanguage)(-1));
-            if (builder_ == null && !objectModel.SystemLanguage.TryParse(out systemLanguage))
+            if (errors == null && !objectModel.SystemLanguage.TryParse(out systemLanguage))
             {
-                builder_ = builder_.AddToBuilderFormat("Invalid System Language: {0}", objectModel.SystemLanguage);
+                errors = errors.AddToBuilderFormat("Invalid System Language: {0}", objectModel.SystemLanguage);
                 systemLanguage = unchecked((SystemLanguage)(-1));
             }
 
-            builder_ = builder_.AddToBuilderNotNullOrEmpty(objectModel.Name, "Name");
-            builder_ = builder_.AddToBuilderNotNullOrEmpty(objectModel.Code, "Code");
+            errors = errors.AddToBuilderNotNullOrEmpty(objectModel.Name, "Name");
+            errors = errors.AddToBuilderNotNullOrEmpty(objectModel.Code, "Code");
 
             language = new Language(objectModel.Name, objectModel.Code, systemLanguage);
-            return builder.AddToBuilder(builder_);
+            return builder.AddToBuilder(errors);
         }
     }
 }
