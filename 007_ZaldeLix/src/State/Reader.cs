@@ -79,7 +79,7 @@ namespace ZaldeLix.State
 			while (read < count)
 			{
 				var packed = ReadByteInternal();
-				var size = Mathf.Min(8, count - read);
+				var size = Mathf.Min(BooleanPacker.BITS_IN_BYTE, count - read);
 				for (var i = 0; i < size; i++)
 				{
 					buffer[index + read + i] = BooleanPacker.Get(packed, i);

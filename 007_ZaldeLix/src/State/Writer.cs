@@ -314,14 +314,14 @@ namespace ZaldeLix.State
 			while (progress < count)
 			{
 				byte value = 0;
-				int num = Mathf.Min(8, count - progress);
+				int flagsInByte = Mathf.Min(BooleanPacker.BITS_IN_BYTE, count - progress);
 
-				for (var i = 0; i < num; i++)
+				for (var i = 0; i < flagsInByte; i++)
 					value = BooleanPacker.Set(value, i, buffer[index + progress + i]);
 
 				WriteInternal(value);
 
-				progress += num;
+				progress += flagsInByte;
 			}
 		}
 
