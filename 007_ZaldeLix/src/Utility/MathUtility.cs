@@ -264,7 +264,7 @@ namespace ZaldeLix.Utility
 		
 		public static float ModAngle(float angle)
 		{
-			return Mod(angle, 360f);
+			return Mod(angle, ANGLE_360);
 		}
 
 		public static float Mod(this float a, float n)

@@ -8,8 +8,7 @@ namespace ZaldeLix.Utility
 	{
 		#region Constants
 		/// <summary>
-		/// This is the starting size of each buffer; GetCreateRaycastBuffer uses the literal 4, not
-		/// this constant.
+		/// This is the starting size of each buffer.
 		/// </summary>
 		public const int DEFAULT_BUFFER_SIZE = 4;
 		#endregion
@@ -52,15 +51,15 @@ namespace ZaldeLix.Utility
 		/// </summary>
 		public static ReadOnlyArray<RaycastHit> RaycastVolatile(Ray ray, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = Physics.DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal, int bufferId = 0)
 		{
-			RaycastHit[] results2 = GetCreateRaycastBuffer(bufferId);
+			RaycastHit[] pooledResults = GetCreateRaycastBuffer(bufferId);
 
 			int amt;
-			while (results2.Length <= (amt = Physics.RaycastNonAlloc(ray, results2, maxDistance, layerMask, queryTriggerInteraction)))
+			while (pooledResults.Length <= (amt = Physics.RaycastNonAlloc(ray, pooledResults, maxDistance, layerMask, queryTriggerInteraction)))
 			{
-				results2 = GetExpandRaycastBuffer(bufferId);
+				pooledResults = GetExpandRaycastBuffer(bufferId);
 			}
 
-			return new ReadOnlyArray<RaycastHit>(results2, amt);
+			return new ReadOnlyArray<RaycastHit>(pooledResults, amt);
 		}
 
 		public static ReadOnlyArray<RaycastHit> RaycastVolatile(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = Physics.DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal, int bufferId = 0)
@@ -109,7 +108,7 @@ namespace ZaldeLix.Utility
 			RaycastHit[] results;
 			if (!RAYCAST_HIT_BUFFERS.TryGetValue(bufferId, out results))
 			{
-				results = new RaycastHit[4];
+				results = new RaycastHit[DEFAULT_BUFFER_SIZE];
 				RAYCAST_HIT_BUFFERS.Add(bufferId, results);
 			}
 			return results;
