@@ -56,14 +56,14 @@ namespace ZaldeLix.Utility
 		public static Dictionary<T, U> FromJson<T, U>( string json )
 		{
 			var keyValueContainer = FromJson<KeyValueContainer<T, U>>( json );
-			var keyValueArray = new Dictionary<T, U>( );
+			var dictionary = new Dictionary<T, U>( );
 
 			if( keyValueContainer.Content != null && keyValueContainer.Content.Length > 0 )
 			{
-				foreach( var keyValue in keyValueContainer.Content ) keyValueArray.Add( keyValue.Key, keyValue.Value );
+				foreach( var keyValue in keyValueContainer.Content ) dictionary.Add( keyValue.Key, keyValue.Value );
 			}
 
-			return keyValueArray;
+			return dictionary;
 		}
 
 		public static T FromJson<T>( string json )

@@ -180,8 +180,7 @@ namespace ZaldeLix.Utility
                 // edit mode.
                 DebugTeleportable[] allTeleportables = Object.FindObjectsOfType(typeof(DebugTeleportable)) as DebugTeleportable[];
                 var mode = Application.isPlaying ? DebugTeleportable.ActiveModes.PlayMode : DebugTeleportable.ActiveModes.EditMode;
-                Object[] result = allTeleportables.Where(o => (o.Modes & mode) != 0).ToArray();
-                return result;
+                return allTeleportables.Where(o => (o.Modes & mode) != 0).ToArray();
             }
         }
     }

@@ -81,10 +81,10 @@ namespace ZaldeLix.Platforms.NintendoSwitch
 		protected override AsyncResult<string[]> GetSaveDataIdentifiersAsync() => SemaphoreAsyncResult<string[]>.Run(GetSaveDataIdentifiersAsyncWork);
 		private string[] GetSaveDataIdentifiersAsyncWork()
 		{
-			var temp = NintendoSwitchManager.MountName + ":";
+			var mountRoot = NintendoSwitchManager.MountName + ":";
 			string[] fileNamesOut;
 
-			if (PersistenceFileUtility.TryGetDirectoryFileNames(temp, SEARCH_PATTERN, out fileNamesOut))
+			if (PersistenceFileUtility.TryGetDirectoryFileNames(mountRoot, SEARCH_PATTERN, out fileNamesOut))
 			{
 				for (int i = 0; i < fileNamesOut.Length; i++)
 				{
