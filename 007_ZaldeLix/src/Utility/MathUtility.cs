@@ -12,7 +12,7 @@ namespace ZaldeLix.Utility
 		/// </summary>
 		public static bool Approximately(this float a, float b, float tolerance = 0.0001f)
 		{
-			return Mathf.Abs(b - a) <= (double) tolerance;
+			return Mathf.Abs(b - a) <= tolerance;
 		}
 
 		public static float InverseLerp(this double a, double b, double value)

@@ -232,7 +232,7 @@ namespace ZaldeLix.Utility
 			for (int i = 0; i < numberOfPoints; i++)
 			{
 				//get the angle between each point
-				float fAngle = (float)(i / (float)numberOfPoints) * Mathf.PI * 2.0f;
+				float fAngle = (i / (float)numberOfPoints) * Mathf.PI * 2.0f;
 				//get the x and z position from the angle
 				float fX = Mathf.Sin(fAngle) * radius;
 				float fZ = Mathf.Cos(fAngle) * radius;
