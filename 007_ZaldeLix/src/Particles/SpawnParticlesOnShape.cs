@@ -279,7 +279,7 @@ namespace ZaldeLix.Particles
             int skipAdd = skipCircles;
             float delta = 1.0f / numberOfCircles;
             float circleDelta = (radius / numberOfCircles);
-            float toRads = (Mathf.PI / 180);
+            float toRads = Mathf.Deg2Rad;
             Vector3 startPosition, positionOffset;
             float tempSpawnTime = 0;
             float resetTime = 0;
@@ -395,7 +395,7 @@ namespace ZaldeLix.Particles
             int skipAdd = skipCircles;
             float delta = 1.0f / numberOfCircles;
             float circleDelta = (radius / numberOfCircles);
-            float toRads = (Mathf.PI / 180);
+            float toRads = Mathf.Deg2Rad;
             Vector3 startPosition, positionOffset;
             float tempSpawnTime = 0;
             float resetTime = 0;
@@ -579,7 +579,7 @@ namespace ZaldeLix.Particles
 
             int skipAdd = skipCircles;
             float circleDelta = (radius / numberOfCircles);
-            float toRads = (Mathf.PI / 180);
+            float toRads = Mathf.Deg2Rad;
             if (skipCircles == 0)
             {
                 Gizmos.DrawSphere(transform.position, (1f / particlesPerUnit) * 0.5f);
@@ -611,7 +611,7 @@ namespace ZaldeLix.Particles
 
             int skipAdd = skipCircles;
             float circleDelta = (radius / numberOfCircles);
-            float toRads = (Mathf.PI / 180);
+            float toRads = Mathf.Deg2Rad;
             if (skipCircles == 0)
             {
                 Gizmos.DrawSphere(transform.position, (1f / particlesPerUnit) * 0.5f);

@@ -309,11 +309,11 @@ namespace ZaldeLix.Utility
 
 		public static Vector2 RandomOnUnitCircle()
 		{
-			var deg = Random.Range(0f, Mathf.PI * 2f);
+			var radians = Random.Range(0f, Mathf.PI * 2f);
 
 			// Sine on x and cosine on y, so the angle is measured from +Y; the distribution over
 			// the circle is still uniform.
-			return new Vector2(Mathf.Sin(deg), Mathf.Cos(deg));
+			return new Vector2(Mathf.Sin(radians), Mathf.Cos(radians));
 		}
 		
 		/// <param name="baseDir">The vector to compare against.</param>

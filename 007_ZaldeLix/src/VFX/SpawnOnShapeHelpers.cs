@@ -144,7 +144,7 @@ namespace ZaldeLix.VFX
 
             int skipAdd = skipCircles;
             float circleDelta = (radius / numberOfCircles);
-            float toRads = (Mathf.PI / 180);
+            float toRads = Mathf.Deg2Rad;
             if (skipCircles == 0)
             {
                 Gizmos.DrawSphere(transform.position, (1f / objectsPerUnit) * 0.5f);
@@ -176,7 +176,7 @@ namespace ZaldeLix.VFX
 
             int skipAdd = skipCircles;
             float circleDelta = (radius / numberOfCircles);
-            float toRads = (Mathf.PI / 180);
+            float toRads = Mathf.Deg2Rad;
             if (skipCircles == 0)
             {
                 Gizmos.DrawSphere(transform.position, (1f / objectsPerUnit) * 0.5f);
