@@ -359,8 +359,8 @@ namespace ZaldeLix.Identifiable {
 		public virtual void Play(int index) {
 			// The meaning of index depends on Sequence.Get in the current sequence mode, not only
 			// on a direct lookup into clips.
-			AudioClip random = clipSequence.Get(index, sequence);
-			Play(random);
+			AudioClip clip = clipSequence.Get(index, sequence);
+			Play(clip);
 		}
 
 		/// <summary>

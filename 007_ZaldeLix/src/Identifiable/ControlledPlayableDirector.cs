@@ -155,9 +155,9 @@ namespace ZaldeLix.Identifiable {
                 playableDirector = null;
                 return true;
             }
-            PlayableDirector newAnimator = obj as PlayableDirector;
-            if (newAnimator != null) {
-                playableDirector = newAnimator;
+            PlayableDirector newDirector = obj as PlayableDirector;
+            if (newDirector != null) {
+                playableDirector = newDirector;
                 return true;
             }
             return false;

@@ -57,8 +57,8 @@ namespace ZaldeLix.LegacyManagers
 
             if(instance == null)
             {
-                var audioManagerObject = new GameObject(nameof(IdentifiableManager), typeof(IdentifiableManager));
-                instance = audioManagerObject.GetComponent<IdentifiableManager>();
+                var managerObject = new GameObject(nameof(IdentifiableManager), typeof(IdentifiableManager));
+                instance = managerObject.GetComponent<IdentifiableManager>();
             }
 
             IdentifiableManager.instance = instance;

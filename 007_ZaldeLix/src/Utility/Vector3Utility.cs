@@ -185,10 +185,10 @@ namespace ZaldeLix.Utility
 			Vector3 lineDirection = (linePoint2 - linePoint1).normalized;
 			// lineDirection is already normalized, so the division by its squared magnitude is by
 			// one unless the two line points coincide.
-			float closestPoint = Vector3.Dot((position - linePoint1), lineDirection) / lineDirection.sqrMagnitude;
-			Vector3 d2 = lineDirection * closestPoint;
-			Vector3 d3 = (position - linePoint1) - d2;
-			return position - d3;
+			float distanceAlongLine = Vector3.Dot((position - linePoint1), lineDirection) / lineDirection.sqrMagnitude;
+			Vector3 projection = lineDirection * distanceAlongLine;
+			Vector3 perpendicular = (position - linePoint1) - projection;
+			return position - perpendicular;
 		}
 
 		/// <summary>

@@ -28,8 +28,8 @@ namespace ZaldeLix.Platforms.NintendoSwitch
 		/// Constructs a new save data directory.
 		/// </summary>
 		/// <param name="productName">Name of the game.</param>
-		/// <param name="versionName">The version number of the application.</param>
-		public NintendoSwitchSaveData(string productName, int versionName) : base(productName, versionName)
+		/// <param name="version">The version number of the application.</param>
+		public NintendoSwitchSaveData(string productName, int version) : base(productName, version)
 		{
 			identifierRegex = new Regex(SEARCH_PATTERN);
 		}
@@ -167,14 +167,14 @@ namespace ZaldeLix.Platforms.NintendoSwitch
 			}
 
 			var identifierSet = new HashSet<string>(identifiers);
-			int c = 0;
+			int number = 0;
 			string identifier;
 
 			do
 			{
 				// Gives "000.sav", "001.sav", and so on. The listed identifiers have no extension,
 				// so the lookup also checks the name without it.
-				identifier = $"{c++:000}{EXTENSION}";
+				identifier = $"{number++:000}{EXTENSION}";
 			}
 			while (identifierSet.Contains(identifier) || identifierSet.Contains(Path.GetFileNameWithoutExtension(identifier)));
 
