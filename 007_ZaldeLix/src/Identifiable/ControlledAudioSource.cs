@@ -367,8 +367,8 @@ namespace ZaldeLix.Identifiable {
 		/// Plays a random audio clip. Uses internal clips if no clips are referenced.
 		/// </summary>
 		public void Play() {
-			AudioClip random = clipSequence.Get(sequence);
-			Play(random);
+			AudioClip clip = clipSequence.Get(sequence);
+			Play(clip);
 		}
 
 		/// <summary>
@@ -524,13 +524,13 @@ namespace ZaldeLix.Identifiable {
 			bool volumeStart = volume == startVolume;
 			bool volumeStopped = volume == 0 || volume == 1;
 			// This flag is true when the volume is above 0. SetState reads it back as "1 rather
-			// than 0", not as a mute.
-			bool muted = volume > 0;
+			// than 0".
+			bool audible = volume > 0;
 			var bw = new BooleanWriter(writer);
 			bw.Write(playing);
 			bw.Write(volumeStart);
 			bw.Write(volumeStopped);
-			bw.Write(muted);
+			bw.Write(audible);
 			// The four flags are read back in this exact order by SetState. Reordering them on
 			// either side corrupts the stream.
 			bw.Close();
@@ -561,7 +561,7 @@ namespace ZaldeLix.Identifiable {
 			bool playing = br.Read();
 			bool volumeStart = br.Read();
 			bool volumeStopped = br.Read();
-			bool muted = br.Read();
+			bool audible = br.Read();
 			// The read order must match GetState: flags, then index, then sequence state, then
 			// optional timeSamples, then optional volume.
 			int index = reader.ReadSByte();
@@ -577,7 +577,7 @@ namespace ZaldeLix.Identifiable {
 			if (volumeStart) {
 				Volume = startVolume;
 			} else if (volumeStopped) {
-				Volume = muted ? 1 : 0;
+				Volume = audible ? 1 : 0;
 			} else {
 				Volume = reader.ReadSingle();
 			}

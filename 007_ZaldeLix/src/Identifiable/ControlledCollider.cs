@@ -248,9 +248,9 @@ namespace ZaldeLix.Identifiable {
 		[InvokableVariable(VariableAccess.Read, "Center", "The center of the collider in local space")]
 		public Vector3 Center {
 			get {
-				var col = collider as SphereCollider;
-				if (col != null) {
-					return col.center;
+				var sphere = collider as SphereCollider;
+				if (sphere != null) {
+					return sphere.center;
 				}
 
 				var box = collider as BoxCollider;
@@ -314,11 +314,11 @@ namespace ZaldeLix.Identifiable {
 		[InvokableVariable(VariableAccess.Read, "Radius", "The radius of the bounding sphere of the collider")]
 		public float Radius {
 			get {
-				SphereCollider sc = collider as SphereCollider;
+				SphereCollider sphere = collider as SphereCollider;
 				// This uses Unity's implicit bool conversion, which is false both for non-sphere
 				// colliders and for destroyed ones.
-				if (sc) {
-					return sc.radius;
+				if (sphere) {
+					return sphere.radius;
 				} else {
 					// This gives the half-diagonal of the world bounds. For example, a 2×2×2 box
 					// gives √3 ≈ 1.73.

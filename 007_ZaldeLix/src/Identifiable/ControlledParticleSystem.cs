@@ -752,14 +752,14 @@ namespace ZaldeLix.Identifiable
 		private static PlayState ReadPlayState(ref BooleanReader booleanReader)
 		{
 			// The second flag is the paused bit written by WritePlayState.
-			bool optionalPlaying = booleanReader.Read();
-			bool optionalParticle = booleanReader.Read();
+			bool isPlaying = booleanReader.Read();
+			bool isPaused = booleanReader.Read();
 
-			if (optionalPlaying)
+			if (isPlaying)
 			{
 				return PlayState.Playing;
 			}
-			if (!optionalParticle)
+			if (!isPaused)
 			{
 				return PlayState.Stopped;
 			}

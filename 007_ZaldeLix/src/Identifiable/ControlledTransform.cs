@@ -465,11 +465,11 @@ namespace ZaldeLix.Identifiable
 				return true;
 			}
 
-			Rigidbody r = controlledObject as Rigidbody;
+			Rigidbody newRigidbody = controlledObject as Rigidbody;
 
-			if (r != null)
+			if (newRigidbody != null)
 			{
-				rigidbody = r;
+				rigidbody = newRigidbody;
 				return true;
 			}
 
@@ -482,11 +482,11 @@ namespace ZaldeLix.Identifiable
 		/// </summary>
 		public override void SetState(IReader reader)
 		{
-			byte b = reader.ReadByte();
-			bool positionChanged = BooleanPacker.Get(b, 0);
-			bool rotationChanged = BooleanPacker.Get(b, 1);
-			bool scaleChanged = BooleanPacker.Get(b, 2);
-			bool constraintsChanged = BooleanPacker.Get(b, 3);
+			byte changedFlags = reader.ReadByte();
+			bool positionChanged = BooleanPacker.Get(changedFlags, 0);
+			bool rotationChanged = BooleanPacker.Get(changedFlags, 1);
+			bool scaleChanged = BooleanPacker.Get(changedFlags, 2);
+			bool constraintsChanged = BooleanPacker.Get(changedFlags, 3);
 
 			// A cleared flag restores the Awake value, so loading also undoes changes made since.
 			if (positionChanged)
@@ -552,12 +552,12 @@ namespace ZaldeLix.Identifiable
 				constraintsChanged = rigidbody.constraints != initialConstraints;
 			}
 
-			byte b = 0;
-			b = BooleanPacker.Set(b, 0, positionChanged);
-			b = BooleanPacker.Set(b, 1, rotationChanged);
-			b = BooleanPacker.Set(b, 2, scaleChanged);
-			b = BooleanPacker.Set(b, 3, constraintsChanged);
-			writer.Write(b);
+			byte changedFlags = 0;
+			changedFlags = BooleanPacker.Set(changedFlags, 0, positionChanged);
+			changedFlags = BooleanPacker.Set(changedFlags, 1, rotationChanged);
+			changedFlags = BooleanPacker.Set(changedFlags, 2, scaleChanged);
+			changedFlags = BooleanPacker.Set(changedFlags, 3, constraintsChanged);
+			writer.Write(changedFlags);
 
 			if (positionChanged)
 			{
