@@ -517,11 +517,11 @@ namespace ZaldeLix.Identifiable
 			// The width of the count is picked from maxParticles, not from the count itself, so
 			// the reader can choose the same width before it knows the count. For example, max 100
 			// gives 1 byte and max 1000 gives 2 bytes.
-			if (max < 255)
+			if (max < byte.MaxValue)
 			{
 				writer.WriteByte(count);
 			}
-			else if (max < 65535)
+			else if (max < ushort.MaxValue)
 			{
 				writer.WriteUInt16(count);
 			}
@@ -627,11 +627,11 @@ namespace ZaldeLix.Identifiable
 		{
 			// Must use the same thresholds as WriteParticleCount, and maxParticles must not change
 			// between saving and loading, or the count is read with the wrong width.
-			if (max < 255)
+			if (max < byte.MaxValue)
 			{
 				return reader.ReadByte();
 			}
-			else if (max < 65535)
+			else if (max < ushort.MaxValue)
 			{
 				return reader.ReadUInt16();
 			}

@@ -13,7 +13,7 @@ namespace ZaldeLix.Identifiable
 		public static short GetIdentifierByType(IIdentifiableStateType type, short defaultIdentifier)
 		{
 			if (type == IIdentifiableStateType.NoSaveStateAndNoIdentifier)
-				return -1;
+				return (short)Identifier.Ignore;
 
 			return defaultIdentifier;
 		}
@@ -26,7 +26,7 @@ namespace ZaldeLix.Identifiable
 		{
 			return identifiableState.StateBehaviourType ==
 					IIdentifiableStateType.NoSaveStateAndNoIdentifier ||
-					(identifiableState.Identifier != 0 && identifiableState.Identifier != -32768);
+					(identifiableState.Identifier != (short)Identifier.None && identifiableState.Identifier != (short)Identifier.Error);
 		}
 
 		/// <summary>
@@ -42,7 +42,7 @@ namespace ZaldeLix.Identifiable
 					return true;
 			}
 
-			return identifiableState.Identifier == -1;
+			return identifiableState.Identifier == (short)Identifier.Ignore;
 		}
 
 		public static bool IgnoreIdentifier(this IIdentifiable identifiable)
@@ -52,7 +52,7 @@ namespace ZaldeLix.Identifiable
 			if (identifiable is IIdentifiableState identifiableState)
 				return IgnoreIdentifier(identifiableState);
 
-			return identifiable.Identifier == -1;
+			return identifiable.Identifier == (short)Identifier.Ignore;
 		}
 	}
 
