@@ -41,13 +41,13 @@ public class CircularBuffer<T>
     {
         // Writing backwards keeps the newest item at currentIndex. When the buffer is full, the
         // oldest item is overwritten.
-        var tempIndex = currentIndex - 1;
-        if (tempIndex < 0)
+        var newIndex = currentIndex - 1;
+        if (newIndex < 0)
         {
-            tempIndex = size - 1;
+            newIndex = size - 1;
         }
-        data[tempIndex] = item;
-        currentIndex = tempIndex;
+        data[newIndex] = item;
+        currentIndex = newIndex;
         // Maximal length of this buffer equals its capacity
         if (Length < size)
         {

@@ -171,12 +171,12 @@ namespace ZaldeLix
             scene.GetRootGameObjects(GAMEOBJECT_BUFFER);
             for (int index = 0; index < GAMEOBJECT_BUFFER.Count; ++index)
             {
-                GameObject t = GAMEOBJECT_BUFFER[index];
-                if (((searchType == SearchType.Name) && (t.name == toFind))
-                    || ((searchType == SearchType.Tag) && (t.CompareTag(toFind))))
+                GameObject rootObject = GAMEOBJECT_BUFFER[index];
+                if (((searchType == SearchType.Name) && (rootObject.name == toFind))
+                    || ((searchType == SearchType.Tag) && (rootObject.CompareTag(toFind))))
                 {
-                    // t is already a GameObject, so this is t itself.
-                    found = t.gameObject;
+                    // rootObject is already a GameObject, so this is rootObject itself.
+                    found = rootObject.gameObject;
                     break;
                 }
             }
