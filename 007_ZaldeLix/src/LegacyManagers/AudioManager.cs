@@ -93,7 +93,7 @@ namespace ZaldeLix.LegacyManagers
 
 		#region IIdentifiable Implementation
 
-		public override short Identifier => -100;
+		public override short Identifier => (short)Identifiable.Identifier.AudioManager;
 
 		public override IIdentifiableStateType StateBehaviourType => IIdentifiableStateType.Managed;
 
@@ -192,15 +192,15 @@ namespace ZaldeLix.LegacyManagers
 		{
 			// Lookup is by the snapshot's owning mixer; an unknown mixer logs an error and the
 			// request is dropped.
-			var controlledSnapshot = GetControlledAudioMixer(snapshot.audioMixer);
+			var controlledAudioMixer = GetControlledAudioMixer(snapshot.audioMixer);
 
-			if(controlledSnapshot == null)
+			if(controlledAudioMixer == null)
 			{
 				Debug.LogErrorFormat(MISSING_CONTROLLED_AUDIO_MIXER, snapshot.name);
 				return;
 			}
 
-			controlledSnapshot.TransitionTo(snapshot, timeToReach);
+			controlledAudioMixer.TransitionTo(snapshot, timeToReach);
 		}
 
 		public static bool IsInSnapshot(AudioMixerSnapshot snapshot)
@@ -209,15 +209,15 @@ namespace ZaldeLix.LegacyManagers
 		}
 		private bool IsInSnapshotInternal(AudioMixerSnapshot snapshot)
 		{
-			var controlledSnapshot = GetControlledAudioMixer(snapshot.audioMixer);
+			var controlledAudioMixer = GetControlledAudioMixer(snapshot.audioMixer);
 
-			if(controlledSnapshot == null)
+			if(controlledAudioMixer == null)
 			{
 				Debug.LogErrorFormat(MISSING_CONTROLLED_AUDIO_MIXER, snapshot.name);
 				return false;
 			}
 
-			return controlledSnapshot.IsInSnapshot(snapshot);
+			return controlledAudioMixer.IsInSnapshot(snapshot);
 		}
 
 		public static float GetTransitionProgressTowards(AudioMixerSnapshot snapshot)
@@ -226,16 +226,16 @@ namespace ZaldeLix.LegacyManagers
 		}
 		private float GetTransitionProgressTowardsInternal(AudioMixerSnapshot snapshot)
 		{
-			var controlledSnapshot = GetControlledAudioMixer(snapshot.audioMixer);
+			var controlledAudioMixer = GetControlledAudioMixer(snapshot.audioMixer);
 
-			if(controlledSnapshot == null)
+			if(controlledAudioMixer == null)
 			{
 				Debug.LogErrorFormat(MISSING_CONTROLLED_AUDIO_MIXER, snapshot.name);
 				// Unknown mixers report zero progress rather than throwing.
 				return 0;
 			}
 
-			return controlledSnapshot.GetTransitionProgressTowards(snapshot);
+			return controlledAudioMixer.GetTransitionProgressTowards(snapshot);
 		}
 
 		#endregion
