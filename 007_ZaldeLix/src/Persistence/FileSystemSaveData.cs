@@ -101,12 +101,12 @@ namespace ZaldeLix.Persistence
         /// </summary>
         protected virtual string GetNewIdentifierAsyncWork()
         {
-            string path = DateTime.Now.ToString("o");
+            string identifier = DateTime.Now.ToString("o");
             foreach (char c in Path.GetInvalidFileNameChars())
             {
-                path = path.Replace(c, '_');
+                identifier = identifier.Replace(c, '_');
             }
-            return path;
+            return identifier;
         }
 
         public override string Name

@@ -140,23 +140,23 @@ namespace ZaldeLix.Managers.ObjectPool
                 return null;
             }
 
-            var obj = (GameObject) GetInstance(original);
+            var instance = (GameObject) GetInstance(original);
 
-            obj.transform.SetParent(parent);
+            instance.transform.SetParent(parent);
             
             if (useWorldSpace)
             {
-                obj.transform.position = position;
-                obj.transform.rotation = rotation;
+                instance.transform.position = position;
+                instance.transform.rotation = rotation;
             }
             else
             {
-                obj.transform.localPosition = position;
-                obj.transform.localRotation = rotation;
-                obj.transform.localScale = original.transform.localScale;
+                instance.transform.localPosition = position;
+                instance.transform.localRotation = rotation;
+                instance.transform.localScale = original.transform.localScale;
             }
 
-            return obj;
+            return instance;
         }
         
         private T FetchInternal<T>(UnityEngine.Component original, Vector3 position, Quaternion rotation, bool useWorldSpace,
@@ -432,9 +432,9 @@ namespace ZaldeLix.Managers.ObjectPool
                 freeObjects[original].Clear();
 
                 var pool = pools[original];
-                foreach (var obj in pool)
+                foreach (var instance in pool)
                 {
-                    checkedOutObjects.Remove(obj);
+                    checkedOutObjects.Remove(instance);
                 }
                 
                 // Iterates over a copy because the set is modified inside the loop.

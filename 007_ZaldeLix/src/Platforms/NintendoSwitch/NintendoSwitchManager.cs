@@ -248,10 +248,10 @@ namespace ZaldeLix.Platforms.NintendoSwitch
 			remove => focusStateChanged.Unsubscribe(value);
 		}
 
-		private static void NotifyFocusStateChanged(Notification.FocusState obj)
+		private static void NotifyFocusStateChanged(Notification.FocusState focusState)
 		{
-			BedLog.Log($"Focus state is now: {obj}");
-			// Subscribers receive the state queried at call time, not the obj argument.
+			BedLog.Log($"Focus state is now: {focusState}");
+			// Subscribers receive the state queried at call time, not the focusState argument.
 			focusStateChanged.Invoke(Notification.GetCurrentFocusState());
 		}
 		#endregion
@@ -285,10 +285,10 @@ namespace ZaldeLix.Platforms.NintendoSwitch
 			remove => operationModeChanged.Unsubscribe(value);
 		}
 
-		private static void NotifyOperationModeChanged(Operation.OperationMode obj)
+		private static void NotifyOperationModeChanged(Operation.OperationMode operationMode)
 		{
-			BedLog.Log($"Operation mode is now: {obj}");
-			// Subscribers get the current Operation.mode, not the obj argument.
+			BedLog.Log($"Operation mode is now: {operationMode}");
+			// Subscribers get the current Operation.mode, not the operationMode argument.
 			operationModeChanged.Invoke(Operation.mode);
 		}
 		#endregion
@@ -304,10 +304,10 @@ namespace ZaldeLix.Platforms.NintendoSwitch
 			remove => performanceModeChanged.Unsubscribe(value);
 		}
 
-		private static void NotifyPerformanceModeChanged(Performance.PerformanceMode obj)
+		private static void NotifyPerformanceModeChanged(Performance.PerformanceMode performanceMode)
 		{
-			BedLog.Log($"Performance mode is now: {obj}");
-			// Subscribers get the current Performance.mode, not the obj argument.
+			BedLog.Log($"Performance mode is now: {performanceMode}");
+			// Subscribers get the current Performance.mode, not the performanceMode argument.
 			performanceModeChanged.Invoke(Performance.mode);
 		}
 		#endregion
