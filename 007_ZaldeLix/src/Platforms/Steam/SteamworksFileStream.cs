@@ -87,15 +87,14 @@ namespace ZaldeLix.Platforms.Steam
 				
 				Debug.LogErrorFormat("SteamWorksFileStream could not write {0} ({1}) to disk", path, CoreEnvironment.UnitFormatter.Byte.FromBytes(buffer.Length));
 
-				if (!SteamRemoteStorage.GetQuota(out var availableQuota, out var totalQuota))
+				if (!SteamRemoteStorage.GetQuota(out var totalQuota, out var availableQuota))
 				{
 					Debug.LogErrorFormat("SteamWorksFileStream could not get quota");
 					throw new IOException("SteamWorksFileStream could not write " + path);
 				}
 
-				// Arguments are passed total first, then available, so the logged figures appear
-				// in the opposite order to the message text.
-				Debug.LogFormat("SteamWorksFileStream quota reported: {0} available of {1} total", CoreEnvironment.UnitFormatter.Byte.FromBytes((long)totalQuota), CoreEnvironment.UnitFormatter.Byte.FromBytes((long)availableQuota));
+				// GetQuota gives the total bytes first, then the available bytes.
+				Debug.LogFormat("SteamWorksFileStream quota reported: {0} available of {1} total", CoreEnvironment.UnitFormatter.Byte.FromBytes((long)availableQuota), CoreEnvironment.UnitFormatter.Byte.FromBytes((long)totalQuota));
 				throw new IOException("SteamWorksFileStream could not write " + path);
 			}
 		}
