@@ -84,11 +84,11 @@ namespace ZaldeLix.PlayScript
         public override string ToString()
         {
             string parameterNames = string.Empty;
-            string p = GetParameterString(Parameters);
+            string parameterString = GetParameterString(Parameters);
 
-            if (!string.IsNullOrEmpty(p))
+            if (!string.IsNullOrEmpty(parameterString))
             {
-                parameterNames = string.Format("({0})", p);
+                parameterNames = string.Format("({0})", parameterString);
             }
 
             return string.Format("{0}{1} : {2}", Name, parameterNames, ReturnType);
