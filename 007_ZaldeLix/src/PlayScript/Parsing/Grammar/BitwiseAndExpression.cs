@@ -70,17 +70,17 @@ namespace ZaldeLix.PlayScript.Parsing.Grammar
 
         public override PlayScriptValueType GetType(Environment environment)
         {
-            PlayScriptValueType bitwiseAndOrEqualityExpression = EqualityExpression.GetType(environment);
+            PlayScriptValueType equalityExpressionType = EqualityExpression.GetType(environment);
             if (SecondaryBitwiseAndExpression == null)
             {
-                return bitwiseAndOrEqualityExpression;
+                return equalityExpressionType;
             }
 
             // Bitwise and accepts Int operands only. Floats, bools and vectors are rejected with
             // the side that failed.
-            if (bitwiseAndOrEqualityExpression != PlayScriptValueType.Int)
+            if (equalityExpressionType != PlayScriptValueType.Int)
             {
-                throw new UnexpectedTypeException("left operand", this, bitwiseAndOrEqualityExpression, PlayScriptValueType.Int);
+                throw new UnexpectedTypeException("left operand", this, equalityExpressionType, PlayScriptValueType.Int);
             }
 
             PlayScriptValueType secondaryBitwiseAndExpressionType = SecondaryBitwiseAndExpression.GetType(environment);

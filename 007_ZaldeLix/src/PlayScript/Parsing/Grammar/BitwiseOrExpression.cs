@@ -70,17 +70,17 @@ namespace ZaldeLix.PlayScript.Parsing.Grammar
 
         public override PlayScriptValueType GetType(Environment environment)
         {
-            PlayScriptValueType bitwiseXorOrBitwiseOrExpression = BitwiseXorExpression.GetType(environment);
+            PlayScriptValueType bitwiseXorExpressionType = BitwiseXorExpression.GetType(environment);
             if (SecondaryBitwiseOrExpression == null)
             {
-                return bitwiseXorOrBitwiseOrExpression;
+                return bitwiseXorExpressionType;
             }
 
             // Only Int works with |. The left side is checked first, so with two bad sides only
             // the left is reported.
-            if (bitwiseXorOrBitwiseOrExpression != PlayScriptValueType.Int)
+            if (bitwiseXorExpressionType != PlayScriptValueType.Int)
             {
-                throw new UnexpectedTypeException("left operand", this, bitwiseXorOrBitwiseOrExpression, PlayScriptValueType.Int);
+                throw new UnexpectedTypeException("left operand", this, bitwiseXorExpressionType, PlayScriptValueType.Int);
             }
 
             PlayScriptValueType secondaryBitwiseOrExpressionType = SecondaryBitwiseOrExpression.GetType(environment);

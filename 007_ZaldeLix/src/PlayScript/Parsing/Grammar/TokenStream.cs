@@ -69,9 +69,9 @@ namespace ZaldeLix.PlayScript.Parsing.Grammar
             // Guards Current.Value below, which would throw on a null Current once the stream is
             // exhausted.
             if(!HasToken) throw new UnexpectedEndOfStreamException();
-            var t = Current.Value;
+            var token = Current.Value;
             MoveNext();
-            return t;
+            return token;
         }
 
         /// <summary>
@@ -80,11 +80,11 @@ namespace ZaldeLix.PlayScript.Parsing.Grammar
         public Token Accept(TokenType type)
         {
             if(!HasToken) throw new UnexpectedEndOfStreamException(type);
-            var t = Current.Value;
+            var token = Current.Value;
             // On a type mismatch the stream is not advanced, so the offending token stays current.
-            if(t.Type != type) throw new UnexpectedTokenException(type, t);
+            if(token.Type != type) throw new UnexpectedTokenException(type, token);
             MoveNext();
-            return t;
+            return token;
         }
     }
 }
