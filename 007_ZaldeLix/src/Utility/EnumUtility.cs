@@ -33,19 +33,19 @@ namespace ZaldeLix.Utility
 
 			// Values come sorted by their unsigned magnitude, so on equal distance the earlier
 			// entry wins.
-			T[] types = Enum.GetValues(typeof(T)) as T[];
+			T[] values = Enum.GetValues(typeof(T)) as T[];
 			int target = value.ToInt32(CultureInfo.InvariantCulture);
 			
 			T result = default;
 			int distance = int.MaxValue;
-			for (int i = 0; i < types.Length; i++)
+			for (int i = 0; i < values.Length; i++)
 			{
 				// Enums backed by types wider than int may overflow in ToInt32.
-				int diff = Mathf.Abs(types[i].ToInt32(CultureInfo.InvariantCulture) - target);
+				int diff = Mathf.Abs(values[i].ToInt32(CultureInfo.InvariantCulture) - target);
 				if (diff < distance)
 				{
 					distance = diff;
-					result = types[i];
+					result = values[i];
 				}
 			}
 

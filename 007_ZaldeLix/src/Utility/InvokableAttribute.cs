@@ -52,9 +52,9 @@ namespace ZaldeLix.Utility {
     public static IEnumerable<InvokableMethodAttribute
     > GetInvokableMethods(Type type) {
       foreach (var method in GetMethods(type)) {
-        var tempAttribute = method.GetCustomAttributes(typeof(InvokableMethodAttribute), true);
+        var attributes = method.GetCustomAttributes(typeof(InvokableMethodAttribute), true);
 
-        foreach (var attribute in tempAttribute) {
+        foreach (var attribute in attributes) {
           if (!(attribute is InvokableMethodAttribute methodAttribute)) {
             continue;
           }
@@ -131,9 +131,9 @@ namespace ZaldeLix.Utility {
           continue;
         }
 
-        var tempAttributes = property.GetCustomAttributes(typeof(InvokableAttribute), true);
+        var attributes = property.GetCustomAttributes(typeof(InvokableAttribute), true);
 
-        foreach (var attribute in tempAttributes) {
+        foreach (var attribute in attributes) {
           if (!(attribute is InvokableVariableAttribute variableAttribute)) {
             continue;
           }
@@ -171,9 +171,9 @@ namespace ZaldeLix.Utility {
           continue;
         }
 
-        var tempAttributes = field.GetCustomAttributes(typeof(InvokableAttribute), true);
+        var attributes = field.GetCustomAttributes(typeof(InvokableAttribute), true);
 
-        foreach (var attribute in tempAttributes) {
+        foreach (var attribute in attributes) {
           if (!(attribute is InvokableVariableAttribute variableAttribute)) {
             continue;
           }

@@ -13,9 +13,9 @@ namespace ZaldeLix.Utility {
     /// </summary>
     public static string GetMethodName(Type type, string invokable) {
       foreach (var method in GetMethods(type)) {
-        var tempAttribute = method.GetCustomAttributes(typeof(InvokableMethodAttribute), true);
+        var attributes = method.GetCustomAttributes(typeof(InvokableMethodAttribute), true);
 
-        foreach (var attribute in tempAttribute) {
+        foreach (var attribute in attributes) {
           var methodAttribute = attribute as InvokableMethodAttribute;
 
           if (methodAttribute == null) {
