@@ -57,9 +57,9 @@ namespace ZaldeLix.Utility
 		{
 			// NextDouble lies in [0,1), so the result never reaches maxExclusive, barring float
 			// rounding.
-			float smallValue = (float)systemRandom.NextDouble();
-			float bigValue = maxExclusive - minInclusive;
-			return minInclusive + smallValue * bigValue;
+			float fraction = (float)systemRandom.NextDouble();
+			float range = maxExclusive - minInclusive;
+			return minInclusive + fraction * range;
 		}
 		#endregion
 	}
