@@ -236,19 +236,19 @@ namespace ZaldeLix.Particles
 
             // The left edge is rounded to a whole unit but the right edge is not, so an odd width
             // is not centred. The gizmo version does not round.
-            Vector3 randomLeftPosition = Vector3.right * Mathf.Round(width * 0.5f);
-            Vector3 randomRightPosition = Vector3.left * width * 0.5f;
-            randomLeftPosition = transform.TransformPoint(randomLeftPosition) - transform.position;
-            randomRightPosition = transform.TransformPoint(randomRightPosition) - transform.position;
+            Vector3 leftEdge = Vector3.right * Mathf.Round(width * 0.5f);
+            Vector3 rightEdge = Vector3.left * width * 0.5f;
+            leftEdge = transform.TransformPoint(leftEdge) - transform.position;
+            rightEdge = transform.TransformPoint(rightEdge) - transform.position;
 
             float delta = 1.0f / objectCount;
             // Mirrors the left offset to add one more line beside the loop's lines. Every line
             // runs as its own coroutine, so all lines emit at the same time.
-            StartCoroutine(SpawnLineParticles(randomLeftPosition * -1f));
+            StartCoroutine(SpawnLineParticles(leftEdge * -1f));
             for (int i = 0; i < objectCount; i++)
             {
-                Vector3 randomPosition = Vector3.Lerp(randomLeftPosition, randomRightPosition, i * delta);
-                StartCoroutine(SpawnLineParticles(randomPosition));
+                Vector3 linePosition = Vector3.Lerp(leftEdge, rightEdge, i * delta);
+                StartCoroutine(SpawnLineParticles(linePosition));
             }
 
             yield return null;
@@ -557,17 +557,17 @@ namespace ZaldeLix.Particles
         {
             int objectCount = Mathf.Abs((int)(width* particlesPerUnit));
 
-            Vector3 randomLeftPosition = Vector3.right * width * 0.5f;
-            Vector3 randomRightPosition = Vector3.left * width * 0.5f;
-            randomLeftPosition = transform.TransformPoint(randomLeftPosition) - transform.position;
-            randomRightPosition = transform.TransformPoint(randomRightPosition) - transform.position;
+            Vector3 leftEdge = Vector3.right * width * 0.5f;
+            Vector3 rightEdge = Vector3.left * width * 0.5f;
+            leftEdge = transform.TransformPoint(leftEdge) - transform.position;
+            rightEdge = transform.TransformPoint(rightEdge) - transform.position;
 
             float delta = 1.0f / objectCount;
-            DrawLineGizmo(randomLeftPosition * -1f);
+            DrawLineGizmo(leftEdge * -1f);
             for (int i = 0; i < objectCount; i++)
             {
-                Vector3 randomPosition = Vector3.Lerp(randomLeftPosition, randomRightPosition, i * delta);
-                DrawLineGizmo(randomPosition);
+                Vector3 linePosition = Vector3.Lerp(leftEdge, rightEdge, i * delta);
+                DrawLineGizmo(linePosition);
             }
         }
 

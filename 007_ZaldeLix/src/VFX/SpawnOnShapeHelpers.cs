@@ -122,17 +122,17 @@ namespace ZaldeLix.VFX
         {
             int objectCount = Mathf.Abs((int)(width* objectsPerUnit));
 
-            Vector3 randomLeftPosition = Vector3.right * width * 0.5f;
-            Vector3 randomRightPosition = Vector3.left * width * 0.5f;
-            randomLeftPosition = transform.TransformPoint(randomLeftPosition) - transform.position;
-            randomRightPosition = transform.TransformPoint(randomRightPosition) - transform.position;
+            Vector3 leftEdge = Vector3.right * width * 0.5f;
+            Vector3 rightEdge = Vector3.left * width * 0.5f;
+            leftEdge = transform.TransformPoint(leftEdge) - transform.position;
+            rightEdge = transform.TransformPoint(rightEdge) - transform.position;
 
             float delta = 1.0f / objectCount;
-            DrawLineGizmo(randomLeftPosition * -1f, transform, startLength, length, objectsPerUnit);
+            DrawLineGizmo(leftEdge * -1f, transform, startLength, length, objectsPerUnit);
             for (int i = 0; i < objectCount; i++)
             {
-                Vector3 randomPosition = Vector3.Lerp(randomLeftPosition, randomRightPosition, i * delta);
-                DrawLineGizmo(randomPosition, transform, startLength, length, objectsPerUnit);
+                Vector3 linePosition = Vector3.Lerp(leftEdge, rightEdge, i * delta);
+                DrawLineGizmo(linePosition, transform, startLength, length, objectsPerUnit);
             }
         }
 
