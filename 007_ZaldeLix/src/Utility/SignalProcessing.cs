@@ -204,9 +204,9 @@ namespace ZaldeLix.Utility
 
             audioSource.clip.GetData(clipSampleData, audioSource.timeSamples);
 
-            foreach (float samples in clipSampleData)
+            foreach (float sample in clipSampleData)
             {
-                currentLoudness += Mathf.Abs(samples);
+                currentLoudness += Mathf.Abs(sample);
             }
 
             // For example, absolute values summing to 51.2 over 1024 samples give 0.05.
@@ -221,9 +221,9 @@ namespace ZaldeLix.Utility
 
             clip.GetData(clipSampleData, timeSamples);
 
-            foreach (float samples in clipSampleData)
+            foreach (float sample in clipSampleData)
             {
-                currentLoudness += Mathf.Abs(samples);
+                currentLoudness += Mathf.Abs(sample);
             }
 
             currentLoudness /= sampleDataLength;

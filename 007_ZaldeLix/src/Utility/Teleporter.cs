@@ -73,15 +73,15 @@ namespace ZaldeLix.Utility
             // When normals are used, each object's up axis is aligned to the surface normal.
             Vector3? normal = useNormals ? (Vector3?)hit.normal : null;
 
-            foreach (Object toTele in toTeleport)
+            foreach (Object target in toTeleport)
             {
-                if (toTele == null)
+                if (target == null)
                 {
                     continue;
                 }
 
                 // The loop goes on after a success, so every object gets its own attempt.
-                wasSet |= SetPosition(toTele, hit.point, normal);
+                wasSet |= SetPosition(target, hit.point, normal);
             }
 
             return wasSet;
@@ -108,9 +108,9 @@ namespace ZaldeLix.Utility
                 return false;
             }
 
-            if (toTeleport.GetComponent<DebugTeleportable>() is DebugTeleportable it && it != null)
+            if (toTeleport.GetComponent<DebugTeleportable>() is DebugTeleportable teleportable && teleportable != null)
             {
-                position += it.Offset;
+                position += teleportable.Offset;
             }
 
             // Warp on a NavMeshAgent is used only in play mode. Otherwise, or if the agent is
