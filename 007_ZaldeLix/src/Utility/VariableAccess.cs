@@ -27,11 +27,11 @@ namespace ZaldeLix.Utility
 		}
 
 		/// <summary>
-		/// True if any bit of the second value is set in the mask.
+		/// True if any bit of flags is set in the mask.
 		/// </summary>
-		private static bool Contains(VariableAccess mask, VariableAccess propertyAccess)
+		private static bool Contains(VariableAccess mask, VariableAccess flags)
 		{
-			return ((mask & propertyAccess) != 0);
+			return ((mask & flags) != 0);
 		}
 	}
 }
