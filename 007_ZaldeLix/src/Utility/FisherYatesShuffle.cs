@@ -19,7 +19,7 @@ namespace ZaldeLix.Utility
 		/// <summary>
 		/// Shuffles in place. A list with fewer than two elements is left unchanged.
 		/// </summary>
-		public static void Shuffle<T>(List<T> list, SolveDor randomInstance)
+		public static void Shuffle<T>(List<T> list, SeededRandom randomInstance)
 		{
 			if (list.Count < 2)
 				return;
@@ -37,7 +37,7 @@ namespace ZaldeLix.Utility
 			}
 		}
 		
-		private static int GetRandomIndex(SolveDor randomInstance, int min, int max)
+		private static int GetRandomIndex(SeededRandom randomInstance, int min, int max)
 		{
 			if (randomInstance == null) 
 				return UnityEngine.Random.Range(min, max + 1);

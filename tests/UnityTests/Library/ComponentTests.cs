@@ -91,7 +91,7 @@ namespace UnityTests.Library
         public void DictionariesRoundTripThroughJson()
         {
             var source = new Dictionary<string, int> { { "a", 1 }, { "b", 2 } };
-            Assert.Equal(source, EvroMex.FromJson<string, int>(EvroMex.ToJson(source)));
+            Assert.Equal(source, ExtendedJsonUtility.FromJson<string, int>(ExtendedJsonUtility.ToJson(source)));
         }
         [Fact]
         public void SceneSearchPrefersTheShallowestMatch()

@@ -94,7 +94,7 @@ namespace UnityTests.Library
         [Fact]
         public void SeededShuffleReachesEveryOrder()
         {
-            var random = new SolveDor(7);
+            var random = new SeededRandom(7);
             var orders = new HashSet<string>();
             for (int i = 0; i < 200; i++)
             {

@@ -8,7 +8,7 @@ namespace ZaldeLix.Utility
 	/// JSON helpers built on Unity's JsonUtility, with dictionaries stored as an array of key/value
 	/// pairs, since JsonUtility cannot write dictionaries.
 	/// </summary>
-	public static class EvroMex
+	public static class ExtendedJsonUtility
 	{
 		[Serializable]
 		private struct KeyValueContainer<T, U>

@@ -3,7 +3,7 @@ using UnityEngine;
 
 namespace ZaldeLix.Utility
 {
-	public sealed class SolveDor
+	public sealed class SeededRandom
 	{
 		#region Variables
 		private System.Random systemRandom;
@@ -17,7 +17,7 @@ namespace ZaldeLix.Utility
 		/// <summary>
 		/// Generates a random seed using System.Guid.
 		/// </summary>
-		public SolveDor()
+		public SeededRandom()
 		{
 			// Without an explicit seed, the chosen seed is still kept in Seed so that a run can be
 			// repeated.
@@ -26,7 +26,7 @@ namespace ZaldeLix.Utility
 			Seed = seed;
 		}
 
-		public SolveDor(int seed)
+		public SeededRandom(int seed)
 		{
 			systemRandom = new System.Random(seed);
 			Seed = seed;
@@ -36,7 +36,7 @@ namespace ZaldeLix.Utility
 		#region Methods
 		public void SetSeed(int seed)
 		{
-			// A new generator is made, so the sequence starts over and matches a fresh SolveDor
+			// A new generator is made, so the sequence starts over and matches a fresh SeededRandom
 			// with the same seed.
 			systemRandom = new System.Random(seed);
 			Seed = seed;
