@@ -380,7 +380,7 @@ public abstract class GenericBombProjectile : MonoBehaviour, IHarmable, IPoolabl
     protected void UpdateBombColor()
     {
         if (material == null) return;
-        float num = 0f;
+        float colorFade = 0f;
         switch (state)
         {
             case BombState.Traveling:
@@ -388,7 +388,7 @@ public abstract class GenericBombProjectile : MonoBehaviour, IHarmable, IPoolabl
                 // example, a moveDuration of 2 s gives 0.5 after 1 s.
                 if (explosionDelay <= 0)
                 {
-                    num = Mathf.Clamp01((Time.time - travel.StartTime) / moveDuration);
+                    colorFade = Mathf.Clamp01((Time.time - travel.StartTime) / moveDuration);
                 }
                 break;
             case BombState.Ticking:
@@ -397,12 +397,12 @@ public abstract class GenericBombProjectile : MonoBehaviour, IHarmable, IPoolabl
                     // Progress through the tick, from 0 to 1. With a delay of 2 s, 1.5 s into the
                     // tick gives 0.75.
                     float tickingStartTime = explosionTimeout - explosionDelay;
-                    num = Mathf.Clamp01((Time.time - tickingStartTime) / explosionDelay);
+                    colorFade = Mathf.Clamp01((Time.time - tickingStartTime) / explosionDelay);
                 }
                 break;
         }
 
-        material.SetFloat(COLOR_FADE_PROPERTY, num);
+        material.SetFloat(COLOR_FADE_PROPERTY, colorFade);
     }
 
     public void Launch()

@@ -466,7 +466,7 @@ public sealed class MeshCulling
         Rect bounds = new Rect(parameters.x * resolutionXFactor, parameters.y * resolutionYFactor, parameters.width * resolutionXFactor, parameters.height * resolutionYFactor);
 
         LinkedList<Triangle> intersectingTriangles = new LinkedList<Triangle>();
-        bool flag = false;
+        bool anyNotYetVisible = false;
         foreach (Triangle triangle in parameters.triangles)
         {
             if (triangle.InterSectsWith(bounds))
@@ -476,12 +476,12 @@ public sealed class MeshCulling
                 // change the result, so the region is skipped.
                 if (!visibleTriangles.Contains(triangle))
                 {
-                    flag = true;
+                    anyNotYetVisible = true;
                 }
             }
         }
 
-        if (flag && intersectingTriangles.Count > 0)
+        if (anyNotYetVisible && intersectingTriangles.Count > 0)
         {
             if (parameters.width == 1 && parameters.height == 1)
             {
