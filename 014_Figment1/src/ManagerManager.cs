@@ -48,8 +48,7 @@ public class ManagerManager : ScriptableObject
 				// Case-insensitive keys, so "Foo+Mobile" and "foo+mobile" name the same bundle. A
 				// later mapping with a duplicate name overwrites an earlier one.
 				Instance.managerBundles = new Dictionary<string, BundleMapping>(StringComparer.OrdinalIgnoreCase);
-				BundleMapping[] array = Instance.managerAssetBundles;
-				foreach (BundleMapping bundleMapping in array)
+				foreach (BundleMapping bundleMapping in Instance.managerAssetBundles)
 				{
 					Instance.managerBundles[bundleMapping.name] = bundleMapping;
 				}

@@ -90,10 +90,9 @@ public sealed class NavMeshVertex : IEnumerable<NavMeshVertex>, IEnumerable
 
 	public IEnumerator<NavMeshVertex> GetEnumerator()
 	{
-		NavMeshVertex[] array = neighbors;
-		foreach (NavMeshVertex item in array)
+		foreach (NavMeshVertex neighbor in neighbors)
 		{
-			yield return item;
+			yield return neighbor;
 		}
 	}
 
