@@ -289,8 +289,8 @@ public class GridMoverPingable : PingableStateBehaviour
     {
         if (t == 1)
         {
-            PlayerManager.Parameters.SetFloat(16, 1f);
-            PlayerManager.Parameters.SetFloat(15, 0f);
+            PlayerManager.Parameters.SetFloat(PlayerAnimatorParameter.PushSpeedMultiplier, 1f);
+            PlayerManager.Parameters.SetFloat(PlayerAnimatorParameter.PushSpeed, 0f);
         }
         else
         {
@@ -306,8 +306,8 @@ public class GridMoverPingable : PingableStateBehaviour
                 speedMultiplier = speed / 2f;
                 speed = 2f;
             }
-            PlayerManager.Parameters.SetFloat(16, speedMultiplier);
-            PlayerManager.Parameters.SetFloat(15, Mathf.Sign(animationDirection) * speed);
+            PlayerManager.Parameters.SetFloat(PlayerAnimatorParameter.PushSpeedMultiplier, speedMultiplier);
+            PlayerManager.Parameters.SetFloat(PlayerAnimatorParameter.PushSpeed, Mathf.Sign(animationDirection) * speed);
         }
     }
 
