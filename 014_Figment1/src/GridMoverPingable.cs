@@ -749,18 +749,17 @@ public class GridMoverPingable : PingableStateBehaviour
 
     public override void GetState(IWriter writer)
     {
-        // The flag is true when the origin differs from the current cell, despite its name; only
-        // then is the origin written, so a move that has not shifted an axis costs no bytes for
-        // it.
-        var isOriginXUnchanged = !(originX == x);
-        var isOriginYUnchanged = !(originY == y);
+        // Each flag is true when that origin coordinate differs from the current cell; only then
+        // is the origin written, so a move that has not shifted an axis costs no bytes for it.
+        var isOriginXChanged = !(originX == x);
+        var isOriginYChanged = !(originY == y);
         var isDistanceToTravelUnity = distanceToTravel == 1;
         var isPathReserverEnabled = pathReserverCollider.enabled;
         var booleanWriter = new BooleanWriter(writer);
         booleanWriter.Write(active);
         booleanWriter.Write(isMoving);
-        booleanWriter.Write(isOriginXUnchanged);
-        booleanWriter.Write(isOriginYUnchanged);
+        booleanWriter.Write(isOriginXChanged);
+        booleanWriter.Write(isOriginYChanged);
         booleanWriter.Write(isDistanceToTravelUnity);
         booleanWriter.Write(isPathReserverEnabled);
         booleanWriter.Close();
@@ -771,10 +770,10 @@ public class GridMoverPingable : PingableStateBehaviour
         writer.WriteInt16(y);
         if (isMoving)
         {
-            if(isOriginXUnchanged)
+            if(isOriginXChanged)
                 writer.WriteInt16(originX);
 
-            if(isOriginYUnchanged)
+            if(isOriginYChanged)
                 writer.WriteInt16(originY);
 
             writer.Write(t);
@@ -800,8 +799,8 @@ public class GridMoverPingable : PingableStateBehaviour
         var booleanReader = new BooleanReader(reader);
         active = booleanReader.Read();
         isMoving = booleanReader.Read();
-        var isOriginXUnchanged = booleanReader.Read();
-        var isOriginYUnchanged = booleanReader.Read();
+        var isOriginXChanged = booleanReader.Read();
+        var isOriginYChanged = booleanReader.Read();
         var isDistanceToTravelUnity = booleanReader.Read();
         var isPathReserverEnabled = booleanReader.Read();
 
@@ -809,12 +808,12 @@ public class GridMoverPingable : PingableStateBehaviour
         y = reader.ReadInt16();
         if (isMoving)
         {
-            if(isOriginXUnchanged)
+            if(isOriginXChanged)
                 originX = reader.ReadInt16();
             else
                 originX = x;
 
-            if(isOriginYUnchanged)
+            if(isOriginYChanged)
                 originY = reader.ReadInt16();
             else
                 originY = y;
