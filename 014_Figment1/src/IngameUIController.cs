@@ -82,7 +82,7 @@ public sealed class CollectibleUI : ErrorLessStateBehaviour, IActivationNode
         ActivatableManager.RegisterSender(this);
     }
 
-    private void HandleInputDeviceChanged(InputDevice obj)
+    private void HandleInputDeviceChanged(InputDevice device)
     {
         if (isVisible)
             SetButtonHint();

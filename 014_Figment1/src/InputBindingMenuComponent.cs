@@ -85,11 +85,11 @@ public class InputBindingMenuComponent : ConfigMenuComponent {
         UpdateVisuals();
     }
 
-    private void HandleDeviceChange(InputDevice obj) {
+    private void HandleDeviceChange(InputDevice device) {
         UpdateVisuals();
     }
 
-    private void HandleConfigValueChange(string obj) {
+    private void HandleConfigValueChange(string configValue) {
         UpdateVisuals();
     }
 
@@ -121,7 +121,7 @@ public class InputBindingMenuComponent : ConfigMenuComponent {
         configuration.Value = inputSet.Save();
     }
 
-    private void HandleBindingSourceTypeChanged(BindingSourceType obj) {
+    private void HandleBindingSourceTypeChanged(BindingSourceType bindingSourceType) {
         UpdateVisuals();
     }
 

@@ -23,9 +23,9 @@ public sealed class LoadScreenAudio : MonoBehaviour
         HandleSceneStateChange(SceneManager.State);
     }
 
-    private void HandleSceneStateChange(SceneManager.SceneState obj)
+    private void HandleSceneStateChange(SceneManager.SceneState sceneState)
     {
-        switch (obj)
+        switch (sceneState)
         {
             case SceneManager.SceneState.IntermediateSceneLoad:
                 PlayBackgroundMusic(SceneManager.CurrentSceneTransition.To.ToWorld());

@@ -82,7 +82,7 @@ public sealed class LoadScreenContinueButton : MonoBehaviour
 		}
 	}
 
-	private void HandleBindingSourceTypeChanged(BindingSourceType obj)
+	private void HandleBindingSourceTypeChanged(BindingSourceType bindingSourceType)
 	{
 		SetButton();
 	}

@@ -193,10 +193,10 @@ public sealed class LocalizationManager : MonoBehaviour
         transform.parent = ManagerRoot.PersistentRoot;
     }
 
-    async ValueTask HandleLanguageConfigApplied(Language obj)
+    async ValueTask HandleLanguageConfigApplied(Language language)
     {
-        await LanguageToFonts.LoadBundleMapping(obj);
-        SetLanguage(obj);
+        await LanguageToFonts.LoadBundleMapping(language);
+        SetLanguage(language);
     }
 
     void SetLanguage(Language language)

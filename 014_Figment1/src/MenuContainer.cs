@@ -226,19 +226,19 @@ public sealed class MenuContainer : PingableStateBehaviour
 		onDeactivated.Invoke(this, !state);
 	}
 
-	private void SetSelection(GameObject obj)
+	private void SetSelection(GameObject selection)
 	{
-		StartCoroutine(SetSelectionInternal(obj));
+		StartCoroutine(SetSelectionInternal(selection));
 	}
 
-	private IEnumerator SetSelectionInternal(GameObject obj)
+	private IEnumerator SetSelectionInternal(GameObject selection)
 	{
 		// Clearing the selection first, then waiting two frames, makes the new selection raise
 		// OnSelect even for the same object, after layouts and fades have started.
 		EventSystem.current.SetSelectedGameObject(null);
 		yield return new WaitForEndOfFrame();
 		yield return new WaitForEndOfFrame();
-		EventSystem.current.SetSelectedGameObject(obj);
+		EventSystem.current.SetSelectedGameObject(selection);
 	}
 
 	/// <summary>
@@ -274,7 +274,7 @@ public sealed class MenuContainer : PingableStateBehaviour
 
 		}
 	}
-	private void OnInterpolatorStateChange(TInterpolator obj, TInterpolatorState state)
+	private void OnInterpolatorStateChange(TInterpolator interpolator, TInterpolatorState state)
 	{
 		// The object is deactivated only when the fade-out finished and the target is still
 		// hidden, so a reactivation during the fade keeps it alive.

@@ -501,11 +501,11 @@ public sealed class MenuManager : PingableStateBehaviour, IManualLocalizationMig
     /// <summary>
     ///     Handles the shifting of menus in <code>CanvasGroup</code>s.
     /// </summary>
-    private void OnMenuActivate(MenuContainer obj, MenuContainer.ActivationDirection dir)
+    private void OnMenuActivate(MenuContainer activatedMenu, MenuContainer.ActivationDirection dir)
     {
         for (var i = 0; i < menus.Length; i++)
         {
-            if (menus[i] != obj && menus[i].gameObject.activeSelf)
+            if (menus[i] != activatedMenu && menus[i].gameObject.activeSelf)
             {
                 // SafePeek is null when history is empty, which the null check below depends on.
                 var topOfHistory = history.SafePeek();
@@ -521,7 +521,7 @@ public sealed class MenuManager : PingableStateBehaviour, IManualLocalizationMig
                         DoPopup(dirtyPopupText, state =>
                         {
                             HandleDirtyPopupMenuChange(state);
-                            OnMenuActivate(obj, dir);
+                            OnMenuActivate(activatedMenu, dir);
                         });
                         return;
                     }
@@ -534,7 +534,7 @@ public sealed class MenuManager : PingableStateBehaviour, IManualLocalizationMig
                     }
                 }
 
-                menus[i].HandleOtherMenuActivation(obj);
+                menus[i].HandleOtherMenuActivation(activatedMenu);
             }
         }
 

@@ -82,8 +82,8 @@ public sealed class NavMeshManager : MonoBehaviour
 			NavMeshManager navMeshManager = UnityEngine.Object.FindObjectOfType<NavMeshManager>();
 			if (navMeshManager == null)
 			{
-				GameObject obj = new GameObject("NavMeshManager", typeof(NavMeshManager));
-				navMeshManager = obj.GetComponent<NavMeshManager>();
+				GameObject managerObject = new GameObject("NavMeshManager", typeof(NavMeshManager));
+				navMeshManager = managerObject.GetComponent<NavMeshManager>();
 			}
 			instance = navMeshManager;
 			navMeshManager.Initialize();

@@ -48,9 +48,9 @@ namespace GameSense
         /// Leaving combat suppresses music beats for five seconds so the combat pulse is not
         /// immediately overwritten.
         /// </summary>
-        private void HandleCombatChanged(CombatChangedEventArgs obj)
+        private void HandleCombatChanged(CombatChangedEventArgs eventArgs)
         {
-            if (!obj.InCombat)
+            if (!eventArgs.InCombat)
                 beatCooldown = 5;
         }
 
