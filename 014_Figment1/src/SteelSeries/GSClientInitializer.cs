@@ -24,7 +24,7 @@ namespace SteelSeries
             TaskCompletionSource<AssetInitializationResult> taskSource = new TaskCompletionSource<AssetInitializationResult>();
 
             // Instantiate the MonoBehaviour from the resource path
-            GameObject gSManagerObject = (GameObject)GameObject.Instantiate(Resources.Load<GameObject>(GS_CLIENT_RESOURCES_PATH));
+            GameObject gSManagerObject = GameObject.Instantiate(Resources.Load<GameObject>(GS_CLIENT_RESOURCES_PATH));
 
             // Failure
             if (gSManagerObject == null)
