@@ -17,9 +17,9 @@ public sealed class FearOfLossDizzy : MonoBehaviour
 	/// Stars and trails are hidden only once the interpolator has gone fully back to 0, so they
 	/// fade before being switched off.
 	/// </summary>
-	private void HandleStateChanged(TInterpolator arg1, TInterpolatorState arg2)
+	private void HandleStateChanged(TInterpolator changedInterpolator, TInterpolatorState state)
 	{
-		switch (arg2)
+		switch (state)
 		{
 			case TInterpolatorState.BackwardsReached:
 			{

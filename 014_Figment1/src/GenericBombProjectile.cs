@@ -176,7 +176,7 @@ public abstract class GenericBombProjectile : MonoBehaviour, IHarmable, IPoolabl
         }
     }
 
-    private void ColliderEventsTriggerEnter(ColliderEvents arg1, Collider collider)
+    private void ColliderEventsTriggerEnter(ColliderEvents colliderEvents, Collider collider)
     {
         switch (state)
         {

@@ -48,9 +48,9 @@ public sealed class HealthRegenMaxUI : MonoBehaviour
         }
     }
 
-    void HandleInterpolatorStateChanged(TInterpolator arg1, TInterpolatorState arg2)
+    void HandleInterpolatorStateChanged(TInterpolator changedInterpolator, TInterpolatorState state)
     {
-        switch (arg2)
+        switch (state)
         {
             case TInterpolatorState.Stopped:
             case TInterpolatorState.MovingForward:
@@ -66,7 +66,7 @@ public sealed class HealthRegenMaxUI : MonoBehaviour
         }
     }
 
-    void HandleSectionsRebuilt(float arg1, float arg2)
+    void HandleSectionsRebuilt(float value, float maxValue)
     {
         TryFadeAndMove();
     }

@@ -27,9 +27,9 @@ public sealed class LogoMenuComponent : NavigationMenuComponent {
         logoInterpolator.OnStateChanged += HandleLogoStateChanged;
     }
 
-    private void HandleLogoStateChanged(TInterpolator arg1, TInterpolatorState arg2) {
-        if (arg2 == TInterpolatorState.MovingForward
-        || arg2 == TInterpolatorState.ForwardReached) {
+    private void HandleLogoStateChanged(TInterpolator changedInterpolator, TInterpolatorState state) {
+        if (state == TInterpolatorState.MovingForward
+        || state == TInterpolatorState.ForwardReached) {
             // Hides the prompt as soon as the logo begins moving.
             ButtonHintInterpolator.SetTarget(0);
 

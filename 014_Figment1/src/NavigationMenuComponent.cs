@@ -146,11 +146,11 @@ public class NavigationMenuComponent : MenuComponent
         }
     }
 
-    private void HandleMenuContainerAction(MenuContainer arg1, MenuContainer.ActivationDirection arg2)
+    private void HandleMenuContainerAction(MenuContainer container, MenuContainer.ActivationDirection direction)
     {
-        if (arg2 == MenuContainer.ActivationDirection.Forwards)
+        if (direction == MenuContainer.ActivationDirection.Forwards)
         {
-            currentContainer = arg1;
+            currentContainer = container;
         }
     }
 
