@@ -36,10 +36,10 @@ public sealed class GasSFXHandler : MonoBehaviour
             {
                 // Squared distances are compared, which keeps the order of distances without a
                 // square root.
-                var gasSqrt = (AudioListenerManager.Position - gasCloud.CachedTransform.position).sqrMagnitude;
-                if(gasSqrt < distanceSqr)
+                var gasDistanceSqr = (AudioListenerManager.Position - gasCloud.CachedTransform.position).sqrMagnitude;
+                if(gasDistanceSqr < distanceSqr)
                 {
-                    distanceSqr = gasSqrt;
+                    distanceSqr = gasDistanceSqr;
                     gasAudioTransform.position = gasCloud.CachedTransform.position;
                 }
             }

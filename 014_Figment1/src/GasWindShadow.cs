@@ -53,9 +53,9 @@ public sealed class GasWindShadow : MonoBehaviour {
         }
     }
 
-    private IEnumerator ToggleShadow(bool b) {
-        Vector3 endPos = b?shadowStartPosition:shadowEndPosition;
-        Vector3 startPos = !b? shadowStartPosition : shadowEndPosition;
+    private IEnumerator ToggleShadow(bool appear) {
+        Vector3 endPos = appear?shadowStartPosition:shadowEndPosition;
+        Vector3 startPos = !appear? shadowStartPosition : shadowEndPosition;
 
         // The slide takes 4 seconds: i * 0.25 runs from 0 to 1. Overlapping toggles run two
         // coroutines that both write the position.

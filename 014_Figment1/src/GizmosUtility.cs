@@ -45,8 +45,8 @@ public static class GizmosUtility
             Gizmos.DrawLine(point, point.AddY(height));
             previous = next;
         }
-        var kast = rotation * first + bottom;
-        Gizmos.DrawLine(kast, kast.AddY(height));
+        var firstPoint = rotation * first + bottom;
+        Gizmos.DrawLine(firstPoint, firstPoint.AddY(height));
 
         DrawCircle(bottom, radius, rotation, points);
         DrawCircle(bottom + rotation * (Vector3Utility.up * height), radius, rotation, points);

@@ -212,11 +212,11 @@ namespace GameSense
 
             baseBeat = beatVolume;
 
-            AudioMixerSnapshotState m_currentState = DeprecatedAudioManager.Instance.CurrentAudioMixerSnapshotState;
+            AudioMixerSnapshotState currentState = DeprecatedAudioManager.Instance.CurrentAudioMixerSnapshotState;
             // Without a snapshot the full beatVolume set above stands.
-            if (m_currentState == null || m_currentState.snapshot == null) return;
+            if (currentState == null || currentState.snapshot == null) return;
 
-            var snapshotName = m_currentState.snapshot.name;
+            var snapshotName = currentState.snapshot.name;
             for (int i = 0; i < LOW_MUSIC.Length; i++)
             {
                 if (string.Equals(snapshotName, LOW_MUSIC[i], StringComparison.OrdinalIgnoreCase))
