@@ -260,8 +260,6 @@ public class InputBindingMenuComponent : ConfigMenuComponent {
                 && hasBothMax()) {
                 // Remove first keyboard bindings until we are able to add again
                 while (hasBothMax()) {
-                    var test = action.regularBindings.Count;
-
                     // The oldest key or mouse bindings are removed until the new one fits.
                     action.RemoveFirstBindingOfTypes(BindingSourceType.KeyBindingSource, BindingSourceType.MouseBindingSource);
                 }
