@@ -77,10 +77,10 @@ public sealed class GraphicsConfigurationController : MonoBehaviour
     private void SetBloomActive(bool value)
     {
         FigmentPostGlow postGlow;
-        var cam = CameraManager.MainGlobalPostProcessVolume;
+        var volume = CameraManager.MainGlobalPostProcessVolume;
         // Bloom needs the glow settings on the main global volume; when they are missing nothing
         // changes.
-        if(cam != null && cam.profile.TryGetSettings<FigmentPostGlow>(out postGlow))
+        if(volume != null && volume.profile.TryGetSettings<FigmentPostGlow>(out postGlow))
         {
             postGlow.active = value;
             // Throws if no object named GlowCamera is active when it is first looked up.

@@ -56,10 +56,10 @@ public sealed class HealthbarPingable : PingableStateBehaviour
         }
     }
 
-    void AddHealth(int health)
+    void AddHealth(int amount)
     {
         // Clamped to 0..maxHealth, so overheal and overkill don't go out of range.
-        this.health = Mathf.Clamp(this.health + health, 0, maxHealth);
+        this.health = Mathf.Clamp(this.health + amount, 0, maxHealth);
         healthBar.SetHealth((float)this.health / maxHealth);
     }
 

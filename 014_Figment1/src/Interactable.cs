@@ -308,8 +308,8 @@ public sealed class Interactable : ZaldeLix.Identifiable.ErrorLessStateBehaviour
     /// </summary>
     public void SetBeingUsed(bool beingUsed, Action<Interactable> breakCallback = null) {
         this.breakCallback = breakCallback;
-        var cb = breakCallback == null ? (Action)null : BreakInteraction;
-        Useable.SetBeingUsed(beingUsed, cb);
+        var breakAction = breakCallback == null ? (Action)null : BreakInteraction;
+        Useable.SetBeingUsed(beingUsed, breakAction);
     }
 
     #endregion

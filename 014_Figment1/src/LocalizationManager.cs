@@ -124,10 +124,10 @@ public sealed class LocalizationManager : MonoBehaviour
             var categories = I2.Loc.LocalizationManager.GetCategories();
             foreach (var category in categories)
             {
-                var ck = category + "/" + id;
-                if (TryGetTrans(ck, out localized, overrideLang, applyParameters))
+                var categoryKey = category + "/" + id;
+                if (TryGetTrans(categoryKey, out localized, overrideLang, applyParameters))
                 {
-                    keyMap[id] = new(category, ck);
+                    keyMap[id] = new(category, categoryKey);
                     return localized.Replace("\\n", "\n");
                 }
             }

@@ -112,15 +112,15 @@ public sealed class MaterialCurvePingable : PingableStateBehaviour
 
 	public override void GetState(IWriter writer)
 	{
-		byte b = 0;
+		byte flags = 0;
         // Bit 0 is the target, bit 1 marks t resting at 0 or 1, and bit 2 gives which end; only a
         // mid-way t costs an extra float.
-        b = BooleanPacker.Set(b, 0, targetT != 0);
+        flags = BooleanPacker.Set(flags, 0, targetT != 0);
         bool endpoint = t == 0 || t == 1;
-        b = BooleanPacker.Set(b, 1, endpoint);
-        b = BooleanPacker.Set(b, 2, t != 0);
+        flags = BooleanPacker.Set(flags, 1, endpoint);
+        flags = BooleanPacker.Set(flags, 2, t != 0);
 
-        writer.Write(b);
+        writer.Write(flags);
 
         if(!endpoint)
         {
@@ -130,12 +130,12 @@ public sealed class MaterialCurvePingable : PingableStateBehaviour
 
 	public override void SetState(IReader reader)
 	{
-		byte b = reader.ReadByte();
-        targetT = BooleanPacker.Get(b, 0) ? 1 : 0;
+		byte flags = reader.ReadByte();
+        targetT = BooleanPacker.Get(flags, 0) ? 1 : 0;
 
-        if (BooleanPacker.Get(b, 1))
+        if (BooleanPacker.Get(flags, 1))
         {
-            t = BooleanPacker.Get(b, 2) ? 1 : 0;
+            t = BooleanPacker.Get(flags, 2) ? 1 : 0;
         }
         else
         {
