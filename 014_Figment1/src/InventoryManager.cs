@@ -64,9 +64,9 @@ public sealed class InventoryManager : MonoBehaviour, IStateClearable
 				{
 					if (prefab == null)
 						continue;
-					InventoryItem ii = prefab.GetComponent<InventoryItem>();
-					if (ii != null)
-						inventoryItemPrefabs[ii.gameObject.name.ToUpperInvariant()] = ii;
+					InventoryItem inventoryItem = prefab.GetComponent<InventoryItem>();
+					if (inventoryItem != null)
+						inventoryItemPrefabs[inventoryItem.gameObject.name.ToUpperInvariant()] = inventoryItem;
 				}
 			}
 		}
@@ -100,14 +100,14 @@ public sealed class InventoryManager : MonoBehaviour, IStateClearable
 	{
 		if (instance != null)
 			return;
-		InventoryManager m = FindObjectOfType<InventoryManager>();
-		if (m == null)
+		InventoryManager manager = FindObjectOfType<InventoryManager>();
+		if (manager == null)
 		{
-			m = await ManagerManager.CreateManager<InventoryManager>();
-			m.name = "InventoryManager";
+			manager = await ManagerManager.CreateManager<InventoryManager>();
+			manager.name = "InventoryManager";
 		}
-		instance = m;
-		m.Initialize();
+		instance = manager;
+		manager.Initialize();
 	}
 
 	void Start()
@@ -263,15 +263,15 @@ public sealed class InventoryManager : MonoBehaviour, IStateClearable
 	{
 		string itemName = GetItemName(item);
 
-		InventoryItem iPrefab;
+		InventoryItem prefab;
 
 		// first, try to find item with World suffix
-		if(!inventoryItemPrefabs.TryGetValue(GetItemWithWorldSuffix(item), out iPrefab))
+		if(!inventoryItemPrefabs.TryGetValue(GetItemWithWorldSuffix(item), out prefab))
 			// fall back to item with no suffix (WorldItem in another region)
-			inventoryItemPrefabs.TryGetValue(itemName, out iPrefab);
+			inventoryItemPrefabs.TryGetValue(itemName, out prefab);
 		
-		if (null != iPrefab)
-			return iPrefab;
+		if (null != prefab)
+			return prefab;
 
 		return null;
 	}
