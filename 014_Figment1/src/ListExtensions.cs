@@ -25,10 +25,10 @@ public static class ListExtensions
 	/// Sorts the given list.
 	/// The sorting algorithm used is SelectionSort.
 	/// </summary>
-	public static void SelectionSort<T> (this IList<T> array, int offset) where T : IComparable<T>
+	public static void SelectionSort<T> (this IList<T> list, int offset) where T : IComparable<T>
 	{
 		// Bounds Checking
-		if (offset < 0 || offset >= array.Count)
+		if (offset < 0 || offset >= list.Count)
 		{
 			return;
 		}
@@ -39,24 +39,24 @@ public static class ListExtensions
 
 		// Finding the smallest T
 		int i;
-		for (i = offset; i < array.Count; i++)
+		for (i = offset; i < list.Count; i++)
 		{
-			T some = array[i];
+			T element = list[i];
 			// A null element always wins the comparison, so nulls are moved toward the front; the
 			// value is never compared when it is null.
-			if (swapIndex < 0 || some == null || some.CompareTo (swapIndexValue) < 0)
+			if (swapIndex < 0 || element == null || element.CompareTo (swapIndexValue) < 0)
 			{
-				swapIndexValue = some;
+				swapIndexValue = element;
 				swapIndex      = i;
 			}
 		}
 
 		// Swapping
-		array[swapIndex] = array[offset];
-		array[offset]    = swapIndexValue;
+		list[swapIndex] = list[offset];
+		list[offset]    = swapIndexValue;
 
 		// Iteration
-		array.SelectionSort (offset + 1);
+		list.SelectionSort (offset + 1);
 	}
 
 	/// <summary>
