@@ -144,8 +144,7 @@ public sealed class LoadScreen : MonoBehaviour
 
 	public async void ActivateLoadScreen(SceneManager.SceneTransition transition)
 	{
-		var newmap = await Instance.GetMap(transition);
-		map = newmap;
+		map = await Instance.GetMap(transition);
 
 		// The load screen counts as loaded only after the fade-in completes.
 		FadeIn(() => isLoaded = true);
