@@ -218,34 +218,34 @@ public class LoadScreenMap : MonoBehaviour
 
 	public Transition GetTransition(SceneInformation pointA, SceneInformation pointB)
 	{
-		Transition bestScore = BestMatch(mapTransitions, pointA, pointB);
+		Transition bestTransition = BestMatch(mapTransitions, pointA, pointB);
 
 		// A transition to the same scene, or one with no match, shows the destination only.
-		if (bestScore == null || (pointA.SameScene(pointB)))
+		if (bestTransition == null || (pointA.SameScene(pointB)))
 		{
 			// having no valid transition can mean one of two things:
 			// 1. our destination is the same as our origin
 			// 2. our destination is not compatïble with any of our paths and we should animate magic (this means a bug, though!)
-			bestScore = BestMatch(mapTransitions, pointB);
-			if (bestScore == null)
+			bestTransition = BestMatch(mapTransitions, pointB);
+			if (bestTransition == null)
 			{
 				Debug.Log("Absolutely no transitions were possible for playerneedle");
 				// Needs at least one configured transition, or this index throws.
-				bestScore = mapTransitions[0];
+				bestTransition = mapTransitions[0];
 			}
 
-			bestScore.freezeEverything = true;
+			bestTransition.freezeEverything = true;
 			
 			// The default origin makes only the destination settle the direction.
-			bestScore.SetDirection(default, pointB);
+			bestTransition.SetDirection(default, pointB);
 		}
 		else
 		{
-			bestScore.freezeEverything = false;
-			bestScore.SetDirection(pointA, pointB);
+			bestTransition.freezeEverything = false;
+			bestTransition.SetDirection(pointA, pointB);
 		}
 
-		return bestScore;
+		return bestTransition;
 	}
 
 
@@ -273,49 +273,49 @@ public class LoadScreenMap : MonoBehaviour
 	{
 		// Matches by entry point, then by scene, then by world, and returns the first match at the
 		// most specific level.
-		Transition bestScore = null;
+		Transition bestTransition = null;
 
 		//find edge score
-		bestScore = collection.Where(t => t.Contains(pointA.entryPoint)
+		bestTransition = collection.Where(t => t.Contains(pointA.entryPoint)
 		                                  && t.Contains(pointB.entryPoint)).FirstOrDefault();
 
 		//find scene to scene score
-		if (bestScore == null)
+		if (bestTransition == null)
 		{
-			bestScore = collection.Where(t => t.Contains(pointA.scene)
+			bestTransition = collection.Where(t => t.Contains(pointA.scene)
 			                                  && t.Contains(pointB.scene)).FirstOrDefault();
-			if (bestScore == null)
+			if (bestTransition == null)
 			{
-				bestScore = collection.Where(t => t.Contains(pointA.world)
+				bestTransition = collection.Where(t => t.Contains(pointA.world)
 				                                  && t.Contains(pointB.world)).FirstOrDefault();
 			}
 		}
 
 
-		return bestScore;
+		return bestTransition;
 	}
 
 	public Transition BestMatch(List<Transition> collection, SceneInformation pointB)
 	{
 		// Like the two-point match, but checks only the destination.
-		Transition bestScore = null;
+		Transition bestTransition = null;
 
 		//find edge score, destination only
-		bestScore = collection.Where(t => t.Contains(pointB.entryPoint)).FirstOrDefault();
+		bestTransition = collection.Where(t => t.Contains(pointB.entryPoint)).FirstOrDefault();
 
-		if (bestScore == null)
+		if (bestTransition == null)
 		{
 			//search for scene
-			bestScore = collection.Where(t => t.Contains(pointB.scene)).FirstOrDefault();
+			bestTransition = collection.Where(t => t.Contains(pointB.scene)).FirstOrDefault();
 
 			//fallback to only world
-			if (bestScore == null)
+			if (bestTransition == null)
 			{
-				bestScore = collection.Where(t => t.Contains(pointB.world)).FirstOrDefault();
+				bestTransition = collection.Where(t => t.Contains(pointB.world)).FirstOrDefault();
 			}
 		}
 
-		return bestScore;
+		return bestTransition;
 	}
 
 	public void FadeOut(Action animationCompleteCallback)
