@@ -71,13 +71,13 @@ public sealed class LocalizationManager : MonoBehaviour
     public static void EnsureExistence() {
 		if (instance != null)
 			return;
-		LocalizationManager m = FindObjectOfType<LocalizationManager> ();
-		if (m == null) {
+		LocalizationManager manager = FindObjectOfType<LocalizationManager> ();
+		if (manager == null) {
 			GameObject gameObject = new GameObject ("LocalizationManager", typeof(LocalizationManager));
-			m = gameObject.GetComponent<LocalizationManager>();
+			manager = gameObject.GetComponent<LocalizationManager>();
 		}
-		instance = m;
-        m.Initialize();
+		instance = manager;
+        manager.Initialize();
 	}
 
 	Language language;
@@ -149,13 +149,13 @@ public sealed class LocalizationManager : MonoBehaviour
     /// </summary>
     public static string GetCategory(string id)
     {
-        if (!keyMap.TryGetValue(id, out var v))
+        if (!keyMap.TryGetValue(id, out var mapping))
         {
             Get(id);
-            if (!keyMap.TryGetValue(id, out v))
+            if (!keyMap.TryGetValue(id, out mapping))
                 return string.Empty;
         }
-        return v.Item1;
+        return mapping.Item1;
     }
 
 	public static bool GetBool (LocalizationID id) {
@@ -224,29 +224,29 @@ public sealed class LocalizationManager : MonoBehaviour
 			matchTerm = $"{categoryTerm}/{matchTerm}";
         }
 
-		TermData td = null;
+		TermData termData = null;
 		LanguageSourceData data;
-		if ((td = I2.Loc.LocalizationManager.GetTermData(matchTerm, out data)) != null)
+		if ((termData = I2.Loc.LocalizationManager.GetTermData(matchTerm, out data)) != null)
 		{
-			UpdateTerm(data, td, list);
+			UpdateTerm(data, termData, list);
 		}
 		else
 		{
 			// Throws if no I2 source is loaded.
 			data = I2.Loc.LocalizationManager.Sources.FirstOrDefault();
-			td = data.AddTerm(matchTerm, eTermType.Text); // in older I2 versions don't use Auto because that has murky behavior
-			if(td != null)
-				UpdateTerm(data, td, list);
+			termData = data.AddTerm(matchTerm, eTermType.Text); // in older I2 versions don't use Auto because that has murky behavior
+			if(termData != null)
+				UpdateTerm(data, termData, list);
 		}
 	}
 	
-	static void UpdateTerm(LanguageSourceData sourceData, TermData termData, (Language language, string text)[] arr)
+	static void UpdateTerm(LanguageSourceData sourceData, TermData termData, (Language language, string text)[] translations)
     {
-		foreach((Language language, string text) trip in arr)
+		foreach((Language language, string text) translation in translations)
         {
-			string langStr = LocalizationManager.LanguageToString(trip.language);
+			string langStr = LocalizationManager.LanguageToString(translation.language);
 			var langIndex = sourceData.GetLanguageIndex(langStr);
-			termData.SetTranslation(langIndex, trip.text);
+			termData.SetTranslation(langIndex, translation.text);
             sourceData.Editor_SetDirty();
         }
 	}
