@@ -68,8 +68,7 @@ public sealed class Locale {
 	}
 
 	public static bool IsLanguageRightToLeft(Language language) {
-		bool isRightToLeft = language == Language.Arabic || language == Language.Farsi;	
-		return isRightToLeft;	
+		return language == Language.Arabic || language == Language.Farsi;
 	}
 
 	public static IEnumerable<LocalizationID> GetIdentifiersContaining (string subString, Language language) {
