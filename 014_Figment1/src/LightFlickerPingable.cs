@@ -87,8 +87,8 @@ public sealed class LightFlickerPingable : PingableStateBehaviour
         bool visible = false;
         // The light is only updated while at least one renderer is visible; a null entry in
         // affectedMaterials would throw here.
-        foreach (Renderer material in affectedMaterials)
-            visible |= material.isVisible;
+        foreach (Renderer affectedRenderer in affectedMaterials)
+            visible |= affectedRenderer.isVisible;
         if (visible)
             UpdateLight();
     }

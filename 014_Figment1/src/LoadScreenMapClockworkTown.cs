@@ -52,36 +52,36 @@ public class LoadScreenMapClockworkTown : LoadScreenMap
 
         var pointA = new SceneInformation(lastid);
         var pointB = new SceneInformation(nextid);
-        Transition bestScore = null;
+        Transition bestTransition = null;
 
         // When the positions are equal, the standing-still fallback is taken directly.
         if (last != next)
         {
-            bestScore = BestMatch(trainManMapTransitions, pointA, pointB);
+            bestTransition = BestMatch(trainManMapTransitions, pointA, pointB);
         }
 
-        if (bestScore == null || pointA.Equals(pointB))
+        if (bestTransition == null || pointA.Equals(pointB))
         {
             // having no valid transition can mean one of two things:
             // 1. our destination is the same as our origin
             // 2. our destination is not compatïble with any of our paths and we should animate magic (this means a bug, though!)
-            bestScore = trainManMapTransitions.Where(t => (t.Contains(pointB))).FirstOrDefault();
-            if (bestScore == null)
+            bestTransition = trainManMapTransitions.Where(t => (t.Contains(pointB))).FirstOrDefault();
+            if (bestTransition == null)
             {
                 Debug.Log("Absolutely no transitions were possible for playerneedle");
-                bestScore = trainManMapTransitions[0];
+                bestTransition = trainManMapTransitions[0];
             }
 
-            bestScore.freezeEverything = true;
+            bestTransition.freezeEverything = true;
             // Standing still places the train man at the end of the path at once.
-            bestScore.standingStill = true;
-            bestScore.SetDirection(default, pointB);
+            bestTransition.standingStill = true;
+            bestTransition.SetDirection(default, pointB);
         }
         else
         {
-            bestScore.SetDirection(pointA, pointB);
+            bestTransition.SetDirection(pointA, pointB);
         }
 
-        return bestScore;
+        return bestTransition;
     }
 }

@@ -19,11 +19,11 @@ public class LowViolenceParticleSystem : MonoBehaviour
 		{
 			// The module and its colour are copied values, so each must be assigned back to take
 			// effect.
-			var renderer = particleSystem.colorOverLifetime;
-			var minMax = renderer.color;
+			var colorOverLifetime = particleSystem.colorOverLifetime;
+			var minMax = colorOverLifetime.color;
 			
 			minMax.gradient = lowViolenceGradient;
-			renderer.color = minMax;
+			colorOverLifetime.color = minMax;
 		}
 	}
 

@@ -20,9 +20,9 @@ public class MainMenuBackgroundController : MonoBehaviour {
         if (SceneManager.QueuedEntryPoint.HasValue) {
             var world = SceneManager.GetWorld(SceneManager.QueuedEntryPoint.Value);
 
-            foreach (WorldBackground b in backgrounds) {
-                if (world == b.world) {
-                    await SetBackground(b.reference);
+            foreach (WorldBackground background in backgrounds) {
+                if (world == background.world) {
+                    await SetBackground(background.reference);
                     return;
                 }
             }
