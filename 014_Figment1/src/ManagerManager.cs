@@ -67,17 +67,15 @@ public class ManagerManager : ScriptableObject
 		// Key is the type name, plus "+variant" when a variant is given, e.g.
 		// "PersistentUIManager+mobile".
 		string key = ((variant != "") ? (type.Name + "+" + variant) : type.Name);
-		T ret;
-		BundleMapping value;
+		BundleMapping bundleMapping;
 		// First try the bundle whose name equals the key; a failed load is swallowed and the
 		// broader search follows.
-		if (ManagerAssetBundles.TryGetValue(key, out value))
+		if (ManagerAssetBundles.TryGetValue(key, out bundleMapping))
 		{
 			try
 			{
-				T component = (await value.LoadAssetByPath<GameObject>(key)).GetComponent(type) as T;
-				ret = (instantiate ? UnityEngine.Object.Instantiate(component) : component);
-				return ret;
+				T component = (await bundleMapping.LoadAssetByPath<GameObject>(key)).GetComponent(type) as T;
+				return (instantiate ? UnityEngine.Object.Instantiate(component) : component);
 			}
 			catch (Exception)
 			{
@@ -93,8 +91,7 @@ public class ManagerManager : ScriptableObject
 				if (asset != null)
 				{
 					BedLog.Log("Starting manager " + type.Name + " from AssetBundle " + bundle.Name);
-					ret = (instantiate ? UnityEngine.Object.Instantiate(asset) : asset);
-					return ret;
+					return (instantiate ? UnityEngine.Object.Instantiate(asset) : asset);
 				}
 			}
 			catch (Exception)
@@ -105,8 +102,7 @@ public class ManagerManager : ScriptableObject
 		// with no prefab data.
 		BedLog.Log("Starting manager " + type.Name + " without an AssetBundle");
 		GameObject gameObject = new GameObject(type.Name, type);
-		ret = gameObject.GetComponent<T>();
-		return ret;
+		return gameObject.GetComponent<T>();
 	}
 
 	public static async ValueTask<T> CreateManager<T>(string variant) where T : MonoBehaviour
