@@ -56,11 +56,11 @@ public static class ManagerRoot
 
     private static GameObject GetManagerRoot(string name)
     {
-        GameObject m_managerRoot = GameObjectUtility.FindInCurrentSceneRoot(name);
-        if (m_managerRoot == null)
+        GameObject managerRoot = GameObjectUtility.FindInCurrentSceneRoot(name);
+        if (managerRoot == null)
         {
-            m_managerRoot = new GameObject(name: name);
+            managerRoot = new GameObject(name: name);
         }
-        return m_managerRoot;
+        return managerRoot;
     }
 }
