@@ -517,19 +517,19 @@ public class MenuComponent : PingableStateBehaviour, ISelectHandler, IDeselectHa
     public override void SetState(IReader reader)
 	{
 		// The read order must match GetState: wasClicked first, then isHovering.
-		BooleanReader reader2 = new BooleanReader(reader);
-		wasClicked = reader2.Read();
-		isHovering = reader2.Read();
+		BooleanReader booleanReader = new BooleanReader(reader);
+		wasClicked = booleanReader.Read();
+		isHovering = booleanReader.Read();
 	}
 
 	public override void GetState(IWriter writer)
 	{
-		BooleanWriter writer2 = new BooleanWriter(writer);
-		writer2.Write(wasClicked);
-		writer2.Write(isHovering);
+		BooleanWriter booleanWriter = new BooleanWriter(writer);
+		booleanWriter.Write(wasClicked);
+		booleanWriter.Write(isHovering);
 		// The writer is closed after both flags are written, so the packed booleans reach the
 		// underlying writer.
-		writer2.Close();
+		booleanWriter.Close();
 	}
 
 	public override void AppearPinged(ErrorLessStateBehaviour sender, PingParameter parameter)
