@@ -274,7 +274,7 @@ public sealed class MenuContainer : PingableStateBehaviour
 
 		}
 	}
-	private void OnInterpolatorStateChange(TInterpolator interpolator, TInterpolatorState state)
+	private void OnInterpolatorStateChange(TInterpolator changedInterpolator, TInterpolatorState state)
 	{
 		// The object is deactivated only when the fade-out finished and the target is still
 		// hidden, so a reactivation during the fade keeps it alive.
