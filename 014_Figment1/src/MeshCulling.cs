@@ -338,7 +338,7 @@ public sealed class MeshCulling
         HashSet<Triangle>[] results = new HashSet<Triangle>[count];
         // Each thread releases the semaphore once, and the main thread waits count times, so every
         // result set is complete before the merge.
-        Semaphore s = new Semaphore(0, count);
+        Semaphore semaphore = new Semaphore(0, count);
 
         for (int i = 0; i < count; ++i)
         {
@@ -347,12 +347,12 @@ public sealed class MeshCulling
             HashSet<Triangle> visibleTriangles = new HashSet<Triangle>();
             results[i] = visibleTriangles;
 
-            StartUpdateVisibleTrianglesAsync(parameters[i], visibleTriangles, s);
+            StartUpdateVisibleTrianglesAsync(parameters[i], visibleTriangles, semaphore);
         }
 
         for (int i = 0; i < count; ++i)
         {
-            s.WaitOne();
+            semaphore.WaitOne();
         }
 
         HashSet<Triangle> all = new HashSet<Triangle>();
@@ -433,9 +433,9 @@ public sealed class MeshCulling
         if (times > 0)
         {
             --times;
-            foreach (GetVisibleTriangleParameters GetVisibleTriangleParameters in parameters.Split(triangles))
+            foreach (GetVisibleTriangleParameters splitParameters in parameters.Split(triangles))
             {
-                foreach (GetVisibleTriangleParameters getVisibleTriangleParameters in Split(GetVisibleTriangleParameters, triangles, times))
+                foreach (GetVisibleTriangleParameters getVisibleTriangleParameters in Split(splitParameters, triangles, times))
                 {
                     yield return getVisibleTriangleParameters;
                 }
@@ -447,12 +447,12 @@ public sealed class MeshCulling
         }
     }
 
-    private void StartUpdateVisibleTrianglesAsync(GetVisibleTriangleParameters parameters, HashSet<Triangle> visibleTriangles, Semaphore s)
+    private void StartUpdateVisibleTrianglesAsync(GetVisibleTriangleParameters parameters, HashSet<Triangle> visibleTriangles, Semaphore semaphore)
     {
         new Thread(() =>
         {
             UpdateVisibleTriangles(parameters, visibleTriangles);
-            s.Release();
+            semaphore.Release();
         }).Start();
     }
 
