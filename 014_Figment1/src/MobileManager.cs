@@ -25,7 +25,7 @@ public static class MobileManager
     public static ZaldeLix.Assets.AssetInitializationResult.AssetResultCode InitializeMobile()
     {
         // A sleep timeout of -1 keeps the screen from dimming or locking while the game runs.
-        Screen.sleepTimeout = -1;
+        Screen.sleepTimeout = SleepTimeout.NeverSleep;
         // Captured once here; PhysicalScreenHeight and DPI read this value, so both are only
         // meaningful after this call.
         NativeResolution = Screen.currentResolution;
