@@ -15,18 +15,18 @@ public static class NavMeshUtility
         // found cheaply first.
         NavMeshHit hit;
         // See https://docs.unity3d.com/ScriptReference/AI.NavMesh.SamplePosition.html
-        const float overXIFail = 2;
-        const int xTimeForPosition = 10;
+        const float distanceGrowthFactor = 2;
+        const int maxAttempts = 10;
 
-        float maskDistance = 0.2f;
-        for (int i = 0; i < xTimeForPosition; i++)
+        float sampleDistance = 0.2f;
+        for (int i = 0; i < maxAttempts; i++)
         {
-            if (NavMesh.SamplePosition(position, out hit, maskDistance, areaMask))
+            if (NavMesh.SamplePosition(position, out hit, sampleDistance, areaMask))
             {
                 return hit.position;
             }
             // Radius doubles each try: 0.2, 0.4, 0.8 up to 0.2 * 2^9 = 102.4 after ten attempts.
-            maskDistance *= overXIFail;
+            sampleDistance *= distanceGrowthFactor;
         }
         
         Log.ErrorNoContext("Couldn't find navmesh position for {0}", position);
