@@ -10,11 +10,11 @@ public sealed class NavMeshPrinter : MonoBehaviour
 	{
 		for (int i = 0; i < NavMeshManager.VertexCount; i++)
 		{
-			Transform transform = new GameObject(i.ToString(), typeof(NavMeshVertexPrinter)).transform;
-			NavMeshVertexPrinter component = transform.GetComponent<NavMeshVertexPrinter>();
-			component.vertex = NavMeshManager.GetVertex(i);
-			transform.position = component.vertex.Position;
-			transform.SetParent(base.transform);
+			Transform vertexTransform = new GameObject(i.ToString(), typeof(NavMeshVertexPrinter)).transform;
+			NavMeshVertexPrinter printer = vertexTransform.GetComponent<NavMeshVertexPrinter>();
+			printer.vertex = NavMeshManager.GetVertex(i);
+			vertexTransform.position = printer.vertex.Position;
+			vertexTransform.SetParent(base.transform);
 		}
 	}
 }
