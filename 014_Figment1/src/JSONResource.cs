@@ -22,11 +22,11 @@ public abstract class JSONResource
 	{
 		if (Resources.Load(resourcePath) is TextAsset textAsset)
 		{
-			T val = JsonUtility.FromJson<T>(textAsset.text);
+			T resource = JsonUtility.FromJson<T>(textAsset.text);
 			// The source asset is attached before OnLoad, so overrides can read it.
-			val.AssetRef = textAsset;
-			val.OnLoad(resourcePath);
-			return val;
+			resource.AssetRef = textAsset;
+			resource.OnLoad(resourcePath);
+			return resource;
 		}
 		return null;
 	}
