@@ -30,7 +30,7 @@ public class InputBindingMenuComponent : ConfigMenuComponent {
     public bool growIconsLeft;
     public GameObject dividerObject;
 
-    private InputAction inputSet;
+    private InputAction gameAction;
     private PlayerAction action;
     private HashSet<BindingSource> illegalBindings = new HashSet<BindingSource>();
 
@@ -60,9 +60,9 @@ public class InputBindingMenuComponent : ConfigMenuComponent {
         // this line throws.
         configuration.OnValueChanged += HandleConfigValueChange;
 
-        inputSet = InputManager.GameAction;
+        gameAction = InputManager.GameAction;
 
-        action = inputSet[actionName];
+        action = gameAction[actionName];
 
         if (action == null) {
             // An unknown action name hides the entry, and no input events are subscribed.
@@ -118,7 +118,7 @@ public class InputBindingMenuComponent : ConfigMenuComponent {
     private void BindingsChanged() {
         // Serializes the whole action set, not only this action, into the config; this also
         // triggers HandleConfigValueChange.
-        configuration.Value = inputSet.Save();
+        configuration.Value = gameAction.Save();
     }
 
     private void HandleBindingSourceTypeChanged(BindingSourceType bindingSourceType) {
