@@ -29,10 +29,10 @@ public sealed class GlowRandom : MonoBehaviour
     private float flickerFactor;
 
     /// <summary>
-    /// Despite the name, this returns a rate: one cycle per glowDuration plus a random extra. For
+    /// A rate: one cycle per glowDuration plus a random extra. For
     /// example, 1 + 3 gives 0.25 per second.
     /// </summary>
-    private float GlowDuration
+    private float GlowSpeed
     {
         get
         {
@@ -40,7 +40,7 @@ public sealed class GlowRandom : MonoBehaviour
         }
     }
 
-    private float FlickerDuration
+    private float FlickerSpeed
     {
         get
         {
@@ -51,11 +51,11 @@ public sealed class GlowRandom : MonoBehaviour
     private void UpdateFade()
     {
         if (!isRunning) return;
-        t += Time.deltaTime * GlowDuration;
+        t += Time.deltaTime * GlowSpeed;
 
         // The flicker phase wraps back to zero once it passes 1. This happens separately from the
         // glow phase, so the two drift in and out of step.
-        tFlicker = tFlicker > 1 ? 0.0f : tFlicker + Time.deltaTime * FlickerDuration;
+        tFlicker = tFlicker > 1 ? 0.0f : tFlicker + Time.deltaTime * FlickerSpeed;
 
         if (t > 1)
         {
