@@ -350,8 +350,8 @@ public abstract class BarUI : PingableStateBehaviour
             if (playAudioOnIncrease && liquidDirection == LiquidDirection.Gaining
                || (playAudioOnDecrease && liquidDirection == LiquidDirection.Losing))
             {
-                int num = GetAudioIndexForValue((int)InternalValue);
-                valueChangeAudio.Play(num);
+                int audioIndex = GetAudioIndexForValue((int)InternalValue);
+                valueChangeAudio.Play(audioIndex);
             }
         }
         StartGaugeAnimation();

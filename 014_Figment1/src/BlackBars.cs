@@ -75,9 +75,9 @@ public sealed class BlackBars : ErrorLessStateBehaviour
 	public override void GetState(IWriter writer)
 	{
 		// Zero cover is stored as a single flag with no float.
-		bool flag = cover == 0f;
-		writer.Write(flag);
-		if (!flag)
+		bool noCover = cover == 0f;
+		writer.Write(noCover);
+		if (!noCover)
 		{
 			writer.Write(cover);
 		}

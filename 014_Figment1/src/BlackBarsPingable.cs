@@ -130,11 +130,11 @@ public sealed class BlackBarsPingable : PingableStateBehaviour
     {
         byte pack = 0;
         pack = BooleanPacker.Set(pack, 0, targetT != 0f);
-        bool flag = t == 0f || t == 1f;
-        pack = BooleanPacker.Set(pack, 1, flag);
+        bool tAtEnd = t == 0f || t == 1f;
+        pack = BooleanPacker.Set(pack, 1, tAtEnd);
         pack = BooleanPacker.Set(pack, 2, t != 0f);
         writer.Write(pack);
-        if (!flag) writer.Write(t);
+        if (!tAtEnd) writer.Write(t);
     }
 
     /// <summary>

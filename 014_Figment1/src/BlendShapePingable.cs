@@ -165,15 +165,15 @@ public sealed class BlendShapePingable : PingableStateBehaviour
     {
         byte pack = 0;
         // Saved the same way as t, because targetT can be fractional after a freeze.
-        bool flag = targetT == 0f || targetT == 1f;
-        pack = BooleanPacker.Set(pack, 0, flag);
+        bool targetTAtEnd = targetT == 0f || targetT == 1f;
+        pack = BooleanPacker.Set(pack, 0, targetTAtEnd);
         pack = BooleanPacker.Set(pack, 1, targetT != 0f);
-        bool flag1 = t == 0f || t == 1f;
-        pack = BooleanPacker.Set(pack, 2, flag1);
+        bool tAtEnd = t == 0f || t == 1f;
+        pack = BooleanPacker.Set(pack, 2, tAtEnd);
         pack = BooleanPacker.Set(pack, 3, t != 0f);
         writer.Write(pack);
-        if (!flag) writer.Write(targetT);
-        if (!flag1) writer.Write(t);
+        if (!targetTAtEnd) writer.Write(targetT);
+        if (!tAtEnd) writer.Write(t);
     }
 
     #endregion

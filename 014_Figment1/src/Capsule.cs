@@ -28,14 +28,14 @@ public struct Capsule
 		Center = center;
 		Height = height;
 		Radius = radius;
-		float num = height * 0.5f;
-		StartPoint = center.ReplaceY(center.y - num);
-		EndPoint = center.ReplaceY(center.y + num);
+		float halfHeight = height * 0.5f;
+		StartPoint = center.ReplaceY(center.y - halfHeight);
+		EndPoint = center.ReplaceY(center.y + halfHeight);
 		// For example, height 2 and radius 0.5 give sphere centres 0.5 above and 0.5 below the
 		// centre. If the height is less than twice the radius, the two points swap sides.
-		Vector3 vector = new Vector3(0f, num - radius, 0f);
-		Point1 = center - vector;
-		Point2 = center + vector;
+		Vector3 sphereOffset = new Vector3(0f, halfHeight - radius, 0f);
+		Point1 = center - sphereOffset;
+		Point2 = center + sphereOffset;
 	}
 
 	public bool CheckCapsule(Vector3 offset, int layerMask)

@@ -354,7 +354,7 @@ public static class ColliderExtensions
 	public static void GetPoints(this CapsuleCollider collider, Vector3 position, Quaternion orientation, out Vector3 point1, out Vector3 point2)
 	{
 		var radius = collider.radius;
-		var num = Mathf.Max(0f, collider.height * 0.5f - radius);
+		var halfLength = Mathf.Max(0f, collider.height * 0.5f - radius);
 
 		Vector3 direction;
 		// The values 0, 1 and 2 map to the X, Y and Z axes. Any other value falls back to Y.
@@ -376,9 +376,9 @@ public static class ColliderExtensions
 				direction = Vector3Utility.up;
 				break;
 		}
-		var vector = direction * num;
-		point1 = orientation * (vector + collider.center) + position;
-		point2 = orientation * (-vector + collider.center) + position;
+		var endOffset = direction * halfLength;
+		point1 = orientation * (endOffset + collider.center) + position;
+		point2 = orientation * (-endOffset + collider.center) + position;
 	}
 
 	public static bool Check(this BoxCollider collider)
