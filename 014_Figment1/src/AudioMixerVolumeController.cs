@@ -57,7 +57,7 @@ public sealed class AudioMixerVolumeController : MonoBehaviour
         }
     }
 
-    void HandleVolumeChanged(float obj)
+    void HandleVolumeChanged(float volume)
     {
         UpdateVolume();
     }

@@ -328,7 +328,7 @@ public abstract class BarUI : PingableStateBehaviour
         setup.sectionParent.anchoredPosition = pos;
     }
 
-    private void OnFluidGlowInterpolatorStateChange(TInterpolator arg1, TInterpolatorState arg2)
+    private void OnFluidGlowInterpolatorStateChange(TInterpolator interpolator, TInterpolatorState state)
     {
         fluidGlowTime = Time.time;
     }

@@ -102,7 +102,7 @@ public sealed class ButtonHint : MonoBehaviour {
         }
     }
 
-    private void HandleBindingsChanged(string obj) {
+    private void HandleBindingsChanged(string savedBindings) {
         UpdateButtons();
     }
 

@@ -50,7 +50,7 @@ public sealed class CollectiblePingable : PingableStateBehaviour
         CollectibleManager.OnCollectiblesChanged += HandleColletiblesChanged;
     }
 
-	private void HandleColletiblesChanged(Collectible arg1, bool arg2)
+	private void HandleColletiblesChanged(Collectible collectible, bool added)
 	{
 		CheckCollectibles();
 	}

@@ -17,7 +17,7 @@ public sealed class CreepMovement : ErrorLessStateBehaviour
 
 	/* Private */
 
-	private void HandleAnimatorMove(GameObject obj)
+	private void HandleAnimatorMove(GameObject animatedObject)
 	{
 		model.Rotation = animator.DeltaRotation * model.Rotation;
 		model.Position = animator.DeltaPosition + model.Position;

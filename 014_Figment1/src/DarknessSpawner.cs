@@ -100,11 +100,11 @@ public sealed class DarknessSpawner : PingableStateBehaviour, IActivationNode
             setup.blockerScales[i] = 1f;
     }
 
-    public void OnPathEnd(Darkness obj)
+    public void OnPathEnd(Darkness darkness)
     {
         // Fired for every wave that reaches the end.
         onForwardReached.Invoke(this, true);
-        darknessObjects.Remove(obj);
+        darknessObjects.Remove(darkness);
     }
 
     private void Update()

@@ -70,7 +70,7 @@ public class DownloadAssetHandlerSupplier : IAssetInitializer
     /// <summary>
     ///     When the RemoteSettings have loaded then attempt to retreive the path again.
     /// </summary>
-    private void OnRemoteSettingsComplete(bool arg1, bool arg2, int response)
+    private void OnRemoteSettingsComplete(bool wasUpdatedFromServer, bool settingsChanged, int response)
     {
         RemoteSettings.Completed -= OnRemoteSettingsComplete;
         RetrievePath();
