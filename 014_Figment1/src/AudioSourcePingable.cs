@@ -102,11 +102,11 @@ public sealed class AudioSourcePingable : PingableStateBehaviour
     #region Save/Load
     public override void SetState(ZaldeLix.State.IReader reader)
     {
-        var reader2 = new BooleanReader(reader);
+        var boolReader = new BooleanReader(reader);
         // Three packed bools: target on, isActive, enabled. Order must match GetState.
-        targetT = reader2.Read() ? 1.0f : 0.0f;
-        isActive = reader2.Read();
-        bool enabled = reader2.Read();
+        targetT = boolReader.Read() ? 1.0f : 0.0f;
+        isActive = boolReader.Read();
+        bool enabled = boolReader.Read();
 
         bool hasResetControlledAudioSource = false;
 
@@ -127,11 +127,11 @@ public sealed class AudioSourcePingable : PingableStateBehaviour
 
     public override void GetState(ZaldeLix.State.IWriter writer)
     {
-        var writer2 = new BooleanWriter(writer);
-        writer2.Write(targetT > 0.0f);
-        writer2.Write(isActive);
-        writer2.Write(enabled);
-        writer2.Close();
+        var boolWriter = new BooleanWriter(writer);
+        boolWriter.Write(targetT > 0.0f);
+        boolWriter.Write(isActive);
+        boolWriter.Write(enabled);
+        boolWriter.Close();
 
         if (saveAudioState)
         {

@@ -105,9 +105,9 @@ public static class ButtonHintUtility {
         // regularBindings decides which one that is.
         for(int i = 0; i < bindingSources.Count; i++) {
             if(bindingSources[i].BindingSourceType == bindingSourceType) {
-                GameObject obj = GetButtonHint(bindingSources[i]);
-                if(obj != null) {
-                    return obj;
+                GameObject hintPrefab = GetButtonHint(bindingSources[i]);
+                if(hintPrefab != null) {
+                    return hintPrefab;
                 }
             }
         }
@@ -146,11 +146,11 @@ public static class ButtonHintUtility {
 
         for(int i = 0 ; i < bindingSources.Count; i++) {
             if(bindingSources[i].BindingSourceType == type) {
-                GameObject obj = GetButtonHint(bindingSources[i]);
+                GameObject hintPrefab = GetButtonHint(bindingSources[i]);
                 // A placeholder takes the slot rather than the binding being dropped, so the list
                 // count stays equal to the number of matching bindings.
-                if(obj != null)
-                    prefabs.Add(obj);
+                if(hintPrefab != null)
+                    prefabs.Add(hintPrefab);
                 else
                     prefabs.Add(GetPlaceHolder(placeholderType));
             }
@@ -163,10 +163,10 @@ public static class ButtonHintUtility {
         // Lookup goes through DeviceControlMapping equality, so any Xbox-family or
         // PlayStation-family style matches art stored under another style of the same family.
         if (DeviceMappings.TryGetValue(deviceMapping, out DeviceControlArt control)) {
-            GameObject obj = LoadButtonResource(control);
+            GameObject hintPrefab = LoadButtonResource(control);
             
-            if(obj != null)
-                return obj;
+            if(hintPrefab != null)
+                return hintPrefab;
         }
 
         return null;
@@ -502,10 +502,10 @@ public static class ButtonHintUtility {
 
     private static GameObject LoadButtonResource(DeviceControlMapping mapping) {
         if (DeviceMappings.TryGetValue(mapping, out DeviceControlArt control)) {
-            GameObject obj = LoadButtonResource(control);
+            GameObject hintPrefab = LoadButtonResource(control);
 
-            if(obj != null)
-                return obj;
+            if(hintPrefab != null)
+                return hintPrefab;
         }
 
         return null;

@@ -320,12 +320,12 @@ public sealed partial class DialogueManager : MonoBehaviour
             {
                 // Converts a clip-relative start into DSP time, e.g. DSP 100, clip at 3 s, entry
                 // at 5 s gives 102.
-                double time2 = dsp + entry.From - cachedTime;
+                double entryTime = dsp + entry.From - cachedTime;
 
                 // Only entries not yet reached in the clip count, and the earliest across all
                 // playing players wins.
-                if (entry.From >= cachedTime && time2 >= leastTime && entry.Contains(dialogueEvent))
-                    time = Math.Min(time2, time);
+                if (entry.From >= cachedTime && entryTime >= leastTime && entry.Contains(dialogueEvent))
+                    time = Math.Min(entryTime, time);
             }
         }
 
