@@ -61,7 +61,7 @@ public sealed class CheatUI : MonoBehaviour {
 	}
 
 	Button CreateButton(string name, System.Action action) {
-		GameObject buttonObj = (GameObject)Instantiate(buttonPrefab.gameObject, buttonParent);
+		GameObject buttonObj = Instantiate(buttonPrefab.gameObject, buttonParent);
 		Button button = buttonObj.GetComponent<Button>();
 		buttonObj.GetComponentInChildren<Text>().text = name;
 		button.onClick.AddListener(new UnityAction(action));

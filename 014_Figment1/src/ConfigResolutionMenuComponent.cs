@@ -96,7 +96,7 @@ public sealed class ConfigResolutionMenuComponent : ConfigMenuComponent
     }
 
     private FigmentConfiguration.AspectRatio GetRatio(Resolution res) {
-        float ratio = (float)res.width / (float)res.height;
+        float ratio = (float)res.width / res.height;
         // Widens the tolerance in 0.02 steps and returns the first ratio that falls within it, so
         // the closest ratio wins. For example, 1920/1080 = 1.777 is 16:9 at 0.02, and 1280/1024 =
         // 1.25 matches 4:3 only at 0.08. Anything 0.2 or more from every ratio is Other.

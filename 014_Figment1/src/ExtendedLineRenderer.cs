@@ -57,7 +57,7 @@ public sealed class ExtendedLineRenderer : MonoBehaviour
 
                 // Width tapers by i / Length, so the last point reaches only (n-1)/n of the way to
                 // widthEndMultiplier.
-                BuildSegment(builder, points[i], width * Mathf.Lerp(1, widthEndMultiplier, (float)i / (float)points.Length), v[i], i > 0, rotation);
+                BuildSegment(builder, points[i], width * Mathf.Lerp(1, widthEndMultiplier, (float)i / points.Length), v[i], i > 0, rotation);
             }
             mesh = builder.CreateMesh();
             mesh.name = "ExtendedLineMesh";
