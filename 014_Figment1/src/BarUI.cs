@@ -383,7 +383,7 @@ public abstract class BarUI : PingableStateBehaviour
     protected void SetupSectionsByHeight(float height)
     {
         float sectionHeight = offsetPerSection + sectionDimensions.y;
-        float baseHeight = (setup.barTop as Graphic).rectTransform.rect.height + (setup.barBottom as Graphic).rectTransform.rect.height + offsetBottom + offsetTop;
+        float baseHeight = setup.barTop.rectTransform.rect.height + setup.barBottom.rectTransform.rect.height + offsetBottom + offsetTop;
         // Rounds to the nearest whole number of sections that fit between the caps. The result may
         // be out of range, and SetupSections resets it.
         int numSections = (int)Mathf.Round((height - baseHeight) / sectionHeight);
@@ -427,12 +427,12 @@ public abstract class BarUI : PingableStateBehaviour
 
         // Passing lastTopIndex clears the old top slot before the top cap is placed at its new
         // index.
-        Vector2 topPosition = PositionSection((RectTransform)setup.barTop.rectTransform, topIndex, lastTopIndex);
+        Vector2 topPosition = PositionSection(setup.barTop.rectTransform, topIndex, lastTopIndex);
         topPosition += offsetTop * Vector2Utility.up;
         // Index 0 is always the bottom cap and topIndex is always the top cap; indices in between
         // are clones.
         sectionContainer[0] = setup.barBottom.rectTransform;
-        sectionContainer[topIndex] = (RectTransform)setup.barTop.rectTransform;
+        sectionContainer[topIndex] = setup.barTop.rectTransform;
         sectionContainer[topIndex].anchoredPosition = topPosition;
 
         for (int i = 1; i < topIndex; i++)

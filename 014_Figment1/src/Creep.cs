@@ -910,7 +910,7 @@ public sealed class Creep : ErrorLessStateBehaviour, IHarmable, IActivationNode,
         // replace rather than add to the live ones.
         FreeProjectiles();
         actionQueue.Clear();
-        ((StateBehaviour) animator).SetState(reader);
+        animator.SetState(reader);
         // This field order must mirror GetState exactly. Position, animator state, creep state,
         // flags, trigger byte, the optional timers, actions, projectiles, then shadow.
         state = (CreepState) reader.ReadByte();
@@ -967,7 +967,7 @@ public sealed class Creep : ErrorLessStateBehaviour, IHarmable, IActivationNode,
     public override void GetState(IWriter writer)
     {
         writer.Write(Position);
-        ((StateBehaviour) animator).GetState(writer);
+        animator.GetState(writer);
         writer.WriteByte((int) state);
 
         byte flags = 0;
