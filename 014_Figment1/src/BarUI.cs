@@ -491,7 +491,7 @@ public abstract class BarUI : PingableStateBehaviour
         var dim = cachedRectTransform.sizeDelta;
         // The total height has sections − 1 steps plus both caps. Example: 5 sections at a step of
         // 22 with caps of 30 each give 148, before the offsets.
-        dim.y = step * (sections - 1) + (setup.barTop as Graphic).rectTransform.rect.height + (setup.barBottom as Graphic).rectTransform.rect.height;
+        dim.y = step * (sections - 1) + setup.barTop.rectTransform.rect.height + setup.barBottom.rectTransform.rect.height;
         dim.y += offsetBottom + offsetTop;
         cachedRectTransform.sizeDelta = dim;
     }
