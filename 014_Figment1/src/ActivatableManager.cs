@@ -179,7 +179,7 @@ public sealed class ActivatableManager : MonoBehaviour
     {
         // Delegate propagation to the senders.
         HashSet<IActivationNode> nodes = new HashSet<IActivationNode>(senders);
-        Dictionary<ActivatableStateBehaviour, int> dictionary = new Dictionary<ActivatableStateBehaviour, int>();
+        Dictionary<ActivatableStateBehaviour, int> signalCounts = new Dictionary<ActivatableStateBehaviour, int>();
 
         foreach (IActivationNode sender in senders)
         {
@@ -203,13 +203,13 @@ public sealed class ActivatableManager : MonoBehaviour
 
                 if (receiver is ActivatableStateBehaviour activatableState && activatableState != null)
                 {
-                    Increment(dictionary, activatableState);
+                    Increment(signalCounts, activatableState);
                 }
             }
         }
 
         // Count number of signals required to invoke an activatable node.
-        foreach (KeyValuePair<ActivatableStateBehaviour, int> pair in dictionary)
+        foreach (KeyValuePair<ActivatableStateBehaviour, int> pair in signalCounts)
         {
             // Receivers with no valid incoming sender are absent from the dictionary and keep
             // their previous minimumSignalCount.

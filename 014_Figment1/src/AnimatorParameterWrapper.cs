@@ -43,16 +43,16 @@ public sealed class AnimatorParameterWrapper<T> where T : struct, IComparable, I
         // The table covers min to max, so sparse enums leave gaps holding 0; values 0, 2 and 5
         // give six slots.
         enumToHash = new int[maxValue - minValue + 1];
-        foreach (var index in enumValues)
+        foreach (var parameter in enumValues)
         {
             // Parameters are found by their enum name, so renaming an enum member breaks the link
             // to the animator parameter.
-            var nameHash = Animator.StringToHash(index.ToString());
+            var nameHash = Animator.StringToHash(parameter.ToString());
             // The offset shifts negative enum values to an index of zero or above.
-            enumToHash[index.ToInt32(NumberFormatInfo.InvariantInfo) + offset] = nameHash;
+            enumToHash[parameter.ToInt32(NumberFormatInfo.InvariantInfo) + offset] = nameHash;
             if (!animator.HasParameter(nameHash))
             {
-                Log.ErrorNoContext("{0} does not have parameter {1} ({2})", animator, index, nameHash);
+                Log.ErrorNoContext("{0} does not have parameter {1} ({2})", animator, parameter, nameHash);
             }
         }
 

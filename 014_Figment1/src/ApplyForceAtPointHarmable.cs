@@ -37,15 +37,15 @@ public sealed class ApplyForceAtPointHarmable : MonoBehaviour, IHarmable, IEnabl
     public bool ReceiveDamage(int amount, Component source, DamageType damageType) {
         // Damage is accepted only while active and when the damage type shares at least one bit
         // with harmedBy.
-        bool ret = IsActive && (harmedBy & damageType) != 0;
+        bool harmed = IsActive && (harmedBy & damageType) != 0;
 
-        if (ret && rigidbody != null) {
+        if (harmed && rigidbody != null) {
             // The impulse goes along the source's forward axis, not from the hit point, so
             // direction depends only on how the source faces.
             rigidbody.AddForce(source.transform.forward * force, ForceMode.Impulse);
         }
         
-        return ret;
+        return harmed;
     }
 
     private Transform cachedTransform;

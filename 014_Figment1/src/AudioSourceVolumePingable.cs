@@ -95,21 +95,21 @@ public sealed class AudioSourceVolumePingable : PingableStateBehaviour
     {
         byte packedData = 0;
         packedData = BooleanPacker.Set(packedData, 0, targetT != 0);
-        bool tTheSame = t == 0.0F || t == 1.0F;
-        packedData = BooleanPacker.Set(packedData, 1, tTheSame);
+        bool tAtEnd = t == 0.0F || t == 1.0F;
+        packedData = BooleanPacker.Set(packedData, 1, tAtEnd);
         packedData = BooleanPacker.Set(packedData, 2, t != 0);
         var targetVolume = targetControlledAudioSource.Volume;
-        bool volumeTheSame = targetVolume == 0 || targetVolume == 1;
-        packedData = BooleanPacker.Set(packedData, 3, volumeTheSame);
+        bool volumeAtEnd = targetVolume == 0 || targetVolume == 1;
+        packedData = BooleanPacker.Set(packedData, 3, volumeAtEnd);
         packedData = BooleanPacker.Set(packedData, 4, targetVolume != 0);
         writer.Write(packedData);
 
-        if (!tTheSame)
+        if (!tAtEnd)
         {
             writer.Write(t);
         }
 
-        if(!volumeTheSame)
+        if(!volumeAtEnd)
         {
             writer.Write(targetVolume);
         }
