@@ -44,7 +44,7 @@ public sealed class BlackBars : ErrorLessStateBehaviour
 		visible.flexibleHeight = 1f - cover;
 		for (int i = 0; i < bars.Length; i++)
 		{
-			bars[i].flexibleHeight = cover / (float)bars.Length;
+			bars[i].flexibleHeight = cover / bars.Length;
 		}
 		// Rounds up so any target above 0 counts as 1. CoverChanged fires only when that rounded
 		// value changes.
