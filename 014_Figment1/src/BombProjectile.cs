@@ -45,9 +45,9 @@ public sealed class BombProjectile : GenericBombProjectile, IHarmable, IPoolable
 			return;
 
 		Splat splat = PoolManager.Allocate<Splat>(bombSplat);
-		Transform table = splat.GetComponent<Transform>();
-		table.position = hit.point;
-		table.rotation = transform.rotation;
+		Transform splatTransform = splat.GetComponent<Transform>();
+		splatTransform.position = hit.point;
+		splatTransform.rotation = transform.rotation;
 		splat.Activate();
 	}
 

@@ -11,12 +11,12 @@ public sealed class Cam2World : MonoBehaviour
     [Tooltip("The name of the shader variable in which to store the camera to world matrix")]
     public string matrixName = "_Camera2World";
 
-    int matrix;
+    int matrixId;
 
     void Awake()
     {
         // The ID is resolved once in Awake, so later changes to matrixName have no effect.
-        matrix = Shader.PropertyToID(matrixName);
+        matrixId = Shader.PropertyToID(matrixName);
     }
 
 	void Start () {
@@ -35,7 +35,7 @@ public sealed class Cam2World : MonoBehaviour
 	/// </summary>
 	void OnPreCull () {
 		if (camera != null) {
-			Shader.SetGlobalMatrix(matrix, camera.cameraToWorldMatrix);
+			Shader.SetGlobalMatrix(matrixId, camera.cameraToWorldMatrix);
 		}
 	}
 }

@@ -271,14 +271,14 @@ public sealed class CameraController : ErrorLessStateBehaviour
 
 		// The shake ends once the elapsed time passes the last keyframe time of either curve. An
 		// empty curve pair gives a run time of 0, so the shake stops on the next evaluation.
-		float now = Time - shakeTarget.shakeStartTime;
-		if (now > shakeTarget.RunTime)
+		float elapsed = Time - shakeTarget.shakeStartTime;
+		if (elapsed > shakeTarget.RunTime)
 		{
 			isShaking = false;
 			return Vector3.zero;
 		}
 
-		return CameraManager.Rotation * (Vector3)shakeTarget.shake.Evaluate(now);
+		return CameraManager.Rotation * (Vector3)shakeTarget.shake.Evaluate(elapsed);
 	}
 
 	public void SetCameraShake(CameraShake shake, Object sender)

@@ -165,19 +165,19 @@ public sealed class CameraTarget : ICameraTarget {
 		
 		var myPos = (Vector2)(CameraManager.InverseRotation * targetPos.Value );
 
-		var maxMorePos = new Vector2(float.PositiveInfinity, float.PositiveInfinity);
-		var minLessPos = new Vector2(float.NegativeInfinity, float.NegativeInfinity);
+		var minPos = new Vector2(float.PositiveInfinity, float.PositiveInfinity);
+		var maxPos = new Vector2(float.NegativeInfinity, float.NegativeInfinity);
 
 		for (int i = 0; i < targets.Length; i++) {
 			var t = targets[i];
 			var pos = (Vector2)(CameraManager.InverseRotation * t.position) ;
 
-			maxMorePos = new Vector2(Mathf.Min(maxMorePos.x, pos.x), Mathf.Min(maxMorePos.y, pos.y));
-			minLessPos = new Vector2(Mathf.Max(minLessPos.x, pos.x), Mathf.Max(minLessPos.y, pos.y));
+			minPos = new Vector2(Mathf.Min(minPos.x, pos.x), Mathf.Min(minPos.y, pos.y));
+			maxPos = new Vector2(Mathf.Max(maxPos.x, pos.x), Mathf.Max(maxPos.y, pos.y));
 		}
 
-		var bounds = new Vector2(Mathf.Max(Mathf.Abs(myPos.x - maxMorePos.x), Mathf.Abs(myPos.x - minLessPos.x)),
-								 Mathf.Max(Mathf.Abs(myPos.y - maxMorePos.y), Mathf.Abs(myPos.y - minLessPos.y)));
+		var bounds = new Vector2(Mathf.Max(Mathf.Abs(myPos.x - minPos.x), Mathf.Abs(myPos.x - maxPos.x)),
+								 Mathf.Max(Mathf.Abs(myPos.y - minPos.y), Mathf.Abs(myPos.y - maxPos.y)));
 
 		// Half-extent around the centre in camera space; x is converted by height/width so both
 		// compare in vertical units, e.g. x 4 on 16:9 becomes 2.25.
