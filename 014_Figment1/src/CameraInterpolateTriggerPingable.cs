@@ -181,10 +181,10 @@ public sealed class CameraInterpolateTriggerPingable : PingableStateBehaviour, I
 	}
 
 	public override void GetState(IWriter writer) {
-		var bw = new BooleanWriter(writer);
-		bw.Write(transmit);
-		bw.Write(initialized);
-		bw.Close();
+		var boolWriter = new BooleanWriter(writer);
+		boolWriter.Write(transmit);
+		boolWriter.Write(initialized);
+		boolWriter.Close();
 
 		// The start time is saved relative to now so it stays valid after a load at a different
 		// Time.time, and the delay is a duration saved as is; SetState must read the same fields
@@ -197,9 +197,9 @@ public sealed class CameraInterpolateTriggerPingable : PingableStateBehaviour, I
 	}
 
 	public override void SetState(IReader reader) {
-		var r = new BooleanReader(reader);
-		transmit = r.Read();
-		initialized = r.Read();
+		var boolReader = new BooleanReader(reader);
+		transmit = boolReader.Read();
+		initialized = boolReader.Read();
 
 		if (transmit && useDeprecatedWeightBehaviour) {
 			float curTime = Time.time;
