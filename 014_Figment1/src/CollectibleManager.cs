@@ -53,8 +53,7 @@ public sealed class CollectibleManager : MonoBehaviour, IStateClearable, IManual
     private static async Task SetupDictionary()
     {
         collectibleLookup = new Dictionary<CollectibleType, Collectible>();
-        CollectibleManager collectibleManager = null;
-        collectibleManager = await ManagerManager.CreateManager<CollectibleManager>("", false);
+        CollectibleManager collectibleManager = await ManagerManager.CreateManager<CollectibleManager>("", false);
 
         if (collectibleManager == null)
         {
@@ -148,9 +147,9 @@ public sealed class CollectibleManager : MonoBehaviour, IStateClearable, IManual
 	{
         // The flag is set before checking, so an incomplete set is not checked again every frame.
         progressConsistencyCheckCompleted = true;
-        foreach(var achievement in collected)
+        foreach(var hasCollectible in collected)
         {
-            if (!achievement)
+            if (!hasCollectible)
             {
                 return;
             }

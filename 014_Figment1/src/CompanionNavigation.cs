@@ -268,9 +268,9 @@ public sealed class CompanionNavigation : ErrorLessStateBehaviour
 
     private void InitializeDestination()
     {
-        var val = UnityEngine.Random.insideUnitCircle;
+        var randomOffset = UnityEngine.Random.insideUnitCircle;
         // A random point around the player gives a random approach side for the first destination.
-        destination = GetDestination(PlayerManager.Position + new Vector3(val.x, 0, val.y),
+        destination = GetDestination(PlayerManager.Position + new Vector3(randomOffset.x, 0, randomOffset.y),
             PlayerManager.Position, playerDistance);
     }
 
@@ -392,8 +392,8 @@ public sealed class CompanionNavigation : ErrorLessStateBehaviour
     private bool MoveForward(LayerMask mask) {
         RaycastHit hit;
 
-        var vector = rotationTransform.forward;
-        var velocity = Time.deltaTime * currentMoveSpeed;
+        var direction = rotationTransform.forward;
+        var stepLength = Time.deltaTime * currentMoveSpeed;
 
         // Check to allow no-hit miss if we're stuck around a small region for too long
         if (accumulatedCircleOffset.sqrMagnitude > MAX_ACCUMULATED_SQUARE_DISTANCE_BEFORE_STUCK) {
@@ -402,7 +402,7 @@ public sealed class CompanionNavigation : ErrorLessStateBehaviour
         }
 
         // Get move delta
-        var moveDelta = vector * velocity;
+        var moveDelta = direction * stepLength;
 
         // Add it to the accumulated circle offset
         // This is used to ensure Piper isn't stuck on a back-and-forth hit loop
@@ -419,8 +419,8 @@ public sealed class CompanionNavigation : ErrorLessStateBehaviour
         }
 
         // Hit, try moving towards target directly instead
-        vector = (MoveTarget - Position).normalized;
-        moveDelta = vector * velocity;
+        direction = (MoveTarget - Position).normalized;
+        moveDelta = direction * stepLength;
 
         if (Move(moveDelta, out hit, mask)) {
             // Reset last slide
@@ -432,26 +432,26 @@ public sealed class CompanionNavigation : ErrorLessStateBehaviour
 
         // Second hit, start trying to move along the wall
         if (lastSlide.HasValue)
-            vector = lastSlide.Value;
+            direction = lastSlide.Value;
     
         // Dot product to project it onto the wall
         for (var i = 0; i < 4; i++) { // Try 4 times to move in 90-degree increments
             // Removes the part of the vector pointing into the wall, leaving the component along
             // its surface; the loop repeats with each new hit normal, up to four walls.
-            var slide = vector - Vector3.Dot(vector, -hit.normal) * -hit.normal;
+            var slide = direction - Vector3.Dot(direction, -hit.normal) * -hit.normal;
             // A near-zero slide means the move points straight into the wall, so there is no
             // direction to slide in.
             if (slide.sqrMagnitude < 0.0001f) return false; // Moving along a wall means not moving
 
             // Ballpark-normalize the vector to remove some floating-point errors
-            vector = BallparkNormalize(slide);
-            moveDelta = vector * velocity;
+            direction = BallparkNormalize(slide);
+            moveDelta = direction * stepLength;
 
             if (Move(moveDelta, out hit, mask)) {
                 // Arms four free moves before the slide direction is forgotten.
                 freeMovesToResetLastSlide = 4;
                 // We don't set hit-normal as move-target because it is likely to result in a zig-zag
-                lastSlide = vector;
+                lastSlide = direction;
                 return true;
             }
         }
