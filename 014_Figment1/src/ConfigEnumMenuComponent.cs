@@ -81,10 +81,10 @@ public sealed class ConfigEnumMenuComponent : ConfigMenuComponent, IManualLocali
     {
         // Wraps at both ends: with 3 options, stepping right from 2 gives 0 and stepping left from
         // 0 gives 2. The sound plays even if the set fails.
-        int toubleAdvance = GetSelected() + (right ? 1 : -1);
+        int nextSelected = GetSelected() + (right ? 1 : -1);
         int length = LOCALIZATION_options.Length - 1;
-        toubleAdvance = toubleAdvance > length ? 0 : toubleAdvance;
-        toubleAdvance = toubleAdvance < 0 ? length : toubleAdvance;
+        nextSelected = nextSelected > length ? 0 : nextSelected;
+        nextSelected = nextSelected < 0 ? length : nextSelected;
         if (right) {
             selectorRight.SafePlay();
         }
@@ -92,7 +92,7 @@ public sealed class ConfigEnumMenuComponent : ConfigMenuComponent, IManualLocali
             selectorLeft.SafePlay();
         }
 
-        SetSelected(toubleAdvance);
+        SetSelected(nextSelected);
         UpdateVisuals();
     }
 

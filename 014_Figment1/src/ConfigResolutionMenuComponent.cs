@@ -155,9 +155,9 @@ public sealed class ConfigResolutionMenuComponent : ConfigMenuComponent
         if (selected > topIndex) {
             selected = topIndex;
         }
-        int toubleAdvance = selected + (right ? 1: -1);
-        toubleAdvance = toubleAdvance > topIndex ? topIndex : toubleAdvance;
-        toubleAdvance = toubleAdvance < 0 ? 0 : toubleAdvance;
+        int nextSelected = selected + (right ? 1: -1);
+        nextSelected = nextSelected > topIndex ? topIndex : nextSelected;
+        nextSelected = nextSelected < 0 ? 0 : nextSelected;
 
         if (right) {
             selectorRight.SafePlay();
@@ -166,7 +166,7 @@ public sealed class ConfigResolutionMenuComponent : ConfigMenuComponent
             selectorLeft.SafePlay();
         }
 
-        Selected = toubleAdvance; 
+        Selected = nextSelected; 
     }
 
     protected override bool OnMove(Vector2 axis)

@@ -215,8 +215,8 @@ public class ControlledAudioSource: MonoBehaviour, IIdentifiable
             {
                 // Seconds per sample, e.g. a 2 s clip of 88200 samples gives 1/44100 s, so sample
                 // 22050 reads as 0.5 s.
-                double clipSeconds = Clip.length / (double)Clip.samples;
-                return cachedAudioSource.timeSamples * clipSeconds;
+                double secondsPerSample = Clip.length / (double)Clip.samples;
+                return cachedAudioSource.timeSamples * secondsPerSample;
             }
             return -1;
         }
@@ -225,8 +225,8 @@ public class ControlledAudioSource: MonoBehaviour, IIdentifiable
             if( Clip != null )
             {
                 // Samples per second; the product is rounded to the nearest sample.
-                double timeSamples = (double)Clip.samples / Clip.length;
-                cachedAudioSource.timeSamples = (int)Math.Round( timeSamples * value );
+                double samplesPerSecond = (double)Clip.samples / Clip.length;
+                cachedAudioSource.timeSamples = (int)Math.Round( samplesPerSecond * value );
             }
         }
     }
