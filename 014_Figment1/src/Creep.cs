@@ -1093,7 +1093,7 @@ public sealed class Creep : ErrorLessStateBehaviour, IHarmable, IActivationNode,
         return false;
     }
 
-    public IEnumerable<IActivationNode> Receivers => ((IEnumerable<IActivationNode>)loomTargets.Receivers).Concat((IEnumerable<IActivationNode>)crushStartTargets.Receivers).Concat((IEnumerable<IActivationNode>)crushHitTargets.Receivers).Concat((IEnumerable<IActivationNode>)struckInvulnerableTargets.Receivers).Concat((IEnumerable<IActivationNode>)hurtTargets.Receivers).Concat((IEnumerable<IActivationNode>)descentTargets.Receivers).Concat((IEnumerable<IActivationNode>)landTargets.Receivers).Concat((IEnumerable<IActivationNode>)hidingTargets.Receivers).Concat((IEnumerable<IActivationNode>)shootTargets.Receivers).Concat((IEnumerable<IActivationNode>)flipToBackTargets.Receivers).Concat((IEnumerable<IActivationNode>)flipToFeetTargets.Receivers).Concat((IEnumerable<IActivationNode>)crushVulnerableStartTargets.Receivers);
+    public IEnumerable<IActivationNode> Receivers => loomTargets.Receivers.Concat(crushStartTargets.Receivers).Concat(crushHitTargets.Receivers).Concat(struckInvulnerableTargets.Receivers).Concat(hurtTargets.Receivers).Concat(descentTargets.Receivers).Concat(landTargets.Receivers).Concat(hidingTargets.Receivers).Concat(shootTargets.Receivers).Concat(flipToBackTargets.Receivers).Concat(flipToFeetTargets.Receivers).Concat(crushVulnerableStartTargets.Receivers);
 
     public Vector3 Position
     {
