@@ -474,7 +474,7 @@ public sealed class Creep : ErrorLessStateBehaviour, IHarmable, IActivationNode,
     /// </summary>
     private void HandleStartSing()
     {
-        animatorParameters.SetInt(CreepAnimatorParameter.LandedState, 2);
+        animatorParameters.SetInt(CreepAnimatorParameter.LandedState, (int) LandedState.Sing);
         if (animator.IsCurrentState("Sing"))
         {
             SetStateImmediate(CreepState.Sing);
