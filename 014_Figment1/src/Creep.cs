@@ -876,13 +876,13 @@ public sealed class Creep : ErrorLessStateBehaviour, IHarmable, IActivationNode,
         // float, which drops precision on long DSP clocks.
         float minimumDspTime = (float) (DeprecatedAudioManager.DspTime + Mathf.Max(minimumDelay, -offset));
         
-        double? waitUntil = DialogueManager.Instance.GetNextEventTime(dialogueEvent, minimumDspTime);
+        double? nextBeat = DialogueManager.Instance.GetNextEventTime(dialogueEvent, minimumDspTime);
 
-        if (waitUntil != null)
+        if (nextBeat != null)
         {
             // Offset is negative for crush attacks, so the wait ends that many seconds before the
             // beat. The slam's impact then lands on the beat once the crush animation plays out.
-            dspWaitUntil = waitUntil + offset;
+            dspWaitUntil = nextBeat + offset;
         }
         else
         {
