@@ -890,7 +890,7 @@ public sealed class CSV : IEnumerable<CSV.Row>
 	private static void WriteField(TextWriter writer, string field, char textDelimiter, char fieldDelimiter, bool forceTextDelimiter)
 	{
 		bool containsFieldDelimiter = false;
-		bool containsDelim = false;
+		bool containsTextDelimiter = false;
 		bool startsWithTextDelimiter = false;
 
 		// A null field is written as an empty field.
@@ -919,7 +919,7 @@ public sealed class CSV : IEnumerable<CSV.Row>
 			char c = field[i];
 			if (c == textDelimiter)
 			{
-				containsDelim = true;
+				containsTextDelimiter = true;
 				continue;
 			}
 			if (c == fieldDelimiter)
@@ -928,7 +928,7 @@ public sealed class CSV : IEnumerable<CSV.Row>
 			}
 			// The scan stops early once both flags are set, since nothing later can change which
 			// branch is taken.
-			if (containsFieldDelimiter && containsDelim)
+			if (containsFieldDelimiter && containsTextDelimiter)
 			{
 				break;
 			}
@@ -936,7 +936,7 @@ public sealed class CSV : IEnumerable<CSV.Row>
 
 		// A field is quoted with inner quotes doubled only if it starts with a quote, or if it has
 		// both a field delimiter and an inner quote. For example, a,"b is written as "a,""b".
-		if (startsWithTextDelimiter || (containsFieldDelimiter && containsDelim))
+		if (startsWithTextDelimiter || (containsFieldDelimiter && containsTextDelimiter))
 		{
 			writer.Write(textDelimiter);
 			for (int i = 0; i < field.Length; ++i)
@@ -988,7 +988,7 @@ public sealed class CSV : IEnumerable<CSV.Row>
 
 		// The default size only reserves capacity. The number of fields returned comes from the
 		// line itself.
-		List<string> list = new List<string>(defaultSize);
+		List<string> fields = new List<string>(defaultSize);
 		StringBuilder builder = new StringBuilder();
 		bool isWithinTextDelimiters = false;
 		bool isStartOfField = true;
@@ -1026,7 +1026,7 @@ public sealed class CSV : IEnumerable<CSV.Row>
 			{
 				// A new builder is started for each field, so later characters do not run into the
 				// stored value.
-				list.Add(builder.ToString());
+				fields.Add(builder.ToString());
 				builder = new StringBuilder();
 				isStartOfField = true;
 				continue;
@@ -1044,9 +1044,9 @@ public sealed class CSV : IEnumerable<CSV.Row>
 		}
 		// The last field is always added, so a line ending in a field delimiter produces a
 		// trailing empty field and an empty line produces one empty field.
-		list.Add(builder.ToString());
+		fields.Add(builder.ToString());
 
-		return list.ToArray();
+		return fields.ToArray();
 	}
 
 	/// <summary>
