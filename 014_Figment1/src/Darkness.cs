@@ -134,11 +134,11 @@ public sealed class Darkness : MonoBehaviour, IPoolable, IState
         initTime = Time.time;
         willReset = false;
         this.data = data;
-        // end holds the normalized travel direction, not a point. It faces the wave and orients
+        // The normalized travel direction faces the wave and orients
         // the blocker casts.
-        Vector3 start = data.points.start.position, end = (data.points.end.position - start).normalized;
+        Vector3 start = data.points.start.position, direction = (data.points.end.position - start).normalized;
         transform.position = start;
-        transform.forward = end;
+        transform.forward = direction;
 
         state = State.Wait;
         // Free clears the subscription, so each activation from the pool has only its own
@@ -150,7 +150,7 @@ public sealed class Darkness : MonoBehaviour, IPoolable, IState
 
         if (colliderController != null)
         {
-            colliderController.Setup(end, data);
+            colliderController.Setup(direction, data);
         }
     }
 

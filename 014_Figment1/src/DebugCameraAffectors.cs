@@ -24,8 +24,8 @@ public class DebugCameraAffectors : MonoBehaviour
     public static void ToggleCameraAffectors()
     {
         // Affects only the first instance found, and fails when none exists.
-        var x = FindObjectOfType<DebugCameraAffectors>();
-        x.enabled = !x.enabled;
+        var debugAffectors = FindObjectOfType<DebugCameraAffectors>();
+        debugAffectors.enabled = !debugAffectors.enabled;
     }
 
     private void OnGUI()
