@@ -331,12 +331,12 @@ public sealed class DeveloperCheats : MonoBehaviour
     /// </summary>
     private static bool UseCheatItem(int id)
     {
-        CheatInfo action = null;
+        CheatInfo info = null;
 
-        if (cheatMethods.TryGetValue(id, out action))
+        if (cheatMethods.TryGetValue(id, out info))
         {
-            Debug.Log($"Used cheat: {action}");
-            action.method();
+            Debug.Log($"Used cheat: {info}");
+            info.method();
             return true;
         }
         return false;
@@ -411,19 +411,19 @@ public sealed class DeveloperCheats : MonoBehaviour
     {
         if (PlayerManager.PlayerExists)
         {
-            PlayerInteract ip = PlayerManager.Interact;
-            if (ip != null)
+            PlayerInteract interact = PlayerManager.Interact;
+            if (interact != null)
             {
-                var i = ip.NearestInteractable;
-                if (i != null)
+                var interactable = interact.NearestInteractable;
+                if (interactable != null)
                 {
-                    var item = i.itemReceiver;
+                    var receiver = interactable.itemReceiver;
 
-                    if (item != null)
+                    if (receiver != null)
                     {
                         foreach (var v in (InventoryItemType[])Enum.GetValues(typeof(InventoryItemType)))
                         {
-                            if (!InventoryManager.Instance.Items.Contains(v) && item.CanUse(v))
+                            if (!InventoryManager.Instance.Items.Contains(v) && receiver.CanUse(v))
                             {
                                 InventoryManager.Instance.AddInventoryItem(v, false);
                                 // Only the first missing item the receiver can use is given, once

@@ -21,7 +21,7 @@ public sealed class DialogueEventShaderCurve : MonoBehaviour
     [Tooltip("If true, this DialogueEventShaderCurve will be used as the globally accessible vector.")]
     public bool setGlobalVector;
 
-    private int property;
+    private int propertyId;
 
     private System.Action eventHandler;
     private bool isApplicationQuitting;
@@ -63,7 +63,7 @@ public sealed class DialogueEventShaderCurve : MonoBehaviour
                 UnityExtensions.Error(this, "Global DialogueEventShaderCurve is already set.");
         }
 
-        property = Shader.PropertyToID(shaderProperty);
+        propertyId = Shader.PropertyToID(shaderProperty);
         // A single delegate instance is cached so RemoveSubscriber can match the one that was
         // added.
         eventHandler = HandleEvent;
@@ -117,6 +117,6 @@ public sealed class DialogueEventShaderCurve : MonoBehaviour
 
     private void SetValue()
     {
-        Shader.SetGlobalVector(property, Vector);
+        Shader.SetGlobalVector(propertyId, Vector);
     }
 }

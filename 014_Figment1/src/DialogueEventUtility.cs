@@ -11,14 +11,14 @@ public static class DialogueEventUtility
     static DialogueEventUtility()
     {
         map = new Dictionary<string, DialogueEvent>();
-        DialogueEvent[] names = Enum.GetValues(typeof(DialogueEvent)) as DialogueEvent[];
-        if (names != null)
+        DialogueEvent[] values = Enum.GetValues(typeof(DialogueEvent)) as DialogueEvent[];
+        if (values != null)
         {
-            for (var i = 0; i < names.Length; i++)
+            for (var i = 0; i < values.Length; i++)
             {
                 // Enum aliases that share a value all map to the same name, so Add would throw on
                 // the duplicate key.
-                map.Add(names[i].ToString(), names[i]);
+                map.Add(values[i].ToString(), values[i]);
             }
         }
     }
