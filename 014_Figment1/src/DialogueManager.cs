@@ -32,18 +32,18 @@ public sealed partial class DialogueManager : MonoBehaviour
 
         // An existing component in the scene is preferred over creating a new object, so
         // scene-configured fields keep their values.
-        var test = FindObjectOfType<DialogueManager>();
+        var component = FindObjectOfType<DialogueManager>();
 
-        if (test == null)
+        if (component == null)
         {
             var managerObject = new GameObject("DialogueManager", typeof(DialogueManager));
-            test = managerObject.GetComponent<DialogueManager>();
+            component = managerObject.GetComponent<DialogueManager>();
         }
 
-        instance = test;
+        instance = component;
         // Initialize runs here rather than in Start, so the collections exist as soon as Instance
         // returns.
-        test.Initialize();
+        component.Initialize();
     }
 
     public bool debugEvents;
