@@ -11,7 +11,7 @@ public static class DownloadManager
     /// The counter is shared by all downloads and never reset, so five failures in total make every
     /// later failure fail at once.
     /// </summary>
-    public static async ValueTask<DownloadAssetHandler.ErrorAction> OnDownloadFailed(DownloadAssetHandler.ErrorData arg)
+    public static async ValueTask<DownloadAssetHandler.ErrorAction> OnDownloadFailed(DownloadAssetHandler.ErrorData error)
     {
         attempts++;
 
@@ -20,7 +20,7 @@ public static class DownloadManager
             return DownloadAssetHandler.ErrorAction.Abort;
         }
 
-        ZaldeLix.BedLog.LogError(string.Format("Retrying download for {0}. Total attempts: {1}", arg.bundleMapping, attempts));
+        ZaldeLix.BedLog.LogError(string.Format("Retrying download for {0}. Total attempts: {1}", error.bundleMapping, attempts));
         return DownloadAssetHandler.ErrorAction.Retry;
     }
 }
