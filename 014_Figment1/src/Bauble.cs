@@ -120,8 +120,7 @@ public sealed class Bauble : MonoBehaviour, IPoolable
 		if (type == BaubleType.XP)
 		{
 			PlayerHealth playerHealth = PlayerManager.Health;
-			int xp = playerHealth.XP + 1;
-			playerHealth.XP = xp;
+			playerHealth.XP = playerHealth.XP + 1;
 		}
 	}
 

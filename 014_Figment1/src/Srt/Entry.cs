@@ -102,9 +102,7 @@ namespace Srt
 
             var content = builder != null ? builder.ToString() : string.Empty;
 
-            var entryString = string.Format("{0}\r\n{1}{2}\r\n{3}\r\n", Index, fromTime, toTime, content);
-
-            return entryString;
+            return string.Format("{0}\r\n{1}{2}\r\n{3}\r\n", Index, fromTime, toTime, content);
         }
 
         /// <summary>
