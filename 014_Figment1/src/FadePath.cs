@@ -41,18 +41,18 @@ public sealed class FadePath : MonoBehaviour
 
 	private void Awake()
 	{
-		var child = GetComponent<Transform>();
-		if (child.childCount < 2)
+		var pathRoot = GetComponent<Transform>();
+		if (pathRoot.childCount < 2)
 		{
 			this.Error("Path is too short!");
 		}
-		path = new Image[child.childCount];
+		path = new Image[pathRoot.childCount];
 		for (var i = 0; i < path.Length; i++)
 		{
-			path[i] = child.GetChild(i).GetComponent<Image>();
+			path[i] = pathRoot.GetChild(i).GetComponent<Image>();
 			if (path[i] == null)
 			{
-				this.Error("{0} does not contain image!", child.GetChild(i));
+				this.Error("{0} does not contain image!", pathRoot.GetChild(i));
 			}
 		}
 
