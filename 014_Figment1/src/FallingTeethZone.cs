@@ -162,20 +162,20 @@ public sealed class FallingTeethZone : ActivatableStateBehaviour
         float closestDistanceSqr = float.MaxValue;
         FallingTeethArea closestArea = null;
 
-        foreach (var sparkleArea in GetActiveAreas())
+        foreach (var teethArea in GetActiveAreas())
         {
             var playerPos = PlayerManager.Position.xz();
-            var directionToTarget = sparkleArea.CachedTransform.position.xz() - playerPos;
+            var directionToTarget = teethArea.CachedTransform.position.xz() - playerPos;
             float distanceSqr = directionToTarget.sqrMagnitude;
             if (distanceSqr < closestDistanceSqr)
             {
                 closestDistanceSqr = distanceSqr;
-                closestArea = sparkleArea;
+                closestArea = teethArea;
             }
 
-            if (distanceSqr < sparkleArea.fallRadius * sparkleArea.fallRadius)
+            if (distanceSqr < teethArea.fallRadius * teethArea.fallRadius)
             {
-                area = sparkleArea;
+                area = teethArea;
                 return true;
             }
         }

@@ -163,19 +163,19 @@ public sealed class FallingTooth : MonoBehaviour, IPoolable
         {
             return;
         }
-        float timeSinceSpawn = timeToLocation == 0 ? 1 : (Time.time - spawnTime) / timeToLocation;
+        float fallProgress = timeToLocation == 0 ? 1 : (Time.time - spawnTime) / timeToLocation;
 
-        float shadowStrength = Mathf.Clamp01(timeSinceSpawn * 2f);
+        float currentShadowStrength = Mathf.Clamp01(fallProgress * 2f);
 
         CachedTransform.position = Vector3.Lerp(
             startingPosition,
             fallingDestination,
-            timeSinceSpawn
+            fallProgress
         );
 
         if(SaveManager.Configuration.NoProjectorMode)
         {
-            shadow.localScale = Vector3.Lerp(Vector3.zero, maxShadowScale, shadowStrength);
+            shadow.localScale = Vector3.Lerp(Vector3.zero, maxShadowScale, currentShadowStrength);
             shadow.position = fallingDestination + new Vector3(0f, 0.1f, 0f);
             shadow.Rotate(Vector3Utility.forward * Time.deltaTime * shadowRotationSpeed);
         }
@@ -183,11 +183,11 @@ public sealed class FallingTooth : MonoBehaviour, IPoolable
         {
             shadowProjector.transform.position = fallingDestination;
             shadowProjector.transform.Rotate(Vector3Utility.forward * Time.deltaTime * shadowRotationSpeed);
-            _shadowProjector.orthographicSize = Mathf.Lerp(0, shadowSize, shadowStrength);
-            _shadowProjector.material.SetFloat("_Str", shadowStrength);
+            _shadowProjector.orthographicSize = Mathf.Lerp(0, shadowSize, currentShadowStrength);
+            _shadowProjector.material.SetFloat("_Str", currentShadowStrength);
         }
 
-        if (timeSinceSpawn >= 1.0f)
+        if (fallProgress >= 1.0f)
         {
             DestinationReached.Invoke(this);
             PlayHitEffect();

@@ -134,20 +134,20 @@ public sealed class FallingToothMelodyZone : ActivatableStateBehaviour
         float closestDistanceSqr = float.MaxValue;
         FallingTeethArea closestArea = null;
 
-        foreach (var sparkleArea in GetActiveAreas())
+        foreach (var teethArea in GetActiveAreas())
         {
             var playerPos = PlayerManager.Position.xz();
-            var directionToTarget = sparkleArea.CachedTransform.position.xz() - playerPos;
+            var directionToTarget = teethArea.CachedTransform.position.xz() - playerPos;
             float distanceSqr = directionToTarget.sqrMagnitude;
             if (distanceSqr < closestDistanceSqr)
             {
                 closestDistanceSqr = distanceSqr;
-                closestArea = sparkleArea;
+                closestArea = teethArea;
             }
 
-            if (distanceSqr < sparkleArea.fallRadius * sparkleArea.fallRadius)
+            if (distanceSqr < teethArea.fallRadius * teethArea.fallRadius)
             {
-                area = sparkleArea;
+                area = teethArea;
                 return true;
             }
         }
@@ -216,19 +216,19 @@ public sealed class FallingToothMelodyZone : ActivatableStateBehaviour
             }
         }
 
-        foreach (var stoothe in FindObjectsOfType<SplinteringTooth>())
+        foreach (var splinteringTooth in FindObjectsOfType<SplinteringTooth>())
         {
-            if (stoothe != null)
+            if (splinteringTooth != null)
             {
-                PoolManager.Free(stoothe);
+                PoolManager.Free(splinteringTooth);
             }
         }
 
-        foreach (var disap in FindObjectsOfType<FallingToothDisappearParticle>())
+        foreach (var disappearParticle in FindObjectsOfType<FallingToothDisappearParticle>())
         {
-            if (disap != null)
+            if (disappearParticle != null)
             {
-                PoolManager.Free(disap);
+                PoolManager.Free(disappearParticle);
             }
         }
 
