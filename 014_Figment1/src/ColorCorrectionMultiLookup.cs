@@ -25,11 +25,11 @@ public sealed class ColorCorrectionMultiLookup : ShaderImageEffectCommandBuffer
         {
             // Half a texel offset with (n-1)/n scale samples texel centres: width 16 gives scale
             // 0.9375, offset 0.03125.
-            var min = 1f / lookupTexture.width;
-            var max = (lookupTexture.width - 1f) / (1f * lookupTexture.width);
+            var texelSize = 1f / lookupTexture.width;
+            var scale = (lookupTexture.width - 1f) / (1f * lookupTexture.width);
             
-            material.SetFloat(scaleName, max);
-            material.SetFloat(offsetName, min / 2);
+            material.SetFloat(scaleName, scale);
+            material.SetFloat(offsetName, texelSize / 2);
             material.SetTexture(lookupTextureName, lookupTexture);
         }
     }
