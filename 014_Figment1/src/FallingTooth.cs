@@ -47,9 +47,9 @@ public sealed class FallingTooth : MonoBehaviour, IPoolable
         }
     }
 
-    public FallingTooth(float fallingSpeed, int damage)
+    public FallingTooth(float timeToLocation, int damage)
     {
-        timeToLocation = fallingSpeed;
+        this.timeToLocation = timeToLocation;
         this.damage = damage;
     }
 
