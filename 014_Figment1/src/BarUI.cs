@@ -544,7 +544,7 @@ public abstract class BarUI : PingableStateBehaviour
     {
         // Takes the lower state type of the two trigger collections, with 2 as the default passed
         // to each.
-        get { return (IIdentifiableStateType)Mathf.Min((int)onShouldMoveBarUp.GetStateType((IIdentifiableStateType)2), (int)onMaxValueIncreased.GetStateType((IIdentifiableStateType)2)); }
+        get { return (IIdentifiableStateType)Mathf.Min((int)onShouldMoveBarUp.GetStateType(IIdentifiableStateType.NoSaveStateAndNoIdentifier), (int)onMaxValueIncreased.GetStateType(IIdentifiableStateType.NoSaveStateAndNoIdentifier)); }
     }
 
     public override void Ping(ErrorLessStateBehaviour sender, PingParameter parameter, float animationDelay, int index)
