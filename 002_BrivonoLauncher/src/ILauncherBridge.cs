@@ -16,7 +16,7 @@ namespace Brivono.Launcher
     }
 
     /// <summary>
-    /// Turns a link string into its kind, display text and an optional action to perform.
+    /// Turns a link string into its kind, icon name and an optional action to perform.
     /// </summary>
     public interface ILinkParser
     {
@@ -24,8 +24,8 @@ namespace Brivono.Launcher
         /// Parse a uri term
         /// </summary>
         /// <param name="uri">mailto://... | https://... | [arbitrary string]</param>
-        /// <returns>type | display text | navigation action</returns>
-        (LinkType type, string uri, Action action) Parse(string uri);
+        /// <returns>type | icon name | navigation action</returns>
+        (LinkType type, string icon, Action action) Parse(string uri);
     }
 
     public interface ILauncherBridge

@@ -310,7 +310,7 @@ namespace Brivono.Launcher
 			return task;
 		}
 
-		public (LinkType type, string uri, Action action) ParseLink(string uri) => _linkParser.Parse(uri);
+		public (LinkType type, string icon, Action action) ParseLink(string uri) => _linkParser.Parse(uri);
 
 		/// <summary>
 		/// After this call every getter returns null immediately; pending downloads are only logged

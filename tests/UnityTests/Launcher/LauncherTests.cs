@@ -163,7 +163,7 @@ namespace UnityTests.Launcher
         {
             var parser = new RecordingParser();
             var parsed = ((ILinkParser)parser).Parse(link);
-            Assert.Equal((type, icon), (parsed.type, parsed.uri));
+            Assert.Equal((type, icon), (parsed.type, parsed.icon));
             Assert.Null(parser.Opened);
             parsed.action();
             Assert.Equal(link, parser.Opened);
