@@ -22,20 +22,20 @@ namespace Brivono.Launcher
 			Navigation.WasClicked += NavigationOnWasClicked;
 		}
 
-		void NavigationOnWasClicked(GameObject obj) {
-			if (obj.TryGetComponent(out DownloadableItem downloadableItem)) {
+		void NavigationOnWasClicked(GameObject clicked) {
+			if (clicked.TryGetComponent(out DownloadableItem downloadableItem)) {
 				Play(downloadableItem.Downloadable is Game ? SoundType.GameSelect : SoundType.NewsSelect);
-			} else if (obj.TryGetComponent(out StartGameItem _)) {
+			} else if (clicked.TryGetComponent(out StartGameItem _)) {
 				Play(SoundType.ExitLauncher);
 			}
 		}
 
-		void NavigationOnSelectionChanged(GameObject obj) {
-			obj.TryGetComponent(out SelectableItem _);
+		void NavigationOnSelectionChanged(GameObject selection) {
+			selection.TryGetComponent(out SelectableItem _);
 		}
 
-		void NavigationOnHighlightChanged(GameObject obj) {
-			if (obj.TryGetComponent(out DownloadableItem downloadableItem)) {
+		void NavigationOnHighlightChanged(GameObject highlight) {
+			if (highlight.TryGetComponent(out DownloadableItem downloadableItem)) {
 				Play(downloadableItem.Downloadable is Game ? SoundType.GameHighlight : SoundType.NewsHighlight);
 			} else {
 				// Any highlighted object without a DownloadableItem, including non-item controls,

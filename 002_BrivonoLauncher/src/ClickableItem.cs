@@ -24,16 +24,16 @@ namespace Brivono.Launcher
             Navigation.WasClicked -= WasClicked;
         }
 
-        private void WasClicked(GameObject obj)
+        private void WasClicked(GameObject clicked)
         {
-            if (obj != gameObject)
+            if (clicked != gameObject)
                 return;
 
             // A selectable item that is not yet selected is selected by its first click and
             // pressed only by a later one.
-            if (obj.TryGetComponent(out SelectableItem _) && Navigation.Selection != obj)
+            if (clicked.TryGetComponent(out SelectableItem _) && Navigation.Selection != clicked)
             {
-                Navigation.TrySelect(obj);
+                Navigation.TrySelect(clicked);
                 return;
             }
             

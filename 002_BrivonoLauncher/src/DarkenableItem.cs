@@ -33,9 +33,9 @@ namespace Brivono.Launcher
             Navigation.SelectionChanged -= SelectionChanged;
         }
 
-        private void SelectionChanged(GameObject obj)
+        private void SelectionChanged(GameObject selection)
         {
-            _interpolator.SetTarget(obj != gameObject);
+            _interpolator.SetTarget(selection != gameObject);
         }
 
         private void ActiveGameChanged(Game game)

@@ -31,9 +31,9 @@ namespace Brivono.Launcher
             base.OnDestroy();
         }
 
-        private void HighlightChanged(GameObject obj)
+        private void HighlightChanged(GameObject highlight)
         {
-            _highlightinterpolator.SetTarget(obj == gameObject);
+            _highlightinterpolator.SetTarget(highlight == gameObject);
         }
 
         public void OnPointerEnter(PointerEventData eventData)

@@ -15,9 +15,9 @@ namespace Brivono.Launcher
             downloadableItem.StateChanged += (s,d) => DownloadableStateChanged(s,d);
         }
 
-        private async Task DownloadableStateChanged(DownloadableItem.State obj, IDownloadable downloadable)
+        private async Task DownloadableStateChanged(DownloadableItem.State state, IDownloadable downloadable)
         {
-            if (obj != DownloadableItem.State.Completed)
+            if (state != DownloadableItem.State.Completed)
                 return;
 
             var result = await IconUtility.GetIcon(downloadable);

@@ -86,12 +86,12 @@ namespace Brivono.Launcher
             SetText(_firstRun ? null : game);
         }
 
-        private void NavigationOnHighlightChanged(GameObject obj)
+        private void NavigationOnHighlightChanged(GameObject highlight)
         {
-            if (obj == null)
+            if (highlight == null)
                 return;
 
-            if (!obj.TryGetComponent(out DownloadableItem downloadableItem))
+            if (!highlight.TryGetComponent(out DownloadableItem downloadableItem))
                 return;
 
             // Tiles from this grid describe their own game; any other tile falls back to the

@@ -42,17 +42,17 @@ namespace Brivono.Launcher
             _visual?.Play(active && Navigation.Selection == _downloadableItem.gameObject);
         }
 
-        private void SelectionChanged(GameObject obj)
+        private void SelectionChanged(GameObject selection)
         {
             // Only selectable tiles play or pause on selection.
             if (!_downloadableItem.Selectable)
                 return;
 
-            var playing = obj == _downloadableItem.gameObject;
+            var playing = selection == _downloadableItem.gameObject;
             _visual?.Play(playing);
         }
 
-        private void HighlightChanged(GameObject obj)
+        private void HighlightChanged(GameObject highlight)
         {
             if (!_downloadableItem.Highlightable)
                 return;
