@@ -72,9 +72,9 @@ namespace Brivono.Launcher
                 return;
             }
 
-            var reward = game.Text;
-            _headerText.SetText(reward.Header);
-            _bodyText.SetText(reward.Body);
+            var text = game.Text;
+            _headerText.SetText(text.Header);
+            _bodyText.SetText(text.Body);
         }
 
         private void ActiveGameChanged(Game game)

@@ -177,9 +177,9 @@ namespace Brivono.Launcher
 
             for (var i = 0; i < gameList.Count; i++)
             {
-                var game = gameList[i];
+                var gameName = gameList[i];
                 // Not awaited, so games load concurrently and fill Games in completion order.
-                var gameData = CreateGame(game, i);
+                var gameData = CreateGame(gameName, i);
             }
         }
 

@@ -280,11 +280,11 @@ namespace Brivono.Launcher
 
             // Scroll direction: -1 moves the content back when the item sticks out on the left, +1
             // moves it forward when the item sticks out on the right.
-            float did = 1;
+            float direction = 1;
             if (newItemMin < maskMin)
             {
                 difference = maskMin - newItemMin;
-                did = -1;
+                direction = -1;
             }
             else if (newItemMax > maskMax)
             {
@@ -299,7 +299,7 @@ namespace Brivono.Launcher
             // overshoot plus 130 px margin on 3300 px of content gives 0.1.
             float hop = (extraPixels + Mathf.Abs(difference)) / content.sizeDelta.x;
 
-            _scrollRect.TargetPosition = Mathf.Clamp01(_scrollRect.CurrentPosition + did * hop);
+            _scrollRect.TargetPosition = Mathf.Clamp01(_scrollRect.CurrentPosition + direction * hop);
         }
 
         static GameObject FindHorizontal(GameObject from, int stepsToTraverse)

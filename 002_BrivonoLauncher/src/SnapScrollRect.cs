@@ -56,8 +56,8 @@ namespace Brivono.Launcher
             _moveT = Mathf.MoveTowards(_moveT, 1, (_speed * Time.unscaledDeltaTime));
             // Lerps from the current position, not the start, so the ease compounds each frame and
             // arrives when _moveT reaches 1.
-            var val = Mathf.Lerp(horizontalNormalizedPosition, _targetPosition, Interpolate.Get(_interpolation, _moveT));
-            SetNormalizedPosition(val, 0);
+            var position = Mathf.Lerp(horizontalNormalizedPosition, _targetPosition, Interpolate.Get(_interpolation, _moveT));
+            SetNormalizedPosition(position, 0);
         }
     }
 }

@@ -54,7 +54,7 @@ namespace Brivono.Launcher
 		{
 			if (_isDisposing) return null;
 			uri = CreateUri(uri);
-			var contentData = uri + "/content.yml";
+			var contentUri = uri + "/content.yml";
 			if (_urlToRawData.TryGetValue(uri, out var task))
 			{
 				return await task;
@@ -62,19 +62,19 @@ namespace Brivono.Launcher
 			
 			var tcs = new TaskCompletionSource<RawData?>();
 			_urlToRawData[uri] = tcs.Task;
-			var data = await GetText(contentData ?? "");
+			var data = await GetText(contentUri ?? "");
 			// A failed text download completes tcs with null, so later callers of the same uri get null too.
 			if (data == null) { tcs.TrySetResult(null); return null; }
 			
-			var deserialize = Utils.Deserialize<List<RawData>>(data);
-			if (!deserialize.Any())
+			var descriptors = Utils.Deserialize<List<RawData>>(data);
+			if (!descriptors.Any())
 			{
 				tcs.TrySetResult(null);
 				return null;
 			}
 			
-			var raw = deserialize.FirstOrDefault();
-			foreach (var d in deserialize)
+			var raw = descriptors.FirstOrDefault();
+			foreach (var d in descriptors)
 			{
 				if (_tags.Contains(d.tag, StringComparer.InvariantCultureIgnoreCase) || extraTags.Contains(d.tag, StringComparer.InvariantCultureIgnoreCase))
 				{
