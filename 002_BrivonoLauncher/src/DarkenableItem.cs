@@ -41,7 +41,7 @@ namespace Brivono.Launcher
         private void ActiveGameChanged(Game game)
         {
             // Compares references, so only the same game instance stays undarkened.
-            _interpolator.SetTarget(_downloadableItem.Downloadable != (IDownloadable) game);
+            _interpolator.SetTarget(_downloadableItem.Downloadable != game);
         }
 
         private enum DarkenMode

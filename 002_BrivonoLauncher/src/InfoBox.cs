@@ -99,7 +99,7 @@ namespace Brivono.Launcher
             if (_children.Contains(downloadableItem))
             {
                 // Downloads that are not a Game give null, which clears the text.
-                SetText((IDownloadable) downloadableItem.Downloadable as Game);
+                SetText(downloadableItem.Downloadable as Game);
             }
             else
             {

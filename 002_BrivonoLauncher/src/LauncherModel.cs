@@ -158,9 +158,7 @@ namespace Brivono.Launcher
             if (launcherBridge == null) return null;
             // Callers receive the result of the bridge's own Initialize, not the instance found
             // here.
-            var result = await launcherBridge.Initialize();
-
-            return result;
+            return await launcherBridge.Initialize();
         }
         
         private async Task FindRootData(CultureInfo language)
@@ -168,7 +166,7 @@ namespace Brivono.Launcher
             //Load assets
             var initData = Utils.Deserialize<InitData>(await WebHelper.GetText($"{ServerPath}/content.yml"));
 
-            var root = RootData = await Root.Create(initData, language, ServerPath, WebHelper);
+            RootData = await Root.Create(initData, language, ServerPath, WebHelper);
             OnRootFound?.Invoke(RootData);
             
             // Ordering by the bool puts tagged games first. For games [a, b, c] with tag "b", the
@@ -179,7 +177,7 @@ namespace Brivono.Launcher
             {
                 var gameName = gameList[i];
                 // Not awaited, so games load concurrently and fill Games in completion order.
-                var gameData = CreateGame(gameName, i);
+                _ = CreateGame(gameName, i);
             }
         }
 

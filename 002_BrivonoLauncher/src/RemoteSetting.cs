@@ -48,8 +48,7 @@ namespace Brivono.Launcher
           SubscribeAndForceUpdate(pathKey, tagsKey, fallbackPath);
           return;
         }
-        const string defaultMessage = "Using fallback path";
-        Utils.Log(defaultMessage);
+        Utils.Log("Using fallback path");
         path = fallbackPath;
       }
 

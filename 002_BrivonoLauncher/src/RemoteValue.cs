@@ -40,20 +40,17 @@ namespace Brivono.Launcher
                 Type t = typeof(T);
                 if (t == typeof(Visual))
                 {
-                    var progress = await webHelper.GetVisual(Url);
-                    Value = progress as T;
+                    Value = await webHelper.GetVisual(Url) as T;
                 }
                 
                 else if (t == typeof(AudioClip))
                 {
-                    var progress = await webHelper.GetAudio(Url);
-                    Value = progress as T;
+                    Value = await webHelper.GetAudio(Url) as T;
                 }
                 
                 else if (t == typeof(string))
                 {
-                    var progress = await webHelper.GetText(Url);
-                    Value = progress as T;
+                    Value = await webHelper.GetText(Url) as T;
                 }
                 
                 else

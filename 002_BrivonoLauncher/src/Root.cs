@@ -27,13 +27,12 @@ namespace Brivono.Launcher
             Debug.Log(new InternalAssets());
             var assets = await Assets.Create(initData.assets, serverPath, language, webHelper);
             
-            var root = new Root()
+            return new Root()
             {
                 Assets = assets,
                 InitData = initData,
                 Games = initData.games
             };
-            return root;
         }
     }
 }
