@@ -104,9 +104,9 @@ namespace ZaldeLix.Assets
             operation.OnOperationComplete += HandleSceneOperationComplete;
         }
 
-        void HandleSceneOperationComplete(SceneLoadOperation obj)
+        void HandleSceneOperationComplete(SceneLoadOperation operation)
         {
-            CompletedSceneLoadOperations.Add(obj);
+            CompletedSceneLoadOperations.Add(operation);
         }
 
         public override string ToString()

@@ -75,10 +75,10 @@ namespace ZaldeLix.Assets
             }
         }
 
-        void OnAssetInitializerComplete(AssetInitializationResult obj)
+        void OnAssetInitializerComplete(AssetInitializationResult result)
         {
-            BedLog.Log($"{obj.initializer.GetType().Name} finished with result [{obj.status}] {obj.message}");
-            initializers.Remove(obj.initializer);
+            BedLog.Log($"{result.initializer.GetType().Name} finished with result [{result.status}] {result.message}");
+            initializers.Remove(result.initializer);
         }
 
         void CheckForCompletion()

@@ -101,9 +101,9 @@ namespace ZaldeLix.Assets
             return AssetNames.Contains(AssetLookup.GetAssetPath(guid));
         }
 
-        public bool Contains(BundleReference obj)
+        public bool Contains(BundleReference reference)
         {
-            return AssetNames.Contains(obj.Path);
+            return AssetNames.Contains(reference.Path);
         }
         public IEnumerable<BundleMapping> GetMissingDependencies()
         {
@@ -147,10 +147,10 @@ namespace ZaldeLix.Assets
             // into a dotless i under Turkish settings.
             assetName = assetName.ToLower(CultureInfo.InvariantCulture);
             Type type = typeof(T);
-            UnityEngine.Object obj = null;
-            // obj is passed by ref so a loaded object is reused; once set, later calls return it
-            // again instead of loading the candidate path.
-            T foundAsset = RetrieveObject<T>(ref obj, assetName, type);
+            UnityEngine.Object loadedObject = null;
+            // loadedObject is passed by ref so a loaded object is reused; once set, later calls
+            // return it again instead of loading the candidate path.
+            T foundAsset = RetrieveObject<T>(ref loadedObject, assetName, type);
             if (foundAsset != null)
             {
                 return foundAsset;
@@ -159,7 +159,7 @@ namespace ZaldeLix.Assets
             {
                 if (possiblePath.Contains(assetName))
                 {
-                    foundAsset = RetrieveObject<T>(ref obj, possiblePath, type);
+                    foundAsset = RetrieveObject<T>(ref loadedObject, possiblePath, type);
                     if (foundAsset != null)
                     {
                         return foundAsset;
@@ -173,29 +173,29 @@ namespace ZaldeLix.Assets
         /// Components cannot be loaded directly from a bundle, so their GameObject is loaded and
         /// the component is fetched from it; null if the GameObject lacks it.
         /// </summary>
-        private T RetrieveObject<T>(ref UnityEngine.Object obj, string asset, Type type) where T : UnityEngine.Object
+        private T RetrieveObject<T>(ref UnityEngine.Object loadedObject, string asset, Type type) where T : UnityEngine.Object
         {
             bool isComponentType = typeof(Component).IsAssignableFrom(type);
             if (isComponentType || type == typeof(GameObject))
             {
-                if(obj == null) 
-                    obj = AssetManager.LoadAssetSafe<GameObject>(AssetBundle, asset);
-                if (obj != null)
+                if(loadedObject == null) 
+                    loadedObject = AssetManager.LoadAssetSafe<GameObject>(AssetBundle, asset);
+                if (loadedObject != null)
                 {
                     if (isComponentType)
                     {
-                        return ((object)obj as GameObject).GetComponent<T>();
+                        return ((object)loadedObject as GameObject).GetComponent<T>();
                     }
-                    return (object)obj as T;
+                    return (object)loadedObject as T;
                 }
             }
             else
             {
-                if(obj == null) 
-                    obj = AssetManager.LoadAssetSafe<T>(AssetBundle, asset);
-                if (obj != null)
+                if(loadedObject == null) 
+                    loadedObject = AssetManager.LoadAssetSafe<T>(AssetBundle, asset);
+                if (loadedObject != null)
                 {
-                    return (object)obj as T;
+                    return (object)loadedObject as T;
                 }
             }
 
