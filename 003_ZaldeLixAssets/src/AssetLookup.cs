@@ -48,9 +48,7 @@ namespace ZaldeLix.Assets
             // Copied into a case-insensitive dictionary, as the deserialized one compares case.
             _internalLookup = new Dictionary<string, Reference>(Deserialize(json), StringComparer.OrdinalIgnoreCase);
 
-            var t = _internalLookup.Values;
-
-            foreach(var entry in t)
+            foreach(var entry in _internalLookup.Values)
             {
                 var types = entry.Types;
                 if (types == null)

@@ -55,8 +55,7 @@ namespace ZaldeLix.Assets
                 {
                     // The set is built once, on first access, and includes every dependency of
                     // each listed bundle; later edits to the list are not reflected.
-                    var enumerable = neverUnloadedBundles.SelectMany(b => b.InclusiveDependencies);
-                    neverUnloadedInternal = new(enumerable);
+                    neverUnloadedInternal = new(neverUnloadedBundles.SelectMany(b => b.InclusiveDependencies));
                 }
                 return neverUnloadedInternal;
             }

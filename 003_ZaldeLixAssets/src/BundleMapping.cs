@@ -184,9 +184,9 @@ namespace ZaldeLix.Assets
                 {
                     if (isComponentType)
                     {
-                        return ((object)loadedObject as GameObject).GetComponent<T>();
+                        return (loadedObject as GameObject).GetComponent<T>();
                     }
-                    return (object)loadedObject as T;
+                    return loadedObject as T;
                 }
             }
             else
@@ -195,7 +195,7 @@ namespace ZaldeLix.Assets
                     loadedObject = AssetManager.LoadAssetSafe<T>(AssetBundle, asset);
                 if (loadedObject != null)
                 {
-                    return (object)loadedObject as T;
+                    return loadedObject as T;
                 }
             }
 

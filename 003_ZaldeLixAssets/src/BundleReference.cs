@@ -53,8 +53,7 @@ namespace ZaldeLix.Assets
             }
             Object[][] subAssets = await System.Threading.Tasks.Task.WhenAll(BundleMappings.Select(b => b.LoadAllAssets()).ToArray());
             IEnumerable<Object> objects = new List<Object>();
-            IEnumerable<Object> reduce = subAssets.Aggregate(objects, (c, l) => c.Concat(l));
-            return reduce.ToList();
+            return subAssets.Aggregate(objects, (c, l) => c.Concat(l)).ToList();
         }
 
         public BundleMapping BundleMapping => AssetLookup.GetBundleMapping(assetGUID);
