@@ -243,7 +243,7 @@ namespace ZaldeLix.Versioning.Git
 
         static GitCommit Parse(GroupCollection groups)
         {
-            string commit = groups[COMMIT_HASH_NAME].Value;
+            string commitHash = groups[COMMIT_HASH_NAME].Value;
 
             GitMerge? merge = null;
 
@@ -266,7 +266,7 @@ namespace ZaldeLix.Versioning.Git
             string message = groups[MESSAGE_NAME].Value;
 
             return new GitCommit() {
-                commitHash = commit,
+                commitHash = commitHash,
                 merge = merge,
                 author = new GitAuthor(authorName, authorEmail),
                 date = date,
