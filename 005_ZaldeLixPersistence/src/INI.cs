@@ -79,16 +79,16 @@ namespace ZaldeLix.Persistence{
                 return false;
             }
 
-            Dictionary<string, string> temp;
+            Dictionary<string, string> keys;
             // A section's dictionary is created on its first key, so sections without keys never
             // exist in the map.
-            if (!sectionMap.TryGetValue(section, out temp))
+            if (!sectionMap.TryGetValue(section, out keys))
             {
-                temp = new Dictionary<string, string>();
-                sectionMap.Add(section, temp);
+                keys = new Dictionary<string, string>();
+                sectionMap.Add(section, keys);
             }
 
-            temp[name] = value;
+            keys[name] = value;
             return true;
         }
 
@@ -99,8 +99,8 @@ namespace ZaldeLix.Persistence{
         
         public bool HasKey(string name, string section)
         {
-            Dictionary<string, string> temp;
-            return sectionMap.TryGetValue(section, out temp) && temp.ContainsKey(name);
+            Dictionary<string, string> keys;
+            return sectionMap.TryGetValue(section, out keys) && keys.ContainsKey(name);
         }
 
         public bool TryGetValue(string name, out string value)
@@ -110,10 +110,10 @@ namespace ZaldeLix.Persistence{
         
         public bool TryGetValue(string name, string section, out string value)
         {
-            Dictionary<string, string> temp;
-            if (sectionMap.TryGetValue(section, out temp))
+            Dictionary<string, string> keys;
+            if (sectionMap.TryGetValue(section, out keys))
             {
-                return temp.TryGetValue(name, out value);
+                return keys.TryGetValue(name, out value);
             }
 
             value = null;
@@ -127,8 +127,8 @@ namespace ZaldeLix.Persistence{
         
         public bool Delete(string name, string section)
         {
-            Dictionary<string, string> temp;
-            return sectionMap.TryGetValue(section, out temp) && temp.Remove(name);
+            Dictionary<string, string> keys;
+            return sectionMap.TryGetValue(section, out keys) && keys.Remove(name);
         }
 
         private bool IsValidIdentifier(string identifier)
