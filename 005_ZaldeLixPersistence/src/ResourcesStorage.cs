@@ -51,7 +51,7 @@ namespace ZaldeLix.Persistence{
             
             if (!cachedValues.TryGetValue(key, out value))
             {
-                var textAsset = Resources.Load<TextAsset>(GetPathWrite(key));
+                var textAsset = Resources.Load<TextAsset>(GetPathRead(key));
                 if (textAsset != null)
                 {
                     value = textAsset.text;
@@ -66,7 +66,7 @@ namespace ZaldeLix.Persistence{
         {
             try
             {
-                ResourcesWriteAllText(GetPathRead(key), value);
+                ResourcesWriteAllText(GetPathWrite(key), value);
                 cachedValues[key] = value;
                 return true;
             }
@@ -109,15 +109,15 @@ namespace ZaldeLix.Persistence{
         }
 
         /// <summary>
-        /// Read uses the ".txt" file name on disk while write uses the extensionless name
+        /// Write uses the ".txt" file name on disk while read uses the extensionless name
         /// Resources.Load expects.
         /// </summary>
-        string GetPathRead(string key)
+        string GetPathWrite(string key)
         {
             return Path.Combine(relativeDirectory, $"{key}.txt");
         }
 
-        string GetPathWrite(string key)
+        string GetPathRead(string key)
         {
             return Path.Combine(relativeDirectory, $"{key}");
         }
