@@ -50,9 +50,9 @@ namespace ZaldeLix.Reflection
             foreach (MethodInfo m in methods)
             {
                 object[] attributes = m.GetCustomAttributes(typeof(ConversionMethod), true);
-                foreach (var ar in attributes)
+                foreach (var attribute in attributes)
                 {
-                    if (ar is ConversionMethod)
+                    if (attribute is ConversionMethod)
                     {
                         ParameterInfo[] ps = m.GetParameters();
                         if (ps.Length == 1 && m.ReturnType != typeof(void))
@@ -138,18 +138,18 @@ namespace ZaldeLix.Reflection
         public static MethodInfo GetImplicitConversionMethod(Type originType, Type destinationType)
         {
             TypeBuffer[0] = originType;
-            MethodInfo originMethd = FindImplicitOperator(destinationType, originType, destinationType);
+            MethodInfo destinationTypeOperator = FindImplicitOperator(destinationType, originType, destinationType);
 
-            if (originMethd != null && originMethd.ReturnType == destinationType)
+            if (destinationTypeOperator != null && destinationTypeOperator.ReturnType == destinationType)
             {
-                return originMethd;
+                return destinationTypeOperator;
             }
             TypeBuffer[0] = originType;
-            MethodInfo destinationMethod = FindImplicitOperator(originType, originType, destinationType);
+            MethodInfo originTypeOperator = FindImplicitOperator(originType, originType, destinationType);
 
-            if (destinationMethod != null && destinationMethod.ReturnType == destinationType)
+            if (originTypeOperator != null && originTypeOperator.ReturnType == destinationType)
             {
-                return destinationMethod;
+                return originTypeOperator;
             }
             return null;
         }

@@ -7,7 +7,7 @@ namespace ZaldeLix.Reflection
         /// <summary>
         /// Written only through the setter below. Nothing shown reads it.
         /// </summary>
-        private List<AttributeDefinition> ab;
+        private List<AttributeDefinition> attributeDefinitions;
 
         public ReflectionDefinition()
         {
@@ -16,7 +16,7 @@ namespace ZaldeLix.Reflection
 
         List<AttributeDefinition> AttributeDefinitions
         {
-            set { ab = value; }
+            set { attributeDefinitions = value; }
         }
     }
 }

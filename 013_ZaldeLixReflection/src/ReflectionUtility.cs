@@ -277,15 +277,15 @@ namespace ZaldeLix.Reflection
         /// <summary>
         /// Grabs the appropriate method with respect to the <see cref="MemberType"/> specified
         /// </summary>
-        private static MethodInfo GetMethodInfo<TReturn, TParam1, TParam2, TParam3, TParam4>(Type declaringType, string name, MemberType propertyType)
+        private static MethodInfo GetMethodInfo<TReturn, TParam1, TParam2, TParam3, TParam4>(Type declaringType, string name, MemberType memberType)
         {
-            switch (propertyType)
+            switch (memberType)
             {
                 case MemberType.Method:
                     return GetMethodInfo<TReturn, TParam1, TParam2, TParam3, TParam4>(declaringType, name);
                 case MemberType.Getter:
                 case MemberType.Setter:
-                    return GetPropertyMethodInfo(declaringType, name, propertyType);
+                    return GetPropertyMethodInfo(declaringType, name, memberType);
 
             }
             return null;
@@ -363,7 +363,7 @@ namespace ZaldeLix.Reflection
                    Type.DefaultBinder, parameterTypes.ToArray(), null);
         }
 
-        private static MethodInfo GetPropertyMethodInfo(Type declaringType, string name, MemberType propertyType)
+        private static MethodInfo GetPropertyMethodInfo(Type declaringType, string name, MemberType memberType)
         {
             PropertyInfo property = declaringType.GetProperty(name,
                 BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static |
@@ -372,7 +372,7 @@ namespace ZaldeLix.Reflection
             {
                 MethodInfo accessor;
                 // Non-public accessors are included.
-                if (propertyType == MemberType.Getter)
+                if (memberType == MemberType.Getter)
                     accessor = property.GetGetMethod(true);
                 else
                     accessor = property.GetSetMethod(true);
