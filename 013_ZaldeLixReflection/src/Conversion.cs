@@ -60,8 +60,7 @@ namespace ZaldeLix.Reflection
                             TypeMapping typeMapping = new TypeMapping(ps[0].ParameterType, m.ReturnType);
                             if (!mappingToCaller.ContainsKey(typeMapping))
                             {
-                                SingleParameterFunctionCaller singleParameterFunctionCaller = new SingleParameterFunctionCaller(m);
-                                mappingToCaller.Add(typeMapping, singleParameterFunctionCaller);
+                                mappingToCaller.Add(typeMapping, new SingleParameterFunctionCaller(m));
                             }
                         }
                     }
@@ -80,8 +79,7 @@ namespace ZaldeLix.Reflection
                 return true;
             }
             var caller = GetImplicitConversionCaller(origin, destination);
-            bool canConvert = caller != null;
-            return canConvert;
+            return caller != null;
         }
 
         /// <summary>
@@ -101,8 +99,7 @@ namespace ZaldeLix.Reflection
                 throw new InvalidCastException("Can not convert value");
             }
 
-            var result = (T) convCaller.Value.InvokeStatic(value);
-            return result;
+            return (T) convCaller.Value.InvokeStatic(value);
         }
 
         /// <summary>
