@@ -379,13 +379,13 @@ namespace Brivono.Launcher
 
                 var toTransform = (RectTransform)item.transform;
                 var pointB = toTransform != null ? (Vector3)toTransform.rect.center : Vector3.zero;
-                var pointB_ = item.transform.TransformPoint(pointB);
+                var worldPointB = item.transform.TransformPoint(pointB);
 
-                var delta = pointB_ - pointA;
-                var score0 = Vector3.Dot(dir, delta);
+                var delta = worldPointB - pointA;
+                var dot = Vector3.Dot(dir, delta);
                 // Only items whose centre lies ahead of the starting edge along the direction are
                 // considered.
-                if (score0 <= 0)
+                if (dot <= 0)
                     continue;
 
                 // Going back to the previously highlighted item wins outright over any
@@ -395,10 +395,10 @@ namespace Brivono.Launcher
 
                 // Dividing by the squared distance favours near items that are well aligned with
                 // the direction.
-                var score1 = score0 / delta.sqrMagnitude;
-                if (score1 > maxScore)
+                var score = dot / delta.sqrMagnitude;
+                if (score > maxScore)
                 {
-                    maxScore = score1;
+                    maxScore = score;
                     found = item.gameObject;
                 }
             }
