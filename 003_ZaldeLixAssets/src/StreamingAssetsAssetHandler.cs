@@ -79,13 +79,13 @@ namespace ZaldeLix.Assets
         public async Task<AssetInitializationResult> Initialize(AssetManagerData data)
         {
             TaskCompletionSource<AssetInitializationResult> tcs = new TaskCompletionSource<AssetInitializationResult>();
-            AssetInitializationResult.AssetResultCode result = AssetInitializationResult.AssetResultCode.Ignore;
+            AssetInitializationResult.AssetResultCode status = AssetInitializationResult.AssetResultCode.Ignore;
             if (data.AssetHandler == null)
             {
                 data.AssetHandler = new StreamingAssetsAssetHandler(data);
-                result = AssetInitializationResult.AssetResultCode.Success;
+                status = AssetInitializationResult.AssetResultCode.Success;
             }
-            tcs.SetResult(new AssetInitializationResult(this, result));
+            tcs.SetResult(new AssetInitializationResult(this, status));
             return await tcs.Task;
         }
     }
