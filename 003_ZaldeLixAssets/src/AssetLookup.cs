@@ -128,9 +128,9 @@ namespace ZaldeLix.Assets
 
         static string Decompress(string input)
         {
-            byte[] Decompress(byte[] i)
+            byte[] Decompress(byte[] bytes)
             {
-                using MemoryStream input = new(i);
+                using MemoryStream input = new(bytes);
                 // Format: a 4-byte native-endian raw length, then a gzip stream; Compress writes
                 // the same layout.
                 var rawLengthBytes = new byte[4];
@@ -144,21 +144,21 @@ namespace ZaldeLix.Assets
                 return rawData;
             }
             var compressedBytes = Convert.FromBase64String(input);
-            var decompressedB = Decompress(compressedBytes);
-            return System.Text.Encoding.UTF8.GetString(decompressedB);
+            var decompressedBytes = Decompress(compressedBytes);
+            return System.Text.Encoding.UTF8.GetString(decompressedBytes);
         }
 
         static string Compress(string input)
         {
-            byte[] Compress(byte[] i)
+            byte[] Compress(byte[] bytes)
             {
                 using MemoryStream result = new();
-                byte[] lengthBytes = BitConverter.GetBytes(i.Length);
+                byte[] lengthBytes = BitConverter.GetBytes(bytes.Length);
                 result.Write(lengthBytes, 0, 4);
 
                 using (var gZipStream = new System.IO.Compression.GZipStream(result, System.IO.Compression.CompressionMode.Compress))
                 {
-                    gZipStream.Write(i, 0, i.Length);
+                    gZipStream.Write(bytes, 0, bytes.Length);
                     // Disposing the gzip stream before ToArray writes the final gzip block into
                     // the buffer.
                     gZipStream.Flush();
