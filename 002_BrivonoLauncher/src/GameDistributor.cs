@@ -45,10 +45,10 @@ namespace Brivono.Launcher
 			await _children[game.Index].SetDownloadable(game);
 			_children[game.Index].name = game.Name;
 			if (_initialized) return;
-			var d = await game.Thumbnail.Download();
-			if (d.Texture != null)
+			var thumbnail = await game.Thumbnail.Download();
+			if (thumbnail.Texture != null)
 			{
-				var aspectRatio = d.Texture.GetAspectRatio();
+				var aspectRatio = thumbnail.Texture.GetAspectRatio();
 				var y = _gridLayoutGroup.cellSize.y;
 				// Height is kept and width follows the thumbnail, e.g. 200 high at 1.5 aspect
 				// gives 300x200 cells.
