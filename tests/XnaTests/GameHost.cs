@@ -39,6 +39,8 @@ namespace XnaTests
                         using (var game = new GameMain())
                         {
                             game.IsFixedTimeStep = false;
+                            // A fixed-step frame makes one update, however slow the machine: no catch-up updates.
+                            game.MaxElapsedTime = game.TargetElapsedTime;
                             for (int i = 0; i < 400 && !Get<bool>(game, "pastLogo"); i++)
                                 game.RunOneFrame();
                             body(game);
