@@ -247,7 +247,7 @@ public sealed class PatternStepTile : ErrorLessStateBehaviour, IPoolable, IActiv
     lastHit = hit;
   }
 
-	private void HandleMoveStateChanged(TInterpolator arg1, TInterpolatorState moveState)
+	private void HandleMoveStateChanged(TInterpolator changedInterpolator, TInterpolatorState moveState)
 	{
 		if(!this.gameObject.activeSelf)
 			return;

@@ -414,7 +414,7 @@ public sealed class PlayerFight : MonoBehaviour
         chargeUpPointEvent = Time.time;
     }
 
-    private void HandleDodgeQueueTime(string arg1, float arg2)
+    private void HandleDodgeQueueTime(string stateName, float normalizedTime)
     {
         CanQueueInput = true;
     }

@@ -80,7 +80,7 @@ public sealed class PlayerGlow : ErrorLessStateBehaviour
         ActivateBaseGlow();
     }
 
-    private void HandleInterpolatorStateChange(TInterpolator arg1, TInterpolatorState state)
+    private void HandleInterpolatorStateChange(TInterpolator changedInterpolator, TInterpolatorState state)
     {
         // When the glow pulse reaches full strength, it is sent back down toward the base glow.
         if (state == TInterpolatorState.ForwardReached)

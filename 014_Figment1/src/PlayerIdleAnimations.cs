@@ -44,12 +44,12 @@ public sealed class PlayerIdleAnimations : MonoBehaviour
         PlayerManager.ControlledAnimator.AddStateNormalizedTimeListener("SwordUnsheathed", 0.5f, AnimHandleSwordSheathed);
     }
 
-    private void AnimHandleSwordSheathed(string arg1, float arg2)
+    private void AnimHandleSwordSheathed(string stateName, float normalizedTime)
     {
         HandleSwordSheathState(SheathWaitState.Sheath);
     }
 
-    private void AnimHandleSwordUnsheathed(string arg1, float arg2)
+    private void AnimHandleSwordUnsheathed(string stateName, float normalizedTime)
     {
         HandleSwordSheathState(SheathWaitState.Unsheath);
     }

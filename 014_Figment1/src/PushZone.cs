@@ -97,7 +97,7 @@ public abstract class PushZone : PingableStateBehaviour
 
 	// Trigger Code
 
-	void HandleTriggerExit(ColliderEvents arg1, Collider collider)
+	void HandleTriggerExit(ColliderEvents colliderEvents, Collider collider)
 	{
 		if (PlayerManager.IsPlayer(collider))
 		{
@@ -105,7 +105,7 @@ public abstract class PushZone : PingableStateBehaviour
 		}
 	}
 
-	void HandleTriggerEnter(ColliderEvents arg1, Collider collider)
+	void HandleTriggerEnter(ColliderEvents colliderEvents, Collider collider)
 	{
 		if (PlayerManager.IsPlayer(collider))
 		{

@@ -971,7 +971,7 @@ public sealed class Ratacle : PingableStateBehaviour, IHarmable, ITriggerable, I
 		setup.animator.AddStateExitListener("Weak", AnimWeakExit);
 	}
 
-    private void AnimIdleEnter(string arg1, float arg2)
+    private void AnimIdleEnter(string stateName, float normalizedTime)
     {
 		if(state == State.Dead)
         {
@@ -985,7 +985,7 @@ public sealed class Ratacle : PingableStateBehaviour, IHarmable, ITriggerable, I
 		canRotate = true;
 		SetTargetPointerActive(false);
 	}
-	private void AnimAttackSwing(string arg1, float arg2)
+	private void AnimAttackSwing(string stateName, float normalizedTime)
 	{
 		setup.swingAudio.SafePlay();
 	}
@@ -1002,7 +1002,7 @@ public sealed class Ratacle : PingableStateBehaviour, IHarmable, ITriggerable, I
 	{
 		setup.stuckAudio.SafeStop();
 	}
-	private void AnimAttackEnding(string arg1, float arg2)
+	private void AnimAttackEnding(string stateName, float normalizedTime)
 	{
 		if (setup.hitParticles != null)
 		{
@@ -1029,7 +1029,7 @@ public sealed class Ratacle : PingableStateBehaviour, IHarmable, ITriggerable, I
 		playerWasHit = false;
 		canDamage = false;
 	}
-	private void AnimAttackHalfWay(string arg1, float arg2)
+	private void AnimAttackHalfWay(string stateName, float normalizedTime)
 	{
 		canRotate = false;
 	}
@@ -1054,7 +1054,7 @@ public sealed class Ratacle : PingableStateBehaviour, IHarmable, ITriggerable, I
 
 		PlayAudioByRatacleAmount(setup.appearAudio);
 	}
-	private void AnimDeathComplete(string arg1, float arg2)
+	private void AnimDeathComplete(string stateName, float normalizedTime)
 	{
 		// Particles and the orb only spawn when death came from damage; the teardown after it
 		// always runs.

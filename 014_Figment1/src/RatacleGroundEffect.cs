@@ -97,7 +97,7 @@ public sealed class RatacleGroundEffect : MonoBehaviour, IPoolable
         }
     }
 
-    private void HandleInterpolatorStateChanged(TInterpolator arg1, TInterpolatorState state)
+    private void HandleInterpolatorStateChanged(TInterpolator changedInterpolator, TInterpolatorState state)
     {
         // Fading back to zero arms the countdown in Update rather than freeing here, so freeWait
         // still applies.
