@@ -328,7 +328,7 @@ public abstract class BarUI : PingableStateBehaviour
         setup.sectionParent.anchoredPosition = pos;
     }
 
-    private void OnFluidGlowInterpolatorStateChange(TInterpolator interpolator, TInterpolatorState state)
+    private void OnFluidGlowInterpolatorStateChange(TInterpolator changedInterpolator, TInterpolatorState state)
     {
         fluidGlowTime = Time.time;
     }

@@ -16,7 +16,7 @@ public sealed class SavingIndicator : MonoBehaviour
     /// Once the indicator has finished showing, a completion that arrived earlier (target 0) is
     /// applied now so it hides.
     /// </summary>
-    private void OnInterpolatorStateChange(TInterpolator sender, TInterpolatorState state)
+    private void OnInterpolatorStateChange(TInterpolator changedInterpolator, TInterpolatorState state)
     {
         forwardReached = state == TInterpolatorState.ForwardReached;
 

@@ -775,7 +775,7 @@ public sealed class Spider : MonoBehaviour, ICombatant, IHarmable, IPoolable
         spiderMovement.OnPathfindingFailed += HandlePathfindingFailed;
     }
 
-    private void EscapeFinishedHandler(string state, float normalizedTime)
+    private void EscapeFinishedHandler(string stateName, float normalizedTime)
     {
         SetStateImmediate(SpiderState.Despawned);
     }

@@ -352,12 +352,12 @@ public sealed class SwordController : MonoBehaviour
         Sheathed = true;
     }
 
-    private void AnimHandleSwordUnsheathed(string state, float normalizedTime)
+    private void AnimHandleSwordUnsheathed(string stateName, float normalizedTime)
     {
         this.SetParentUnsheathed();
     }
 
-    private void AnimHandleSwordSheathed(string state, float normalizedTime)
+    private void AnimHandleSwordSheathed(string stateName, float normalizedTime)
     {
         this.SetParentSheathed();
     }
