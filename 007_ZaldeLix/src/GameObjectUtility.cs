@@ -175,8 +175,7 @@ namespace ZaldeLix
                 if (((searchType == SearchType.Name) && (rootObject.name == toFind))
                     || ((searchType == SearchType.Tag) && (rootObject.CompareTag(toFind))))
                 {
-                    // rootObject is already a GameObject, so this is rootObject itself.
-                    found = rootObject.gameObject;
+                    found = rootObject;
                     break;
                 }
             }
