@@ -103,8 +103,11 @@ namespace ZaldeLix.Rendering {
 				// stencil tests in the shader see the screen's buffers.
 				commandBuffer.SetRenderTarget(target, BuiltinRenderTextureType.CurrentActive);
 				// Clears only colour to transparent black, leaving depth and stencil intact for
-				// the draw.
-				commandBuffer.ClearRenderTarget(false, true, new Color(0f, 0f, 0f, 0f));
+				// the draw. Without a copy the target is the source itself, so it is kept and the
+				// quad draws over the screen image.
+				if (!source.Equals(target)) {
+					commandBuffer.ClearRenderTarget(false, true, new Color(0f, 0f, 0f, 0f));
+				}
 				// The quad is drawn in screen space, so the shader must not transform its
 				// vertices.
 				DrawQuad(commandBuffer, material, quadMode, BlitShaderPass);
