@@ -38,10 +38,9 @@ public sealed class PlayerIdleAnimations : MonoBehaviour
             nextIdle = GetIdleTime();
         }
 
-        // Both listeners watch the same state at half its length, so either sheath direction is
-        // handled by the waitState match below.
+        // Each listener watches its own sword state at half its length.
         PlayerManager.ControlledAnimator.AddStateNormalizedTimeListener("SwordUnsheathed", 0.5f, AnimHandleSwordUnsheathed);
-        PlayerManager.ControlledAnimator.AddStateNormalizedTimeListener("SwordUnsheathed", 0.5f, AnimHandleSwordSheathed);
+        PlayerManager.ControlledAnimator.AddStateNormalizedTimeListener("SwordSheathed", 0.5f, AnimHandleSwordSheathed);
     }
 
     private void AnimHandleSwordSheathed(string stateName, float normalizedTime)
