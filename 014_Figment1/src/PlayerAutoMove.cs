@@ -163,10 +163,10 @@ public sealed partial class PlayerAutoMove : ErrorLessStateBehaviour
 			}
 			if (!NextPath())
 			{
+				ClearPath();
 				PlayerManager.RemoveState(PlayerState.AutoWalking);
 			}
 			path.InvokeCallback(targetReached: true);
-			ClearPath();
 		}
 		else
 		{

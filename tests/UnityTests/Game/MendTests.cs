@@ -510,5 +510,36 @@ namespace UnityTests.Game
             Object.DestroyImmediate(mover);
             Object.DestroyImmediate(line);
         }
+
+        private sealed class RecordingAutoMoveHandler : PlayerAutoMove.IPlayerAutoMoveCallbackHandler
+        {
+            public int finished;
+            public System.Action then;
+            public short Identifier { get; set; } = -1;
+            public void AutoMoveFinished(bool success) { finished++; then?.Invoke(); }
+        }
+
+        [Fact]
+        public void PlayerAutoMove_FinishCallbackStartingAnotherPath_RunsTheSecondCallback()
+        {
+            Player.Scene();
+            var player = new GameObject("Player") { tag = "Player" };
+            player.AddComponent<ControlledAnimator>().animator = player.AddComponent<Animator>();
+            // Turned off, so its Start does not call for the audio manager; TravelPath reads its speed.
+            player.AddComponent<PlayerMovement>().enabled = false;
+            var autoMove = player.AddComponent<PlayerAutoMove>();
+            PlayerManager.EnsureExistence();
+            PlayerLoopRunner.RunFrame();
+            // Two nodes where the player stands: the path runs in two steps and ends.
+            PlayerAutoMove.PathNode[] Here() => new[] { new PlayerAutoMove.PathNode(Vector3.zero, Quaternion.identity), new PlayerAutoMove.PathNode(Vector3.zero, Quaternion.identity) };
+            var second = new RecordingAutoMoveHandler();
+            var first = new RecordingAutoMoveHandler { then = () => autoMove.TravelPath(null, Here(), callbackHandler: second) };
+
+            autoMove.TravelPath(null, Here(), callbackHandler: first);
+            for (int i = 0; i < 10; i++) PlayerLoopRunner.RunFrame(0.05f);
+
+            Assert.Equal((1, 1), (first.finished, second.finished));
+            Assert.False(PlayerManager.InState(PlayerState.AutoWalking));
+        }
     }
 }
