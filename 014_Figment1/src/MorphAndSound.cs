@@ -53,16 +53,15 @@ public class MorphAndSound : MonoBehaviour
             yield return new WaitForSeconds(timeBetween + sounds[i].duration);
         }
 
-        // The looping call starts a new coroutine before isPlaying is cleared. That new run hits
-        // the isPlaying guard and exits at once, so looping does not actually repeat.
+        isPlaying = false;
+
+        yield return null;
+
+        // Restarts a frame after isPlaying is cleared, so the new run passes the guard.
         if (looping)
         {
             StartCoroutine("PlayMusic");
         }
-
-        isPlaying = false;
-
-        yield return null;
     }
 
     IEnumerator PlaySound(int index)

@@ -541,5 +541,28 @@ namespace UnityTests.Game
             Assert.Equal((1, 1), (first.finished, second.finished));
             Assert.False(PlayerManager.InState(PlayerState.AutoWalking));
         }
+
+        [Fact]
+        public void MorphAndSound_LoopingSequenceFinished_PlaysItAgain()
+        {
+            PlayerLoopRunner.Reset();
+            var go = new GameObject("morph");
+            go.SetActive(false);
+            var source = go.AddComponent<AudioSource>();
+            go.AddComponent<SkinnedMeshRenderer>();
+            var morph = go.AddComponent<MorphAndSound>();
+            morph.playOnAwake = morph.looping = true;
+            morph.timeBetween = 0.1f;
+            morph.sounds = new[] { new Sounds { audio = AudioClip.Create("line", 44100, 1, 44100, false), duration = 0f } };
+            go.SetActive(true);
+
+            for (int i = 0; i < 2; i++) PlayerLoopRunner.RunFrame(0.05f);
+            Assert.True(source.isPlaying);
+            source.Stop();
+            for (int i = 0; i < 10; i++) PlayerLoopRunner.RunFrame(0.05f);
+
+            Assert.True(source.isPlaying);
+            Object.DestroyImmediate(go);
+        }
     }
 }
