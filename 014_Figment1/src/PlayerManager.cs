@@ -370,6 +370,9 @@ public sealed class PlayerManager : MonoBehaviour
 
         AddStateEnterListener("Idle", HandleIdleEnter);
         AddStateExitListener("Idle", HandleIdleExit);
+
+        AddStateEnterListener("AttackIdle", HandleAttackIdleEnter);
+        AddStateExitListener("AttackIdle", HandleAttackIdleExit);
     }
 
     void HandleLocomotionEnter()
