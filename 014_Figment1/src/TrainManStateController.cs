@@ -224,6 +224,9 @@ public sealed class TrainManStateController : ErrorLessStateBehaviour, IActivati
 	
 	private void SetAnimatorLocomotionState(int locomotionState)
 	{
+		// Ends a running blend, so Update does not overwrite this value.
+		locomotionTimer = 0f;
+		initTime = null;
 		parameters.SetFloat(TrainManAnimatorParameter.LocomotionState, locomotionState);
 	}
 

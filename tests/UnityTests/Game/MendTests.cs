@@ -564,5 +564,31 @@ namespace UnityTests.Game
             Assert.True(source.isPlaying);
             Object.DestroyImmediate(go);
         }
+
+        [Fact]
+        public void TrainManStateController_IdleSoonAfterBrace_KeepsTheIdleLocomotion()
+        {
+            PlayerLoopRunner.Reset();
+            var movement = new GameObject("train-man-movement");
+            movement.AddComponent<TrainManMovement>();
+            movement.SetActive(false);
+            var go = new GameObject("train-man");
+            go.SetActive(false);
+            var animator = go.AddComponent<ControlledAnimator>();
+            animator.animator = go.AddComponent<Animator>();
+            go.AddComponent<TrainManStateController>().controlledAnimator = animator;
+            go.SetActive(true);
+            PlayerLoopRunner.RunFrame();
+
+            // Brace blends the locomotion towards -1 over two seconds; Idle sets it to 0 at once.
+            TrainManStateController.PerformAction(TrainManStateController.TrainManAction.Brace);
+            PlayerLoopRunner.RunFrame(0.05f);
+            TrainManStateController.PerformAction(TrainManStateController.TrainManAction.Idle);
+            for (int i = 0; i < 5; i++) PlayerLoopRunner.RunFrame(0.05f);
+
+            Assert.Equal(0f, animator.GetFloat(Animator.StringToHash(nameof(TrainManAnimatorParameter.LocomotionState))));
+            Object.DestroyImmediate(go);
+            Object.DestroyImmediate(movement);
+        }
     }
 }
