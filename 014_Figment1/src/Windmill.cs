@@ -261,7 +261,7 @@ public sealed class Windmill : ActivatableStateBehaviour
     }
 
     private bool SpeedTargetReached => Mathf.Approximately(currentWingSpeed, targetWingSpeed);
-    private bool IsActive => !isRotationActivated && isWingsActivated;
+    private bool IsActive => !isRotationActivated && index >= 0 && isWingsActivated;
     /// <summary>
     /// For example, wingSpeed 720 and wingAccelerationTime 2 give 360 degrees per second per
     /// second.

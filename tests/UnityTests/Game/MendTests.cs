@@ -590,5 +590,40 @@ namespace UnityTests.Game
             Object.DestroyImmediate(go);
             Object.DestroyImmediate(movement);
         }
+
+        [Fact]
+        public void Windmill_WingsAtFullSpeedWhileTheHeadTurnsToAStep_BlowOnlyOnceItStops()
+        {
+            PlayerLoopRunner.Reset();
+            var go = new GameObject("windmill");
+            go.SetActive(false);
+            var model = new GameObject("Model").transform;
+            model.SetParent(go.transform);
+            var body = new GameObject("Windmill").transform;
+            body.SetParent(model);
+            new GameObject("Wings").transform.SetParent(body);
+            var east = new GameObject("east").AddComponent<RecordingPingable>();
+            var windmill = go.AddComponent<Windmill>();
+            windmill.enabledByDefault = true;
+            windmill.wingSpeed = 360f;
+            windmill.wingAccelerationTime = 0.5f;
+            windmill.rotationSmoothTime = 0.5f;
+            windmill.affectedObjects = new[] { new BehaviourTriggerCollection(), new BehaviourTriggerCollection(), new BehaviourTriggerCollection(), new BehaviourTriggerCollection() };
+            windmill.affectedObjects[1].Add(new BehaviourTrigger(BehaviourTargetType.Ping, 0f, new PingParameter(east, PingParameterType.None), null, true));
+            go.SetActive(true);
+            PlayerLoopRunner.RunFrame(0.05f);
+
+            // Turned on and off again at once: the head turns on to the east step while the wings spin up.
+            windmill.SetRotationActivated(true);
+            PlayerLoopRunner.RunFrame(0.05f);
+            windmill.SetRotationActivated(false);
+            for (int i = 0; i < 12; i++) PlayerLoopRunner.RunFrame(0.05f);
+            Assert.Equal((-1, 0), (windmill.index, east.pings));
+
+            for (int i = 0; i < 80; i++) PlayerLoopRunner.RunFrame(0.05f);
+            Assert.Equal((1, 1), (windmill.index, east.pings));
+            Object.DestroyImmediate(go);
+            Object.DestroyImmediate(east.gameObject);
+        }
     }
 }
