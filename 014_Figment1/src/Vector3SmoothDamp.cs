@@ -39,7 +39,8 @@ public sealed class Vector3SmoothDamp
     }
 
     /// <summary>
-    /// Runs the same Vector3.SmoothDamp as SmoothDamp, with no angle wrapping.
+    /// Runs the same Vector3.SmoothDamp as SmoothDamp, with each target angle wrapped to the
+    /// shortest way round, as Mathf.SmoothDampAngle does.
     /// </summary>
     public Vector3 SmoothDampAngle(Vector3 current, Vector3 target, float smoothTime, float maxSpeed, float deltaTime)
     {
@@ -78,6 +79,7 @@ public sealed class Vector3SmoothDamp
     
     private Vector3 SmoothDampAngle(Vector3 current, Vector3 target, float smoothTime, float maxSpeed)
     {
+        target = current + new Vector3(Mathf.DeltaAngle(current.x, target.x), Mathf.DeltaAngle(current.y, target.y), Mathf.DeltaAngle(current.z, target.z));
         return Vector3.SmoothDamp(current, target, ref velocity, smoothTime, maxSpeed, TimeStep);
     }
 

@@ -625,5 +625,15 @@ namespace UnityTests.Game
             Object.DestroyImmediate(go);
             Object.DestroyImmediate(east.gameObject);
         }
+
+        [Fact]
+        public void Vector3SmoothDamp_AngleAcrossTheZeroBoundary_TurnsTheShortWay()
+        {
+            var damp = new Vector3SmoothDamp();
+
+            Vector3 angles = damp.SmoothDampAngle(new Vector3(0f, 350f, 0f), new Vector3(0f, 10f, 0f), 0.1f, float.PositiveInfinity, 0.05f);
+
+            Assert.True(angles.y > 350f && angles.y < 370f);
+        }
     }
 }
