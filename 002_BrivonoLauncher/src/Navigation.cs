@@ -302,7 +302,7 @@ namespace Brivono.Launcher
             _scrollRect.TargetPosition = Mathf.Clamp01(_scrollRect.CurrentPosition + direction * hop);
         }
 
-        static GameObject FindHorizontal(GameObject from, int stepsToTraverse)
+        static GameObject FindHorizontal(GameObject from, int stepsToTraverse, GameObject start = null)
         {
             if (!from)
                 return null;
@@ -323,9 +323,10 @@ namespace Brivono.Launcher
 
             var next = row[nextOrPreviousIndex];
 
-            // hit the end of the row. may need to hit the end a couple times to go past inactive things
+            // hit the end of the row. may need to hit the end a couple times to go past inactive things;
+            // back at the start, the whole row is inactive and nothing is found
             if (!next || !next.activeSelf)
-                return FindHorizontal(next, stepsToTraverse);
+                return next == (start ??= from) ? null : FindHorizontal(next, stepsToTraverse, start);
 
             return next;
         }

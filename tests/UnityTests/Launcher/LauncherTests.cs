@@ -145,6 +145,30 @@ namespace UnityTests.Launcher
             finally { if (had) metadata["BrivonoLauncher"] = key; }
         }
 
+        [Fact]
+        public void Navigation_MoveAlongARowOfHiddenItems_FindsNothing()
+        {
+            // A row of two tiles, both hidden (as while downloading), the highlight on one of them.
+            var navigation = typeof(ILauncherBridge).Assembly.GetType("Brivono.Launcher.Navigation");
+            navigation.GetMethod("Reset", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            var view = new GameObject("View");
+            var launcherView = view.AddComponent(typeof(ILauncherBridge).Assembly.GetType("Brivono.Launcher.LauncherView"));
+            var tiles = new[] { new GameObject("a"), new GameObject("b") };
+            foreach (var tile in tiles)
+            {
+                tile.SetActive(false);
+                tile.transform.SetParent(view.transform);
+                tile.AddComponent<HighlightableItem>();
+            }
+            navigation.GetMethod("Initialize").Invoke(null, new object[] { launcherView, null });
+            navigation.GetMethod("SetActive").Invoke(null, new object[] { true });
+
+            navigation.GetMethod("Navigate", new[] { typeof(GameObject), typeof(InputNavigation) }).Invoke(null, new object[] { tiles[0], InputNavigation.Right });
+            Assert.Null(navigation.GetProperty("Highlight").GetValue(null));
+            navigation.GetMethod("Reset", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+            UnityEngine.Object.DestroyImmediate(view);
+        }
+
         class RecordingParser : DefaultLinkParser
         {
             public string Opened;
