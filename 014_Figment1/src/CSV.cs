@@ -934,9 +934,9 @@ public sealed class CSV : IEnumerable<CSV.Row>
 			}
 		}
 
-		// A field is quoted with inner quotes doubled only if it starts with a quote, or if it has
-		// both a field delimiter and an inner quote. For example, a,"b is written as "a,""b".
-		if (startsWithTextDelimiter || (containsFieldDelimiter && containsTextDelimiter))
+		// A field is quoted with inner quotes doubled if it has a quote anywhere, so the reader
+		// never sees an odd quote count. For example, a,"b is written as "a,""b" and a"b as "a""b".
+		if (startsWithTextDelimiter || containsTextDelimiter)
 		{
 			writer.Write(textDelimiter);
 			for (int i = 0; i < field.Length; ++i)
