@@ -950,7 +950,8 @@ public sealed class CSV : IEnumerable<CSV.Row>
 			}
 			writer.Write(textDelimiter);
 		}
-		else if (containsFieldDelimiter || forceTextDelimiter)
+		// A line break is quoted too, so the reader keeps it inside the field instead of ending the row.
+		else if (containsFieldDelimiter || forceTextDelimiter || ContainsCharacter(field, '\n') || ContainsCharacter(field, '\r'))
 		{
 			writer.Write(textDelimiter);
 			writer.Write(field);

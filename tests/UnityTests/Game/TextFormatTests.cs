@@ -125,6 +125,18 @@ namespace UnityTests.Game
         }
 
         [Fact]
+        public void Csv_FieldWithALineBreak_ReadsBackAsWritten()
+        {
+            var csv = new CSV(new[] { "id", "text" });
+            csv.AddRow(new[] { "1", "two\nlines" });
+            csv.AddRow(new[] { "2", "plain" });
+
+            CSV read = CSV.Read(csv.WriteString());
+
+            Assert.Equal(csv.Select(r => r.ToArray()), read.Select(r => r.ToArray()));
+        }
+
+        [Fact]
         public void Csv_CustomDelimiters_AndEqualDelimitersRejected()
         {
             var csv = new CSV(new[] { "k", "v" }, new[] { new[] { "x", "1;2" }, new[] { "'y", "z" } });
