@@ -19,7 +19,7 @@ public sealed class IngameUIManager : MonoBehaviour
     private static readonly SafeAction<UIType> onUITypeChanged = new SafeAction<UIType>();
     public static event Action<UIType> OnUITypeChanged {
         add => onUITypeChanged.Subscribe(value);
-        remove => onUITypeChanged.Subscribe(value);
+        remove => onUITypeChanged.Unsubscribe(value);
     }
 
     private static UIType currentUIType = UIType.Touch;

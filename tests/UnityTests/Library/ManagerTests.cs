@@ -128,5 +128,18 @@ namespace UnityTests.Library
                 UnityEngine.Object.DestroyImmediate(overlay.gameObject);
             }
         }
+
+        [Fact]
+        public void IngameUIManager_UITypeHandlerRemoved_IsNoLongerSubscribed()
+        {
+            System.Action<IngameUIManager.UIType> handler = type => { };
+            var changed = (ZaldeLix.Utility.SafeAction<IngameUIManager.UIType>)typeof(IngameUIManager)
+                .GetField("onUITypeChanged", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+
+            IngameUIManager.OnUITypeChanged += handler;
+            IngameUIManager.OnUITypeChanged -= handler;
+
+            Assert.DoesNotContain(handler, changed.GetSubscribers());
+        }
     }
 }
