@@ -779,14 +779,14 @@ public sealed class SaveManager : MonoBehaviour
 		if (chunkUpgradeResult == SaveUpgrader.SaveUpgradeResult.Upgraded || chunkUpgradeResult == SaveUpgrader.SaveUpgradeResult.Discarded || chunkUpgradeResult == SaveUpgrader.SaveUpgradeResult.UpgradedAll || chunkUpgradeResult == SaveUpgrader.SaveUpgradeResult.Failed)
 			LogInternal((ZaldeLix.LogLevel)LogLevel.Warning, "LogLevel.Release, Chunk upgrade result: {0}", chunkUpgradeResult);
 		// Upgraded chunks must be re-serialised into their binary chunks, or the next disk write
-		// would store the old bytes. UpgradedAll and unchanged results fall through with no
-		// rewrite.
+		// would store the old bytes. Unchanged results fall through with no rewrite.
 		switch(chunkUpgradeResult)
 		{
 			case SaveUpgrader.SaveUpgradeResult.Upgraded:
 				WriteChunksToBinaryChunks(true);
 				break;
 			case SaveUpgrader.SaveUpgradeResult.Discarded:
+			case SaveUpgrader.SaveUpgradeResult.UpgradedAll:
 				WriteChunksToBinaryChunks(true);
 				PurgeBinaryChunks();
 				break;

@@ -89,6 +89,43 @@ namespace UnityTests.Game
         }
 
         [Fact]
+        public void GameState_LoadsFromDisk_WithACorruptSaveReplaced_AndWritesTheReplacementBack()
+        {
+            using var home = new TempHome();
+            Player.Scene();
+            // A version 3 global chunk with no scrapbook picture beside level data counts as
+            // corrupted, and the legacy save game of the level (W02_L06) replaces every chunk.
+            var global = new SaveChunk(SaveChunkId.Global, 3);
+            global.GetWriteMemoryStream().Write(new byte[4], 0, 4);
+            global.SetLimit(-21, 0, 4);
+            var level = new SaveChunk(SaveChunkId.SCENE_15, SaveUpgrader.CURRENT_VERSION);
+            var legacyGlobal = new SaveChunk(SaveChunkId.Global, SaveUpgrader.CURRENT_VERSION);
+            legacyGlobal.GetWriteMemoryStream().Write(new byte[] { 9, 8, 7 }, 0, 3);
+            var legacyLevel = new SaveChunk(SaveChunkId.SCENE_5, SaveUpgrader.CURRENT_VERSION);
+            string root = Path.Combine(home.Root, "legacy");
+            Directory.CreateDirectory(Path.Combine(root, "Resources", "SaveGames", "Version3"));
+            using (var file = File.Create(Path.Combine(root, "Resources", "SaveGames", "Version3", "12_W02_L06.bytes")))
+                Assert.True(NamedStreamSaveData.Save(new SaveDataHeader("legacy", "legacy", "game", "", 3, ""), SaveFile(legacyGlobal, legacyLevel), file));
+            using var resources = new ExtraResourceRoot(root);
+            SaveData disk = PersistenceManager.SaveData.WaitResult();
+            Assert.True(disk.SaveOverwriteAsync(SaveFile(global, level)).WaitResult());
+            SaveDataHeader header = System.Linq.Enumerable.Single(disk.GetHeadersAsync().WaitResult());
+
+            SaveManager save = SaveManager.Instance;
+            ZaldeLix.LegacyManagers.ThreadManager.EnsureExistence();
+            // The legacy save game is loaded on the main thread, so frames run while the read waits.
+            AsyncResult<bool> read = save.ReadFromDisk(header);
+            Assert.True(UnityTests.Launcher.Loop.RunUntil(() => read.IsCompleted));
+            Assert.True(read.Result);
+            Assert.True(save.WriteToDiskAsync().WaitResult());
+
+            var chunks = new System.Collections.Generic.Dictionary<int, SaveChunk>();
+            SaveManager.ReadChunksToMaps(disk.LoadAsync(header.Identifier).WaitResult(), chunks, new System.Collections.Generic.Dictionary<int, BinaryDataSaveChunk>());
+            Assert.Equal(new[] { (int)SaveChunkId.Global, (int)SaveChunkId.SCENE_5 }, System.Linq.Enumerable.OrderBy(chunks.Keys, k => k));
+            Assert.Equal(new byte[] { 9, 8, 7 }, chunks[(sbyte)SaveChunkId.Global].MemoryStream.ToArray());
+        }
+
+        [Fact]
         public void Objective_SavedWithNoneSet_LoadsAsNone()
         {
             ObjectiveManager objectives = ObjectiveManager.Instance;
