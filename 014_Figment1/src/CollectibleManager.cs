@@ -28,6 +28,7 @@ public sealed class Collectible
 public sealed class CollectibleManager : MonoBehaviour, IStateClearable, IManualLocalizationMigrator
 {
     private static CollectibleManager instance;
+    private static bool isCreating;
 
     public Collectible[] collectibles;
     private bool[] collected;
@@ -91,7 +92,7 @@ public sealed class CollectibleManager : MonoBehaviour, IStateClearable, IManual
     /// </summary>
     public static async void EnsureExistence()
     {
-        if (instance != null)
+        if (instance != null || isCreating)
         {
             return;
         }
@@ -99,7 +100,15 @@ public sealed class CollectibleManager : MonoBehaviour, IStateClearable, IManual
         var collectibleManager = FindObjectOfType<CollectibleManager>();
         if (collectibleManager == null)
         {
-            collectibleManager = await ManagerManager.CreateManager<CollectibleManager>();
+            isCreating = true;
+            try
+            {
+                collectibleManager = await ManagerManager.CreateManager<CollectibleManager>();
+            }
+            finally
+            {
+                isCreating = false;
+            }
         }
 
         instance = collectibleManager;

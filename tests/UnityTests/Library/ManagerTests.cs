@@ -1,8 +1,10 @@
 using System.Collections.Generic;
 using System.Reflection;
+using System.Threading;
 using Assets.Scripts.Configuration;
 using UnityEngine;
 using Xunit;
+using ZaldeLix.Assets;
 using ZaldeLix.Managers;
 using ZaldeLix.Managers.ObjectPool;
 
@@ -41,6 +43,50 @@ namespace UnityTests.Library
                 volume = ScriptableObject.CreateInstance<ConfigurationBackendInt>();
                 JsonUtility.FromJsonOverwrite("{\"keys\":[1],\"Values\":[5]}", volume);
                 volume.OnAfterDeserialize();
+            }
+        }
+
+        /// <summary>
+        /// Calls ensureExistence twice while ManagerManager's bundle for T still loads (as bundle
+        /// loads do in the game, it ends at a frame's end; the file is missing, so a bare manager is
+        /// made), and returns how many T exist two frames after the first is assigned.
+        /// </summary>
+        private static int ManagersMadeWhileLoading<T>(System.Action ensureExistence) where T : MonoBehaviour
+        {
+            PlayerLoopRunner.Reset();
+            FieldInfo managers = typeof(ManagerManager).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);
+            FieldInfo instance = typeof(T).GetField("instance", BindingFlags.Static | BindingFlags.NonPublic);
+            object oldManagers = managers.GetValue(null);
+            FieldInfo handler = typeof(AssetManagerData).GetField("assetHandler", BindingFlags.Instance | BindingFlags.NonPublic);
+            object oldHandler = handler.GetValue(AssetManager.Data);
+            SynchronizationContext oldContext = SynchronizationContext.Current;
+
+            var bundle = ScriptableObject.CreateInstance<BundleMapping>();
+            JsonUtility.FromJsonOverwrite("{\"fullName\":\"missing-" + typeof(T).Name + "\"}", bundle);
+            bundle.name = typeof(T).Name;
+            bundle.InclusiveDependencies.Add(bundle);
+            var managerManager = ScriptableObject.CreateInstance<ManagerManager>();
+            SetField(managerManager, "managerAssetBundles", new[] { bundle });
+            try
+            {
+                PlayerLoopRunner.Install();
+                managers.SetValue(null, managerManager);
+                handler.SetValue(AssetManager.Data, new StreamingAssetsAssetHandler(AssetManager.Data));
+
+                ensureExistence();
+                ensureExistence();
+                Assert.True(UnityTests.Launcher.Loop.RunUntil(() => (Object)instance.GetValue(null) != null));
+                PlayerLoopRunner.RunFrames(2);
+                return Object.FindObjectsOfType<T>().Length;
+            }
+            finally
+            {
+                foreach (T made in Object.FindObjectsOfType<T>()) Object.DestroyImmediate(made.gameObject);
+                SynchronizationContext.SetSynchronizationContext(oldContext);
+                managers.SetValue(null, oldManagers);
+                handler.SetValue(AssetManager.Data, oldHandler);
+                AssetManager.Data.AssetBundles.Remove(bundle);
+                AssetManager.Data.AssetNames.Remove(bundle);
             }
         }
 
@@ -127,6 +173,12 @@ namespace UnityTests.Library
             {
                 UnityEngine.Object.DestroyImmediate(overlay.gameObject);
             }
+        }
+
+        [Fact]
+        public void CollectibleManager_EnsuredTwiceWhileItsBundleLoads_MakesOneManager()
+        {
+            Assert.Equal(1, ManagersMadeWhileLoading<CollectibleManager>(CollectibleManager.EnsureExistence));
         }
 
         [Fact]
