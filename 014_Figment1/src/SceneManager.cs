@@ -385,6 +385,7 @@ public sealed class SceneManager : MonoBehaviour, IStateClearable,
     Dictionary<int, SceneMapping> sceneIDToSceneMapping;
     
     static SceneManager instance = null;
+    static bool isCreating = false;
 
     // Singleton object
     public static SceneManager Instance
@@ -428,7 +429,7 @@ public sealed class SceneManager : MonoBehaviour, IStateClearable,
     /// </summary>
     public static async void EnsureExistence()
     {
-        if (instance != null)
+        if (instance != null || isCreating)
         {
             return;
         }
@@ -436,7 +437,15 @@ public sealed class SceneManager : MonoBehaviour, IStateClearable,
         var manager = FindObjectOfType<SceneManager>();
         if (manager == null)
         {
-            manager = await ManagerManager.CreateManager<SceneManager>();
+            isCreating = true;
+            try
+            {
+                manager = await ManagerManager.CreateManager<SceneManager>();
+            }
+            finally
+            {
+                isCreating = false;
+            }
         }
 
         instance = manager;

@@ -182,6 +182,12 @@ namespace UnityTests.Library
         }
 
         [Fact]
+        public void SceneManager_EnsuredTwiceWhileItsBundleLoads_MakesOneManager()
+        {
+            Assert.Equal(1, ManagersMadeWhileLoading<SceneManager>(SceneManager.EnsureExistence));
+        }
+
+        [Fact]
         public void IngameUIManager_UITypeHandlerRemoved_IsNoLongerSubscribed()
         {
             System.Action<IngameUIManager.UIType> handler = type => { };
