@@ -13,6 +13,8 @@ public sealed class ScreenFadeManager : MonoBehaviour
 
     private static ScreenFadeManager instance;
 
+    private static bool isCreating;
+
     /// <summary>
     /// Needs a ScreenFader on the manager's own object.
     /// </summary>
@@ -53,13 +55,21 @@ public sealed class ScreenFadeManager : MonoBehaviour
     /// </summary>
     public static async void EnsureExistence()
     {
-        if (instance == null)
+        if (instance == null && !isCreating)
         {
             var existingScreenFadeManager = FindObjectOfType<ScreenFadeManager>();
 
             if (existingScreenFadeManager == null)
             {
-                existingScreenFadeManager = await ManagerManager.CreateManager<ScreenFadeManager>();
+                isCreating = true;
+                try
+                {
+                    existingScreenFadeManager = await ManagerManager.CreateManager<ScreenFadeManager>();
+                }
+                finally
+                {
+                    isCreating = false;
+                }
                 existingScreenFadeManager.name = "ScreenFadeManager";
             }
 

@@ -188,6 +188,12 @@ namespace UnityTests.Library
         }
 
         [Fact]
+        public void ScreenFadeManager_EnsuredTwiceWhileItsBundleLoads_MakesOneManager()
+        {
+            Assert.Equal(1, ManagersMadeWhileLoading<ScreenFadeManager>(ScreenFadeManager.EnsureExistence));
+        }
+
+        [Fact]
         public void IngameUIManager_UITypeHandlerRemoved_IsNoLongerSubscribed()
         {
             System.Action<IngameUIManager.UIType> handler = type => { };
