@@ -194,6 +194,12 @@ namespace UnityTests.Library
         }
 
         [Fact]
+        public void DeprecatedAudioManager_EnsuredTwiceWhileItsBundleLoads_MakesOneManager()
+        {
+            Assert.Equal(1, ManagersMadeWhileLoading<ZaldeLix.Audio.DeprecatedAudioManager>(ZaldeLix.Audio.DeprecatedAudioManager.EnsureExistence));
+        }
+
+        [Fact]
         public void IngameUIManager_UITypeHandlerRemoved_IsNoLongerSubscribed()
         {
             System.Action<IngameUIManager.UIType> handler = type => { };

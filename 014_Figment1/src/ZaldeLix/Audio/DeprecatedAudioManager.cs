@@ -40,6 +40,7 @@ namespace ZaldeLix.Audio
 
         #region Instance Management
         private static DeprecatedAudioManager instance;
+        private static bool creatingInstance;
 
         /// <summary>
         /// The internal reference to the AudioManager object.
@@ -58,7 +59,7 @@ namespace ZaldeLix.Audio
         /// </summary>
         public static void EnsureExistence()
         {
-            if (instance != null)
+            if (instance != null || creatingInstance)
             {
                 return;
             }
@@ -75,7 +76,15 @@ namespace ZaldeLix.Audio
             DeprecatedAudioManager audioManager = UnityEngine.Object.FindObjectOfType<DeprecatedAudioManager>();
             if (audioManager == null)
             {
-                audioManager = await ManagerManager.CreateManager<DeprecatedAudioManager>();
+                creatingInstance = true;
+                try
+                {
+                    audioManager = await ManagerManager.CreateManager<DeprecatedAudioManager>();
+                }
+                finally
+                {
+                    creatingInstance = false;
+                }
             }
 
             instance = audioManager;
