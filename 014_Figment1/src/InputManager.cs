@@ -44,6 +44,7 @@ public sealed class InputManager : MonoBehaviour
 	public static InputSet GameInputSet { get { return InputSet.Game; } }
 
 	private static InputManager instance;
+	private static bool creatingInstance;
 	public static InputManager Instance
 	{
 		get
@@ -228,7 +229,7 @@ public sealed class InputManager : MonoBehaviour
 	/// </summary>
 	public static void EnsureExistence()
 	{
-		if (instance != null)
+		if (instance != null || creatingInstance)
 			return;
 
 		InstantiateManagerAsync();
@@ -243,7 +244,15 @@ public sealed class InputManager : MonoBehaviour
 		InputManager manager = FindObjectOfType<InputManager>();
 		if (manager == null)
 		{
-			manager = await ManagerManager.CreateManager<InputManager>();
+			creatingInstance = true;
+			try
+			{
+				manager = await ManagerManager.CreateManager<InputManager>();
+			}
+			finally
+			{
+				creatingInstance = false;
+			}
 		}
 
 		instance = manager;
