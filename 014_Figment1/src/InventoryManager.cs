@@ -84,6 +84,7 @@ public sealed class InventoryManager : MonoBehaviour, IStateClearable
 	}
 
 	private static InventoryManager instance;
+	private static bool isCreating;
 	public static InventoryManager Instance
 	{
 		get
@@ -98,12 +99,20 @@ public sealed class InventoryManager : MonoBehaviour, IStateClearable
 	/// </summary>
 	public static async void EnsureExistence()
 	{
-		if (instance != null)
+		if (instance != null || isCreating)
 			return;
 		InventoryManager manager = FindObjectOfType<InventoryManager>();
 		if (manager == null)
 		{
-			manager = await ManagerManager.CreateManager<InventoryManager>();
+			isCreating = true;
+			try
+			{
+				manager = await ManagerManager.CreateManager<InventoryManager>();
+			}
+			finally
+			{
+				isCreating = false;
+			}
 			manager.name = "InventoryManager";
 		}
 		instance = manager;
