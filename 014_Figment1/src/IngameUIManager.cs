@@ -10,6 +10,7 @@ using ZaldeLix.LegacyManagers;
 public sealed class IngameUIManager : MonoBehaviour 
 {
     private static IngameUIManager instance = null;
+    private static bool isCreating = false;
 
     public enum UIType {
         Touch, Controller,
@@ -38,7 +39,7 @@ public sealed class IngameUIManager : MonoBehaviour
     /// instance stays null, and Instance may return null during that window.
     /// </summary>
     public static async void EnsureExistence() {
-        if (instance != null)
+        if (instance != null || isCreating)
             return;
 
         // A manager already in the scene is adopted as it is, and currentUIType is left unchanged
@@ -49,6 +50,7 @@ public sealed class IngameUIManager : MonoBehaviour
             // controller layout.
             currentUIType = InputManager.LastBindingSourceType == BindingSourceType.TouchBindingSource ? UIType.Touch : UIType.Controller;
 
+            isCreating = true;
             if (currentUIType == UIType.Touch) {
                 uiManager = await ManagerManager.CreateManager<IngameUIManager>("mobile");
                 uiManager.name = "IngameUIManager(Mobile)";
@@ -57,6 +59,7 @@ public sealed class IngameUIManager : MonoBehaviour
                 uiManager = await ManagerManager.CreateManager<IngameUIManager>();
                 uiManager.name = "IngameUIManager(Standard)";
             }
+            isCreating = false;
         }
 
         instance = uiManager;
@@ -113,6 +116,7 @@ public sealed class IngameUIManager : MonoBehaviour
         Destroy(instance.gameObject);
 
         IngameUIManager uiManager = null;
+        isCreating = true;
         if (newUIType == UIType.Touch) {
             uiManager = await ManagerManager.CreateManager<IngameUIManager>("mobile");
             uiManager.name = "IngameUIManager(Touch)";
@@ -121,6 +125,7 @@ public sealed class IngameUIManager : MonoBehaviour
             uiManager = await ManagerManager.CreateManager<IngameUIManager>();
             uiManager.name = "IngameUIManager(Standard)";
         }
+        isCreating = false;
 
         instance = uiManager;
         uiManager.Initialize();
