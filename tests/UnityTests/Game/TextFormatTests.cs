@@ -113,23 +113,12 @@ namespace UnityTests.Game
         }
 
         [Fact]
-        public void Csv_FieldWithOneQuote_ReadsBackAsWritten()
+        public void Csv_FieldsWithOneQuoteOrALineBreak_ReadBackAsWritten()
         {
             var csv = new CSV(new[] { "id", "text" });
             csv.AddRow(new[] { "1", "6\" tall" });
-            csv.AddRow(new[] { "2", "plain" });
-
-            CSV read = CSV.Read(csv.WriteString());
-
-            Assert.Equal(csv.Select(r => r.ToArray()), read.Select(r => r.ToArray()));
-        }
-
-        [Fact]
-        public void Csv_FieldWithALineBreak_ReadsBackAsWritten()
-        {
-            var csv = new CSV(new[] { "id", "text" });
-            csv.AddRow(new[] { "1", "two\nlines" });
-            csv.AddRow(new[] { "2", "plain" });
+            csv.AddRow(new[] { "2", "two\nlines" });
+            csv.AddRow(new[] { "3", "plain" });
 
             CSV read = CSV.Read(csv.WriteString());
 
