@@ -51,15 +51,19 @@ public sealed class IngameUIManager : MonoBehaviour
             currentUIType = InputManager.LastBindingSourceType == BindingSourceType.TouchBindingSource ? UIType.Touch : UIType.Controller;
 
             isCreating = true;
-            if (currentUIType == UIType.Touch) {
-                uiManager = await ManagerManager.CreateManager<IngameUIManager>("mobile");
-                uiManager.name = "IngameUIManager(Mobile)";
+            try {
+                if (currentUIType == UIType.Touch) {
+                    uiManager = await ManagerManager.CreateManager<IngameUIManager>("mobile");
+                    uiManager.name = "IngameUIManager(Mobile)";
+                }
+                else {
+                    uiManager = await ManagerManager.CreateManager<IngameUIManager>();
+                    uiManager.name = "IngameUIManager(Standard)";
+                }
             }
-            else {
-                uiManager = await ManagerManager.CreateManager<IngameUIManager>();
-                uiManager.name = "IngameUIManager(Standard)";
+            finally {
+                isCreating = false;
             }
-            isCreating = false;
         }
 
         instance = uiManager;
@@ -117,15 +121,19 @@ public sealed class IngameUIManager : MonoBehaviour
 
         IngameUIManager uiManager = null;
         isCreating = true;
-        if (newUIType == UIType.Touch) {
-            uiManager = await ManagerManager.CreateManager<IngameUIManager>("mobile");
-            uiManager.name = "IngameUIManager(Touch)";
+        try {
+            if (newUIType == UIType.Touch) {
+                uiManager = await ManagerManager.CreateManager<IngameUIManager>("mobile");
+                uiManager.name = "IngameUIManager(Touch)";
+            }
+            else {
+                uiManager = await ManagerManager.CreateManager<IngameUIManager>();
+                uiManager.name = "IngameUIManager(Standard)";
+            }
         }
-        else {
-            uiManager = await ManagerManager.CreateManager<IngameUIManager>();
-            uiManager.name = "IngameUIManager(Standard)";
+        finally {
+            isCreating = false;
         }
-        isCreating = false;
 
         instance = uiManager;
         uiManager.Initialize();
