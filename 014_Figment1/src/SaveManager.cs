@@ -738,7 +738,22 @@ public sealed class SaveManager : MonoBehaviour
 
 			LogInternal("Got stream with name: {0}", identifier);
 
-			ReadDataFromStream(header, stream);
+			try
+			{
+				ReadDataFromStream(header, stream);
+			}
+			catch
+			{
+				// A save that can't be parsed leaves no chunks, as a failed upgrade does, and
+				// both locks are released before the error is passed on.
+				idToChunk.Clear();
+				idToBinaryChunk.Clear();
+				binaryMemoryState = SaveManagerBinaryMemoryState.Ready;
+				ReleaseBinaryMemoryLock();
+				memoryState = SaveManagerMemoryState.Ready;
+				ReleaseMemoryLock();
+				throw;
+			}
 		}
 
 		binaryMemoryState = SaveManagerBinaryMemoryState.Ready;
