@@ -222,8 +222,9 @@ public sealed class DarknessSpawner : PingableStateBehaviour, IActivationNode
         isMovingForward = flags.Read();
         wasForwardReached = flags.Read();
         wasBackwardsReached = flags.Read();
+        bool hasWaves = flags.Read();
 
-        if (active)
+        if (active || hasWaves)
         {
             // Waves are restored through SpawnDarkness, so restoring also increments spawns and
             // can hit deactivateAfterSpawns.
@@ -244,9 +245,11 @@ public sealed class DarknessSpawner : PingableStateBehaviour, IActivationNode
         flags.Write(isMovingForward);
         flags.Write(wasForwardReached);
         flags.Write(wasBackwardsReached);
+        // Waves still travelling after the spawner turned off are saved too.
+        flags.Write(darknessObjects.Count > 0);
         flags.Close();
 
-        if (active)
+        if (active || darknessObjects.Count > 0)
         {
             // The count is written as one byte, so it must match what SetState reads with
             // ReadByte.
