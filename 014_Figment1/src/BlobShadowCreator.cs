@@ -24,6 +24,14 @@ public sealed class BlobShadowCreator : MonoBehaviour
 		PoolManager.PreAllocate(blobShadowPrefab, 1);
 	}
 
+	private void OnDestroy()
+	{
+		// The shadow goes back to the pool with its owner. When the pool is gone too, so is the
+		// shadow under it.
+		if (CurrentBlobShadow != null)
+			PoolManager.Free(CurrentBlobShadow);
+	}
+
 	#endregion
 
 	public void Initialize()
