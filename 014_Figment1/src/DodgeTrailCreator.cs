@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -9,6 +10,8 @@ public sealed class DodgeTrailCreator : MonoBehaviour
     public Transform trailParent;
 
     public List<DodgeTrail> trailList;
+
+    private const float FADE_OUT_DURATION = 0.2f;
 
     #endregion Fields
 
@@ -28,9 +31,17 @@ public sealed class DodgeTrailCreator : MonoBehaviour
     {
         if (trailList.Count > 0)
         {
-            trailList[0].GetComponent<XftWeapon.XWeaponTrail>().StopSmoothly(0.2f);
+            trailList[0].GetComponent<XftWeapon.XWeaponTrail>().StopSmoothly(FADE_OUT_DURATION);
+            StartCoroutine(FreeAfterFade(trailList[0]));
             trailList.RemoveAt(0);
         }
+    }
+
+    // The trail goes back to the pool once it has faded out.
+    private IEnumerator FreeAfterFade(DodgeTrail trail)
+    {
+        yield return new WaitForSeconds(FADE_OUT_DURATION);
+        PoolManager.Free(trail);
     }
     #endregion Functions
 }
