@@ -126,6 +126,9 @@ public sealed class SplashScreen : MonoBehaviour
 	}
 
 	private void Update () {
+		// Each load runs its own pending work, such as a scene restart.
+		sceneLoad.Update();
+		retaildemoSceneLoad.Update();
 		if (framesWaited < WAIT_FRAMES)
 		{
 			framesWaited++;
