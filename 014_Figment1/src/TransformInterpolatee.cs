@@ -49,12 +49,12 @@ public sealed class TransformInterpolatee : MonoBehaviour, ITInterpolatee
 
             var inter = TransformInformation.InterpolateTo(from, to, t);
             // With useSelf on, this component's own transform is written instead of
-            // transformToModify.
+            // transformToModify; it is off by default, so the transform to modify is moved.
             inter.Set(useSelf ? transform : transformToModify.transform);
         }
     }
 
-    public bool useSelf = true;
+    public bool useSelf = false;
 
     struct TransformInformation
     {
