@@ -26,9 +26,9 @@ public sealed class SetTextMeshProFontByLanguage : MonoBehaviour
     private async void SetFontByLanguage(Language language)
     {
         // The text stays hidden while the font loads, so glyphs never render in the wrong font.
-        // Right-to-left is always reset to false here.
+        // Right-to-left is on only for a right-to-left language, where allowRightToLeft is set.
         textMeshProGUI.enabled = false;
-        textMeshProGUI.isRightToLeftText = false;
+        textMeshProGUI.isRightToLeftText = allowRightToLeft && Locale.IsLanguageRightToLeft(language);
         (TMP_FontAsset font, Material material) = await LocalizationManager.LanguageToFonts.GetFont(language, type, style);
         // The font and material are assigned only when they differ, which avoids rebuilding the
         // text needlessly.
