@@ -1060,7 +1060,7 @@ public sealed class SaveManager : MonoBehaviour
 
     private bool HasLevelData
     {
-        get { return idToChunk.ContainsKey((int)SceneManager.Scene); }
+        get { return idToChunk.ContainsKey((int)(sbyte)SceneManager.Scene); }
     }
 
     private bool MaySaveToMemory
