@@ -200,6 +200,70 @@ namespace UnityTests.Game
         }
 
         [Fact]
+        public void DodgeTrail_Stopped_ReturnsToThePoolAfterItsFade()
+        {
+            using var home = new TempHome();
+            Player.Scene();
+            var prefab = new GameObject("dodge-trail");
+            prefab.SetActive(false);
+            var trail = prefab.AddComponent<DodgeTrail>();
+            trail.trail = prefab.AddComponent<XftWeapon.XWeaponTrail>();
+            var creator = new GameObject("Player").AddComponent<DodgeTrailCreator>();
+            creator.dodgeTrailPrefab = trail;
+            creator.trailList = new System.Collections.Generic.List<DodgeTrail>();
+
+            creator.StartTrail();
+            DodgeTrail first = creator.trailList[0];
+            creator.Unparent();
+            for (int i = 0; i < 5; i++) PlayerLoopRunner.RunFrame(0.1f);
+
+            Assert.False(first.gameObject.activeSelf);
+            creator.StartTrail();
+            Assert.Same(first, creator.trailList[0]);
+        }
+
+        [Fact]
+        public void BlobShadow_OwnerDestroyed_ReturnsToThePool()
+        {
+            using var home = new TempHome();
+            Player.Scene();
+            var prefab = new GameObject("blob-shadow");
+            prefab.SetActive(false);
+            new GameObject("projector").AddComponent<Projector>().transform.SetParent(prefab.transform);
+            var shadowPrefab = prefab.AddComponent<BlobShadow>();
+            var owner = new GameObject("owner");
+            owner.AddComponent<BlobShadowCreator>().blobShadowPrefab = shadowPrefab;
+            PlayerLoopRunner.RunFrame();
+            BlobShadow shadow = owner.GetComponent<BlobShadowCreator>().CurrentBlobShadow;
+
+            Object.Destroy(owner);
+            PlayerLoopRunner.RunFrame();
+
+            Assert.False(shadow.gameObject.activeSelf);
+            Assert.Same(shadow, PoolManager.Allocate(shadowPrefab));
+        }
+
+        [Fact]
+        public void TransformInterpolatee_WithAnotherTransformToModify_MovesThatTransform()
+        {
+            PlayerLoopRunner.Reset();
+            var moved = new GameObject("moved").AddComponent<ControlledTransform>();
+            var target = new GameObject("target");
+            target.transform.position = new Vector3(0f, 5f, 0f);
+            var go = new GameObject("interpolatee");
+            go.SetActive(false);
+            var interpolatee = go.AddComponent<TransformInterpolatee>();
+            interpolatee.transformToModify = moved;
+            interpolatee.targetTransform = target.transform;
+            go.SetActive(true);
+
+            interpolatee.T = 1f;
+
+            Assert.Equal(new Vector3(0f, 5f, 0f), moved.transform.position);
+            Assert.Equal(Vector3.zero, go.transform.position);
+        }
+
+        [Fact]
         public void GridMover_RefreshGridPosition_KeepsTheStartingCell()
         {
             PlayerLoopRunner.Reset();

@@ -126,6 +126,25 @@ namespace UnityTests.Game
         }
 
         [Fact]
+        public void GameState_LoadingASaveWithARepeatedChunk_Fails_AndLaterWritesStillRun()
+        {
+            using var home = new TempHome();
+            Player.Scene();
+            SaveData disk = PersistenceManager.SaveData.WaitResult();
+            var level = new SaveChunk(SaveChunkId.Level1, SaveUpgrader.CURRENT_VERSION);
+            Assert.True(disk.SaveOverwriteAsync(SaveFile(level, level)).WaitResult());
+            SaveDataHeader header = System.Linq.Enumerable.Single(disk.GetHeadersAsync().WaitResult());
+
+            SaveManager save = SaveManager.Instance;
+            Assert.False(save.ReadFromDisk(header).WaitResult());
+            AsyncResult<bool> write = save.WriteToDiskAsync();
+
+            Assert.True(write.WaitOne(5000));
+            Assert.True(write.Result);
+            Assert.Null(save.GetSaveChunk(SaveChunkId.Level1));
+        }
+
+        [Fact]
         public void Objective_SavedWithNoneSet_LoadsAsNone()
         {
             ObjectiveManager objectives = ObjectiveManager.Instance;
