@@ -699,5 +699,48 @@ namespace UnityTests.Game
 
             Assert.True(angles.y > 350f && angles.y < 370f);
         }
+
+        [Fact]
+        public void SplashScreen_NextSceneInRestartMode_RestartsTheScene()
+        {
+            using var home = new TempHome();
+            PlayerLoopRunner.Reset();
+            UnityPlayer.Activate(UnityPlayer.PlaceManagers());
+            ZaldeLix.LegacyManagers.ThreadManager.EnsureExistence();
+            var splash = new GameObject("splash").AddComponent<SplashScreen>();
+            splash.player = new GameObject("movie").AddComponent<UnityEngine.Video.VideoPlayer>();
+            splash.sceneLoad.mode = SplashScreenSceneLoad.SplashScreenSceneLoadMode.RestartScene;
+            bool exited = false;
+            SceneManager.OnExitLevel += () => exited = true;
+
+            splash.NextScene();
+
+            Assert.True(UnityTests.Launcher.Loop.RunUntil(() => exited, 3000));
+            Assert.Equal(SceneManager.LoadMode.UseLoadscreen, SceneManager.CurrentSceneTransition.LoadMode);
+            PlayerLoopRunner.Reset();
+        }
+
+        [Fact]
+        public void TextFont_SwitchedToArabic_RendersRightToLeft()
+        {
+            using var home = new TempHome();
+            Player.Scene();
+            // A default font at hand, so the font load that follows the flag completes.
+            var fonts = ScriptableObject.CreateInstance<LanguageToFonts>();
+            fonts.languages = new LanguageMap[0];
+            var font = new LanguageMap.Font { fontAsset = ScriptableObject.CreateInstance<TMPro.TMP_FontAsset>(), material = new Material((Shader)null) };
+            fonts.defaultFont = new LanguageMap { fonts = new[] { font }, bundleMapping = ScriptableObject.CreateInstance<BundleMapping>() };
+            LocalizationManager.LanguageToFonts = fonts;
+            var text = new GameObject("text").AddComponent<TMPro.TextMeshProUGUI>();
+            text.gameObject.AddComponent<SetTextMeshProFontByLanguage>().textMeshProGUI = text;
+            PlayerLoopRunner.RunFrame();
+
+            LocalizationManager.Language = Language.Arabic;
+
+            Assert.True(text.isRightToLeftText);
+            LocalizationManager.Language = Language.English;
+            LocalizationManager.LanguageToFonts = null;
+            Object.DestroyImmediate(text.gameObject);
+        }
     }
 }
