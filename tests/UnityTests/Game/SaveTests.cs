@@ -156,5 +156,53 @@ namespace UnityTests.Game
 
             Assert.True(ObjectiveManager.Objective.IsNullOrEmpty);
         }
+
+        [Fact]
+        public void DarknessSpawner_SavedAfterItsLimitTurnedItOff_KeepsTheTravellingWaves()
+        {
+            using var home = new TempHome();
+            Player.Scene();
+            // A wave's sound registers with the audio manager, which needs its snapshots set before Awake.
+            var audio = new GameObject("AudioManager");
+            audio.SetActive(false);
+            var snapshots = audio.AddComponent<AudioDefaultSnapshots>();
+            JsonUtility.FromJsonOverwrite("{\"worldDefaults\":[]}", snapshots);
+            audio.AddComponent<ZaldeLix.Audio.DeprecatedAudioManager>().defaultSnapshotHolder = snapshots;
+            audio.SetActive(true);
+            var prefab = new GameObject("darkness");
+            prefab.SetActive(false);
+            prefab.AddComponent<AudioSource>();
+            var darkness = prefab.AddComponent<Darkness>();
+            darkness.audio = prefab.AddComponent<ControlledAudioSource>();
+            darkness.audio.prioritizedClips = new PrioritizedAudioClipCollection();
+            darkness.colliderController = prefab.AddComponent<DarknessColliders>();
+            darkness.colliderController.collider = prefab.AddComponent<BoxCollider>();
+            darkness.darknessAppearance = prefab.AddComponent<DarknessWaveAppearance>();
+            darkness.darknessAppearance.interpolator = prefab.AddComponent<TInterpolator>();
+            darkness.darknessAppearance.interpolator.interpolateeBehaviours = new MonoBehaviour[0];
+            var go = new GameObject("spawner");
+            go.SetActive(false);
+            var spawner = go.AddComponent<DarknessSpawner>();
+            spawner.darknessPrefab = darkness;
+            spawner.setup = new DarknessSpawner.DarknessData
+            {
+                points = { start = new GameObject("start").transform, end = new GameObject("end").transform },
+                blockers = new Transform[0],
+                deactivateAfterSpawns = 1,
+            };
+            spawner.active = true;
+            go.SetActive(true);
+
+            // The one allowed spawn turns the spawner off while its wave is still on its way.
+            Darkness wave = spawner.SpawnDarkness();
+            Assert.False(spawner.active);
+            var writer = new MemoryStreamStateWriter();
+            spawner.GetState(writer);
+            spawner.SetState(new MemoryStreamStateReader(writer.ToArray()));
+
+            Assert.True(wave.gameObject.activeSelf);
+            Object.DestroyImmediate(go);
+            Object.DestroyImmediate(prefab);
+        }
     }
 }
