@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Rendering;
 using ZaldeLix.LegacyManagers;
@@ -40,6 +41,11 @@ public sealed class ShaderImageEffect : MonoBehaviour
     /// The command buffer.
     /// </summary>
     CommandBuffer commandBuffer;
+
+    /// <summary>
+    /// Values set through SetFloat, given again to each new material copy.
+    /// </summary>
+    readonly Dictionary<int, float> floats = new Dictionary<int, float>();
 
     bool isInitialized;
 
@@ -139,6 +145,12 @@ public sealed class ShaderImageEffect : MonoBehaviour
         {
             this.Error("No material/Supported Material and no Shader/Supported Shader.");
             return false;
+        }
+
+        // A rebuild after a resize or a toggle keeps the values set at runtime.
+        foreach (KeyValuePair<int, float> pair in floats)
+        {
+            currentMaterial.SetFloat(pair.Key, pair.Value);
         }
 
         commandBuffer = GetCommandBuffer(currentMaterial);
@@ -243,6 +255,7 @@ public sealed class ShaderImageEffect : MonoBehaviour
         {
             if (currentMaterial.HasProperty(propertyId))
             {
+                floats[propertyId] = value;
                 currentMaterial.SetFloat(propertyId, value);
             }
             else
