@@ -264,6 +264,27 @@ namespace UnityTests.Game
         }
 
         [Fact]
+        public void ShaderImageEffect_FloatSetThenEffectToggled_KeepsTheValue()
+        {
+            PlayerLoopRunner.Reset();
+            var go = new GameObject("camera");
+            go.SetActive(false);
+            go.AddComponent<Camera>();
+            var effect = go.AddComponent<ShaderImageEffect>();
+            effect.material = new Material(Shader.Find("effect"));
+            effect.material.SetFloat("_Amount", 0f);
+            go.SetActive(true);
+            int amount = Shader.PropertyToID("_Amount");
+
+            effect.SetFloat(amount, 0.5f);
+            effect.enabled = false;
+            effect.enabled = true;
+
+            Assert.Equal(0.5f, effect.GetFloat(amount));
+            Object.DestroyImmediate(go);
+        }
+
+        [Fact]
         public void GridMover_RefreshGridPosition_KeepsTheStartingCell()
         {
             PlayerLoopRunner.Reset();
