@@ -14,6 +14,17 @@ namespace UnityTests.Game
             new GameObject("SceneManager").AddComponent<SceneManager>().sceneNames = new SceneManager.SceneNames();
         }
 
+        // The audio manager, its default snapshots set before Awake.
+        public static void Audio()
+        {
+            var audio = new GameObject("AudioManager");
+            audio.SetActive(false);
+            var snapshots = audio.AddComponent<AudioDefaultSnapshots>();
+            JsonUtility.FromJsonOverwrite("{\"worldDefaults\":[]}", snapshots);
+            audio.AddComponent<ZaldeLix.Audio.DeprecatedAudioManager>().defaultSnapshotHolder = snapshots;
+            audio.SetActive(true);
+        }
+
         public static GameObject Create()
         {
             Scene();

@@ -163,12 +163,7 @@ namespace UnityTests.Game
             using var home = new TempHome();
             Player.Scene();
             // A wave's sound registers with the audio manager, which needs its snapshots set before Awake.
-            var audio = new GameObject("AudioManager");
-            audio.SetActive(false);
-            var snapshots = audio.AddComponent<AudioDefaultSnapshots>();
-            JsonUtility.FromJsonOverwrite("{\"worldDefaults\":[]}", snapshots);
-            audio.AddComponent<ZaldeLix.Audio.DeprecatedAudioManager>().defaultSnapshotHolder = snapshots;
-            audio.SetActive(true);
+            Player.Audio();
             var prefab = new GameObject("darkness");
             prefab.SetActive(false);
             prefab.AddComponent<AudioSource>();

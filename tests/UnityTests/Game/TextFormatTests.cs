@@ -60,12 +60,7 @@ namespace UnityTests.Game
 
             // The audio, input and in-game UI managers (one subtitle line), and a voice with the
             // clip named as the subtitle file, their fields set before Awake.
-            var audio = new GameObject("AudioManager");
-            audio.SetActive(false);
-            var snapshots = audio.AddComponent<AudioDefaultSnapshots>();
-            JsonUtility.FromJsonOverwrite("{\"worldDefaults\":[]}", snapshots);
-            audio.AddComponent<ZaldeLix.Audio.DeprecatedAudioManager>().defaultSnapshotHolder = snapshots;
-            audio.SetActive(true);
+            Player.Audio();
             var input = new GameObject("InputManager").AddComponent<InputManager>();
             input.touchManager = input.gameObject.AddComponent<InControl.TouchManager>();
             var ui = new GameObject("IngameUIManager").AddComponent<IngameUIManager>();
