@@ -97,7 +97,9 @@ namespace UnityTests.Game
             csv.AddRow(new[] { "2", "a, b" });
             csv.AddRow(new[] { "3", "\"quoted\", with comma" });
             csv.AddRow(new[] { "4", "two\nlines, here" });
-            Assert.Throws<CSV.InvalidRowLengthException>(() => csv.AddRow(new[] { "5" }));
+            csv.AddRow(new[] { "5", "6\" tall" });
+            csv.AddRow(new[] { "6", "two\nlines" });
+            Assert.Throws<CSV.InvalidRowLengthException>(() => csv.AddRow(new[] { "7" }));
 
             string text = csv.WriteString();
             CSV read = CSV.Read(text);
@@ -105,19 +107,6 @@ namespace UnityTests.Game
             Assert.Equal(new[] { "id", "text" }, read.Header.ToArray());
             Assert.Equal(csv.Select(r => r.ToArray()), read.Select(r => r.ToArray()));
             Assert.Equal(2, CSV.Read("a,b\n1,2\n3\n4,5").Count);
-        }
-
-        [Fact]
-        public void Csv_FieldsWithOneQuoteOrALineBreak_ReadBackAsWritten()
-        {
-            var csv = new CSV(new[] { "id", "text" });
-            csv.AddRow(new[] { "1", "6\" tall" });
-            csv.AddRow(new[] { "2", "two\nlines" });
-            csv.AddRow(new[] { "3", "plain" });
-
-            CSV read = CSV.Read(csv.WriteString());
-
-            Assert.Equal(csv.Select(r => r.ToArray()), read.Select(r => r.ToArray()));
         }
 
         [Fact]
